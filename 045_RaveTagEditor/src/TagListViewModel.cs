@@ -1,0 +1,201 @@
+using GalaSoft.MvvmLight.Command;
+using Rave.Types.Infrastructure.Interfaces.Objects;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Text;
+using System.Windows.Input;
+using System.Xml;
+using WPFToolLib.Extensions;
+using System.Collections.ObjectModel;
+using System.Windows.Controls;
+using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
+
+namespace Rave.TagEditor
+{
+    public class TagListViewModel : INotifyPropertyChanged
+    {
+        public TagListViewModel(IObjectInstance objectInstance, string alias, XmlNode node)
+        {
+            this.ObjectInstance = objectInstance;
+            objectInstance.ReferencesChanged += OnObjectReferencesChanged;
+            _alias = alias;
+            // The given node is treated as a parent. Either way the tag node is its child named
+            // after the alias, and it may be null.
+            if (node == null)
+                Node = objectInstance.Node?.ChildNodes.Cast<XmlNode>().FirstOrDefault(n => n.Name == _alias);
+            else
+                Node = node.ChildNodes.Cast<XmlNode>().FirstOrDefault(n => n.Name == _alias);
+            Tags = new ObservableCollection<string>();
+
+            Tags.CollectionChanged += (p1, p2) => PropertyChanged.Raise(this, "Tags");
+
+            // An empty attribute splits into one empty item, which the whitespace check below
+            // skips.
+            if (GetListValue(Node, "tags") != null)
+            {
+                foreach (string item in GetListValue(Node, "tags"))
+                {
+                    if (!string.IsNullOrWhiteSpace(item))
+                    {
+                        Tags.Add(item);
+                    }
+                }
+            }
+            RemoveTag = new RelayCommand<string>(p2 =>
+            {
+                Tags.Remove(p2);
+                SetList();
+            });
+        }
+
+        private void OnObjectReferencesChanged()
+        {
+            // The tag node may not have existed at construction, so it is looked up again here.
+            if (Node == null)
+                Node = ObjectInstance.Node?.ChildNodes.Cast<XmlNode>().FirstOrDefault(n => n.Name == _alias);
+
+            // The XML is written only while the object's bank is checked out.
+            if (IsCheckedOut)
+            {
+                SetList();
+            }
+        }
+
+        public ObservableCollection<string> Tags { get; private set; }
+        public event PropertyChangedEventHandler PropertyChanged;
+        private IObjectInstance _objectInstance;
+        private string _alias;
+
+        internal void OnKeyDown(KeyEventArgs p)
+        {
+            if (p.Key.Equals(Key.Return) || p.Key.Equals(Key.OemComma))
+            {
+                var txt = p.Source as TextBox;
+                if (txt != null)
+                {
+                    if (!Tags.Contains(txt.Text) && !string.IsNullOrWhiteSpace(txt.Text))
+                    {
+                        AddTag(txt.Text);
+                        SetList();
+                    }
+                    // The box is cleared even when the tag was rejected.
+                    txt.Clear();
+                }
+            }
+
+            if (p.Key.Equals(Key.Back))
+            {
+                var txt = p.Source as TextBox;
+                // Backspace removes the last tag only when the box is empty, so ordinary text
+                // editing is unaffected.
+                if (txt != null && txt.Text.Length == 0)
+                {
+                    if (Tags.Count > 0)
+                    {
+                        Tags.RemoveAt(Tags.Count - 1);
+
+                        SetList();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Only ASCII digits, letters and underscore are kept, so accented letters are dropped.
+        /// </summary>
+        public static string RemoveSpecialCharacters(string str)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in str)
+            {
+                if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || c == '_')
+                {
+                    sb.Append(c);
+                }
+            }
+            return sb.ToString();
+        }
+
+        public RelayCommand<string> RemoveTag { get; private set; }
+
+        public IObjectInstance ObjectInstance
+        {
+            get
+            {
+                return _objectInstance;
+            }
+            set
+            {
+                _objectInstance = value;
+                PropertyChanged.Raise(this, "ObjectInstance");
+            }
+        }
+
+        /// <summary>
+        /// The bank must be an IXmlBank, or this cast throws.
+        /// </summary>
+        public bool IsCheckedOut => ((IXmlBank)ObjectInstance.Bank).IsCheckedOut;
+
+        public XmlNode Node { get; private set; }
+
+        private IList<string> GetListValue(XmlNode node, string valName)
+        {
+            if (node != null && node.Attributes != null && node.Attributes[valName] != null)
+                return node.Attributes[valName].Value.Trim().Split(',').ToList();
+            return null;
+        }
+
+        private void SetList(XmlNode node, string valName)
+        {
+            if (node == null)
+            {
+                return;
+            }
+
+            XmlAttribute attr2 = null;
+            if (node.Attributes != null)
+            {
+                attr2 = node.Attributes[valName];
+            }
+
+            if (attr2 == null)
+            {
+                attr2 = node.OwnerDocument.CreateAttribute(valName);
+                node.Attributes.Append(attr2);
+            }
+
+            // With no tags the attribute is removed instead of being left as an empty string.
+            if (Tags.Count == 0)
+            {
+                node.Attributes.Remove(attr2);
+            }
+            else
+            {
+                attr2.Value = string.Join(",", Tags);
+            }
+
+            ObjectInstance.MarkAsDirty();
+        }
+
+        private void SetList()
+        {
+            SetList(Node, "tags");
+            RemoveTag.RaiseCanExecuteChanged();
+        }
+        public void AddTag(string text)
+        {
+            if (Tags.Contains(text) || string.IsNullOrWhiteSpace(text))
+                return;
+            // Spaces become underscores before the filter, so "my tag!" is stored as "my_tag". The
+            // duplicate check is repeated afterwards because different inputs can normalize to the
+            // same tag.
+            text = RemoveSpecialCharacters(text.Replace(" ", "_"));
+            if (text.Length == 0 || Tags.Contains(text))
+                return;
+            Tags.Add(text);
+            SetList();
+        }
+    }
+}
