@@ -9,14 +9,12 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Media;
 using System.Xml;
-using audProjectSettings;
 using rage;
 using rage.Compiler;
 using rage.ToolLib.Writer;
 using Rave.Controls.WPF.UXTimer;
 using Rave.Instance;
 using Rave.Metadata.Infrastructure.Interfaces;
-using Rave.Metadata.Infrastructure.Interfaces.Managers;
 using Rave.Metadata.Infrastructure.Managers;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Delegates.Object;
@@ -29,7 +27,6 @@ using Rave.Types.Objects.Templates;
 using Rave.Types.Objects.TypedObjects;
 using Rave.Utils;
 using Rave.Utils.Popups;
-using Rave.WaveBrowser.Infrastructure.Interfaces.FileSystem;
 using Rave.WaveBrowser.Infrastructure.Nodes;
 using rage.Enums;
 using rage.ToolLib;
@@ -37,7 +34,7 @@ using WPFToolLib.Extensions;
 
 namespace Rave.Types
 {
-    public class TypeUtils
+    public partial class TypeUtils
     {
         #region CompilerInMemory
         /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Rave.Types.Infrastructure.Enums;
-using Rave.Types.Infrastructure.Interfaces.Metadata;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Interfaces.Objects.Validators;

@@ -8,7 +8,6 @@ using Rave.Types.Infrastructure.Structs;
 using Rave.ObjectBrowser.Infrastructure;
 using Rave.ObjectBrowser.Infrastructure.Nodes;
 using Rave.Instance;
-using Rave.Controls.Forms.Docking;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 
 namespace Rave.Utils.Reports

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Rave.Types.Infrastructure.Enums;
-using Rave.Types.Infrastructure.Interfaces.Metadata;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Interfaces.Objects.Validators;

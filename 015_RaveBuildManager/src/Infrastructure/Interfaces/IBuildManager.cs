@@ -1,0 +1,9 @@
+namespace Rave.BuildManager.Infrastructure.Interfaces
+{
+    /// <summary>
+    /// Runs wave and metadata builds.
+    /// </summary>
+    public interface IBuildManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Rave.HierarchyBrowser.Infrastructure.Interfaces
+{
+    /// <summary>
+    /// The hierarchy viewer pane.
+    /// </summary>
+    public interface IHierarchyBrowser
+    {
+    }
+}

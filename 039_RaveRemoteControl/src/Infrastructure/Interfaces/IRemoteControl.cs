@@ -1,0 +1,9 @@
+namespace Rave.RemoteControl.Infrastructure.Interfaces
+{
+    /// <summary>
+    /// The connection to the running game.
+    /// </summary>
+    public interface IRemoteControl
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Rave.WaveBrowser.Infrastructure.Interfaces
+{
+    /// <summary>
+    /// The wave browser's log of user actions, with undo and redo and the commit of the pending
+    /// changes.
+    /// </summary>
+    public interface IActionLog
+    {
+    }
+}
