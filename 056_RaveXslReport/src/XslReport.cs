@@ -9,7 +9,7 @@ using Rave.Controls.Forms.Popups;
 using Rave.Plugins.Infrastructure.Interfaces;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
 using Rave.ObjectBrowser.Infrastructure.Interfaces;
-using Rave.Utils.Configuration;
+using static Rave.Utils.Configuration;
 using Rave.Instance;
 using WaveSlotDataLib;
 using Solvitra.AssetManager.Interfaces;

@@ -6,5 +6,9 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
     /// </summary>
     public interface IActionLog
     {
+        /// <summary>
+        /// The number of actions waiting to be committed.
+        /// </summary>
+        int GetCommitLogCount();
     }
 }

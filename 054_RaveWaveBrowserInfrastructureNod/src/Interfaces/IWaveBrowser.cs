@@ -6,5 +6,6 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
     public interface IWaveBrowser
     {
         string FormatGameString(string name);
+        IActionLog GetActionLog();
     }
 }

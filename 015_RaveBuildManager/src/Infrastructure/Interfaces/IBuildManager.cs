@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using rage;
+using Rave.BuildManager.Infrastructure.Enums;
+
 namespace Rave.BuildManager.Infrastructure.Interfaces
 {
     /// <summary>
@@ -5,5 +10,12 @@ namespace Rave.BuildManager.Infrastructure.Interfaces
     /// </summary>
     public interface IBuildManager
     {
+        /// <summary>
+        /// Raised when a build needs the open banks saved first.
+        /// </summary>
+        event Action SaveAllBanks;
+
+        void Build(audBuildSet buildSet, string platformTag, ISet<string> packNames = null);
+        void Build(MetadataBuildType metadataBuildType, audMetadataType metadataType);
     }
 }

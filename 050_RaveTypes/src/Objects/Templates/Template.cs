@@ -74,6 +74,14 @@ namespace Rave.Types.Objects.Templates
         public string Name { get; private set; }
         public XmlNode Node { get; private set; }
         public IList<ITemplateProxyObject> ProxyObjects { get; private set; }
+
+        /// <summary>
+        /// The proxy at the top of the template: the first one no other proxy refers to.
+        /// </summary>
+        public ITemplateProxyObject Parent
+        {
+            get { return ProxyObjects.FirstOrDefault(proxy => proxy.Parent == null); }
+        }
         public IList<IReferencable> Referencers { get; private set; }
         public IList<ObjectRef> References { get; private set; }
         public ITemplateBank TemplateBank { get; private set; }
@@ -147,6 +155,26 @@ namespace Rave.Types.Objects.Templates
         public List<string> GetExposedFieldNames()
         {
             return GetExposedFields().Select(pair => pair.Key.Attributes["ExposeAs"].Value).ToList();
+        }
+
+        /// <summary>
+        /// Takes the template out of its bank (which must be checked out), its document and the
+        /// lookup table, and drops its links. False when the bank doesn't hold it.
+        /// </summary>
+        public bool Delete()
+        {
+            if (!TemplateBank.RemoveTemplate(this))
+            {
+                return false;
+            }
+            Node.ParentNode.RemoveChild(Node);
+            TemplateLookupTables[Type].Remove(Name);
+            foreach (ObjectRef objectRef in References)
+            {
+                objectRef.ObjectInstance.RemoveReferencer(this);
+            }
+            RemoveDelegates();
+            return true;
         }
 
         /// <summary>

@@ -14,12 +14,14 @@ namespace Rave.Types.Infrastructure.Interfaces.Objects.Templates
     public interface ITemplate : IReferencable
     {
         XmlNode Node { get; }
+        ITemplateProxyObject Parent { get; }
         IList<ITemplateProxyObject> ProxyObjects { get; }
         IList<ObjectRef> References { get; }
         ITemplateBank TemplateBank { get; }
         string Type { get; }
         ITypeDefinitions TypeDefinitions { get; }
 
+        bool Delete();
         IEnumerable<KeyValuePair<XmlNode, IFieldDefinition>> GetExposedFields();
         List<string> GetExposedFieldNames();
         void RemoveDelegates();
