@@ -10,7 +10,7 @@ namespace Rave.BuildManager.WaveSlots
 
     using Rave.Instance;
     using Rave.Utils;
-    using Rave.Utils.Configuration;
+    using static Rave.Utils.Configuration;
     using Rave.Utils.ItemTree;
 
     /// <summary>
