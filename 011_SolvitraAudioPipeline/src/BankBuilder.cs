@@ -87,13 +87,13 @@ namespace Solvitra.Audio.Pipeline
                 bool possibleNoFormatChunk = false;
                 foreach (PackageFile packageFile in pair.Value.otherFiles)
                 {
-                    if (packageFile.ObjectType.ToUpper().Equals(ChunkType.Format.ToString()))
+                    if (packageFile.ObjectType.ToUpper().Equals(ChunkType.Format.ToString().ToUpper()))
                         possibleNoFormatChunk = true;
 
                     // Marker chunks are dropped for PlayStation3, PlayStation4 and Windows; other
                     // platforms keep them.
                     if (
-                        packageFile.ObjectType.ToUpper().Equals(ChunkType.Markers.ToString())
+                        packageFile.ObjectType.ToUpper().Equals(ChunkType.Markers.ToString().ToUpper())
                         && 
                         (platform.ToUpper().Equals(Platform.PlayStation3.ToString()) ||
                         platform.ToUpper().Equals(Platform.PlayStation4.ToString()) ||

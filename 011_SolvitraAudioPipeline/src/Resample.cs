@@ -44,7 +44,7 @@ namespace Solvitra.Audio.Pipeline
                 int end = 0;
                 int loopStart = waveData.LoopStart;
                 int loopEnd = waveData.LoopEnd;
-                if (waveData.IsLooping && loopalignment != 1.0)
+                if (waveData.IsLooping && loopalignment > 1.0)
                 {
                     int alignment = (int)loopalignment;
                     int targetLength = (int)((waveData.LoopEnd - waveData.LoopStart + 1) * rate + 0.5f);
@@ -96,7 +96,7 @@ namespace Solvitra.Audio.Pipeline
                     loopStart += start_unity;
                     loopEnd += start_unity;
                 }
-                else if (loopalignment != 1.0)
+                else if (loopalignment > 1.0)
                 {
                     int alignment = (int)loopalignment;
                     int oneShotSize = (int)(waveData.NumSamples * rate + 0.5f);

@@ -10,7 +10,7 @@ using Wavelib;
 using rage;
 using System.Diagnostics;
 using rage.ToolLib;
-using Solvitra.Audio.Pipeline.Platform;
+using static Solvitra.Audio.Pipeline.Platform;
 
 namespace Solvitra.Audio.Pipeline
 {

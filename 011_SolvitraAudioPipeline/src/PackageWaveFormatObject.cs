@@ -1,0 +1,68 @@
+using System.IO;
+
+namespace Solvitra.Audio.Pipeline
+{
+    /// <summary>
+    /// A wave's format chunk, 24 bytes: uint length in samples, int loop point, ushort sample rate,
+    /// ushort headroom, ushort loop begin, ushort loop end, ushort play end, byte play begin, byte
+    /// format, ushort first peak sample, byte custom lip-sync flag, three bytes of padding.
+    /// </summary>
+    public class PackageWaveFormatObject : IPackageObject
+    {
+        public enum FormatType : byte
+        {
+            PCM,
+            ADPCM,
+            XMA,
+            MP3
+        }
+
+        public uint LengthSamples { get; set; }
+        public int LoopPointSamples { get; set; }
+        public ushort SampleRate { get; set; }
+        public ushort Headroom { get; set; }
+        public ushort LoopBegin { get; set; }
+        public ushort LoopEnd { get; set; }
+        public ushort PlayEnd { get; set; }
+        public byte PlayBegin { get; set; }
+        public FormatType Format { get; set; }
+        public ushort FirstPeakSample { get; set; }
+        public bool HasCustomLipsync { get; set; }
+
+        public void SerializeToStream(Stream stream, bool isBigEndian)
+        {
+            PackageObjectIO.Write(stream, LengthSamples, isBigEndian);
+            PackageObjectIO.Write(stream, LoopPointSamples, isBigEndian);
+            PackageObjectIO.Write(stream, SampleRate, isBigEndian);
+            PackageObjectIO.Write(stream, Headroom, isBigEndian);
+            PackageObjectIO.Write(stream, LoopBegin, isBigEndian);
+            PackageObjectIO.Write(stream, LoopEnd, isBigEndian);
+            PackageObjectIO.Write(stream, PlayEnd, isBigEndian);
+            stream.WriteByte(PlayBegin);
+            stream.WriteByte((byte)Format);
+            PackageObjectIO.Write(stream, FirstPeakSample, isBigEndian);
+            stream.WriteByte((byte)(HasCustomLipsync ? 1 : 0));
+            stream.Write(new byte[3], 0, 3);
+        }
+
+        internal static PackageWaveFormatObject Read(BinaryReader reader)
+        {
+            PackageWaveFormatObject format = new PackageWaveFormatObject
+            {
+                LengthSamples = reader.ReadUInt32(),
+                LoopPointSamples = reader.ReadInt32(),
+                SampleRate = reader.ReadUInt16(),
+                Headroom = reader.ReadUInt16(),
+                LoopBegin = reader.ReadUInt16(),
+                LoopEnd = reader.ReadUInt16(),
+                PlayEnd = reader.ReadUInt16(),
+                PlayBegin = reader.ReadByte(),
+                Format = (FormatType)reader.ReadByte(),
+                FirstPeakSample = reader.ReadUInt16(),
+                HasCustomLipsync = reader.ReadByte() != 0
+            };
+            reader.ReadBytes(3);
+            return format;
+        }
+    }
+}
