@@ -195,13 +195,13 @@ namespace Solvitra.Audio.AudioAssetBuilder
                 {
                     // ADPCM is swapped for LINEAR on waves shorter than 1728 samples. A missing
                     // sample count reads as 0 and so also falls back to LINEAR.
-                    if (inputPack.Properties.GetValue("Compression.Type", WaveEncode.CompressionType.LINEAR.ToString()).Equals(WaveEncode.CompressionType.ADPCM.ToString()) && inputPack.Properties.GetValue("NumberOfSamples", 0.0) < 1728)
+                    if (inputPack.Properties.GetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString()).Equals(WaveEncode.CompressionType.ADPCM.ToString()) && inputPack.Properties.GetValue("NumberOfSamples", 0.0) < 1728)
                     {
-                        inputPack.Properties.SetValue("Compression.Type", WaveEncode.CompressionType.LINEAR.ToString());
+                        inputPack.Properties.SetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString());
                     }
-                    if (inputPack.Properties.GetValue("Compression.Type", WaveEncode.CompressionType.LINEAR.ToString()).Equals(WaveEncode.CompressionType.ADPCM.ToString()) && inputPack.Properties.GetValue("NumberOfSamples", 0.0) < 192)
+                    if (inputPack.Properties.GetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString()).Equals(WaveEncode.CompressionType.ADPCM.ToString()) && inputPack.Properties.GetValue("NumberOfSamples", 0.0) < 192)
                     {
-                        inputPack.Properties.SetValue("Compression.Type", WaveEncode.CompressionType.LINEAR.ToString());
+                        inputPack.Properties.SetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString());
                     }
 
                     return ProcessPackage(cache, inputPack, new WaveEncode());

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Main;
 using rage;
@@ -6,7 +7,6 @@ using rage.ToolLib.CmdLine;
 using NLog;
 using Solvitra.Audio.Pipeline;
 using Solvitra.AssetManager.Interfaces;
-using Solvitra.Audio.Pack;
 
 namespace Solvitra.Audio.AudioAssetBuilder
 {
@@ -52,10 +52,27 @@ namespace Solvitra.Audio.AudioAssetBuilder
 
             IPipelineProcessor pipelineProcessor = new LocalPipelineProcessor(new CacheClient());
 
-            audioBuildExecutor.ExecuteAudioBuild(configuration.Pack, configuration.Platform, changeList, configuration.SyncNumber, pipelineProcessor);
+            foreach (string pack in GetPacks(configuration.Pack, editorProjectSettings, assetManager))
+                audioBuildExecutor.ExecuteAudioBuild(pack, configuration.Platform, changeList, configuration.SyncNumber, pipelineProcessor);
 
             // Zero is returned only when the build call returns without throwing.
             return 0;
+        }
+
+        /// <summary>
+        /// The pack asked for or, when none is (as the build manager does for a whole build set),
+        /// every pack that has a pending waves file.
+        /// </summary>
+        private static string[] GetPacks(string pack, audProjectSettings projectSettings, IAssetManager assetManager)
+        {
+            if (!string.IsNullOrEmpty(pack))
+                return new[] { pack };
+            string pendingWavesDir = System.IO.Path.Combine(projectSettings.GetCurrentPlatform().BuildInfo, @"PendingWaves\");
+            assetManager.GetLatest(pendingWavesDir, false);
+            pendingWavesDir = assetManager.GetLocalPath(pendingWavesDir);
+            if (!System.IO.Directory.Exists(pendingWavesDir))
+                return new string[0];
+            return System.IO.Directory.GetFiles(pendingWavesDir, "*.XML").Select(System.IO.Path.GetFileNameWithoutExtension).ToArray();
         }
     }
 }

@@ -95,6 +95,7 @@ namespace Solvitra.Audio.AudioAssetBuilder
         }
 
         private string pack;
+        [OptionalParameter]
         [Description("the pack to build")]
         public string Pack
         {

@@ -12,7 +12,7 @@ using rage.ToolLib.Encryption;
 using Solvitra.Audio.Pipeline;
 using Solvitra.AssetManager.Interfaces;
 using Solvitra.Audio.AudioAssetBuilder.XmlBuildExecutor;
-using Solvitra.Audio.Pipeline.BankBuilder;
+using static Solvitra.Audio.Pipeline.BankBuilder;
 
 namespace Solvitra.Audio.AudioAssetBuilder
 {
@@ -177,13 +177,14 @@ namespace Solvitra.Audio.AudioAssetBuilder
                         // Only Aw packing is encrypted, and only when the platform key gives an
                         // encrypter that reports IsEncrypting. Encryption runs after the plain
                         // bank has been written and recorded, and rewrites the file in place.
-                        if (packingType == PackingTypes.Aw)
+                        if (packingType == PackingTypes.BankLoaded)
                         {
                             IEncrypter encrypter = EncrypterFactory.Create(projectSettings.GetCurrentPlatform().EncryptionKey);
                             if (encrypter.IsEncrypting)
                                 EncryptFile(bankFilePath, encrypter);
                         }
                     }
+                    builtWavesFileInfo.save();
 
                 }
                 catch (Exception e)

@@ -3,7 +3,7 @@ using System.IO;
 namespace Solvitra.Audio.Pipeline
 {
     /// <summary>
-    /// A wave's format chunk, 24 bytes: uint length in samples, int loop point, ushort sample rate,
+    /// A wave's format chunk, 26 bytes: uint length in samples, int loop point, ushort sample rate,
     /// ushort headroom, ushort loop begin, ushort loop end, ushort play end, byte play begin, byte
     /// format, ushort first peak sample, byte custom lip-sync flag, three bytes of padding.
     /// </summary>

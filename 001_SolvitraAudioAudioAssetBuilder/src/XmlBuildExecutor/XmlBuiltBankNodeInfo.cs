@@ -10,8 +10,8 @@ using Solvitra.AssetManager.Interfaces;
 using Solvitra.Audio.Pipeline;
 using rage.ToolLib.Logging;
 using Solvitra.Audio.Data;
-using Solvitra.Audio.Pipeline.BankBuilder;
-using Solvitra.Audio.Pipeline.WaveEncode;
+using static Solvitra.Audio.Pipeline.BankBuilder;
+using static Solvitra.Audio.Pipeline.WaveEncode;
 
 namespace Solvitra.Audio.AudioAssetBuilder.XmlBuildExecutor
 {
@@ -74,7 +74,7 @@ namespace Solvitra.Audio.AudioAssetBuilder.XmlBuildExecutor
 			// When metadata and audio data are packed together, only the global object is written
 			// back to the bank node and the individual waves are left untouched; otherwise each
 			// container object updates its own Wave element.
-			if (packed == PackingTypes.MetadataAndAudioData)
+			if (packed == PackingTypes.Stream)
 			{
 				ContainerObject globalObject = ((ContainerStreamed)containerResource).getGlobalObject();
 				xmlGlobalObjInfo = new XmlObjectInfo(globalObject, outputPackage);
@@ -160,6 +160,7 @@ namespace Solvitra.Audio.AudioAssetBuilder.XmlBuildExecutor
 			string size = waveElement.Attribute("sourceSize").Value;
 			string srate = waveElement.Attribute("sourceSampleRate") != null ? waveElement.Attribute("sourceSampleRate").Value : "";
 			waveElement.Attributes().Remove();
+			waveElement.SetAttributeValue("name", xmlObjInfo.FileName);
 			waveElement.SetAttributeValue("nameHash", xmlObjInfo.NameHash);
 			waveElement.SetAttributeValue("sourceSize", size);
 			// MIDI files carry no sample rate or loudness, so those attributes are only written
@@ -217,7 +218,7 @@ namespace Solvitra.Audio.AudioAssetBuilder.XmlBuildExecutor
 								   (0 < int.Parse(bankStreamBlockSizeElement.Attribute("value").Value));
 			// Streaming banks must use the packing type that carries metadata and audio data
 			// together, otherwise the build is rejected.
-			if (bankIsStreaming && (bankBuildConfiguration.PackingType != PackingTypes.MetadataAndAudioData))
+			if (bankIsStreaming && (bankBuildConfiguration.PackingType != PackingTypes.Stream))
 			{
 				throw new Exception(string.Format("Streaming Bank: {0} is not associated with a streaming wave slot", Path.Combine(BankPackName, BankName)));
 			}
@@ -251,7 +252,7 @@ namespace Solvitra.Audio.AudioAssetBuilder.XmlBuildExecutor
 					string compression								= FindTagValue(waveElement, "compression");
 					waveBuildConfiguration.CompressionQuality		= string.IsNullOrEmpty(compression)	? 0 : int.Parse(compression);
 					string compressionType							= FindTagValue(waveElement, "compressionType");
-					waveBuildConfiguration.CompressionType			= string.IsNullOrEmpty(compressionType) ? CompressionType.Adpcm : Enum<CompressionType>.Parse(compressionType);
+					waveBuildConfiguration.CompressionType			= string.IsNullOrEmpty(compressionType) ? CompressionType.ADPCM : Enum<CompressionType>.Parse(compressionType);
 					waveBuildConfiguration.DesiredPeakLevel			= -2.0f;
 					// Lip-sync data is expected at the same relative path under LIPSYNCANIMS with
 					// a CUSTOM_LIPSYNC extension.
@@ -384,7 +385,7 @@ namespace Solvitra.Audio.AudioAssetBuilder.XmlBuildExecutor
 					// At most one package file may match an object and chunk type; SingleOrDefault
 					// throws on duplicates.
 					PackageFile matchingMarkerFile = outputPackage.Files.Where(packageFile => packageFile.ObjectName == containerObj.Name &&
-																						packageFile.ObjectType == chunk.TypeName).SingleOrDefault();
+																						string.Equals(packageFile.ObjectType, chunk.TypeName, StringComparison.OrdinalIgnoreCase)).SingleOrDefault();
 
 					if (matchingMarkerFile == null)
 					{
