@@ -33,10 +33,10 @@ namespace Solvitra.Audio.Data
 
             LoopStart = -1;
             LoopEnd = numSamples - 1;
-            if (waveFile.Sample != null && waveFile.Sample.Loops.Count > 0)
+            if (waveFile.Sample != null && waveFile.Sample.LoopStart >= 0)
             {
-                LoopStart = (int)waveFile.Sample.Loops[0].Start;
-                LoopEnd = (int)waveFile.Sample.Loops[0].End;
+                LoopStart = waveFile.Sample.LoopStart;
+                LoopEnd = waveFile.Sample.LoopEnd;
             }
 
             Markers = new bwMarkerList();

@@ -8,7 +8,6 @@ using rage.ToolLib.Logging;
 using rage.Generator;
 using rage.Types;
 using System.Runtime.InteropServices;
-using audProjectSettings;
 using System.Xml.Schema;
 using rage.ToolLib.Writer;
 
@@ -22,7 +21,7 @@ namespace rage
         bool m_DisableTextIds;
         bool m_DisableBeats;
 
-        public bool Init(ILog log, string workingPath, audProjectSettings.audProjectSettings projectSettings, rage.Types.ITypeDefinitionsManager typeDefManager, params string[] args)
+        public bool Init(ILog log, string workingPath, audProjectSettings projectSettings, rage.Types.ITypeDefinitionsManager typeDefManager, params string[] args)
         {
             m_DisableBeats = false;
             m_DisableTextIds = false;

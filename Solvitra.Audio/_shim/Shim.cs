@@ -42,7 +42,7 @@ namespace Wavelib
     public class bwFormatChunk { public ushort CompressionCode; public uint NumChannels; public uint SampleRate; public ushort SignificantBitsPerSample; }
     public class bwDataChunk { public byte[] RawData; }
     public class bwSampleLoop { public uint Start; public uint End; }
-    public class bwSampleChunk { public List<bwSampleLoop> Loops = new List<bwSampleLoop>(); }
+    public class bwSampleChunk { public int LoopStart = -1; public int LoopEnd = -1; }
     public class bwWaveFile
     {
         public bwWaveFile() { }
