@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml.Linq;
 using WaveSlotDataLib.Enums;
 using MetadataLib;
+using BinaryReader = rage.ToolLib.Reader.BinaryReader;
 
 namespace WaveSlotDataLib
 {
@@ -291,7 +292,7 @@ namespace WaveSlotDataLib
             // Layout is a 12-byte header followed by one 4-byte slot name hash per slot, read
             // until the data ends.
             MemoryStream stream = new MemoryStream(WaveSlotsObject.Data);
-            BinaryReader reader = new BinaryReader(stream, BigEndian);
+            BinaryReader reader = new BinaryReader(stream, Encoding.ASCII, BigEndian);
 
             // SlotData header
             UInt32 numTempSlots = reader.ReadUInt();

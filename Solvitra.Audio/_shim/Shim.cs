@@ -20,6 +20,7 @@ namespace rage.ToolLib
 
     public static class Utility
     {
+        public static byte[] Reverse(byte[] b) { var r = (byte[])b.Clone(); Array.Reverse(r); return r; }
         public static string FileMd5(string path) { using (var m = System.Security.Cryptography.MD5.Create()) return BitConverter.ToString(m.ComputeHash(System.IO.File.ReadAllBytes(path))).Replace("-", ""); }
         public static Dictionary<string, string> ParseKeyValueString(string s) { var d = new Dictionary<string, string>(); foreach (var p in s.Split(',')) { var kv = p.Split('='); if (kv.Length == 2) d[kv[0].Trim()] = kv[1].Trim(); } return d; }
     }
@@ -145,5 +146,17 @@ namespace rage.ToolLib.CmdLine
             foreach (var p in GetType().GetProperties()) { string s; if (v.TryGetValue(p.Name, out s)) p.SetValue(this, s); else if (p.GetCustomAttributes(typeof(OptionalParameterAttribute), true).Length == 0 && p.GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), true).Length > 0) throw new ParameterException("Missing -" + p.Name, "usage"); }
         }
         public class ParameterException : Exception { public ParameterException(string m, string u) : base(m) { Usage = u; } public string Usage { get; private set; } }
+    }
+}
+
+namespace rage.ToolLib.Reader { public interface IReader { } }
+namespace rage.ToolLib.Writer { public interface IWriter { } }
+namespace rage.Types { public interface ITypeDefinitionsManager { } }
+namespace rage.Generator
+{
+    public interface IGenerator
+    {
+        bool Init(rage.ToolLib.Logging.ILog log, string workingPath, audProjectSettings projectSettings, rage.Types.ITypeDefinitionsManager typeDefManager, params string[] args);
+        System.Xml.Linq.XDocument Generate(rage.ToolLib.Logging.ILog log, System.Xml.Linq.XDocument inputDoc);
     }
 }

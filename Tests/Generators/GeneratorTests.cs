@@ -1,0 +1,56 @@
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Tests.Generators
+{
+    public class GeneratorTests
+    {
+        [Fact]
+        public void CutsceneSoundGeneratorMakesSetsAndSoundsFromBanks()
+        {
+            XDocument builtWaves = XDocument.Parse(
+                "<Pack name='CUTS'>" +
+                "<Bank name='INTRO_MASTERED'><Wave name='SPEECH.LEFT.WAV' builtName='SPEECH.LEFT.WAV' sourceSize='96000' sourceSampleRate='48000'/></Bank>" +
+                "<Bank name='INTRO'><Tag name='Sound.Volume' value='-3.5'/><Wave name='AMB.WAV' builtName='AMB.WAV' sourceSize='48000' sourceSampleRate='48000'/></Bank>" +
+                "</Pack>");
+            var generator = new CutsceneSoundGenerator.CutsceneSoundGenerator();
+            Assert.True(generator.Init(null, null, null, null));
+
+            XElement objects = generator.Generate(null, builtWaves).Root;
+
+            XElement set = objects.Elements("SoundSet").Single();
+            Assert.Equal("CUTSCENES_INTRO_SET", (string)set.Attribute("name"));
+            Assert.Equal(new[] { "cuts_intro_mastered:Mastered", "cuts_intro:basic" }, set.Elements("Sounds").Select(s => s.Element("Sound").Value + ":" + s.Element("Name").Value));
+            XElement stream = objects.Elements("StreamingSound").Single(s => (string)s.Attribute("name") == "cuts_intro_mastered");
+            Assert.Equal("1000", stream.Element("Duration").Value);
+            Assert.Equal("-350", objects.Elements("StreamingSound").Single(s => (string)s.Attribute("name") == "cuts_intro").Element("Volume").Value);
+            XElement simple = objects.Elements("SimpleSound").Single(s => (string)s.Attribute("name") == "intro_mastered_speech.left");
+            Assert.Equal("307", simple.Element("Pan").Value);
+            Assert.Equal(@"cuts\intro_mastered", simple.Element("WaveRef").Element("BankName").Value);
+        }
+
+        [Fact]
+        public void RadioTrackIdGeneratorListsMarkersPerBank()
+        {
+            XDocument builtWaves = XDocument.Parse(
+                "<Pack name='R'><Bank name='B'><Wave name='T.WAV'><Chunk name='MARKERS'>" +
+                "<Marker timeMs='200'>TRACKID:7</Marker><Marker timeMs='100'>TRACKID:5</Marker><Marker timeMs='300'>BEAT:4</Marker><Marker timeMs='50'>BEAT:</Marker>" +
+                "</Chunk></Wave></Bank></Pack>");
+            var generator = new rage.RadioTrackIdGenerator();
+            generator.Init(null, null, null, null);
+
+            XElement objects = generator.Generate(null, builtWaves).Root;
+
+            string hash = new rage.ToolLib.Hash { Value = "R_B" }.Key.ToString("X8");
+            XElement text = objects.Elements("RadioTrackTextIds").Single(e => (string)e.Attribute("name") == "RTT_" + hash);
+            Assert.Equal(new[] { "100:5", "200:7" }, text.Elements("TextId").Select(t => t.Element("OffsetMs").Value + ":" + t.Element("TextId").Value));
+            XElement beats = objects.Elements("RadioTrackTextIds").Single(e => (string)e.Attribute("name") == "RTB_" + hash);
+            Assert.Equal("300", beats.Element("TextId").Element("OffsetMs").Value);
+            Assert.Single(objects.Elements("Warning"));
+
+            generator.Init(null, null, null, null, "nobeats");
+            Assert.DoesNotContain(generator.Generate(null, builtWaves).Root.Elements(), e => ((string)e.Attribute("name") ?? "").StartsWith("RTB_"));
+        }
+    }
+}
