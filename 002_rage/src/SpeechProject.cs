@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using ToolLib;
-using ToolLib.XGE;
 
 
 namespace rage

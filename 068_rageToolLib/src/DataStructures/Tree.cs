@@ -1,0 +1,7 @@
+namespace rage.ToolLib.DataStructures
+{
+    public class Tree<T>
+    {
+        public TreeNode<T> Root { get; set; }
+    }
+}
