@@ -9,10 +9,9 @@ namespace rage.ToolLib.CmdLine
 {
     /// <summary>
     /// Fills the public properties of a derived class from "-NAME value" pairs (names ignore
-    /// case). A property with a Description is a listed parameter: it must be given unless it is
-    /// marked OptionalParameter; a missing optional one takes its DefaultValue. Properties
-    /// without a Description are filled when given but are not listed. Names that match no
-    /// property are ignored.
+    /// case). Each one must be given unless it is marked OptionalParameter; a missing optional
+    /// one takes its DefaultValue. The usage lists every parameter with its Description. Names
+    /// that match no property are ignored.
     /// </summary>
     public abstract class CommandLineConfiguration
     {
@@ -52,7 +51,7 @@ namespace rage.ToolLib.CmdLine
                         property.SetValue(this, defaultValue.Value);
                     }
                 }
-                else if (property.GetCustomAttribute<DescriptionAttribute>() != null)
+                else
                 {
                     missing.Add("-" + property.Name.ToUpper());
                 }
@@ -84,12 +83,8 @@ namespace rage.ToolLib.CmdLine
                 foreach (PropertyInfo property in Parameters)
                 {
                     var description = property.GetCustomAttribute<DescriptionAttribute>();
-                    if (description == null)
-                    {
-                        continue;
-                    }
                     string name = "-" + property.Name.ToUpper() + " <value>";
-                    usage.AppendLine().AppendFormat("  {0,-32} {1}", IsOptional(property) ? "[" + name + "]" : name, description.Description);
+                    usage.AppendLine().AppendFormat("  {0,-32} {1}", IsOptional(property) ? "[" + name + "]" : name, description == null ? string.Empty : description.Description);
                 }
                 return usage.ToString();
             }
