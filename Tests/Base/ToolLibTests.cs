@@ -22,7 +22,8 @@ namespace Tests.Base
             [Description("how many"), OptionalParameter, DefaultValue(3)]
             public int Count { get; set; }
 
-            public string Hidden { get; set; }
+            [OptionalParameter]
+            public string Client { get; set; }
         }
 
         [Fact]
@@ -37,7 +38,7 @@ namespace Tests.Base
             Assert.Contains("-PACK", missing.Message);
             Assert.Contains("-PACK <value>", missing.Usage);
             Assert.Contains("[-COUNT <value>]", missing.Usage);
-            Assert.DoesNotContain("HIDDEN", missing.Usage);
+            Assert.Contains("[-CLIENT <value>]", missing.Usage);
             Assert.Throws<CommandLineConfiguration.ParameterException>(() => new Config(new[] { "-PACK", "a", "-COUNT", "x" }));
         }
 
