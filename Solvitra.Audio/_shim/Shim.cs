@@ -30,11 +30,16 @@ namespace Solvitra.AssetManager.Main
         class Asset : IAsset { public void Revert(bool b) { } }
         class Local : IAssetManager, IChangeList
         {
-            string root, depot; public Local(string r, string d) { root = r; depot = d.TrimEnd('/'); }
-            public string GetLocalPath(string p) { p = p.Replace('\\', '/'); if (p.EndsWith("...")) p = p.Substring(0, p.Length - 3); if (p.StartsWith(depot)) p = p.Substring(depot.Length); return System.IO.Path.Combine(root, p.TrimStart('/')); }
+            string server, workspace, depot;
+            public Local(string s, string w) { server = s.TrimEnd('/'); workspace = w; depot = "//" + System.IO.Path.GetFileName(server); }
+            string Rel(string p) { p = p.Replace('\\', '/'); if (p.EndsWith("...")) p = p.Substring(0, p.Length - 3); if (p.StartsWith(depot, StringComparison.OrdinalIgnoreCase)) p = p.Substring(depot.Length); else if (p.StartsWith(workspace)) p = p.Substring(workspace.Length); return p.TrimStart('/'); }
+            public string GetLocalPath(string p) { return System.IO.Path.Combine(workspace, Rel(p)); }
+            void Copy(string rel) { string src = System.IO.Path.Combine(server, rel), dst = System.IO.Path.Combine(workspace, rel);
+                if (System.IO.File.Exists(src)) { System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(dst)); System.IO.File.Copy(src, dst, true); }
+                else if (System.IO.Directory.Exists(src)) foreach (var f in System.IO.Directory.GetFiles(src, "*", System.IO.SearchOption.AllDirectories)) Copy(f.Substring(server.Length + 1)); }
+            public void GetLatest(string p, bool f) { Copy(Rel(p)); } public void GetLatest(string p, bool f, string s) { Copy(Rel(p)); }
             public IChangeList CreateChangeList(string d) { return this; } public IChangeList GetChangeList(string n, bool b) { return this; }
-            public void GetLatest(string p, bool f) { } public void GetLatest(string p, bool f, string s) { }
-            public bool ExistsAsAsset(string p, bool b) { return System.IO.File.Exists(GetLocalPath(p)); } public bool ExistsAsAsset(string p) { return ExistsAsAsset(p, false); }
+            public bool ExistsAsAsset(string p, bool b) { return System.IO.File.Exists(System.IO.Path.Combine(server, Rel(p))); } public bool ExistsAsAsset(string p) { return ExistsAsAsset(p, false); }
             public bool IsCheckedOut(string p, bool b) { return false; }
             public IAsset CheckoutAsset(string p, bool b) { Log.Add("edit " + p); return new Asset(); }
             public IAsset MarkAssetForAdd(string p) { Log.Add("add " + p); return new Asset(); }
