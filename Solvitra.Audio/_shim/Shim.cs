@@ -10,11 +10,11 @@ namespace Solvitra.AssetManager.Interfaces
     public interface IAsset { void Revert(bool b); }
     public interface IChangeList
     {
-        IAsset CheckoutAsset(string path, bool b); IAsset MarkAssetForAdd(string path); IAsset MarkAssetForDelete(string path); void Revert(bool a, bool b);
+        string NumberAsString { get; } IAsset CheckoutAsset(string path, bool b); IAsset MarkAssetForAdd(string path); IAsset MarkAssetForDelete(string path); void Revert(bool a, bool b);
     }
     public interface IAssetManager
     {
-        IChangeList CreateChangeList(string d); IChangeList GetChangeList(string n, bool b);
+        IChangeList CreateChangeList(string d); IChangeList GetChangeList(string n, bool b); IList<string> GetChangeListFiles(string n, bool depotPaths);
         void GetLatest(string p, bool f); void GetLatest(string p, bool f, string s); string GetLocalPath(string p);
         bool ExistsAsAsset(string p, bool b); bool ExistsAsAsset(string p); bool IsCheckedOut(string p, bool b);
     }
@@ -38,6 +38,7 @@ namespace Solvitra.AssetManager.Main
                 if (System.IO.File.Exists(src)) { System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(dst)); System.IO.File.Copy(src, dst, true); }
                 else if (System.IO.Directory.Exists(src)) foreach (var f in System.IO.Directory.GetFiles(src, "*", System.IO.SearchOption.AllDirectories)) Copy(f.Substring(server.Length + 1)); }
             public void GetLatest(string p, bool f) { Copy(Rel(p)); } public void GetLatest(string p, bool f, string s) { Copy(Rel(p)); }
+            public string NumberAsString { get { return "1"; } } public IList<string> GetChangeListFiles(string n, bool d) { return Log.ConvertAll(l => GetLocalPath(l.Substring(l.IndexOf(' ') + 1))); }
             public IChangeList CreateChangeList(string d) { return this; } public IChangeList GetChangeList(string n, bool b) { return this; }
             public bool ExistsAsAsset(string p, bool b) { return System.IO.File.Exists(System.IO.Path.Combine(server, Rel(p))); } public bool ExistsAsAsset(string p) { return ExistsAsAsset(p, false); }
             public bool IsCheckedOut(string p, bool b) { return false; }
