@@ -1,0 +1,9 @@
+namespace Solvitra.AssetManager.Infrastructure.Enums
+{
+    public enum RequestStatus
+    {
+        Pending,
+        Succeeded,
+        Failed
+    }
+}
