@@ -124,7 +124,7 @@ namespace Rave.ScriptedSpeechImport
             }
 
             // Retrieve the game's asset manager
-            assetManager = AssetManagerFactory.GetInstance(AssetManagerType.PerforceNative);
+            assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce);
             // Needed to map depot paths to local files.
             if (null == assetManager)
             {

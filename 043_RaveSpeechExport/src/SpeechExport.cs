@@ -7,7 +7,6 @@ using System.Xml;
 using System.Windows.Forms;
 
 using rage;
-using rage.AssetManager.Summaries;
 using Solvitra.AssetManager.Interfaces;
 
 using Rave.Utils;

@@ -78,7 +78,7 @@ namespace Solvitra.Rave.Reports.DialogueIssues
 
             // The asset manager is fetched once here. DisplayResults needs Init to have succeeded
             // first, or it dereferences null.
-            this.assetManager = AssetManagerFactory.GetInstance(AssetManagerType.P4API);
+            this.assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce);
             if (null == this.assetManager)
                 throw new Exception("Failed to get instance of Perforce asset manager");
 

@@ -73,7 +73,7 @@ namespace Solvitra.Rave.Reports.PedWikiDiff
                 throw new Exception("Ped game data path required");
             }
 
-            assetManager = AssetManagerFactory.GetInstance(Solvitra.AssetManager.Infrastructure.Enums.AssetManagerType.P4V);
+            assetManager = AssetManagerFactory.GetInstance(Solvitra.AssetManager.Infrastructure.Enums.AssetManagerType.Perforce);
             if (null == assetManager)
             {
                 throw new Exception("Failed to get instance of Perforce asset manager");

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Rave.Instance;
 using Rave.Types.PerforceFiles;
-using Rave.UI.AssetManager.Perforce;
 using Rave.Utils;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Infrastructure.Interfaces;
