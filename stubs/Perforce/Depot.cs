@@ -198,19 +198,22 @@ namespace Stubs.Perforce
         /// </summary>
         public IList<DepotFile> Match(string spec)
         {
+            var known = new HashSet<string>(Files.Select(f => f.Path), StringComparer.OrdinalIgnoreCase);
             foreach (string full in Directory.EnumerateFiles(Folder, "*", SearchOption.AllDirectories))
             {
                 string relativePath = full.Substring(Folder.Length + 1).Replace('\\', '/');
-                if (!relativePath.StartsWith(".p4/"))
+                if (!relativePath.StartsWith(".p4/") && !known.Contains(relativePath))
                 {
                     Find(relativePath);
                 }
             }
 
-            List<DepotFile> matches = Files.Where(f => SpecRegex(spec).IsMatch(f.Path)).ToList();
+            Regex regex = SpecRegex(spec);
+            List<DepotFile> matches = Files.Where(f => regex.IsMatch(f.Path)).ToList();
             if (matches.Count == 0 && !spec.Contains("*") && !spec.Contains("..."))
             {
-                matches = Files.Where(f => SpecRegex(spec.TrimEnd('/') + "/...").IsMatch(f.Path)).ToList();
+                regex = SpecRegex(spec.TrimEnd('/') + "/...");
+                matches = Files.Where(f => regex.IsMatch(f.Path)).ToList();
             }
 
             return matches.OrderBy(f => f.Path, StringComparer.OrdinalIgnoreCase).ToList();

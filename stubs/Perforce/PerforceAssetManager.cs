@@ -35,13 +35,13 @@ namespace Stubs.Perforce
             User = user;
         }
 
-        public Depot Depot { get; private set; }
+        private Depot Depot { get; set; }
 
-        public string Workspace { get; private set; }
+        private string Workspace { get; set; }
 
-        public string Client { get; private set; }
+        private string Client { get; set; }
 
-        public string User { get; private set; }
+        private string User { get; set; }
 
         private string Me
         {
@@ -287,8 +287,7 @@ namespace Stubs.Perforce
 
         public IChangeList GetChangeList(string number, bool refresh)
         {
-            PerforceChangeList changeList;
-            if (number == DefaultChange || (!refresh && m_changeLists.TryGetValue(number, out changeList)))
+            if (number == DefaultChange || (!refresh && m_changeLists.ContainsKey(number)))
             {
                 return Known(number, null);
             }
@@ -396,7 +395,11 @@ namespace Stubs.Perforce
                 }
 
                 change.GetOpen(relativePath).Locked |= lockAsset;
-                File.SetAttributes(LocalFile(file.Path), FileAttributes.Normal);
+                if (File.Exists(LocalFile(file.Path)))
+                {
+                    File.SetAttributes(LocalFile(file.Path), FileAttributes.Normal);
+                }
+
                 return change;
             });
             return Known(opened.Number, opened.Description).AssetFor(opened.GetOpen(relativePath).Path);
