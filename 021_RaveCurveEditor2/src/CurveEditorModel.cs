@@ -11,6 +11,7 @@ namespace Rave.CurveEditor2
     using Rave.CurveEditor2.Curves;
     using Rave.CurveEditor2.Helpers;
     using rage.ToolLib;
+    using CurveColors = Rave.CurveEditor.Curves.CurveColors;
 
     /// <summary>
     /// The model for a curve editor.

@@ -4,6 +4,7 @@ namespace Rave.FluctuatorEditor.FluctuatorViewer
 	using System.Collections.Generic;
 	using System.Windows;
 	using System.Windows.Controls;
+	using CurveTypes = Rave.CurveEditor2.Curves.CurveTypes;
 
 	/// <summary>
 	/// Interaction logic for CurveEditorView.xaml

@@ -7,6 +7,7 @@ namespace Rave.FluctuatorEditor.FluctuatorViewer
 	using System.ComponentModel;
 	using System.Windows;
 	using WPFToolLib.Extensions;
+	using CurveTypes = Rave.CurveEditor2.Curves.CurveTypes;
 
 	public class CurveEditorViewModel : ICurveEditorViewModel
 	{

@@ -20,9 +20,7 @@ namespace WPFToolLib.Extensions
                     return found;
                 }
 
-                element = element is Visual || element is Visual3D
-                    ? VisualTreeHelper.GetParent(element)
-                    : LogicalTreeHelper.GetParent(element);
+                element = GetParent(element);
             }
 
             return null;
@@ -42,12 +40,18 @@ namespace WPFToolLib.Extensions
                     return found;
                 }
 
-                element = element is Visual || element is Visual3D
-                    ? VisualTreeHelper.GetParent(element)
-                    : LogicalTreeHelper.GetParent(element);
+                element = GetParent(element);
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The parent in the visual tree, or in the logical tree for an element outside it.
+        /// </summary>
+        private static DependencyObject GetParent(DependencyObject element)
+        {
+            return element is Visual || element is Visual3D ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
         }
 
         /// <summary>

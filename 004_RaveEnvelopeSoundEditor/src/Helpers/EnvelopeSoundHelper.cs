@@ -170,27 +170,27 @@ namespace Rave.EnvelopeSoundEditor.Helpers {
         }
 
         /// <summary>
-        /// Modes not listed below fall back to ParameterDestinations.Time.
+        /// Modes not listed below fall back to ParameterDestinations.Variable.
         /// </summary>
         public static ParameterDestinations GetDestination(GraphicalEnvelopeSound.OutputsDefinition outputsDefinition) {
-            var result = ParameterDestinations.Time;
+            var result = ParameterDestinations.Variable;
             switch (outputsDefinition.Destination) {
-                case EnvelopeSoundMode.PanningDelay:
-                    result = ParameterDestinations.PanningDelay;
+                case EnvelopeSoundMode.kEnvelopeSoundLPF:
+                    result = ParameterDestinations.Lpf;
                     break;
-                case EnvelopeSoundMode.PanningValue:
-                    result = ParameterDestinations.PanningVal;
+                case EnvelopeSoundMode.kEnvelopeSoundHPF:
+                    result = ParameterDestinations.Hpf;
                     break;
-                case EnvelopeSoundMode.PhaseInvert:
-                    result = ParameterDestinations.PhaseShift;
+                case EnvelopeSoundMode.kEnvelopeSoundPan:
+                    result = ParameterDestinations.Pan;
                     break;
-                case EnvelopeSoundMode.Pitch:
+                case EnvelopeSoundMode.kEnvelopeSoundPitch:
                     result = ParameterDestinations.Pitch;
                     break;
-                case EnvelopeSoundMode.Time:
-                    result = ParameterDestinations.Time;
+                case EnvelopeSoundMode.kEnvelopeSoundVariable:
+                    result = ParameterDestinations.Variable;
                     break;
-                case EnvelopeSoundMode.Volume:
+                case EnvelopeSoundMode.kEnvelopeSoundVolume:
                     result = ParameterDestinations.Volume;
                     break;
             }
@@ -198,25 +198,25 @@ namespace Rave.EnvelopeSoundEditor.Helpers {
         }
 
         /// <summary>
-        /// Time and any unlisted mode have no unit, and both panning modes share one label.
+        /// Variable and any unlisted mode have no unit, and both filter modes share one label.
         /// </summary>
         public static string GetUnit(GraphicalEnvelopeSound.OutputsDefinition outputsDefinition) {
             var result = "";
             switch (outputsDefinition.Destination) {
-                case EnvelopeSoundMode.PanningDelay:
-                case EnvelopeSoundMode.PanningValue:
+                case EnvelopeSoundMode.kEnvelopeSoundLPF:
+                case EnvelopeSoundMode.kEnvelopeSoundHPF:
                     result = "Hz";
                     break;
-                case EnvelopeSoundMode.PhaseInvert:
+                case EnvelopeSoundMode.kEnvelopeSoundPan:
                     result = "degrees";
                     break;
-                case EnvelopeSoundMode.Pitch:
+                case EnvelopeSoundMode.kEnvelopeSoundPitch:
                     result = "semitones";
                     break;
-                case EnvelopeSoundMode.Time:
+                case EnvelopeSoundMode.kEnvelopeSoundVariable:
                     result = "";
                     break;
-                case EnvelopeSoundMode.Volume:
+                case EnvelopeSoundMode.kEnvelopeSoundVolume:
                     result = "db";
                     break;
             }
