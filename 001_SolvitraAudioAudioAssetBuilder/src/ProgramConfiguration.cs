@@ -15,6 +15,7 @@ namespace Solvitra.Audio.AudioAssetBuilder
         /// <summary>
         /// Has no Description and is never read by Program.
         /// </summary>
+        [OptionalParameter]
         public string P4Client
         {
             get { return this.p4Client; }
@@ -95,6 +96,7 @@ namespace Solvitra.Audio.AudioAssetBuilder
         }
 
         private string pack;
+        [OptionalParameter]
         [Description("the pack to build")]
         public string Pack
         {

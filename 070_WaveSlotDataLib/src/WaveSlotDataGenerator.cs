@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml.Linq;
 using WaveSlotDataLib.Enums;
 using MetadataLib;
+using BinaryReader = rage.ToolLib.Reader.BinaryReader;
 
 namespace WaveSlotDataLib
 {
@@ -117,6 +118,23 @@ namespace WaveSlotDataLib
             Hash t = new Hash { Value = "0" };
             zeroHash = t.Key;
         }
+
+        /// <summary>
+        /// Reads metadata compiled in memory for the named platform. With no pack list, slots
+        /// still come out, but one with a static bank cannot name it and fails the run.
+        /// </summary>
+        public WaveSlotDataGenerator(string platform, bool bigEndian, string schemaPathLocal, string packListPathLocal, Stream input)
+        {
+            SchemaPathLocal = schemaPathLocal;
+            PackListPathLocal = packListPathLocal;
+            BigEndian = bigEndian;
+            Banks = new Dictionary<UInt32, string>();
+
+            input.Position = 0;
+            MetadataFile = new MetadataFile(input, BigEndian, SchemaPathLocal);
+
+            zeroHash = new Hash { Value = "0" }.Key;
+        }
         #endregion //Constructor
 
         #region Public Functions
@@ -129,7 +147,7 @@ namespace WaveSlotDataLib
         public XDocument Run()
         {
             // Load wave bank data
-            if (!LoadWaveBanks(PackListPathLocal))
+            if (PackListPathLocal != null && !LoadWaveBanks(PackListPathLocal))
             {
                 string str = "Failed to load wave bank data";
                 error.AppendLine(str);
@@ -274,7 +292,7 @@ namespace WaveSlotDataLib
             // Layout is a 12-byte header followed by one 4-byte slot name hash per slot, read
             // until the data ends.
             MemoryStream stream = new MemoryStream(WaveSlotsObject.Data);
-            BinaryReader reader = new BinaryReader(stream, BigEndian);
+            BinaryReader reader = new BinaryReader(stream, Encoding.ASCII, BigEndian);
 
             // SlotData header
             UInt32 numTempSlots = reader.ReadUInt();
