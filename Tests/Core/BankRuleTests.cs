@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Rave.Instance;
+using Rave.ObjectBrowser.Infrastructure.Nodes;
+using Rave.TypeDefinitions.Infrastructure.Interfaces;
+using Rave.Types.Infrastructure.Enums;
+using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
+using Rave.Types.Infrastructure.Interfaces.Objects;
+using Rave.Types.Waves;
+using Rave.Utils.Reports;
+using Xunit;
+
+namespace Tests.Core
+{
+    [Collection("Core")]
+    public class BankRuleTests
+    {
+        [Fact]
+        public void CheckOutAndRevertThroughTheAssetManager()
+        {
+            using (var project = new CoreProject())
+            {
+                project.Open();
+                IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
+                string original = File.ReadAllText(bank.FilePath);
+                Assert.False(bank.IsCheckedOut);
+
+                Assert.True(bank.Checkout(false));
+                Assert.True(RaveInstance.AssetManager.IsCheckedOut(bank.FilePath, true));
+                Assert.Contains(bank, RaveInstance.CheckedOutBanks);
+                bank = project.Bank("SOUNDS", "WEAPONS");
+                bank.FindObjectInstance("SHOT").Delete();
+                Assert.True(bank.Save());
+                Assert.NotEqual(original, File.ReadAllText(bank.FilePath));
+
+                Assert.True(bank.Revert());
+                Assert.Equal(original, File.ReadAllText(bank.FilePath));
+                Assert.False(bank.IsCheckedOut);
+                Assert.NotNull(project.Find("SHOT"));
+            }
+        }
+
+        [Fact]
+        public void TypesTakeTheFieldsOfTheTypesTheyInheritFrom()
+        {
+            using (var project = new CoreProject())
+            {
+                project.Open();
+                ITypeDefinitions sounds = RaveInstance.AllTypeDefinitions["SOUNDS"];
+                Assert.Equal(new[] { "Volume", "Category", "WaveRef", "PlayMode" }, sounds.FindTypeDefinition("SimpleSound").Fields.Select(f => f.Name));
+                ITypeDefinition sound = sounds.FindTypeDefinition("Sound");
+                Assert.Equal(new[] { "Sound", "SimpleSound", "MultitrackSound", "WrapperSound", "SoundSet" }, sound.GetDescendantTypes().Select(t => t.Name));
+                IFieldDefinition soundRef = sounds.FindTypeDefinition("WrapperSound").FindFieldDefinition("SoundRef");
+                Assert.Equal(new[] { "MultitrackSound", "SimpleSound", "SoundSet", "WrapperSound" }, sounds.GetAllowedTypes(soundRef).Select(t => t.Name));
+            }
+        }
+
+        [Fact]
+        public void ObjectsUseTheVariablesOfTheObjectsAboveThem()
+        {
+            using (var project = new CoreProject())
+            {
+                project.WriteBank("Sounds/VARS.XML",
+                    "<Objects><WrapperSound name='OUTER'><SoundRef>INNER</SoundRef><Variable>game.speed</Variable></WrapperSound>" +
+                    "<WrapperSound name='INNER'><SoundRef>SHOT</SoundRef><Variable>game.rpm</Variable></WrapperSound></Objects>");
+                project.Open();
+                IObjectInstance inner = project.Find("INNER");
+
+                // The variable list itself (GetVariableList) holds WPF menus, which Mono can't load.
+                Assert.Equal(new[] { "game.rpm", "game.speed" }, inner.GetObjectVariables(null, VariableListType.AllVariables));
+                Assert.Equal(new[] { "game.rpm" }, inner.GetObjectVariables(null, VariableListType.Writable));
+            }
+        }
+
+        [Fact]
+        public void WaveReferencesFollowTheObjectsThatUseThem()
+        {
+            using (var project = new CoreProject())
+            {
+                project.Open();
+                List<IObjectInstance> users = WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"];
+                Assert.Equal(new[] { "SHOT" }, users.Select(o => o.Name));
+
+                IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
+                Assert.True(bank.Checkout(false));
+                Assert.Single(WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"]);
+                project.Find("SHOT").Delete();
+                Assert.Empty(WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"]);
+            }
+        }
+
+        [Fact]
+        public void InvalidReferencesStayUnresolvedAndAreReported()
+        {
+            using (var project = new CoreProject())
+            {
+                project.WriteBank("Sounds/BROKEN.XML", "<Objects><WrapperSound name='BROKEN'><SoundRef>MISSING</SoundRef></WrapperSound></Objects>");
+                project.Open();
+                IObjectInstance broken = project.Find("BROKEN");
+                Assert.Null(broken.References.Single(r => r.Node.Name == "SoundRef").ObjectInstance);
+
+                var root = new TreeNode();
+                root.Nodes.Add(new SoundNode(broken, null));
+                root.Nodes.Add(new SoundNode(project.Find("SHOT"), null));
+                new InvalidRefsReport().ShowReport(root);
+                string report = File.ReadAllText(Path.Combine(Path.GetTempPath(), "invalid_refs_report.html"));
+                Assert.Contains("<td>BROKEN</td>", report);
+                Assert.Contains("<td>MISSING</td>", report);
+                Assert.DoesNotContain("<td>SHOT</td>", report);
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    form.Close();
+                }
+            }
+        }
+    }
+}
