@@ -87,6 +87,7 @@ namespace Tests.Core
                 RaveInstance.ObjectLookupTables[new ObjectLookupId(metadataFile.Type, metadataFile.Episode)] = new System.Collections.Generic.Dictionary<string, IObjectInstance>();
             }
             RaveInstance.XmlBankCompiler = new XmlBankMetaDataCompiler(new XmlLog(new NullLogWriter(), new ContextStack(), "tests"), Configuration.ProjectSettings);
+            RaveInstance.TempCompiler = RaveInstance.XmlBankCompiler;
 
             foreach (audMetadataType metadataType in Configuration.MetadataTypes.Where(type => type.TemplatePath != string.Empty))
             {

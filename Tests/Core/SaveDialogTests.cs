@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Collections.Generic;
+using rage;
+using Rave.Instance;
+using Rave.Metadata.Infrastructure.Interfaces;
+using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
+using Rave.Types.ObjectBanks;
+using Xunit;
+
+namespace Tests.Core
+{
+    [Collection("Core")]
+    public class SaveDialogTests
+    {
+        /// <summary>
+        /// Leaving the editor with a checked-out bank: the save dialog checks it in with a
+        /// comment, which submits it to the depot and leaves it read-only.
+        /// </summary>
+        [Fact]
+        public void PromptOnExitChecksInTheTickedBanks()
+        {
+            using (var project = new CoreProject())
+            {
+                project.Open();
+                // The in-memory compile logs to the WPF activity log, which Mono can't load: the
+                // dialog is given no compilers, so it only validates.
+                RaveInstance.TempCompiler = new NoCompilers();
+                IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
+                Assert.True(bank.Checkout(false));
+                bank = project.Bank("SOUNDS", "WEAPONS");
+                bank.FindObjectInstance("SHOT").Delete();
+
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (sender, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
+                    if (dialog == null)
+                    {
+                        return;
+                    }
+                    timer.Stop();
+                    DataGridView grid = dialog.Controls.OfType<DataGridView>().Single();
+                    grid.Rows[0].Cells[3].Value = true;
+                    dialog.Controls.OfType<TextBox>().Single().Text = "Remove the shot";
+                    dialog.Controls.OfType<Button>().Single(button => button.Text == "OK").PerformClick();
+                };
+                timer.Start();
+
+                Assert.True(XmlBankManager.PromptOnExit(RaveInstance.AllBankManagers));
+                timer.Dispose();
+
+                Assert.DoesNotContain("SHOT\"", File.ReadAllText(Path.Combine(project.Depot, "audio", "Objects", "Sounds", "WEAPONS.XML")));
+                Assert.False(project.Bank("SOUNDS", "WEAPONS").IsCheckedOut);
+                Assert.Empty(RaveInstance.CheckedOutBanks);
+            }
+        }
+
+        private class NoCompilers : IXmlBankMetaDataCompiler
+        {
+            public IDictionary<string, IMetadataManager> MetadataManagers
+            {
+                get { return new Dictionary<string, IMetadataManager>(); }
+            }
+
+            public audProjectSettings ProjectSettings
+            {
+                get { return null; }
+            }
+        }
+    }
+}
