@@ -6,7 +6,7 @@ namespace Rave.HierarchyBrowser.Infrastructure.Nodes
   /// Tree node whose label tracks ObjectName; setting the name always overwrites Text, so direct
   /// Text edits are lost on the next rename.
   /// </summary>
-  public class HeirarchyNode : TreeNode
+  public class HierarchyNode : TreeNode
   {
     protected const string InvalidReference = "(invalid reference)";
     private string objectName;

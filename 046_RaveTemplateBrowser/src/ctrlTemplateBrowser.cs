@@ -15,6 +15,7 @@ using Solvitra.AssetManager.Interfaces;
 using rage.ToolLib;
 
 using Rave.Controls.Forms;
+using Rave.Controls.Forms.Docking;
 using Rave.Controls.Forms.Popups;
 using Rave.Instance;
 using Rave.Metadata.Infrastructure.Interfaces;
@@ -25,12 +26,12 @@ using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 using Rave.Types.Infrastructure.Interfaces.Objects.TypedObjects;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
-using Rave.Types.Infrastructure.Interfaces.TypeDefinitions;
 using Rave.Types.Objects.Templates;
 using Rave.Types.ObjectBanks.Templates;
 using Rave.Utils;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.HierarchyBrowser.Infrastructure.Nodes;
+using TemplateNode = Rave.TemplateBrowser.Infrastructure.Nodes.TemplateNode;
 using Rave.Types.Infrastructure.Enums;
 
 using Xceed.Wpf.AvalonDock.Layout;
@@ -370,7 +371,7 @@ namespace Rave.TemplateBrowser
 
             // References are recomputed only after all the folder's banks have been loaded. The
             // tree is then rebuilt from the manager.
-            bankManager.LoadBanks( folderInfo, string.Empty, type );
+            bankManager.LoadBanks( folderInfo, string.Empty, type, BankTypes.TemplateBank );
             bankManager.ComputeReferences();
 
             RefreshTree();

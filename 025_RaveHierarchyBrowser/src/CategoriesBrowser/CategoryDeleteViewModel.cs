@@ -15,7 +15,6 @@ using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using GalaSoft.MvvmLight.Command;
 using Rave.Types.Infrastructure.Interfaces.Objects;
-using Rave.TypeDefinitions.Infrastructure.Extensions;
 using Rave.Types.Infrastructure.Enums;
 using Rave.Types.Infrastructure.Structs;
 using Rave.TypeDefinitions.Infrastructure;

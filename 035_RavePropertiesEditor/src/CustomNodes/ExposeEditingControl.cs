@@ -6,7 +6,6 @@ using Rave.PropertiesEditor.Infrastructure;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure;
 using Rave.Types.Infrastructure.Interfaces.Objects;
-using Rave.Types.Infrastructure.Interfaces.Types;
 
 namespace Rave.PropertiesEditor.CustomNodes
 {

@@ -5,7 +5,6 @@ using System.Drawing;
 
 using Rave.PropertiesEditor.Infrastructure.Interfaces;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
-using Rave.TagEditor;
 using Rave.Types.Infrastructure;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using System.ComponentModel;

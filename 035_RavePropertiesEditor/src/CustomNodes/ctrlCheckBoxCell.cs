@@ -16,16 +16,10 @@ using ObjectLib = Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Instance;
 using Rave.ObjectBrowser.Infrastructure.Interfaces;
 using Rave.Plugins.Infrastructure.Interfaces;
-using Rave.PropertiesEditor.Infrastructure.Classes;
-using Rave.Types.Infrastructure.Classes.Objects;
-using Rave.Types.Infrastructure.Interfaces.Fields;
 using Rave.Types.Infrastructure.Interfaces.Objects;
-using Rave.Types.Infrastructure.Interfaces.Types;
 using Rave.Types.Infrastructure.Structs;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.TypeDefinitions.Infrastructure.Interfaces.EnumEntry;
-using Rave.TypeDefinitions.Infrastructure.Interfaces.FieldTypes;
-using Rave.TypeDefinitions.Infrastructure.Interfaces.TypeDefinitions;
 using Rave.Utils;
 
 namespace Rave.PropertiesEditor.CustomNodes

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Drawing;
 using System.Xml;
 using Rave.ObjectBrowser;
-using Rave.ObjectBrowser.Interfaces;
 using Rave.PropertiesEditor;
 using Rave.PropertiesEditor.Infrastructure.Interfaces;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
@@ -14,7 +13,6 @@ using Rave.WaveBrowser.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Structs;
-using Rave.TagEditor;
 using Rave.Utils;
 using Rave.WaveBrowser.Infrastructure;
 

@@ -3,11 +3,9 @@ using System.Windows.Forms;
 using System.Xml;
 
 using Rave.ObjectBrowser;
-using Rave.ObjectBrowser.Interfaces;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
 using Rave.PropertiesEditor.Infrastructure.Interfaces;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
-using Rave.TagEditor;
 using Rave.Types.Infrastructure;
 using System.ComponentModel;
 using Rave.Types.Infrastructure.Interfaces.Objects;

@@ -5,11 +5,9 @@ using System.Xml;
 using System.Drawing;
 
 using Rave.ObjectBrowser;
-using Rave.ObjectBrowser.Interfaces;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
 using Rave.PropertiesEditor.Infrastructure.Interfaces;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
-using Rave.TagEditor;
 using Rave.Types.Infrastructure;
 using System.ComponentModel;
 using Rave.Types.Infrastructure.Interfaces.Objects;

@@ -1,7 +1,6 @@
 namespace Rave.PropertiesEditor.CustomNodes
 {
 	using Rave.PropertiesEditor.Infrastructure.Interfaces;
-	using Rave.PropertiesEditor.Util;
 	using Rave.TypeDefinitions.Infrastructure.Interfaces;
 	using Rave.Types.Infrastructure.Interfaces.Objects;
 	using System;

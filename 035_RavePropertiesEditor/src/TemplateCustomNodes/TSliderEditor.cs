@@ -1,5 +1,4 @@
 using System;
-using Rave.TypeDefinitions.Infrastructure.Enums;
 using System.Windows.Forms;
 using System.Xml;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;

@@ -4,9 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
 using Rave.ObjectBrowser.Infrastructure.Interfaces;
-using Rave.ObjectBrowser.Infrastructure.Types;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
-using Rave.TypeDefinitions.Infrastructure.Types;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 

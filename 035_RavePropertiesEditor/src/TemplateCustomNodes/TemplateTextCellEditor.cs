@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml;
-using Rave.ObjectBrowser.Infrastructure.Interfaces.Projects.PropertyBrowser;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Interfaces.Objects.Templates;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Rave.PropertiesEditor.CustomNodes;
 using Rave.PropertiesEditor.Infrastructure.Interfaces;
-using Rave.PropertiesEditor.Infrastructure.Nodes;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Structs;
 using Rave.Types.Infrastructure.Interfaces.Objects.Templates;

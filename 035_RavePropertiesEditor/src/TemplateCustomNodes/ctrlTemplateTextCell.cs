@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 using Rave.ObjectBrowser.Infrastructure.Interfaces;
-using Rave.ObjectBrowser.Infrastructure.Types;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 using Rave.Types.Infrastructure.Interfaces.Objects.TypedObjects;

@@ -13,7 +13,7 @@ namespace Rave.Types.Infrastructure.Interfaces.Objects
     /// One object of an object bank: its XML node, the objects it refers to and those that refer to
     /// it.
     /// </summary>
-    public interface IObjectInstance : IReferencable, ISaveable
+    public interface IObjectInstance : IReferencable, ISaveable, IEpisodable
     {
         /// <summary>
         /// Raised when the object's reference list changes.
