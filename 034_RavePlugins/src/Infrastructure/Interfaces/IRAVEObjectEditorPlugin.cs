@@ -1,3 +1,6 @@
+using System.Windows;
+using Rave.Types.Infrastructure.Interfaces.Objects;
+
 namespace Rave.Plugins.Infrastructure.Interfaces
 {
     /// <summary>
@@ -6,5 +9,15 @@ namespace Rave.Plugins.Infrastructure.Interfaces
     public interface IRAVEObjectEditorPlugin : IRAVEPlugin
     {
         string ObjectType { get; }
+
+        /// <summary>
+        /// The editor's WPF view, for the properties editor to host.
+        /// </summary>
+        UIElement View { get; }
+
+        /// <summary>
+        /// Shows the object in the editor (null detaches it).
+        /// </summary>
+        void EditObject(IObjectInstance objectInstance);
     }
 }
