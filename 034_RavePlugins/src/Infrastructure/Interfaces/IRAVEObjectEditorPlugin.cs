@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 
@@ -19,5 +20,10 @@ namespace Rave.Plugins.Infrastructure.Interfaces
         /// Shows the object in the editor (null detaches it).
         /// </summary>
         void EditObject(IObjectInstance objectInstance);
+
+        /// <summary>
+        /// Raised when the editor asks to find an object it names (the properties editor passes it on as its own OnObjectRefClick).
+        /// </summary>
+        event Action<IObjectInstance> OnObjectRefClick;
     }
 }
