@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Rave.ParameterTransformEditor.CurveEditor.Curves;
 using WPFToolLib.Extensions;
+using CurveTypes = Rave.CurveEditor2.Curves.CurveTypes;
 
 namespace Rave.ParameterTransformEditor.CurveEditor
 {

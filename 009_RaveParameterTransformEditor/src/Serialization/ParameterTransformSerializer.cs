@@ -8,6 +8,8 @@ using Rave.Types.Infrastructure.Interfaces.VariableList;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using rage.ToolLib;
+using CurveTypes = Rave.CurveEditor2.Curves.CurveTypes;
+using ParameterDestinations = Rave.CurveEditor2.ParameterDestinations;
 
 namespace Rave.ParameterTransformEditor.Serialization
 {
@@ -177,7 +179,7 @@ namespace Rave.ParameterTransformEditor.Serialization
                                     if (!outputNodes.All(outputNode => CreateParameterOutput(parameterTransform, outputNode)))
                                     {
                                         // at least one curve in the transform failed, so we will remove the transform from our list
-                                        MessageBox.Show(string.Format("Failed to parse ParameterTransform for input variable: \"{0}\".{1}This ParameterTransform will be removed.", parameterTransformInputVariable, Environment.NewLine), "Parse Failure", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                                        ShowParseFailure(parameterTransformInputVariable);
                                         failedTransformRemovals.Add(parameterTransformInputVariable);
                                         // Removing the transform from the model also drops any
                                         // outputs that were already added before the failure.
@@ -228,6 +230,15 @@ namespace Rave.ParameterTransformEditor.Serialization
                 // old nodes were removed either way.
                 objectInstance.MarkAsDirty();
             }
+        }
+
+        /// <summary>
+        /// Tells the user a transform could not be read (kept apart from Load so that Load's logic runs
+        /// where WPF can't be loaded).
+        /// </summary>
+        private static void ShowParseFailure(string parameterTransformInputVariable)
+        {
+            MessageBox.Show(string.Format("Failed to parse ParameterTransform for input variable: \"{0}\".{1}This ParameterTransform will be removed.", parameterTransformInputVariable, Environment.NewLine), "Parse Failure", MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         /// <summary>

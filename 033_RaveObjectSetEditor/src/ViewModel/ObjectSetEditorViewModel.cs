@@ -9,12 +9,14 @@ namespace Rave.ObjectSetEditor.ViewModel
     using System.Windows.Data;
     using System.Windows.Input;
     using GalaSoft.MvvmLight.Command;
+    using ModelLib;
     using rage.ToolLib;
     using Rave.ObjectBrowser.Infrastructure.Nodes;
     using Rave.ObjectSetEditor.Models;
     using Rave.Types.Infrastructure.Interfaces.Objects;
     using Rave.Types.Objects;
     using WPFToolLib.Extensions;
+    using EventExtensions = WPFToolLib.Extensions.EventExtensions;
 
     /// <summary>
     /// The data binding for the Sound set editor control.

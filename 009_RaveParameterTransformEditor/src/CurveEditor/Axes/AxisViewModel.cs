@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using WPFToolLib.Extensions;
+using ParameterDestinations = Rave.CurveEditor2.ParameterDestinations;
 
 namespace Rave.ParameterTransformEditor.CurveEditor.Axes
 {
