@@ -51,9 +51,9 @@ namespace Tests.Core
                 ITypeDefinitions sounds = RaveInstance.AllTypeDefinitions["SOUNDS"];
                 Assert.Equal(new[] { "Volume", "Category", "WaveRef", "PlayMode" }, sounds.FindTypeDefinition("SimpleSound").Fields.Select(f => f.Name));
                 ITypeDefinition sound = sounds.FindTypeDefinition("Sound");
-                Assert.Equal(new[] { "Sound", "SimpleSound", "MultitrackSound", "WrapperSound", "SoundSet" }, sound.GetDescendantTypes().Select(t => t.Name));
+                Assert.Equal(new[] { "Sound", "SimpleSound", "MultitrackSound", "WrapperSound", "SoundSet", "ParameterTransformSound", "MathOperationSound" }, sound.GetDescendantTypes().Select(t => t.Name));
                 IFieldDefinition soundRef = sounds.FindTypeDefinition("WrapperSound").FindFieldDefinition("SoundRef");
-                Assert.Equal(new[] { "MultitrackSound", "SimpleSound", "SoundSet", "WrapperSound" }, sounds.GetAllowedTypes(soundRef).Select(t => t.Name));
+                Assert.Equal(new[] { "MathOperationSound", "MultitrackSound", "ParameterTransformSound", "SimpleSound", "SoundSet", "WrapperSound" }, sounds.GetAllowedTypes(soundRef).Select(t => t.Name));
             }
         }
 
