@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Controls;
 
 namespace Rave.Types.Infrastructure.Interfaces.VariableList
 {
@@ -17,7 +16,6 @@ namespace Rave.Types.Infrastructure.Interfaces.VariableList
         IVariableListGroup AddGroup(string path, string label = null, bool includeInPath = true, char delimiter = '.');
         IVariableListItem AddItem(string path, string label = null, char delimiter = '.');
         System.Windows.Forms.ContextMenu GetContextMenu_Forms(EventHandler handler = null);
-        ContextMenu GetContextMenu_Wpf(Delegate handler = null);
         IList<IVariableListItem> GetGroupItems(string path, char delimiter = '.');
         IVariableListItem GetItem(string path, char delimiter = '.');
         IList<IVariableListGroup> GetSubGroups(string path, char delimiter = '.');
