@@ -1,4 +1,3 @@
-using Rave.Controls.Datagrid;
 using Rave.HierarchyBrowser.Infrastructure.Nodes;
 using Rave.PropertiesEditor.Infrastructure.Structs;
 using Rave.RemoteControl.Infrastructure.Interfaces;

@@ -189,6 +189,7 @@ namespace Rave.PropertiesEditor.PropertiesTree
             }
 
             TreeGridNode fieldNode = AddNode(parentNode, field.Name, valueCell, overrideCell, parentCell, exposeCell);
+            fieldNode.Tag = field;
             fieldNode.Row.Cells[0].ToolTipText = field.Description;
             fieldNode.Row.Cells[ValueColumn].ReadOnly = objectInstance.IsReadOnly;
             fieldNode.Row.Cells[OverrideColumn].ReadOnly = objectInstance.IsReadOnly || overrideCell == null;
