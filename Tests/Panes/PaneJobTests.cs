@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using Rave.CategoryEditor;
+using Rave.Controls.Forms;
+using Rave.Instance;
+using Rave.ObjectBrowser.Infrastructure.Nodes;
+using Rave.PropertiesEditor.Infrastructure.Interfaces;
+using Rave.PropertiesEditor.PropertiesTree;
+using Rave.TemplateBrowser;
+using Rave.TemplateBrowser.Infrastructure.Nodes;
+using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
+using Rave.Types.Infrastructure.Interfaces.Objects;
+using Rave.Types.Objects.Templates;
+using Tests.Core;
+using Xunit;
+
+namespace Tests.Panes
+{
+    [Collection("Core")]
+    public class PaneJobTests
+    {
+        /// <summary>
+        /// Job 5: the properties editor shows a checked-out object; a sound dropped on one of its
+        /// object reference cells becomes the field's value in the bank's XML.
+        /// </summary>
+        [Fact]
+        public void PropertiesEditorChangesAFieldThroughItsCell()
+        {
+            using (var project = new CoreProject())
+            using (var form = new Form())
+            {
+                project.Open();
+                Assert.True(project.Bank("SOUNDS", "WEAPONS").Checkout(false));
+                IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
+                var editor = new Rave.PropertiesEditor.PropertiesEditor { Dock = DockStyle.Fill };
+                form.Controls.Add(editor);
+                form.Show();
+                IObjectInstance multitrack = bank.FindObjectInstance("SHOT_AND_RELOAD");
+                editor.EditObject(multitrack);
+
+                PropertiesTree tree = Find<PropertiesTree>(editor);
+                DataGridViewCell[] soundIds = tree.Rows.Cast<DataGridViewRow>().Where(row => (string)row.Cells[0].Value == "SoundId").Select(row => row.Cells[1]).ToArray();
+                Assert.Equal(new object[] { "SHOT", "RELOAD" }, soundIds.Select(cell => cell.Value));
+                ((IObjectRef)soundIds[1]).Drop(new SoundNode(bank.FindObjectInstance("SHOT"), null));
+
+                Assert.Equal("SHOT", soundIds[1].Value);
+                Assert.Equal(new[] { "SHOT", "SHOT" }, multitrack.References.Select(r => r.ObjectInstance.Name));
+                Assert.DoesNotContain(multitrack, bank.FindObjectInstance("RELOAD").Referencers);
+                Assert.True(bank.Save());
+                var saved = new XmlDocument();
+                saved.Load(bank.FilePath);
+                Assert.Equal("SHOT", saved.SelectSingleNode("//MultitrackSound/SoundRef[2]/SoundId").InnerText);
+            }
+        }
+
+        /// <summary>
+        /// Job 7: an object dropped on a template bank in the template browser becomes a template
+        /// of that bank, named as asked.
+        /// </summary>
+        [Fact]
+        public void TemplateBrowserMakesATemplateFromADroppedObject()
+        {
+            using (var project = new CoreProject())
+            using (var form = new Form())
+            {
+                project.Open();
+                IXmlBankManager templates = RaveInstance.AllBankManagers["SOUNDS_TEMPLATE"];
+                Assert.True(templates.Banks.Single().Checkout(false));
+                var browser = new ctrlTemplateBrowser { Dock = DockStyle.Fill };
+                form.Controls.Add(browser);
+                form.Show();
+                browser.Init(templates, "Templates\\Sounds\\", "SOUNDS", RaveInstance.AllTypeDefinitions["SOUNDS"]);
+
+                ScrollableTreeView tree = Find<ScrollableTreeView>(browser);
+                TemplateBankNode bankNode = All(tree.Nodes).OfType<TemplateBankNode>().Single();
+                tree.LastSelectedNode = bankNode;
+                var dropped = new DataObject(typeof(SoundNode[]).FullName, new[] { new SoundNode(project.Find("SHOT_AND_RELOAD"), null) });
+                using (Dialogs.Input("BURST"))
+                {
+                    typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance)
+                                   .Invoke(tree, new object[] { new DragEventArgs(dropped, 0, 0, 0, DragDropEffects.All, DragDropEffects.Copy) });
+                }
+
+                Assert.Contains(bankNode.Nodes.OfType<TemplateNode>(), node => node.Template.Name == "BURST");
+                Assert.Equal("MultitrackSound", Template.TemplateLookupTables["SOUNDS"]["BURST"].Parent.TypeName);
+                Assert.True(bankNode.Bank.Save());
+                var saved = new XmlDocument();
+                saved.Load(bankNode.Bank.FilePath);
+                Assert.NotNull(saved.SelectSingleNode("/Templates/Template[@name='BURST']/MultitrackSound[@name='SHOT_AND_RELOAD']"));
+            }
+        }
+
+        /// <summary>
+        /// Job 8: the category editor plug-in opens on the category selected in a hierarchy
+        /// browser, between its parent and its siblings; the parent shows its value of the field
+        /// chosen in the edited category.
+        /// </summary>
+        [Fact]
+        public void CategoryEditorOpensOnTheSelectedCategory()
+        {
+            using (var project = new CoreProject())
+            {
+                project.WriteBank("Categories/MORE.XML", "<Objects><Category name='MUSIC'><Volume>-100</Volume></Category></Objects>");
+                project.Open();
+                IObjectInstance baseCategory = project.Find("BASE");
+                var reference = baseCategory.Node.OwnerDocument.CreateElement("CategoryRef");
+                reference.InnerText = "MUSIC";
+                baseCategory.Node.AppendChild(reference);
+                baseCategory.ComputeReferences();
+                var browser = new Rave.HierarchyBrowser.HierarchyBrowser();
+                browser.ShowHierarchy(baseCategory);
+                TreeView tree = Find<TreeView>(browser);
+                tree.SelectedNode = All(tree.Nodes).Single(node => node.Text == "SFX");
+                var plugin = new CategoryEditor();
+                var settings = new XmlDocument();
+                settings.LoadXml("<Plugin><Name>Category Editor</Name></Plugin>");
+                Assert.True(plugin.Init(settings.DocumentElement));
+
+                string edited = null, parentValue = null;
+                string[] siblings = null;
+                using (new Dialogs(dialog =>
+                {
+                    var main = Find<ctrlMain>(dialog);
+                    edited = Find<Label>(main).Text;
+                    PropertiesTree fields = Find<PropertiesTree>(main);
+                    fields.CurrentCell = fields.Rows.Cast<DataGridViewRow>().Single(row => (string)row.Cells[0].Value == "Volume").Cells[0];
+                    parentValue = Find<ctrlParent>(dialog).Controls.OfType<Label>().First().Text;
+                    siblings = Find<ctrlNodeDisplay>(dialog).Controls.OfType<ctrlSibling>().Select(sibling => sibling.Controls[0].Text).ToArray();
+                    dialog.Close();
+                }))
+                {
+                    plugin.EditNodes(tree);
+                }
+
+                Assert.Equal("SFX", edited);
+                Assert.Equal("Volume: 0", parentValue);
+                Assert.Equal(new[] { "MUSIC" }, siblings);
+            }
+        }
+
+        internal static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control control in parent.Controls)
+            {
+                T found = control as T ?? Find<T>(control);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        internal static System.Collections.Generic.IEnumerable<TreeNode> All(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                yield return node;
+                foreach (TreeNode child in All(node.Nodes))
+                {
+                    yield return child;
+                }
+            }
+        }
+    }
+}
