@@ -3,9 +3,9 @@ using Rave.WaveBrowser.Infrastructure.Interfaces;
 namespace Rave.WaveBrowser.Infrastructure.Nodes
 {
     /// <summary>
-    /// A folder inside a bank; its waves are locked with the bank.
+    /// A folder of banks inside a pack; it is locked with the node above it.
     /// </summary>
-    public class BankFolderNode : EditorTreeNode
+    public class BankFolderNode : WaveContainerNode
     {
         private const int BASE_IMAGE_INDEX = 12;
 
@@ -31,14 +31,13 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
 
         public override bool LockForEditing()
         {
-            BankNode bankNode = FindParentBankNode(this);
-            return bankNode != null && bankNode.LockForEditing();
+            var parent = Parent as EditorTreeNode;
+            return parent != null && parent.LockForEditing();
         }
 
         public override bool TryToLock()
         {
-            BankNode bankNode = FindParentBankNode(this);
-            return bankNode != null && bankNode.TryToLock();
+            return TryToLockParent();
         }
 
         public override void Unlock()

@@ -6,7 +6,7 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
     /// <summary>
     /// A wave bank: the unit the wave browser locks for editing, through a lock file on its path.
     /// </summary>
-    public class BankNode : EditorTreeNode
+    public class BankNode : WaveContainerNode
     {
         private const int BASE_IMAGE_INDEX = 8;
 
@@ -43,12 +43,9 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
             return RaveInstance.RaveAssetManager.LockWavePath(GetObjectPath());
         }
 
-        /// <summary>
-        /// True when the bank is already locked here, or the lock can be taken now.
-        /// </summary>
         public override bool TryToLock()
         {
-            return RaveInstance.RaveAssetManager.IsWavePathLocked(GetObjectPath()) || LockForEditing();
+            return TryToLockPath();
         }
 
         public override void Unlock()

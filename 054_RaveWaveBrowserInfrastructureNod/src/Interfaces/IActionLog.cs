@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using Rave.WaveBrowser.Infrastructure.Nodes;
+
 namespace Rave.WaveBrowser.Infrastructure.Interfaces
 {
     /// <summary>
@@ -6,9 +9,47 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
     /// </summary>
     public interface IActionLog
     {
+        void AddAction(IUserAction action);
+
+        void Reset();
+
+        IUserAction GetUndoAction();
+
+        IUserAction GetRedoAction();
+
+        void UndoLastAction();
+
+        void RedoNextAction();
+
+        /// <summary>
+        /// Validates and commits the logged actions, oldest first.
+        /// </summary>
+        bool Commit();
+
+        string GetCommitSummary();
+
         /// <summary>
         /// The number of actions waiting to be committed.
         /// </summary>
         int GetCommitLogCount();
+
+        IUserAction SearchForPackDeletion(string packPath);
+
+        IUserAction SearchForBankDeletion(string bankPath);
+
+        IUserAction SearchForWaveDeletion(string wavePath);
+
+        IUserAction SearchForPackAdd(string packPath);
+
+        IUserAction SearchForBankAdd(string bankPath);
+
+        IUserAction SearchForWaveAdd(string wavePath);
+
+        IUserAction SearchForAction(string path);
+
+        /// <summary>
+        /// The logged actions that touch the bank.
+        /// </summary>
+        IEnumerable<IUserAction> SearchForActions(BankNode bankNode);
     }
 }
