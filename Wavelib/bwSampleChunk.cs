@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Wavelib
 {
@@ -51,9 +52,42 @@ namespace Wavelib
             get { return HasLoop ? BitConverter.ToInt32(m_Bytes, HeaderSize + 12) : -1; }
         }
 
+        /// <summary>
+        /// Every loop of the chunk, in order.
+        /// </summary>
+        public List<bwSampleLoop> Loops
+        {
+            get
+            {
+                var loops = new List<bwSampleLoop>();
+                int count = m_Bytes.Length >= HeaderSize ? BitConverter.ToInt32(m_Bytes, 28) : 0;
+                for (int offset = HeaderSize; loops.Count < count && offset + 24 <= m_Bytes.Length; offset += 24)
+                {
+                    loops.Add(new bwSampleLoop(BitConverter.ToUInt32(m_Bytes, offset + 8), BitConverter.ToUInt32(m_Bytes, offset + 12)));
+                }
+                return loops;
+            }
+        }
+
         public byte[] GetChunkData()
         {
             return m_Bytes;
         }
+    }
+
+    /// <summary>
+    /// A loop of a "smpl" chunk, in sample frames.
+    /// </summary>
+    public class bwSampleLoop
+    {
+        public bwSampleLoop(uint start, uint end)
+        {
+            Start = start;
+            End = end;
+        }
+
+        public uint Start { get; private set; }
+
+        public uint End { get; private set; }
     }
 }

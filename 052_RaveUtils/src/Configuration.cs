@@ -109,6 +109,12 @@ namespace Rave.Utils
         public static string PreviewFolder { get; private set; }
 
         /// <summary>
+        /// The folder, laid out as PACK\BANK\..., whose files the wave browser imports; empty
+        /// when there is none.
+        /// </summary>
+        public static string WaveDropFolder { get; private set; }
+
+        /// <summary>
         /// The sound type that wraps a sound, and the one made for a dropped wave.
         /// </summary>
         public static string SoundWrapperSoundType { get; private set; }
@@ -173,6 +179,7 @@ namespace Rave.Utils
 
             ObjectXmlPath = WithSeparator(LocalPath(Value(root, "ObjectXmlPath")));
             PreviewFolder = Value(root, "PreviewFolder");
+            WaveDropFolder = Value(root, "WaveDropFolder");
             SoundWrapperSoundType = Value(root, "SoundWrapperSoundType");
             WaveWrapperSoundType = Value(root, "WaveWrapperSoundType");
             WaveBuildPath = LocalPath(Value(root, "WaveBuildPath"));

@@ -26,7 +26,7 @@ namespace Rave.Utils
     /// Static helpers for the editor; every lookup goes through the shared Configuration, so
     /// results follow whatever config is loaded.
     /// </summary>
-    public sealed class RaveUtils
+    public static class RaveUtils
     {
         #region Miscellaneous utility methods
 
@@ -65,7 +65,7 @@ namespace Rave.Utils
         /// The extension test comes first, so a bare ".wav" passes both checks. Case is ignored for
         /// the extension only.
         /// </summary>
-        public static bool StringIsValidWaveOrMidiOrGrnOrTxtName(string str)
+        public static bool StringIsValidWaveOrMidiOrGrnOrTxtName(this string str)
         {
             if (!str.EndsWith(".WAV", StringComparison.OrdinalIgnoreCase) &&
                 !str.EndsWith(".MID", StringComparison.OrdinalIgnoreCase) &&

@@ -226,7 +226,7 @@ namespace Rave.WaveBrowser.UserActions
         {
             if (!oldBankPath.Equals(newBankPath))
             {
-                string oldWavePath = Path.Combine(oldBankPath, waveName);
+                string oldWavePath = oldBankPath + "\\" + waveName;
                 if (WaveManager.WaveRefs.ContainsKey(oldWavePath))
                 {
                     // Only banks not already checked out need a checkout. Distinct stops a bank
@@ -248,7 +248,7 @@ namespace Rave.WaveBrowser.UserActions
                         }
                     }
 
-                    string newWavePath = Path.Combine(newBankPath, waveName);
+                    string newWavePath = newBankPath + "\\" + waveName;
 
                     // Another wave with the same name may already be tracked at the new path, so
                     // the reference list is extended rather than replaced.

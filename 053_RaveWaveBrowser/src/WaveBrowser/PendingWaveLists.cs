@@ -2,15 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Rave.Instance;
-using Rave.Types.PerforceFiles;
 using Rave.Utils;
 using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Infrastructure.Interfaces;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
+using Rave.WaveBrowser.Infrastructure.Nodes;
 using rage;
 using Rave.WaveBrowser.Infrastructure;
 using Rave.BuildManager.Infrastructure.Interfaces;
-using Rave.SearchProvider.Infrastructure;
 
 namespace Rave.WaveBrowser.WaveBrowser
 {

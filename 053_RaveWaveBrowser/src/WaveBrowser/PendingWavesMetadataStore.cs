@@ -6,7 +6,6 @@ using System.Linq;
 using Rave.Instance;
 using Rave.Types.Infrastructure;
 using Rave.Utils;
-using Rave.Utils.Infrastructure.Settings;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
 
 namespace Rave.WaveBrowser.WaveBrowser

@@ -418,7 +418,7 @@ namespace Rave.WaveBrowser.WaveBrowser.TagEditor
 			// Make mutiple actions useable
 			if (actions.Any())
 			{
-				IUserAction combined = m_waveBrowser.CreateAction(ActionType.Multiple, new ActionParams(null, null, null, null, null, m_actionLog, null, null, null, new ArrayList(actions), null));
+				IUserAction combined = m_waveBrowser.CreateAction(ActionType.Bulk, new ActionParams(null, null, null, null, null, m_actionLog, null, null, null, new ArrayList(actions), null));
 				if (combined.Action())
 				{
 					m_actionLog.AddAction(combined);
