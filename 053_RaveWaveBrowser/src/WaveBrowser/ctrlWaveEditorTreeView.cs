@@ -123,7 +123,7 @@ namespace Rave.WaveBrowser.WaveBrowser
         /// </summary>
         public bool ValidateFiles(string[] files)
         {
-            return files.All(file => Directory.Exists(file) || (File.Exists(file) && Path.GetFileName(file.Replace('\\', '/')).ToUpper().StringIsValidWaveOrMidiOrGrnOrTxtName()));
+            return files.All(file => Directory.Exists(file) || (File.Exists(file) && m_waveBrowser.FormatGameString(Path.GetFileName(file.Replace('\\', '/'))).StringIsValidWaveOrMidiOrGrnOrTxtName()));
         }
 
         public void SelectNode(string path, string waveName)
@@ -237,7 +237,7 @@ namespace Rave.WaveBrowser.WaveBrowser
         public bool MoveWave(WaveNode wave, EditorTreeNode bank)
         {
             IUserAction action = m_waveBrowser.CreateAction(ActionType.MoveWave,
-                Params(bank, wave, Configuration.PlatformWavePath + wave.GetObjectPath(), null, wave.GetPlatforms(), null));
+                Params(bank, wave, Path.Combine(Configuration.PlatformWavePath, wave.GetObjectPath().Replace('\\', Path.DirectorySeparatorChar)), null, wave.GetPlatforms(), null));
             if (!action.Action())
             {
                 return false;
