@@ -592,7 +592,7 @@ namespace Rave.GestureExport
                     var actionParams = new ActionParams(waveBrowser, gestureEntry.BankNode, gestureEntry.WaveNode, gestureEntry.TempWavePath, null, actionLog,
                         fileName, ((EditorTreeNode)gestureEntry.WaveNode).GetPlatforms(), null, null, new List<string>{ ".gesture" });
 
-                    IUserAction action = waveBrowser.CreateAction(ActionType.ImportSyncWave, actionParams);
+                    IUserAction action = waveBrowser.CreateAction(ActionType.ChangeWaveFile, actionParams);
 
                     // Only a successful action is added to the log.
                     if (action.Action())

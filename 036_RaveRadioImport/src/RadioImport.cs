@@ -123,7 +123,7 @@ namespace Rave.RadioImport
 				// action succeeded.
 				if (actions.Count > 0)
 				{
-					IUserAction action = waveBrowser.CreateAction(ActionType.GroupAction, new ActionParams(null, null, null, null, null, actionLog, null, null, null, actions, null));
+					IUserAction action = waveBrowser.CreateAction(ActionType.Bulk, new ActionParams(null, null, null, null, null, actionLog, null, null, null, actions, null));
 					if (action.Action())
 					{
 						actionLog.AddAction(action);
@@ -189,7 +189,7 @@ namespace Rave.RadioImport
 						if (bankFolder == null)
 						{
 							waveBrowser.GetEditorTreeView().SetText("Adding Bank Folder " + extension);
-							IUserAction action = waveBrowser.CreateAction(ActionType.AddBankFolderNode, new ActionParams(waveBrowser, parent, null, null, null, actionLog, extension, parent.GetPlatforms(), null, null, null));
+							IUserAction action = waveBrowser.CreateAction(ActionType.AddBankFolder, new ActionParams(waveBrowser, parent, null, null, null, actionLog, extension, parent.GetPlatforms(), null, null, null));
 							if (action.Action())
 							{
 								actions.Add(action);
@@ -280,7 +280,7 @@ namespace Rave.RadioImport
 			if (bank == null)
 			{
 				waveBrowser.GetEditorTreeView().SetText("Adding Bank " + extension);
-				IUserAction action = waveBrowser.CreateAction(ActionType.AddBankNode, new ActionParams(waveBrowser, parent, null, null, waveBrowser.GetEditorTreeView().GetTreeView(), actionLog, extension, parent.GetPlatforms(), null, null, null));
+				IUserAction action = waveBrowser.CreateAction(ActionType.AddBank, new ActionParams(waveBrowser, parent, null, null, waveBrowser.GetEditorTreeView().GetTreeView(), actionLog, extension, parent.GetPlatforms(), null, null, null));
 				if (action.Action())
 				{
 					actions.Add(action);
@@ -313,7 +313,7 @@ namespace Rave.RadioImport
 			{
 				if (existingWaves[i] == null)
 				{
-					IUserAction action = waveBrowser.CreateAction(ActionType.AddWaveNode, new ActionParams(waveBrowser, bank, null, filePaths[i], null, actionLog, null, bank.GetPlatforms(), null, null, null));
+					IUserAction action = waveBrowser.CreateAction(ActionType.AddWave, new ActionParams(waveBrowser, bank, null, filePaths[i], null, actionLog, null, bank.GetPlatforms(), null, null, null));
 					if (action.Action())
 					{
 						actions.Add(action);
@@ -321,7 +321,7 @@ namespace Rave.RadioImport
 				}
 				else //Just replace the old wave with the new one
 				{
-					IUserAction action = waveBrowser.CreateAction(ActionType.ReplaceWaveNode, new ActionParams(waveBrowser, bank, existingWaves[i], filePaths[i], null, actionLog, null, existingWaves[i].GetPlatforms(), null, null, null));
+					IUserAction action = waveBrowser.CreateAction(ActionType.ChangeWave, new ActionParams(waveBrowser, bank, existingWaves[i], filePaths[i], null, actionLog, null, existingWaves[i].GetPlatforms(), null, null, null));
 					if (action.Action())
 					{
 						actions.Add(action);

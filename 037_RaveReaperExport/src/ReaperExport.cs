@@ -285,7 +285,7 @@ namespace Rave.ReaperExport
 														null, null,
 														waveFileName,
 														null, null, null, null );
-					IUserAction ua = waveBrowser.CreateAction( ActionType.RecordSync, ap );
+					IUserAction ua = waveBrowser.CreateAction( ActionType.Dummy, ap );
 					if( ua.Action() )
 					{
 						waveBrowser.GetActionLog().AddAction( ua );

@@ -290,7 +290,7 @@ namespace Rave.ReaperSpeechExport
 				}
 
 				// Refresh AM so it has the pending edits.
-				IUserAction waveCache = waveBrowser.CreateAction(ActionType.ActionRefreshAssetManager, null);
+				IUserAction waveCache = waveBrowser.CreateAction(ActionType.Dummy, null);
 				if (waveCache.Action())
 				{
 					waveBrowser.GetActionLog().AddAction(waveCache);
@@ -308,7 +308,7 @@ namespace Rave.ReaperSpeechExport
 					// "DoNotBuild" is set on every platform with an empty current value, so the
 					// source wave is not rebuilt while its processed copy is swapped in.
 					ActionParams modifyWaveParams = new ActionParams(waveBrowser, waveNode, null, null, null, null, "DoNotBuild", waveNode.GetPlatforms(), currentValues, null, null);
-					IUserAction modifyWaveAction = waveBrowser.CreateAction(ActionType.ActionModifyWave, modifyWaveParams);
+					IUserAction modifyWaveAction = waveBrowser.CreateAction(ActionType.AddTag, modifyWaveParams);
 					if (modifyWaveAction.Action())
 					{
 						waveBrowser.GetActionLog().AddAction(modifyWaveAction);
@@ -364,10 +364,10 @@ namespace Rave.ReaperSpeechExport
 
 					// A processed wave already in the bank is replaced in place; otherwise it is
 					// imported as a new wave.
-					ActionType waveImportActionType = processedWaveExists ? ActionType.ActionReplaceImportedWave : ActionType.ActionImportWave;
+					ActionType waveImportActionType = processedWaveExists ? ActionType.ChangeWave : ActionType.AddWave;
 					if (processedWaveExists)
 					{
-						waveImportActionType = ActionType.ActionReplaceImportedWave;
+						waveImportActionType = ActionType.ChangeWave;
 						string existingProcessedWave;
 						// Filled only when the processed file was checked out as an existing
 						// asset. A bank child with no matching entry here is reported and the
@@ -396,7 +396,7 @@ namespace Rave.ReaperSpeechExport
 					// The rename's current value is the source wave's name on every platform.
 					currentValues = waveNode.GetPlatforms().ToDictionary(platform => platform, platform => waveNode.GetObjectName());
 					ActionParams renameWaveParams = new ActionParams(waveBrowser, processedWaveNode, null, reaperSourceWavesFilePath, null, null, "rename", waveNode.GetPlatforms(), currentValues, null, null);
-					IUserAction renameWaveAction = waveBrowser.CreateAction(ActionType.ActionModifyWave, renameWaveParams);
+					IUserAction renameWaveAction = waveBrowser.CreateAction(ActionType.AddTag, renameWaveParams);
 					if (renameWaveAction.Action())
 					{
 						waveBrowser.GetActionLog().AddAction(renameWaveAction);

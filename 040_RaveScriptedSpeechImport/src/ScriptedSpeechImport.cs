@@ -174,7 +174,7 @@ namespace Rave.ScriptedSpeechImport
                 if (actions.Count > 0)
                 {
                     ActionParams param = new ActionParams(null, null, null, null, null, actionLog, null, null, null, actions, null);
-                    IUserAction act = this.waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.Multiple, param);
+                    IUserAction act = this.waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.Bulk, param);
                     if (act.Action())
                     {
                         this.actionLog.AddAction(act);
@@ -553,7 +553,7 @@ namespace Rave.ScriptedSpeechImport
                         {
                             waveBrowser.GetEditorTreeView().SetText("Creating Bank " + bank.Key);
 
-                            IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.CreateBank,
+                            IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.AddBank,
                                 new ActionParams(waveBrowser, bankFolderNode as EditorTreeNode, null, null, waveBrowser.GetEditorTreeView().GetTreeView(),
                                     actionLog, bank.Key, new List<string>(bankFolderNode.GetPlatforms()), null, null, null));
                             // On failure the method returns at once, so later banks and dropped
@@ -616,7 +616,7 @@ namespace Rave.ScriptedSpeechImport
         /// </summary>
         private WaveFolderNode CreateFolder(string folderName, BankNode parent)
         {
-            IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.CreateFolder,
+            IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.AddWaveFolder,
                 new ActionParams(waveBrowser,
                     parent, null, null, null, actionLog,
                     folderName, new List<string>(parent.GetPlatforms()), null, null, null));
@@ -700,7 +700,7 @@ namespace Rave.ScriptedSpeechImport
                     // platforms.
                     if (null == foundWaveNode)
                     {
-                        action = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.InsertWave,
+                        action = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.AddWave,
                             new ActionParams(waveBrowser,
                                 waveFolder, null, wave, null, actionLog,
                                 null, new List<string>(waveFolder.GetPlatforms()), null, null, null));
@@ -711,7 +711,7 @@ namespace Rave.ScriptedSpeechImport
                     }
                     else
                     {
-                        action = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.ReplaceWave,
+                        action = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.ChangeWave,
                             new ActionParams(waveBrowser,
                                 waveFolder, foundWaveNode, wave, null, actionLog,
                                 null, new List<string>(foundWaveNode.GetPlatforms()), null, null, null));
@@ -736,7 +736,7 @@ namespace Rave.ScriptedSpeechImport
         private void CreateTagNode(BankNode parent)
         {
             Dictionary<string, string> tagValues = platforms.ToDictionary(platform => platform, platform => parent.GetObjectName());
-            IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.CreateTag,
+            IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.AddTag,
                 new ActionParams(waveBrowser, (EditorTreeNode)parent, null, null, null, null, "voice", platforms, tagValues, null, null));
             if (act.Action())
             {

@@ -366,7 +366,9 @@ namespace Rave.SpeechExport
                     }
                 }
 
-                m_WaveBrowser.GetActionLog().AddAction(m_WaveBrowser.CreateAction(ActionType.BrowserWaveBatchWave, null));
+                IUserAction batchAction = m_WaveBrowser.CreateAction(ActionType.Dummy, null);
+                batchAction.Action();
+                m_WaveBrowser.GetActionLog().AddAction(batchAction);
                 // A false result ends here without the success message.
                 if (!m_WaveBrowser.CommitChanges(false))
                 {

@@ -82,7 +82,7 @@ namespace Rave.SpeechImport
                     // Every bank, folder, tag and wave action gathered during the import is
                     // wrapped in one pack action, so undo reverts the whole drop at once. If
                     // nothing succeeded, nothing is logged.
-                    IUserAction action = waveBrowser.CreateAction(ActionType.PackaCTION, new ActionParams(null, null, null, null, null, actionLog, null, null, null, actions, null));
+                    IUserAction action = waveBrowser.CreateAction(ActionType.Bulk, new ActionParams(null, null, null, null, null, actionLog, null, null, null, actions, null));
 
                     if (action.Action())
                     {
@@ -133,7 +133,7 @@ namespace Rave.SpeechImport
                     if (oldParent == null)
                     {
                         //This means we need a new bank
-                        IUserAction action = waveBrowser.CreateAction(ActionType.BankaCTION, new ActionParams(waveBrowser, parentNode, null, null, waveBrowser.GetEditorTreeView().GetTreeView(), actionLog, name, parentNode.GetPlatforms(), null, null, null));
+                        IUserAction action = waveBrowser.CreateAction(ActionType.AddBank, new ActionParams(waveBrowser, parentNode, null, null, waveBrowser.GetEditorTreeView().GetTreeView(), actionLog, name, parentNode.GetPlatforms(), null, null, null));
 
                         if (action.Action())
                         {
@@ -156,7 +156,7 @@ namespace Rave.SpeechImport
                     }
                     else
                     {
-                        IUserAction action = waveBrowser.CreateAction(ActionType.BankFolderaCTION, new ActionParams(waveBrowser, parentNode, null, null, null, actionLog, name, parentNode.GetPlatforms(), null, null, null));
+                        IUserAction action = waveBrowser.CreateAction(ActionType.AddBankFolder, new ActionParams(waveBrowser, parentNode, null, null, null, actionLog, name, parentNode.GetPlatforms(), null, null, null));
 
                         if (action.Action())
                         {
@@ -259,7 +259,7 @@ namespace Rave.SpeechImport
             // Every platform of the bank gets the same value, the bank's own name, under the
             // "voice" tag.
             Dictionary<string, string> voiceDictionary = parent.GetPlatforms().ToDictionary(platform => platform, platform => parentName);
-            IUserAction action = waveBrowser.CreateAction(ActionType.TagaCTION, new ActionParams(waveBrowser, parent, null, null, null, null, "voice", parent.GetPlatforms(), voiceDictionary , null, null));
+            IUserAction action = waveBrowser.CreateAction(ActionType.AddTag, new ActionParams(waveBrowser, parent, null, null, null, null, "voice", parent.GetPlatforms(), voiceDictionary , null, null));
 
             if (action.Action())
             {
@@ -301,7 +301,7 @@ namespace Rave.SpeechImport
                 // A new wave is imported; an existing one with the same name is replaced in place.
                 if (found == null)
                 {
-                    IUserAction action = waveBrowser.CreateAction(ActionType.WaveImportaCTION, new ActionParams(waveBrowser, bank, null, file, null, actionLog, null, bank.GetPlatforms(), null, null, null));
+                    IUserAction action = waveBrowser.CreateAction(ActionType.AddWave, new ActionParams(waveBrowser, bank, null, file, null, actionLog, null, bank.GetPlatforms(), null, null, null));
                     if (action.Action())
                     {
                         actions.Add(action);
@@ -309,7 +309,7 @@ namespace Rave.SpeechImport
                 }
                 else
                 {
-                    IUserAction action = waveBrowser.CreateAction(ActionType.WaveReplaceaCTION, new ActionParams(waveBrowser, bank, found, file, null, actionLog, null, bank.GetPlatforms(), null, null, null));
+                    IUserAction action = waveBrowser.CreateAction(ActionType.ChangeWave, new ActionParams(waveBrowser, bank, found, file, null, actionLog, null, bank.GetPlatforms(), null, null, null));
                     if (action.Action())
                     {
                         actions.Add(action);

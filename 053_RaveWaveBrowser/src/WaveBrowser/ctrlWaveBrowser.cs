@@ -12,6 +12,7 @@ using Rave.WaveBrowser.Infrastructure.Enums;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
 using Rave.WaveBrowser.UserActions;
 using Rave.WaveBrowser.WaveBrowser.BankBuilding;
+using Rave.WaveBrowser.WaveSlotEditor;
 using WpfMenuItem = System.Windows.Controls.MenuItem;
 
 namespace Rave.WaveBrowser.WaveBrowser
@@ -24,13 +25,20 @@ namespace Rave.WaveBrowser.WaveBrowser
     {
         private readonly ActionLog m_actionLog;
         private readonly ctrlWaveEditorTreeView m_treeView;
+        private readonly ctrlWaveSlotEditor m_waveSlotEditor;
         private PendingWaveLists m_pendingWaveLists;
 
         public ctrlWaveBrowser()
         {
             m_actionLog = new ActionLog();
             m_treeView = new ctrlWaveEditorTreeView { Dock = DockStyle.Fill };
-            Controls.Add(m_treeView);
+            m_waveSlotEditor = new ctrlWaveSlotEditor { Dock = DockStyle.Fill };
+            var tabs = new TabControl { Dock = DockStyle.Fill };
+            tabs.TabPages.Add("Waves");
+            tabs.TabPages.Add("Wave Slots");
+            tabs.TabPages[0].Controls.Add(m_treeView);
+            tabs.TabPages[1].Controls.Add(m_waveSlotEditor);
+            Controls.Add(tabs);
         }
 
         /// <summary>
@@ -81,6 +89,7 @@ namespace Rave.WaveBrowser.WaveBrowser
         public bool Init()
         {
             m_treeView.Init(this, m_actionLog);
+            m_waveSlotEditor.LoadSlots();
             return true;
         }
 
