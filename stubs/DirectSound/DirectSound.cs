@@ -63,6 +63,7 @@ namespace SharpDX.DirectSound
         private readonly Stopwatch m_clock = new Stopwatch();
         private int m_startPosition;
         private bool m_looping;
+        private int m_lockOffset;
 
         public SecondarySoundBuffer(DirectSound directSound, SoundBufferDescription description)
         {
@@ -142,7 +143,5 @@ namespace SharpDX.DirectSound
             firstPart.Read(m_data, m_lockOffset, (int)Math.Min(firstPart.Length, m_data.Length - m_lockOffset));
             firstPart.Dispose();
         }
-
-        private int m_lockOffset;
     }
 }

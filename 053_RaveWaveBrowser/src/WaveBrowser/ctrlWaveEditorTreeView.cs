@@ -32,6 +32,9 @@ namespace Rave.WaveBrowser.WaveBrowser
     {
         private readonly TreeView m_treeView;
         private readonly Label m_status;
+        private readonly Panel m_waveform;
+        private readonly Timer m_cursorTimer = new Timer { Interval = 50 };
+        private WaveReader m_waveReader;
         private ctrlWaveBrowser m_waveBrowser;
         private IActionLog m_actionLog;
         private SoundPlayback m_playback;
@@ -40,8 +43,18 @@ namespace Rave.WaveBrowser.WaveBrowser
         {
             m_treeView = new TreeView { Dock = DockStyle.Fill, AllowDrop = true, HideSelection = false, PathSeparator = "\\" };
             m_status = new Label { Dock = DockStyle.Bottom, Height = 18 };
+            m_waveform = new Panel { Dock = DockStyle.Bottom, Height = 100 };
             Controls.Add(m_treeView);
+            Controls.Add(m_waveform);
             Controls.Add(m_status);
+            m_treeView.AfterSelect += (sender, e) => ShowWaveform(e.Node as WaveNode);
+            m_waveform.Paint += Waveform_Paint;
+            m_waveform.MouseWheel += (sender, e) => Zoom(e.Delta > 0);
+            m_cursorTimer.Tick += (sender, e) =>
+            {
+                m_waveReader.UpdateCursor(m_playback.GetPlaybackPosition());
+                m_waveform.Invalidate();
+            };
             m_treeView.NodeMouseClick += (sender, e) => m_treeView.SelectedNode = e.Node;
             m_treeView.MouseUp += TreeView_MouseUp;
             m_treeView.ItemDrag += (sender, e) => m_treeView.DoDragDrop(e.Item, DragDropEffects.Move | DragDropEffects.Copy);
@@ -265,6 +278,46 @@ namespace Rave.WaveBrowser.WaveBrowser
             new BankBuilder(bank, Configuration.PreviewFolder, pack).WriteBank(RaveInstance.AssetManager, Configuration.ProjectSettings);
         }
 
+        /// <summary>
+        /// Reads the wave for the waveform under the tree.
+        /// </summary>
+        private void ShowWaveform(WaveNode wave)
+        {
+            m_cursorTimer.Stop();
+            m_waveReader = null;
+            string path = wave == null ? null : Configuration.PlatformWavePath + wave.GetObjectPath();
+            if (path != null && wave.Type == WaveNodeType.Wave && File.Exists(path))
+            {
+                m_waveReader = new WaveReader(path);
+                m_waveReader.Read();
+            }
+            m_waveform.Invalidate();
+        }
+
+        private void Waveform_Paint(object sender, PaintEventArgs e)
+        {
+            if (m_waveReader != null && m_waveReader.GetFmt().Channels == 1)
+            {
+                m_waveReader.DrawWave(e);
+            }
+        }
+
+        private void Zoom(bool zoomIn)
+        {
+            if (m_waveReader != null)
+            {
+                if (zoomIn)
+                {
+                    m_waveReader.ZoomIn();
+                }
+                else
+                {
+                    m_waveReader.ZoomOut();
+                }
+                m_waveform.Invalidate();
+            }
+        }
+
         private TreeNode FindNode(string path)
         {
             return RaveDriveHelper.FlattenCollection(m_treeView.Nodes)
@@ -276,6 +329,10 @@ namespace Rave.WaveBrowser.WaveBrowser
             m_playback.Stop();
             m_playback.CreateSound(new bwWaveFile(Configuration.PlatformWavePath + wave.GetObjectPath(), false));
             m_playback.Play(0, PlayFlags.None);
+            if (m_waveReader != null && m_waveReader.GetFilepath() == Configuration.PlatformWavePath + wave.GetObjectPath())
+            {
+                m_cursorTimer.Start();
+            }
         }
 
         private ActionParams Params(EditorTreeNode parent, EditorTreeNode node, string sourcePath, string name, List<string> platforms, Dictionary<string, string> value)
@@ -396,7 +453,11 @@ namespace Rave.WaveBrowser.WaveBrowser
             if (wave != null)
             {
                 menu.Items.Add("Play", null, (s, e) => Play(wave));
-                menu.Items.Add("Stop", null, (s, e) => m_playback.Stop());
+                menu.Items.Add("Stop", null, (s, e) =>
+                {
+                    m_playback.Stop();
+                    m_cursorTimer.Stop();
+                });
                 menu.Items.Add("Replace Wave...", null, (s, e) => ReplaceWave(wave));
                 menu.Items.Add("Find Objects", null, (s, e) => FindObjects(wave));
             }
