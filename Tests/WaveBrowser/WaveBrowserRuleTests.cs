@@ -36,7 +36,7 @@ namespace Tests.WaveBrowser
                 Assert.Equal("SFX_SAMPLE\\GUNS", project.Core.Find("SHOT").Node["WaveRef"]["BankName"].InnerText);
                 Assert.True(WaveManager.WaveRefs.ContainsKey("SFX_SAMPLE\\GUNS\\SHOT"));
                 Assert.False(WaveManager.WaveRefs.ContainsKey("SFX_SAMPLE\\WEAPONS\\SHOT"));
-                Assert.Empty(project.Node<BankNode>("SFX_SAMPLE\\WEAPONS").GetChildWaveNodes().Cast<WaveNode>().Where(w => w.GetObjectName() == "SHOT.WAV"));
+                Assert.DoesNotContain(project.Node<BankNode>("SFX_SAMPLE\\WEAPONS").GetChildWaveNodes().Cast<WaveNode>(), w => w.GetObjectName() == "SHOT.WAV");
 
                 project.Log.UndoLastAction();
                 Assert.Equal("SFX_SAMPLE\\WEAPONS", project.Core.Find("SHOT").Node["WaveRef"]["BankName"].InnerText);

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Rave.Instance;
-using Rave.Utils;
+using Rave.WaveBrowser.Infrastructure.Enums;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
 using Rave.WaveBrowser.Infrastructure.Nodes;
 using Rave.WaveBrowser.UserActions;
@@ -93,29 +95,27 @@ namespace Tests.WaveBrowser
             return path;
         }
 
+        /// <summary>
+        /// The node of the type at the tree path ("PACK\BANK\WAVE.WAV").
+        /// </summary>
         public T Node<T>(string treePath) where T : EditorTreeNode
         {
-            return RaveDriveHelperNodes().OfType<T>().Single(node => node.GetTreePath() == treePath);
+            return Flatten(Browser.GetEditorTreeView().GetNodes()).OfType<T>().Single(node => node.GetTreePath() == treePath);
         }
 
-        private System.Collections.Generic.IEnumerable<System.Windows.Forms.TreeNode> RaveDriveHelperNodes()
+        private static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
         {
-            return Flatten(Browser.GetEditorTreeView().GetNodes());
-        }
-
-        private static System.Collections.Generic.IEnumerable<System.Windows.Forms.TreeNode> Flatten(System.Windows.Forms.TreeNodeCollection nodes)
-        {
-            return nodes.Cast<System.Windows.Forms.TreeNode>().SelectMany(node => new[] { node }.Concat(Flatten(node.Nodes)));
+            return nodes.Cast<TreeNode>().SelectMany(node => new[] { node }.Concat(Flatten(node.Nodes)));
         }
 
         /// <summary>
         /// Creates and runs an action, and logs it.
         /// </summary>
-        public IUserAction Do(Rave.WaveBrowser.Infrastructure.Enums.ActionType type, EditorTreeNode parent, EditorTreeNode node = null, string source = null,
-                              string name = null, System.Collections.Generic.Dictionary<string, string> value = null)
+        public IUserAction Do(ActionType type, EditorTreeNode parent, EditorTreeNode node = null, string source = null,
+                              string name = null, Dictionary<string, string> value = null)
         {
             var parameters = new ActionParams(Browser, parent, node, source, Browser.GetEditorTreeView().GetTreeView(), Log, name,
-                                              new System.Collections.Generic.List<string> { "PC" }, value, null, null);
+                                              new List<string> { "PC" }, value, null, null);
             IUserAction action = Browser.CreateAction(type, parameters);
             if (!action.Action())
             {
