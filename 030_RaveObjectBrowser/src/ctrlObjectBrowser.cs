@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.Xml;
 using rage.ToolLib;
 using Rave.Controls.Forms;
+using Rave.Controls.Forms.Docking;
 using Rave.Instance;
 using Rave.MuteSoloManager.Model;
 using Rave.ObjectBrowser.Infrastructure.Interfaces;

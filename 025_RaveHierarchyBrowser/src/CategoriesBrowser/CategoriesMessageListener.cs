@@ -6,6 +6,7 @@ using System.Threading;
 
 using rage.ToolLib;
 using rage.ToolLib.Reader;
+using BinaryReader = rage.ToolLib.Reader.BinaryReader;
 
 using Rave.HierarchyBrowser.Infrastructure.Interfaces;
 using Rave.Instance;

@@ -11,6 +11,7 @@ using Rave.Types.Infrastructure.Enums;
 using ModelLib;
 using ModelLib.Extentions;
 using Models;
+using ObjectRef = ModelLib.ObjectRef;
 using Rave.Utils;
 using Rave.MuteSoloManager;
 namespace Rave.ObjectBrowser.Functionality
