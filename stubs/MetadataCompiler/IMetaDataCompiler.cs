@@ -40,17 +40,3 @@ namespace rage.Compiler
         public string DocumentPath { get; set; }
     }
 }
-
-namespace rage.Enums
-{
-    /// <summary>
-    /// What the compiled data is for: the game's development or release runtime, or the tools'
-    /// own pipeline.
-    /// </summary>
-    public enum EnumRuntimeMode
-    {
-        rmodDev,
-        rmodRelease,
-        rmodPipelineAssets
-    }
-}

@@ -8,8 +8,6 @@ namespace Rave.BuildManager.Popups
     using System.Windows.Forms;
     using System.Xml.Linq;
 
-    using Rave.BuildManager.UserControls;
-    using Rave.Utils.ItemTree;
 
     public class frmBuildOutput : Form
     {

@@ -11,7 +11,6 @@ namespace Rave.BuildManager.WaveSlots
     using Rave.Instance;
     using Rave.Utils;
     using static Rave.Utils.Configuration;
-    using Rave.Utils.ItemTree;
 
     /// <summary>
     /// Reads per-platform wave slot sizes and compares pre- and post-build values against

@@ -7,5 +7,6 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
     {
         string FormatGameString(string name);
         IActionLog GetActionLog();
+        void LoadWaveLists(bool forceLoad);
     }
 }

@@ -12,6 +12,7 @@ namespace Rave.RemoteControl.Infrastructure.Interfaces
     {
         event Action<IObjectInstance> OnViewObject;
 
+        void AddRemoteMessageListener(IRemoteMessageListener listener);
         void PlaySound(string soundName);
         void SetMuteList(List<KeyValuePair<string, string>> typeNameObjectNameMutedList);
         void SetSoloList(List<KeyValuePair<string, string>> typeNameObjectNameSoloedList);
