@@ -75,7 +75,8 @@ namespace Tests.Core
             RaveInstance.RaveAssetManager.SetAssetManager(RaveInstance.AssetManager);
 
             var projects = new XmlDocument();
-            projects.LoadXml("<Projects><Project name='Sample'><ProjectSettings>//depot/audio/ProjectSettings.xml</ProjectSettings></Project></Projects>");
+            projects.LoadXml("<Projects><Project name='Sample'><AssetServer>" + Depot + "</AssetServer><AssetProject>audio</AssetProject><UserName>tester</UserName>" +
+                             "<DepotRoot>" + Workspace + "</DepotRoot><ProjectSettings>//depot/audio/ProjectSettings.xml</ProjectSettings></Project></Projects>");
             Configuration.Load(new audProjectEntry(projects.DocumentElement.FirstChild));
 
             foreach (audMetadataType metadataType in Configuration.MetadataTypes)
@@ -123,7 +124,7 @@ namespace Tests.Core
             return RaveInstance.AllBankManagers[type].FindObjectBankByName(name);
         }
 
-        private static void Copy(string from, string to)
+        internal static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from))
