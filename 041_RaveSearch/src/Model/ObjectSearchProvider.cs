@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using rage.ToolLib;
 using Rave.ObjectBrowser.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.Objects;
-using Rave.Types.Infrastructure.Interfaces.ObjectTypes;
 using Rave.Instance;
 using Rave.ObjectBrowser.Infrastructure.Nodes;
 using Rave.SearchProvider.Infrastructure.Interfaces;

@@ -9,11 +9,9 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using Rave.Search.Model;
 using Rave.SearchProvider.Infrastructure.Interfaces;
-using Rave.Types.Infrastructure.AttributesBase;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Utils;
 using Rave.Instance;
-using Rave.ObjectBrowser.Infrastructure.Metadata;
 using Rave.Types.Objects;
 
 namespace Rave.Search.ViewModel
