@@ -209,8 +209,8 @@ namespace MetadataCompiler
             code.AppendLine("namespace " + (string.IsNullOrEmpty(nameSpace) ? "rage" : nameSpace) + " {");
             foreach (ITypeDefinition typeDefinition in typeDefinitions.ObjectTypes)
             {
-                code.Append("struct " + typeDefinition.Name);
-                code.AppendLine(string.IsNullOrEmpty(typeDefinition.InheritsFrom) ? " {" : " : " + typeDefinition.InheritsFrom + " {");
+                // The fields of a type include those it inherits.
+                code.AppendLine("struct " + typeDefinition.Name + " {");
                 WriteFields(code, typeDefinition.Fields, "\t");
                 code.AppendLine("};");
             }
