@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using rage;
+using Rave.Controls.Forms.Docking;
 using Rave.Instance;
 using Rave.Types.Waves;
 using Rave.Utils;
@@ -21,7 +22,7 @@ namespace Rave.WaveBrowser.WaveBrowser
     /// The wave browser pane: the wave tree, the log of the user's actions and the pending wave
     /// lists they are committed into.
     /// </summary>
-    public class ctrlWaveBrowser : UserControl, IWaveBrowser
+    public class ctrlWaveBrowser : DockableWFControl, IWaveBrowser
     {
         private readonly ActionLog m_actionLog;
         private readonly ctrlWaveEditorTreeView m_treeView;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
+using Xceed.Wpf.AvalonDock.Layout;
 
 namespace Rave.Controls.WPF.UXTimer
 {
@@ -12,9 +13,18 @@ namespace Rave.Controls.WPF.UXTimer
     {
         private static UXTimer ms_instance;
         private readonly List<KeyValuePair<string, Brush>> m_lines = new List<KeyValuePair<string, Brush>>();
+        private object m_dockableContent;
 
+        /// <summary>
+        /// The new log goes on from the lines of the one before (those logged while the editor
+        /// started, before its window made the log it shows).
+        /// </summary>
         public UXTimer()
         {
+            if (ms_instance != null)
+            {
+                m_lines.AddRange(ms_instance.Lines);
+            }
             ms_instance = this;
         }
 
@@ -37,6 +47,15 @@ namespace Rave.Controls.WPF.UXTimer
                     return m_lines.ToArray();
                 }
             }
+        }
+
+        /// <summary>
+        /// The pane the main window docks as the activity log (UXTimerView); made on first use,
+        /// so the log is kept without WPF.
+        /// </summary>
+        public LayoutAnchorable DockableContent
+        {
+            get { return (LayoutAnchorable)(m_dockableContent ?? (m_dockableContent = UXTimerView.CreatePane(this))); }
         }
 
         public void AppendNewLine(string text, Brush brush)

@@ -14,10 +14,12 @@ namespace Rave.RemoteControl.Infrastructure.Interfaces
 
         void AddRemoteMessageListener(IRemoteMessageListener listener);
         void PlaySound(string soundName);
+        void SendBankPreviewUpdated(string path);
         void SetMuteList(List<KeyValuePair<string, string>> typeNameObjectNameMutedList);
         void SetSoloList(List<KeyValuePair<string, string>> typeNameObjectNameSoloedList);
         void StartAuditioningObject(uint metadataTypeHash, uint objectNameHash);
         void StopAuditioningObject(uint metadataTypeHash, uint objectNameHash);
         void StopSound();
+        void ViewObject(uint metadataTypeHash, uint objectNameHash);
     }
 }
