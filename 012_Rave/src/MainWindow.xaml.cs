@@ -10,9 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using rage;
 using rage.ToolLib.Logging;
-using agcm;
-using audBankLoader;
-using audMetadataCompilerLib;
 using rage.ToolLib;
 using Xceed.Wpf.AvalonDock.Layout;
 using Xceed.Wpf.AvalonDock.Layout.Serialization;
@@ -28,7 +25,6 @@ using Rave.Utils.Reports;
 using Rave.WaveBrowser;
 using Rave.WaveBrowser.WaveBrowser;
 using Rave.Types.ObjectBanks;
-using Rave.WaveBrowser.WaveBrowser.Search;
 using Rave.Controls.Forms.Popups;
 using Rave.HierarchyBrowser.CategoriesBrowser;
 using Rave.Utils.Popups;
@@ -36,7 +32,6 @@ using Rave.Plugins.Infrastructure.Interfaces;
 using Rave.Controls.WPF.PreviewFolder;
 using System.IO;
 using Rave.Controls.WPF.UXTimer;
-using Rave.RemoteControl.CategoriesBrowser;
 using Rave.Types.Objects;
 using Rave.Types;
 using Rave.Types.Infrastructure.Interfaces.Objects;
@@ -50,11 +45,9 @@ using Rave.Instance;
 using Rave.MuteSoloManager.View;
 using Rave.BuildManager.Infrastructure.Enums;
 using Rave.UIControls;
-using Rave.Plugins.Objects;
 using Rave.Search.Utils;
 using Rave.Search.View;
 using Rave.BuildManager.Popups;
-using Rave.Utils.Events;
 using rage.ToolLib.DataStructures;
 using Rave.RemoteControl;
 using Rave.UserPreferences;
@@ -178,14 +171,14 @@ namespace Rave
             this.m_hierarchyBrowser.Init("Hierarchy Viewer");
             this.m_hierarchyBrowser.Content.Title = "Hierarchy Viewer";
             this.m_hierarchyBrowser.Content.ContentId = "HierarchyViewer";
-            this.m_hierarchyBrowser.AuditionObject += this.OnAuditionObject;
-            this.m_hierarchyBrowser.StopAuditionObject += this.OnStopObjectAudition;
+            this.m_hierarchyBrowser.AuditionObject += OnAuditionObject;
+            this.m_hierarchyBrowser.StopAuditionObject += OnStopObjectAudition;
             this.m_hierarchyBrowser.FindObject += this.OnFindObject;
             this.m_hierarchyBrowser.FindTemplate += this.OnFindTemplateFromProxy;
             this.MiddlePane.Children.Add(this.m_hierarchyBrowser.Content);
 
-            this.m_propertiesEditor.AuditionSound += this.OnAuditionObject;
-            this.m_propertiesEditor.StopSoundAudition += this.OnStopObjectAudition;
+            this.m_propertiesEditor.AuditionSound += OnAuditionObject;
+            this.m_propertiesEditor.StopSoundAudition += OnStopObjectAudition;
             this.m_propertiesEditor.OnWaveRefClick += this.PropertiesEditor_OnWaveRefClick;
             this.m_propertiesEditor.OnWaveRefAudition += this.PropertiesEditor_OnWaveRefAudition;
             this.m_propertiesEditor.OnWaveBankRefClick += this.PropertiesEditor_OnWaveBankRefClick;
@@ -290,7 +283,7 @@ namespace Rave
             RaveInstance.RemoteControl.OnViewObject += OnFindObject;
 
             RaveInstance.BuildManager = new BuildManager.BuildManager(this.m_waveBrowser);
-            RaveInstance.BuildManager.SaveAllBanks += this.OnSaveAllBanks;
+            RaveInstance.BuildManager.SaveAllBanks += OnSaveAllBanks;
             CreateReportMenu();
 
             frmSplashScreen.SetText("Loading project " + Configuration.ProjectName);
@@ -317,9 +310,9 @@ namespace Rave
 
             // These handlers are attached before the asset manager's Init, so events raised during
             // Init already reach them.
-            this.m_assetManager.BanksStatusChanged += this.AssetManager_OnBanksStatusChanged;
+            this.m_assetManager.BanksStatusChanged += AssetManager_OnBanksStatusChanged;
             this.m_assetManager.BankSelected += this.AssetManager_OnBankSelected;
-            this.m_assetManager.BankStatusChangedStringList += this.AssetManager_OnBanksStatusChangedStringList;
+            this.m_assetManager.BankStatusChangedStringList += AssetManager_OnBanksStatusChangedStringList;
             this.m_assetManager.ChangeListStatusChange += this.AssetManager_OnChangeListStatusChange;
             this.m_assetManager.ChangeListSubmitted += AssetManager_OnChangeListSubmitted;
 
@@ -376,43 +369,6 @@ namespace Rave
         }
 
         /// <summary>
-        /// Returns the string representation of the default layout file, setting it to null if doesn't exist
-        /// </summary>
-        /// <returns></returns>
-        private static string GetDefaultLayout()
-        {
-            string path = GetLayoutStorePath() + @"\default.txt";
-            if (!System.IO.File.Exists(path))
-            {
-                return null;
-            }
-            var streamReader = new StreamReader(path);
-            var text = streamReader.ReadToEnd();
-            streamReader.Close();
-            return text;
-        }
-
-        /// <summary>
-        /// Gets the local file path of the layout store - creates if not present
-        /// </summary>
-        /// <returns></returns>
-        private static string GetLayoutStorePath()
-        {
-            var sb = new StringBuilder();
-            sb.Append(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-            // Layouts live under the local application data folder, in Rave\AvLayouts2.0, which is
-            // created on first use. Only *.xml files there count as layouts, so default.txt never
-            // appears in the menu or under a shortcut.
-            sb.Append(@"\Rave\AvLayouts2.0");
-            var path = sb.ToString();
-            if (!System.IO.Directory.Exists(path))
-            {
-                System.IO.Directory.CreateDirectory(path);
-            }
-            return path;
-        }
-
-        /// <summary>
         /// Event handler for asking the RemoteControl to play a sound object
         /// </summary>
         /// <param name="sound"></param>
@@ -454,29 +410,6 @@ namespace Rave
             if (null != sound)
             {
                 RaveInstance.RemoteControl.StopAuditioningObject(new Hash { Value = sound.Type }.Key, new Hash { Value = sound.Name }.Key);
-            }
-        }
-
-        /// <summary>
-        /// Serializes the current layout to the default file - bool return whether operation succeeded
-        /// </summary>
-        /// <param name="layout"></param>
-        /// <returns></returns>
-        private static bool SaveDefaultLayout(string layout)
-        {
-            try
-            {
-                // This overwrites default.txt. Any exception becomes a false return instead of
-                // propagating.
-                string path = GetLayoutStorePath() + @"\default.txt";
-                var fileStream = new StreamWriter(path, false);
-                fileStream.Write(layout);
-                fileStream.Close();
-                return true;
-            }
-            catch
-            {
-                return false;
             }
         }
 
@@ -648,7 +581,7 @@ namespace Rave
         private void CreateLoadLayoutMenu()
         {
             loadLayoutMenu.Items.Clear();
-            var savedLayoutPath = GetLayoutStorePath();
+            var savedLayoutPath = LayoutStore.GetLayoutStorePath();
             // Create list of paths where a layout could be located. 
             var layoutPaths = new List<string> { savedLayoutPath };
 
@@ -755,12 +688,12 @@ namespace Rave
                         if (((string)item.Header).ToLower().Equals(reportName))
                         {
                             // When the last part matches an existing leaf item, two plugins claim
-                            // the same entry. Returning here also skips the menus of every later
-                            // plugin and the SoundSet Report item.
+                            // the same entry. This plugin gets no menu; the later plugins and the
+                            // SoundSet Report item still do.
                             if (!item.HasItems && i == nameParts.Length - 1)
                             {
                                 ErrorManager.HandleError("Duplicate report name detected - unable to create menu: " + pluginName, false);                                
-                                return;
+                                goto NextPlugin;
                             }
 
                             currentMenu = item; 
@@ -781,6 +714,7 @@ namespace Rave
                 // against GetName(), although the menu levels above were merged ignoring case.
                 currentMenu.Click += this.Report_Click;
                 currentMenu.Tag = pluginName;
+            NextPlugin:;
             }
 
             var soundSetReport = new MenuItem {Header = "SoundSet Report"};
@@ -1025,7 +959,7 @@ namespace Rave
             // same GetFiles("*.xml") listing the Load Layout menu is built from. A number past the
             // file count does nothing.
             var commandIndex = commandId - 1;
-            var layoutLocalpath = GetLayoutStorePath();
+            var layoutLocalpath = LayoutStore.GetLayoutStorePath();
             var savedLayoutsDI = new System.IO.DirectoryInfo(layoutLocalpath);
             var savedLayoutsFiles = savedLayoutsDI.GetFiles("*.xml");
             if (savedLayoutsFiles.Count() > commandIndex)
@@ -1098,7 +1032,7 @@ namespace Rave
                 // This records the chosen file's path, not its contents, as the default. The next
                 // start then reopens this layout from Window_ContentRendered. Any failure to write
                 // default.txt is ignored, so the layout still applies for this session.
-                SaveDefaultLayout(file);
+                LayoutStore.SaveDefaultLayout(file);
             }
         }
 
@@ -1325,7 +1259,7 @@ namespace Rave
                 // The layout name is used directly as the file name in the store, and an existing
                 // layout with the same name is overwritten. A blank name saves nothing, but the
                 // menu is still rebuilt.
-                var layoutPath = string.Format(@"{0}\{1}.xml", GetLayoutStorePath(), layoutName);
+                var layoutPath = string.Format(@"{0}\{1}.xml", LayoutStore.GetLayoutStorePath(), layoutName);
                 var layoutSerializer = new XmlLayoutSerializer(dockManager);
                 using (var fileStream = new StreamWriter(layoutPath))
                 {
@@ -1419,7 +1353,7 @@ namespace Rave
 
         private void Window_ContentRendered(object sender, EventArgs e)
         {
-            var defaultLayout = GetDefaultLayout();
+            var defaultLayout = LayoutStore.GetDefaultLayout();
             // The default.txt file holds the path of the last layout picked from the Load Layout
             // menu, not layout XML. That is why its text is tested with File.Exists and then
             // passed to restoreLayout as a file name. If nothing was ever picked, or the recorded
@@ -1629,7 +1563,7 @@ namespace Rave
             {
                 sr = new SearchResults(e as SearchEventArgs);
                 sr.Content.AddToLayout(dockManager, AnchorableShowStrategy.Right | AnchorableShowStrategy.Top);
-                for (int i = 0; i < SearchLayoutAnchor.ChildrenCount; i++)
+                for (int i = SearchLayoutAnchor.ChildrenCount - 1; i >= 0; i--)
                 {
                     if (SearchLayoutAnchor.ChildrenCount > i)
                     {
@@ -1639,7 +1573,7 @@ namespace Rave
                         {
                             old.ViewModel.Dispose();
                         }
-                        SearchLayoutAnchor.RemoveChildAt(0);
+                        SearchLayoutAnchor.RemoveChildAt(i);
                     }
                 }
 
