@@ -74,13 +74,13 @@ namespace Rave.Plugins
 
                 // Open the assembly and scan all of its types.
                 string pluginPath = pluginNode.Attributes["path"].Value;
-                // The local path is upper-cased so the extension test can compare against ".DLL"
-                // exactly; "plugin.dll" becomes "PLUGIN.DLL" and passes.
-                string localPath = RaveInstance.AssetManager.GetLocalPath(pluginPath).ToUpper();
+                // The extension test ignores case, so "plugin.dll" passes; the path keeps its case,
+                // which file names need off Windows.
+                string localPath = RaveInstance.AssetManager.GetLocalPath(pluginPath);
 
                 // Entries whose file is absent or is not a DLL are skipped quietly rather than
                 // failing the whole load, so one bad list entry leaves the other add-ins usable.
-                if (!File.Exists(localPath) || string.Compare(Path.GetExtension(localPath), ".DLL") != 0)
+                if (!File.Exists(localPath) || string.Compare(Path.GetExtension(localPath), ".DLL", true) != 0)
                 {
                     continue;
                 }
@@ -97,6 +97,12 @@ namespace Rave.Plugins
                 {
                     // Skip non-class, abstract and non-plugin types.
                     if (!type.IsClass || type.IsAbstract || !ImplementsInterface<IRAVEPlugin>(type))
+                    {
+                        continue;
+                    }
+
+                    // One assembly holds many plug-ins: a node's type attribute names its class.
+                    if (pluginNode.Attributes["type"] != null && type.FullName != pluginNode.Attributes["type"].Value)
                     {
                         continue;
                     }

@@ -14,6 +14,7 @@ namespace Rave.Utils
     /// &lt;RaveSettings&gt;
     ///   &lt;ObjectXmlPath&gt;//depot/audio/Objects/&lt;/ObjectXmlPath&gt;
     ///   &lt;PreviewFolder&gt;C:\Preview&lt;/PreviewFolder&gt;   (and the other single values by name)
+    ///   &lt;PluginList&gt;//depot/audio/Plugins.xml&lt;/PluginList&gt;
     ///   &lt;MetadataTypes&gt;&lt;MetadataType Type="Sounds" DataPath="Sounds\" ...&gt;&lt;TypeDefinitions&gt;//depot/...xml&lt;/TypeDefinitions&gt;&lt;/MetadataType&gt;&lt;/MetadataTypes&gt;
     ///   &lt;MetadataFiles&gt;&lt;MetadataFile Name="Sounds" Type="Sounds" Episode="BASE" DataPath="Sounds\" ... /&gt;&lt;/MetadataFiles&gt;
     ///   &lt;BuildSets&gt;&lt;BuildSet name="All"&gt;&lt;Waves name="SFX" /&gt;&lt;/BuildSet&gt;&lt;/BuildSets&gt;
@@ -130,6 +131,11 @@ namespace Rave.Utils
         public static bool IsProgrammerSupportEnabled { get; private set; }
 
         /// <summary>
+        /// The local path of the plug-in list (Rave.Plugins.PluginList); empty when there is none.
+        /// </summary>
+        public static string PluginList { get; private set; }
+
+        /// <summary>
         /// The first metadata file of the type (case ignored), or null.
         /// </summary>
         public static audMetadataFile GetMetadataFile(string metadataType)
@@ -181,6 +187,7 @@ namespace Rave.Utils
             WorkingPath = LocalPath(Value(root, "WorkingPath"));
             SoftRoot = Value(root, "SoftRoot");
             IsProgrammerSupportEnabled = Value(root, "ProgrammerSupport").ToLower() == "true";
+            PluginList = LocalPath(Value(root, "PluginList"));
 
             MetadataTypes = root.SelectNodes("MetadataTypes/MetadataType").Cast<XmlNode>().Select(node => new audMetadataType(node)).ToList();
             MetadataFiles = root.SelectNodes("MetadataFiles/MetadataFile").Cast<XmlNode>().Select(node => new audMetadataFile(node)).ToList();

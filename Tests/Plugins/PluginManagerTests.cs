@@ -1,0 +1,37 @@
+using System.Linq;
+using Rave.Plugins;
+using Rave.Utils;
+using Xunit;
+
+namespace Tests.Plugins
+{
+    [Collection("Plugins")]
+    public class PluginManagerTests
+    {
+        /// <summary>
+        /// Job 14: the shipped plug-in list (named by the sample project's settings) loads the
+        /// Rave.Plugins assembly, creates each listed plug-in with its node and sorts it into
+        /// its lists.
+        /// </summary>
+        [Fact]
+        public void TheShippedListLoadsEachPluginIntoItsLists()
+        {
+            using (var project = new PluginProject())
+            {
+                project.Write("tools/REAPER/reaper.exe", string.Empty);
+                project.Open();
+
+                var manager = new PluginManager(PluginList.Load(Configuration.PluginList));
+
+                Assert.Equal(new[]
+                    {
+                        "Waves.Wave Slots", "Objects.Collision Categories", "Waves.Cutscene Waves",
+                        "Speech.Dialogue Issues", "Speech.Old Lipsync Anims", "Objects.ModularSynth References", "Speech.Ped Placeholder Voices",
+                        "Speech.Ped Unused Assets", "Speech.Ped Wiki Diff", "Objects.Wave References"
+                    },
+                    manager.ReportPlugins.Select(plugin => plugin.GetName()));
+                Assert.Empty(manager.WaveBrowserPlugins);
+            }
+        }
+    }
+}
