@@ -9,8 +9,6 @@ using Rave.Instance;
 using Rave.ObjectBrowser.Infrastructure.Interfaces;
 using Rave.Plugins.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
-using Rave.Utils.Infrastructure.Events;
-using Rave.Utils.Infrastructure.Progress;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Structs;

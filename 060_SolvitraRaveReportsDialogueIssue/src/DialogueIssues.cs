@@ -11,10 +11,10 @@ namespace Solvitra.Rave.Reports.DialogueIssues
     using Solvitra.AssetManager.Main;
     using Solvitra.AssetManager.Infrastructure.Enums;
 
-    using Rave.Plugins.Infrastructure.Interfaces;
-    using Rave.WaveBrowser.Infrastructure.Interfaces;
-    using Rave.ObjectBrowser.Infrastructure.Interfaces;
-    using Rave.Controls.Forms.Popups;
+    using global::Rave.Plugins.Infrastructure.Interfaces;
+    using global::Rave.WaveBrowser.Infrastructure.Interfaces;
+    using global::Rave.ObjectBrowser.Infrastructure.Interfaces;
+    using global::Rave.Controls.Forms.Popups;
 
     ///<summary>
     ///Report plugin used to check various dialogue issues: incorrect voice tags

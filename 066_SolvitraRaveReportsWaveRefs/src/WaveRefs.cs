@@ -116,7 +116,7 @@ namespace Solvitra.Rave.Reports.WaveRefs
                         }
 
                         // Now check that it is valid.
-                        string waveFullPath = Path.Combine(bankNameNode.InnerText, waveNameNode.InnerText);
+                        string waveFullPath = bankNameNode.InnerText + "\\" + waveNameNode.InnerText;
 
                         // Is the wave not there?
                         if (!WaveManager.WaveRefs.ContainsKey(waveFullPath))

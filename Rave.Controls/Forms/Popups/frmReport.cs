@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -37,25 +38,37 @@ namespace Rave.Controls.Forms.Popups
         }
 
         /// <summary>
-        /// Loads the report at the path.
+        /// Shows the report at the path. Like a browser, the window reads it once it is shown
+        /// (reports may still be writing it when they call this).
         /// </summary>
         public void SetURL(string url)
         {
             m_url = url;
-            m_text.Text = ToPlainText(File.ReadAllText(url));
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            BeginInvoke(new Action(() => m_text.Text = ToPlainText(File.ReadAllText(m_url))));
         }
 
         /// <summary>
-        /// Drops styles, scripts and tags, ending a line at each row, paragraph and line break.
+        /// HTML as a browser shows it, as lines: white space runs are one space; styles, scripts,
+        /// the title and tags are dropped; rows, lists, list items, paragraphs and headings are
+        /// lines, and cells are separated by tabs. Other text is kept as it is.
         /// </summary>
         private static string ToPlainText(string html)
         {
-            string text = Regex.Replace(html, @"<(style|script)[^>]*>.*?</\1>", string.Empty, RegexOptions.Singleline | RegexOptions.IgnoreCase);
-            text = Regex.Replace(text, @"<br\s*/?>|</(tr|p|div|h\d|li|table)>", Environment.NewLine, RegexOptions.IgnoreCase);
-            text = Regex.Replace(text, @"</t[dh]>", "\t", RegexOptions.IgnoreCase);
-            text = Regex.Replace(text, "<[^>]+>", string.Empty);
-            text = Regex.Replace(text, @"\r?\n", Environment.NewLine);
-            return WebUtility.HtmlDecode(text).Trim();
+            if (html.IndexOf("<html", StringComparison.OrdinalIgnoreCase) < 0)
+            {
+                return Regex.Replace(html, @"\r?\n", Environment.NewLine);
+            }
+            string text = Regex.Replace(html, @"\s+", " ");
+            text = Regex.Replace(text, @"<(style|script|title)[^>]*>.*?</\1>", string.Empty, RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"<br\s*/?>|</?(tr|p|div|h\d|li|table|ul)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @" *</t[dh]> *", "\t", RegexOptions.IgnoreCase);
+            text = WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]+>", string.Empty));
+            return string.Join(Environment.NewLine, text.Split('\n').Select(line => line.Trim()).Where(line => line.Length > 0));
         }
     }
 }
