@@ -3,6 +3,7 @@ namespace Rave.Plugins
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Xml;
     using global::Rave.Plugins.Infrastructure.Interfaces;
@@ -93,7 +94,7 @@ namespace Rave.Plugins
 
                 // Only public types are scanned, and every qualifying class is created once here
                 // even if it is later used only as an object editor template.
-                foreach (Type type in pluginAssembly.GetExportedTypes())
+                foreach (Type type in ExportedTypes(pluginAssembly))
                 {
                     // Skip non-class, abstract and non-plugin types.
                     if (!type.IsClass || type.IsAbstract || !ImplementsInterface<IRAVEPlugin>(type))
@@ -276,6 +277,23 @@ namespace Rave.Plugins
             // instead of throwing when the instance is not a T.
             var plugin = Activator.CreateInstance(type) as T;
             return (plugin != null && plugin.Init(pluginNode)) ? plugin : default(T);
+        }
+
+        /// <summary>
+        /// The assembly's public types that load here. One assembly holds the plug-ins that were
+        /// each an assembly of their own, so a type that cannot load (a WPF editor off Windows)
+        /// leaves the others usable.
+        /// </summary>
+        private static IEnumerable<Type> ExportedTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetExportedTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(type => type != null && type.IsVisible);
+            }
         }
 
         /// <summary>

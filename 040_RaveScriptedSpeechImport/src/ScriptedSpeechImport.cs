@@ -191,7 +191,7 @@ namespace Rave.ScriptedSpeechImport
 
         /// <summary>
         /// Linear search for the first BankNode child whose name matches exactly; returns null when
-        /// none does. Wave folders are looked up through it as well.
+        /// none does.
         /// </summary>
         private static BankNode GetChildNode(EditorTreeNode parentNode, String name)
         {
@@ -625,7 +625,7 @@ namespace Rave.ScriptedSpeechImport
                 actions.Add(act);
             }
 
-            return (WaveFolderNode)GetChildNode(parent, folderName);
+            return parent.Nodes.OfType<WaveFolderNode>().FirstOrDefault(node => node.GetObjectName() == folderName);
         }
 
         
@@ -733,7 +733,7 @@ namespace Rave.ScriptedSpeechImport
         /// Tags the folder with voice set to its own name on every platform of the drop target. For
         /// example, folder MIST gets voice MIST.
         /// </summary>
-        private void CreateTagNode(BankNode parent)
+        private void CreateTagNode(EditorTreeNode parent)
         {
             Dictionary<string, string> tagValues = platforms.ToDictionary(platform => platform, platform => parent.GetObjectName());
             IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.AddTag,

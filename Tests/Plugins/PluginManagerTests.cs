@@ -11,7 +11,7 @@ namespace Tests.Plugins
         /// <summary>
         /// Job 14: the shipped plug-in list (named by the sample project's settings) loads the
         /// Rave.Plugins assembly, creates each listed plug-in with its node and sorts it into
-        /// its lists.
+        /// its lists; the Reaper plug-ins need Reaper where the list names it.
         /// </summary>
         [Fact]
         public void TheShippedListLoadsEachPluginIntoItsLists()
@@ -25,12 +25,15 @@ namespace Tests.Plugins
 
                 Assert.Equal(new[]
                     {
-                        "Waves.Wave Slots", "Objects.Collision Categories", "Waves.Cutscene Waves",
+                        "Waves.Wave Names", "Waves.Pending Waves", "Waves.Wave Slots", "Objects.Collision Categories", "Waves.Cutscene Waves",
                         "Speech.Dialogue Issues", "Speech.Old Lipsync Anims", "Objects.ModularSynth References", "Speech.Ped Placeholder Voices",
                         "Speech.Ped Unused Assets", "Speech.Ped Wiki Diff", "Objects.Wave References"
                     },
                     manager.ReportPlugins.Select(plugin => plugin.GetName()));
-                Assert.Empty(manager.WaveBrowserPlugins);
+                Assert.Equal(new[] { "Create Stereo Wave", "Gesture Export", "Edit in Reaper", "Speech Export" }, manager.WaveBrowserPlugins.Select(plugin => plugin.GetName()));
+                Assert.Equal(new[] { "Edit Speech in Reaper" }, manager.SpeechSearchPlugins.Select(plugin => plugin.GetName()));
+                Assert.Equal(new[] { "Radio Import", "Scripted Speech Import", "Speech Import" }, manager.WaveImportPlugins.Select(plugin => plugin.GetName()));
+                Assert.Empty(manager.ObjectBrowserPlugins);
             }
         }
     }

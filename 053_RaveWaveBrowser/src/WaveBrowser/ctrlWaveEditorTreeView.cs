@@ -164,7 +164,7 @@ namespace Rave.WaveBrowser.WaveBrowser
             }
         }
 
-        public void GetSelectedWaveNodes(EditorTreeNode node, bool skipCustomMetadata, List<WaveNode> waveNodes, bool clearList = false)
+        public void GetSelectedWaveNodes(EditorTreeNode node, bool skipCustomMetadata, IList<WaveNode> waveNodes, bool clearList = false)
         {
             if (clearList)
             {

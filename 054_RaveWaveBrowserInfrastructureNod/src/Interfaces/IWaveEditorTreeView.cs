@@ -37,7 +37,7 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
         /// Adds the wave nodes at or below the node to the list (after clearing it when asked);
         /// waves that carry tags of their own are left out when skipCustomMetadata is set.
         /// </summary>
-        void GetSelectedWaveNodes(EditorTreeNode node, bool skipCustomMetadata, List<WaveNode> waveNodes, bool clearList = false);
+        void GetSelectedWaveNodes(EditorTreeNode node, bool skipCustomMetadata, IList<WaveNode> waveNodes, bool clearList = false);
 
         /// <summary>
         /// Puts a wave node back under the node at the tree path.
