@@ -163,7 +163,7 @@ namespace Rave.RadioImport
 				// Upper-cases the last path segment, so the tests below ignore case. The name
 				// holds a path to a wave if it contains ".WAV" anywhere, and a folder if it has no
 				// dot at all. Names with some other dot are skipped without a message.
-				string extension = file.Substring(file.LastIndexOf("\\") + 1).ToUpper();
+				string extension = Path.GetFileName(file).ToUpper();
 				if (extension.ToUpper().Contains(WAVE_EXTENSION)) //Wave imported so we are ready to split it
 				{
 					// The exact type is compared, so subclasses of BankFolderNode or PackNode are
@@ -238,7 +238,7 @@ namespace Rave.RadioImport
 		    // Drops the last four characters, which assumes a ".wav" style extension. The bank is
 		    // named after the upper-cased file name, so one bank is created per dropped wave.
 		    string truncatedFileName = file.Substring(0, file.Length - 4);
-            string extension = truncatedFileName.Substring(truncatedFileName.LastIndexOf("\\") + 1).ToUpper();
+            string extension = Path.GetFileName(truncatedFileName).ToUpper();
 
 			
 			//Display import information
@@ -349,7 +349,7 @@ namespace Rave.RadioImport
             // CHANNELS.
             for (int chan = 0; chan < numOfChannels; chan++)
 		    {
-				string extension = file.ToUpper().Substring(file.LastIndexOf("\\") + 1).Replace(" ", "_");
+				string extension = Path.GetFileName(file.ToUpper()).Replace(" ", "_");
 
 			    // Builds the temp wave name from the upper-cased file name with spaces replaced by
 			    // underscores, the last four characters cut off, and a channel suffix added. For
@@ -453,7 +453,7 @@ namespace Rave.RadioImport
 
 			for (int chan = 0; chan < CHANNELS; chan++)
 			{
-				string extension = file.ToUpper().Substring(file.LastIndexOf("\\") + 1).Replace(" ", "_");
+				string extension = Path.GetFileName(file.ToUpper()).Replace(" ", "_");
 
 				newWaveNames[chan] = extension.Substring(0, extension.Length - 4) + ms_channelExtension[chan] + WAVE_EXTENSION;
 				filePaths[chan] = Path.GetTempPath() + newWaveNames[chan];

@@ -356,7 +356,7 @@ namespace Rave.ReaperExport
 				string waveName = wn.GetObjectPath();
 				// Upper-cased with normalised separators. Later Replace calls on RenderPath and
 				// the base path rely on this exact form.
-				string fullPath = ( Configuration.PlatformWavePath + waveName ).Replace( Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar ).ToUpper();
+				string fullPath = ( Configuration.PlatformWavePath + waveName.ToUpper() ).Replace( Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar );
 				busyFrm.SetProgress( (int)( ( (float)i / (float)selectedWaveNodes.Count ) * 100 ) );
 				busyFrm.SetStatusText( "Checking out " + waveName );
 

@@ -20,7 +20,7 @@ namespace Rave.ReaperExport
 		{
 			if( checkedOutWaves == null ) throw new ArgumentNullException( "checkedOutWaves" );
 
-			string basePath = Utils.Configuration.PlatformWavePath.Replace( Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar ).ToUpper();
+			string basePath = Utils.Configuration.PlatformWavePath.Replace( Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar );
 			// Paths have the base stripped before splitting, so the tree holds only the
 			// directories below the wave root, with the base path as the root's data.
 			RenderPath = ComputeRenderPath( checkedOutWaves.Select( x => Path.GetDirectoryName( x.Replace( basePath, string.Empty ) ) ),

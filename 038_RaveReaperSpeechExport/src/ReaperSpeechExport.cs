@@ -239,9 +239,8 @@ namespace Rave.ReaperSpeechExport
 		{
 			foreach (WaveNode waveNode in waveNodes)
 			{
-				string wavePath = Configuration.PlatformWavePath + waveNode.GetObjectPath();
+				string wavePath = Configuration.PlatformWavePath + waveNode.GetObjectPath().ToUpper();
 				wavePath = wavePath.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
-				wavePath = wavePath.ToUpper();
 
 				// Upper-casing first lets the ".WAV" match work whatever the original casing.
 				string waveProcessedPath = wavePath.Replace(".WAV", ".PROCESSED.WAV");
@@ -468,9 +467,8 @@ namespace Rave.ReaperSpeechExport
 		private bool CheckOutWave(WaveNode waveNode, IBusy busyFrm, System.Text.StringBuilder errors)
 		{
 			string wavePath = waveNode.GetObjectPath();
-			string waveFile = Path.Combine(Configuration.PlatformWavePath, wavePath);
+			string waveFile = Path.Combine(Configuration.PlatformWavePath, wavePath.ToUpper());
 			waveFile = waveFile.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
-			waveFile = waveFile.ToUpper();
 			string processedWaveFile = waveFile.Replace(".WAV", ".PROCESSED.WAV");
 
 			busyFrm.SetStatusText("Checking out " + wavePath);

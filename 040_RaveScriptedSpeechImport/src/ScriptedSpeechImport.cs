@@ -378,7 +378,7 @@ namespace Rave.ScriptedSpeechImport
             {
                 // The last path segment, uppercased, is both the voice and the wave folder name,
                 // so ...\mist gives MIST.
-                string folderName = file.Substring(file.LastIndexOf("\\") + 1).ToUpper();
+                string folderName = Path.GetFileName(file).ToUpper();
 
                 // Should not be a file
                 if (folderName.Contains("."))
@@ -479,7 +479,7 @@ namespace Rave.ScriptedSpeechImport
             StringBuilder errorMessage = new StringBuilder();
             foreach (string file in files)
             {
-                string folderName = file.Substring(file.LastIndexOf("\\") + 1).ToUpper();
+                string folderName = Path.GetFileName(file).ToUpper();
 
                 // Create a Dictionary of bank names e.g. 'MS' -> ArrayList(all their wave files)
                 Dictionary<string, ArrayList> waves = new Dictionary<string, ArrayList>();
@@ -639,12 +639,12 @@ namespace Rave.ScriptedSpeechImport
             FileInfo[] files = dir.GetFiles();
             foreach (FileInfo file in files)
             {
-                string filename = file.FullName.ToUpper();
+                string filename = Path.Combine(file.DirectoryName, file.Name.ToUpper());
                 // Paths are uppercased first, so .wav and .Wav also match.
                 if (filename.EndsWith(".WAV"))
                 {
                     // Determine the shortened name and the column name
-                    string shortName = filename.Substring(filename.LastIndexOf('\\') + 1);
+                    string shortName = Path.GetFileName(filename);
                     // Every .WAV name needs an underscore, because without one IndexOf returns -1
                     // and Substring throws. MH_CLEARCRASH_01.WAV goes into bank MH.
                     string firstFolder = shortName.Substring(0, shortName.IndexOf('_'));
@@ -681,7 +681,7 @@ namespace Rave.ScriptedSpeechImport
                     new bwWaveFile(wave, false);
 
                     // Ignore File which do not have a valid wave header
-                    string waveShortName = wave.ToUpper().Substring(wave.LastIndexOf("\\") + 1).Replace(" ", "_");
+                    string waveShortName = Path.GetFileName(wave.ToUpper()).Replace(" ", "_");
                     waveBrowser.GetEditorTreeView().SetText("Importing wave " + waveShortName);
 
                     WaveNode foundWaveNode = null;

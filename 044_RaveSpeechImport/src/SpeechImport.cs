@@ -110,7 +110,7 @@ namespace Rave.SpeechImport
 
             foreach (string s in files)
             {
-                string name = s.Substring(s.LastIndexOf("\\") + 1);
+                string name = Path.GetFileName(s);
 
                 // A name containing a dot is treated as a file. Loose files at this level are
                 // skipped here, and waves are only read from inside folders.
@@ -227,7 +227,7 @@ namespace Rave.SpeechImport
             string message = "";
             foreach (string s in files)
             {
-                string name = s.Substring(s.LastIndexOf("\\") + 1);
+                string name = Path.GetFileName(s);
 
                 if( name.Contains("."))
                 {
@@ -279,7 +279,7 @@ namespace Rave.SpeechImport
                 // Take_01.wav" matches an existing wave named "MY_TAKE_01.WAV". The substring
                 // index comes from the original path, which has the same length as the upper-cased
                 // one.
-                var name = file.ToUpper().Substring(file.LastIndexOf("\\") + 1).Replace(" ", "_");
+                var name = Path.GetFileName(file.ToUpper()).Replace(" ", "_");
                 WaveNode found = null;
 
                 for (int n = 0; n < bank.Nodes.Count; n++)

@@ -120,7 +120,7 @@ namespace Rave.WavesXslReport
                 // overwrites the previous merge.
                 pendingWavesFile = Path.Combine(tempPath, "PendingWaves.xml");
                 // Only top-level .xml files are merged; subfolders are ignored.
-                List<String> pendingWavesFiles = Directory.GetFiles(m_pendingWavesDirectory, "*.xml", SearchOption.TopDirectoryOnly).ToList();
+                List<String> pendingWavesFiles = Directory.GetFiles(m_pendingWavesDirectory).Where(file => file.EndsWith(".xml", StringComparison.OrdinalIgnoreCase)).ToList();
                 XElement newDataSrc = new XElement("PendingWaves");
                 foreach (string file in pendingWavesFiles)
                 {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -6,7 +8,7 @@ using System.Xml;
 using rage;
 using Rave.Plugins.Infrastructure.Interfaces;
 using Rave.Utils;
-using Tests.Core;
+using Tests.WaveBrowser;
 using Xunit;
 
 namespace Tests.Plugins
@@ -21,38 +23,22 @@ namespace Tests.Plugins
     }
 
     /// <summary>
-    /// The sample depot and project (stubs/SampleDepot, stubs/SampleProject) opened the way the
-    /// editor opens them (Tests.Core.CoreProject), the workspace being the project's depot root;
-    /// with the files a test writes into the depot before Open.
+    /// The sample depot and project opened in the wave browser as the editor opens them
+    /// (Tests.WaveBrowser.WaveProject), the workspace being the project's depot root; with the
+    /// files a test writes into the depot before Open.
     /// </summary>
     public sealed class PluginProject : IDisposable
     {
-        private readonly CoreProject m_project = new CoreProject();
-
-        public PluginProject()
-        {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Rave.slnx")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            string sampleDepot = Path.Combine(root, "stubs", "SampleDepot", "depot");
-            foreach (string file in Directory.GetFiles(sampleDepot, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(Depot, file.Substring(sampleDepot.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
-        }
+        public readonly WaveProject Waves = new WaveProject();
 
         public string Depot
         {
-            get { return m_project.Depot; }
+            get { return Waves.Core.Depot; }
         }
 
         public string Workspace
         {
-            get { return m_project.Workspace; }
+            get { return Waves.Core.Workspace; }
         }
 
         /// <summary>
@@ -68,10 +54,22 @@ namespace Tests.Plugins
 
         public void Open()
         {
-            m_project.Open();
+            Waves.Open();
             var projects = new XmlDocument();
             projects.LoadXml("<Projects><Project name='Sample'><DepotRoot>" + Workspace + "</DepotRoot><ProjectSettings>//depot/audio/ProjectSettings.xml</ProjectSettings></Project></Projects>");
             Configuration.Load(new audProjectEntry(projects.DocumentElement.FirstChild));
+        }
+
+        /// <summary>
+        /// A shell script the plug-ins run as their external command.
+        /// </summary>
+        public string Tool(string name, string script)
+        {
+            string path = Path.Combine(Waves.Temp, name);
+            Directory.CreateDirectory(Waves.Temp);
+            File.WriteAllText(path, "#!/bin/sh\n" + script + "\n");
+            Process.Start("chmod", "+x " + path).WaitForExit();
+            return path;
         }
 
         /// <summary>
@@ -102,16 +100,17 @@ namespace Tests.Plugins
         }
 
         /// <summary>
-        /// Clicks the button of this text on each modal dialog that opens until the timer is
+        /// Clicks the first of these buttons on each modal dialog that opens, until the timer is
         /// disposed.
         /// </summary>
-        public static Timer Answer(string button)
+        public static Timer Answer(params string[] buttons)
         {
             var timer = new Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
-                Button answer = dialog == null ? null : dialog.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == button);
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(form => form.Modal);
+                Button answer = dialog == null ? null : Controls(dialog).OfType<Button>()
+                    .Where(button => buttons.Contains(button.Text.Replace("&", string.Empty))).OrderBy(button => Array.IndexOf(buttons, button.Text.Replace("&", string.Empty))).FirstOrDefault();
                 if (answer != null)
                 {
                     answer.PerformClick();
@@ -121,9 +120,14 @@ namespace Tests.Plugins
             return timer;
         }
 
+        private static IEnumerable<Control> Controls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(control => new[] { control }.Concat(Controls(control)));
+        }
+
         public void Dispose()
         {
-            m_project.Dispose();
+            Waves.Dispose();
         }
     }
 }

@@ -1,7 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using rage.ToolLib;
+using Rave.NameValidation;
+using Rave.WaveBrowser.Infrastructure.Enums;
+using Rave.WaveBrowser.Infrastructure.Nodes;
+using Rave.WavesXslReport;
 using Solvitra.Rave.Reports.CollisionCategory;
 using Solvitra.Rave.Reports.CutsceneWaves;
 using Solvitra.Rave.Reports.DialogueIssues;
@@ -247,6 +252,74 @@ namespace Tests.Plugins
                     "<XslPath>{DepotRoot}/audio/Reports/WaveSlots.xsl</XslPath><Output>html</Output>").DisplayResults(null, null);
 
                 Assert.Contains("MUSIC\tSTREAM\t1024", PluginProject.Report("Slots Report"));
+            }
+        }
+
+        [Fact]
+        public void MarkerValidatorChecksTheWaveNamesOfItsPacks()
+        {
+            using (var project = new PluginProject())
+            {
+                project.Open();
+                string names = project.Write("names/steps.txt", "STEP\nSHOT");
+                project.Waves.Do(ActionType.AddBank, project.Waves.Browser.GetEditorTreeView().GetPackNodes().Single(), name: "STEPS");
+                BankNode bank = project.Waves.Node<BankNode>("SFX_SAMPLE\\STEPS");
+                foreach (string wave in new[] { "STEP_01.WAV", "STEP_03.WAV", "WALK_01.WAV" })
+                {
+                    project.Waves.Do(ActionType.AddWave, bank, source: project.Waves.MakeWave(Path.Combine(project.Waves.Temp, wave), 100));
+                }
+
+                project.Plugin<MarkerValidator>("<Name>Names</Name><Dir>" + Path.GetDirectoryName(names) + "</Dir><Pack>sfx_sample</Pack>").DisplayResults(project.Waves.Browser, null);
+
+                Assert.Equal(new[] { "Invalid name format: SFX_SAMPLE\\WEAPONS\\SHOT.WAV", "Base name not found: SFX_SAMPLE\\WEAPONS\\RELOAD.WAV",
+                                     "Base name not found: SFX_SAMPLE\\STEPS\\WALK_01.WAV", "Missing varaition STEP_2in SFX_SAMPLE\\STEPS" },
+                    PluginProject.Report("Names Report").Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+            }
+        }
+
+        /// <summary>
+        /// The pending waves report, as the shipped plug-in list sets it up, of the pack chosen in
+        /// its dialog; it opens the report with the system's program (cmd's start).
+        /// </summary>
+        [Fact]
+        public void WavesXslReportShowsThePendingWavesOfTheChosenPack()
+        {
+            using (var project = new PluginProject())
+            {
+                project.Write("audio/build/PC/PendingWaves/OTHER.XML", "<PendingWaves><Pack name='OTHER' operation='add'><Bank name='B' operation='add'><Wave name='NOISE.WAV' operation='add' /></Bank></Pack></PendingWaves>");
+                project.Open();
+                string report = Path.Combine(project.Waves.Temp, "report.html");
+                string cmd = project.Tool("cmd", "for last; do :; done; cp \"$last\" " + report);
+                string path = Environment.GetEnvironmentVariable("PATH");
+                Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(cmd) + Path.PathSeparator + path);
+                var choose = new System.Windows.Forms.Timer { Interval = 100 };
+                choose.Tick += (sender, e) =>
+                {
+                    var dialog = System.Windows.Forms.Application.OpenForms.OfType<SelectPack>().SingleOrDefault();
+                    if (dialog != null)
+                    {
+                        dialog.Controls.OfType<System.Windows.Forms.ListBox>().Single().SelectedItem = "SFX_SAMPLE";
+                        dialog.Controls.OfType<System.Windows.Forms.Button>().Single(button => button.Text == "OK").PerformClick();
+                    }
+                };
+                choose.Start();
+                try
+                {
+                    project.Plugin<WavesXslReport>("<Name>Pending</Name><PendingWavesDirectory>{DepotRoot}/audio/build/PC/PendingWaves</PendingWavesDirectory>" +
+                        "<XslPath>{DepotRoot}/audio/Reports/PendingWaves.xsl</XslPath><Platform>PC</Platform><OutputType>html</OutputType><PromptForPack>true</PromptForPack>")
+                        .DisplayResults(project.Waves.Browser, null);
+                }
+                finally
+                {
+                    choose.Dispose();
+                    Environment.SetEnvironmentVariable("PATH", path);
+                }
+
+                string text = File.ReadAllText(report);
+                Assert.Contains("<h2>Pending Waves PC</h2>", text);
+                Assert.Contains("<td>SFX_SAMPLE</td>\n", text.Replace("\r\n", "\n"));
+                Assert.Contains("<td>RELOAD.WAV</td>", text);
+                Assert.DoesNotContain("NOISE", text);
             }
         }
     }
