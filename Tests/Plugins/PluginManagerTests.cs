@@ -33,7 +33,8 @@ namespace Tests.Plugins
                 Assert.Equal(new[] { "Create Stereo Wave", "Gesture Export", "Edit in Reaper", "Speech Export" }, manager.WaveBrowserPlugins.Select(plugin => plugin.GetName()));
                 Assert.Equal(new[] { "Edit Speech in Reaper" }, manager.SpeechSearchPlugins.Select(plugin => plugin.GetName()));
                 Assert.Equal(new[] { "Radio Import", "Scripted Speech Import", "Speech Import" }, manager.WaveImportPlugins.Select(plugin => plugin.GetName()));
-                Assert.Empty(manager.ObjectBrowserPlugins);
+                Assert.Equal(new[] { "Object Export" }, manager.ObjectBrowserPlugins.Select(plugin => plugin.GetName()));
+                Assert.Equal(new[] { "Category Editor" }, manager.EditorPlugins.Select(plugin => plugin.GetName()));
             }
         }
     }
