@@ -80,6 +80,8 @@ namespace Rave
                 EditorStart.LoadTypeDefinitions();
                 frmSplashScreen.SetText("Loading banks");
                 EditorStart.LoadBanks();
+                frmSplashScreen.SetText("Loading plug-ins");
+                EditorStart.LoadPlugins();
                 EditorStart.StartRemoteControl();
 
                 var mainWindow = new MainWindow();

@@ -7,6 +7,7 @@ using rage.ToolLib.Logging;
 using Rave.AssetManager;
 using Rave.Instance;
 using Rave.Metadata;
+using Rave.Plugins;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Enums;
 using Rave.Types.Infrastructure.Interfaces.Objects;
@@ -116,6 +117,19 @@ namespace Rave
             foreach (var bankManager in RaveInstance.AllBankManagers.Values)
             {
                 bankManager.ComputeReferences();
+            }
+        }
+
+        /// <summary>
+        /// Loads the plug-ins of the plug-in list the settings name (Configuration.PluginList);
+        /// without one there are none.
+        /// </summary>
+        public static void LoadPlugins()
+        {
+            if (!string.IsNullOrEmpty(Configuration.PluginList))
+            {
+                RaveInstance.AssetManager.GetLatest(Configuration.PluginList);
+                RaveInstance.PluginManager = new PluginManager(PluginList.Load(Configuration.PluginList));
             }
         }
 

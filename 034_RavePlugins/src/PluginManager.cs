@@ -3,6 +3,7 @@ namespace Rave.Plugins
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Xml;
     using global::Rave.Plugins.Infrastructure.Interfaces;
@@ -74,13 +75,13 @@ namespace Rave.Plugins
 
                 // Open the assembly and scan all of its types.
                 string pluginPath = pluginNode.Attributes["path"].Value;
-                // The local path is upper-cased so the extension test can compare against ".DLL"
-                // exactly; "plugin.dll" becomes "PLUGIN.DLL" and passes.
-                string localPath = RaveInstance.AssetManager.GetLocalPath(pluginPath).ToUpper();
+                // The extension test ignores case, so "plugin.dll" passes; the path keeps its case,
+                // which file names need off Windows.
+                string localPath = RaveInstance.AssetManager.GetLocalPath(pluginPath);
 
                 // Entries whose file is absent or is not a DLL are skipped quietly rather than
                 // failing the whole load, so one bad list entry leaves the other add-ins usable.
-                if (!File.Exists(localPath) || string.Compare(Path.GetExtension(localPath), ".DLL") != 0)
+                if (!File.Exists(localPath) || string.Compare(Path.GetExtension(localPath), ".DLL", true) != 0)
                 {
                     continue;
                 }
@@ -93,10 +94,16 @@ namespace Rave.Plugins
 
                 // Only public types are scanned, and every qualifying class is created once here
                 // even if it is later used only as an object editor template.
-                foreach (Type type in pluginAssembly.GetExportedTypes())
+                foreach (Type type in ExportedTypes(pluginAssembly))
                 {
                     // Skip non-class, abstract and non-plugin types.
                     if (!type.IsClass || type.IsAbstract || !ImplementsInterface<IRAVEPlugin>(type))
+                    {
+                        continue;
+                    }
+
+                    // One assembly holds many plug-ins: a node's type attribute names its class.
+                    if (pluginNode.Attributes["type"] != null && type.FullName != pluginNode.Attributes["type"].Value)
                     {
                         continue;
                     }
@@ -270,6 +277,23 @@ namespace Rave.Plugins
             // instead of throwing when the instance is not a T.
             var plugin = Activator.CreateInstance(type) as T;
             return (plugin != null && plugin.Init(pluginNode)) ? plugin : default(T);
+        }
+
+        /// <summary>
+        /// The assembly's public types that load here. One assembly holds the plug-ins that were
+        /// each an assembly of their own, so a type that cannot load (a WPF editor off Windows)
+        /// leaves the others usable.
+        /// </summary>
+        private static IEnumerable<Type> ExportedTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetExportedTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(type => type != null && type.IsVisible);
+            }
         }
 
         /// <summary>

@@ -22,8 +22,8 @@ namespace Tests.Editor
     {
         /// <summary>
         /// Job 3: the project picked from the project list is remembered first; its settings,
-        /// type definitions and banks (the depot's, got into the workspace) fill RaveInstance,
-        /// and the remote control listens for the game.
+        /// type definitions and banks (the depot's, got into the workspace) and the plug-ins of
+        /// its plug-in list fill RaveInstance, and the remote control listens for the game.
         /// </summary>
         [Fact]
         public void TheStartOpensTheProjectPickedFromTheList()
@@ -62,6 +62,9 @@ namespace Tests.Editor
                 var sounds = RaveInstance.ObjectLookupTables[new ObjectLookupId("SOUNDS", "BASE")];
                 Assert.Equal(new[] { "SHOT", "RELOAD" }, sounds["SHOT_AND_RELOAD"].References.Select(r => r.ObjectInstance.Name));
 
+                EditorStart.LoadPlugins();
+                Assert.Contains("Waves.Pending Waves", RaveInstance.PluginManager.ReportPlugins.Select(plugin => plugin.GetName()));
+
                 WaitForFreePort();
                 remoteControl = EditorStart.StartRemoteControl();
                 Assert.Same(remoteControl, RaveInstance.RemoteControl);
@@ -88,6 +91,7 @@ namespace Tests.Editor
             }
             finally
             {
+                RaveInstance.PluginManager = null;
                 if (remoteControl != null)
                 {
                     remoteControl.Shutdown();
