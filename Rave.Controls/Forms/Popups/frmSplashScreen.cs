@@ -16,7 +16,6 @@ namespace Rave.Controls.Forms.Popups
             FormBorderStyle = FormBorderStyle.None;
             StartPosition = FormStartPosition.CenterScreen;
             ShowInTaskbar = false;
-            TopMost = true;
             BackColor = Color.FromArgb(45, 45, 48);
             ClientSize = new Size(420, 120);
             Controls.Add(new Label { Text = "RAVE", ForeColor = Color.White, Font = new Font(Font.FontFamily, 24), Location = new Point(16, 16), AutoSize = true });
