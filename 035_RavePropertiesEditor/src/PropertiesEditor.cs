@@ -7,6 +7,7 @@ using rage.ToolLib;
 using Rave.Controls.Forms.Docking;
 using Rave.Instance;
 using Rave.Plugins.Infrastructure.Interfaces;
+using Rave.Types;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 
@@ -50,6 +51,8 @@ namespace Rave.PropertiesEditor
             toolStrip.Items.Add(new ToolStripButton("Stop", null, (sender, e) => StopAudition()) { ToolTipText = "Stop auditioning (Escape)" });
             toolStrip.Items.Add(m_autoUpdate);
             toolStrip.Items.Add(new ToolStripButton("New Window", null, (sender, e) => OnCreateFloatingEditorClick.Raise(m_objectInstance)) { ToolTipText = "Edit the object in a window of its own" });
+            toolStrip.Items.Add(new ToolStripButton("Copy", null, (sender, e) => TypeUtils.ObjectClipboard = m_objectInstance ?? TypeUtils.ObjectClipboard) { ToolTipText = "Put the object on the object clipboard" });
+            toolStrip.Items.Add(new ToolStripButton("Paste", null, (sender, e) => Paste()) { ToolTipText = "Copy the fields of the object on the clipboard into this one" });
             toolStrip.Items.Add(new ToolStripSeparator());
             toolStrip.Items.Add(m_title);
 
@@ -158,6 +161,15 @@ namespace Rave.PropertiesEditor
             if (m_objectInstance != null)
             {
                 AuditionSound.Raise(m_objectInstance);
+            }
+        }
+
+        private void Paste()
+        {
+            if (m_objectInstance != null)
+            {
+                TypeUtils.ApplyObjectClipboardToObject(m_objectInstance, string.Empty);
+                RefreshView();
             }
         }
 

@@ -4,21 +4,26 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Forms;
 using rage;
 using Rave;
+using Rave.Controls.Forms.Popups;
 using Rave.Instance;
+using Rave.Types;
+using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Structs;
 using Rave.Types.Objects.Templates;
 using Rave.Types.Waves;
 using Rave.Utils;
 using Rave.Utils.Reports;
 using Tests.Core;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.Editor
 {
     [Collection("Core")]
-    public class EditorStartTests
+    public class EditorJobTests
     {
         /// <summary>
         /// Job 3: the project picked from the project list is remembered first; its settings,
@@ -98,6 +103,43 @@ namespace Tests.Editor
                     WaitForFreePort();
                 }
                 Directory.Delete(root, true);
+            }
+        }
+
+        /// <summary>
+        /// Job 3: the properties editor puts the object it shows on the object clipboard, the
+        /// clipboard editor changes its XML in its bank, and Paste copies the base sound's fields
+        /// into another sound, leaving its own.
+        /// </summary>
+        [Fact]
+        public void AnObjectIsCopiedEditedOnTheClipboardAndPasted()
+        {
+            using (var project = new CoreProject())
+            using (var form = new Form())
+            {
+                project.Open();
+                IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
+                Assert.True(bank.Checkout(false));
+                var editor = new Rave.PropertiesEditor.PropertiesEditor { Dock = DockStyle.Fill };
+                form.Controls.Add(editor);
+                form.Show();
+                ToolStrip toolStrip = PaneJobTests.Find<ToolStrip>(editor);
+                editor.EditObject(bank.FindObjectInstance("SHOT"));
+                toolStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Copy").PerformClick();
+
+                var clipboardEditor = new frmClipboardEditor();
+                Assert.True(clipboardEditor.Init(TypeUtils.ObjectClipboard));
+                clipboardEditor.Show();
+                clipboardEditor.Controls.OfType<TextBox>().Single().Text = "<SimpleSound name='SHOT'><Volume>-600</Volume><Category>SFX</Category></SimpleSound>";
+                clipboardEditor.Controls.OfType<Button>().Single().PerformClick();
+                editor.EditObject(bank.FindObjectInstance("RELOAD"));
+                toolStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Paste").PerformClick();
+
+                Assert.Equal("-600", bank.FindObjectInstance("SHOT").Node["Volume"].InnerText);
+                Assert.Null(bank.FindObjectInstance("SHOT").Node["WaveRef"]);
+                Assert.Equal("-600", bank.FindObjectInstance("RELOAD").Node["Volume"].InnerText);
+                Assert.Equal("RELOAD", bank.FindObjectInstance("RELOAD").Node["WaveRef"]["WaveName"].InnerText);
+                TypeUtils.ObjectClipboard = null;
             }
         }
 
