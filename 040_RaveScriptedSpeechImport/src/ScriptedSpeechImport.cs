@@ -191,7 +191,7 @@ namespace Rave.ScriptedSpeechImport
 
         /// <summary>
         /// Linear search for the first BankNode child whose name matches exactly; returns null when
-        /// none does.
+        /// none does. Wave folders are looked up through it as well.
         /// </summary>
         private static BankNode GetChildNode(EditorTreeNode parentNode, String name)
         {
@@ -625,7 +625,7 @@ namespace Rave.ScriptedSpeechImport
                 actions.Add(act);
             }
 
-            return parent.Nodes.OfType<WaveFolderNode>().FirstOrDefault(node => node.GetObjectName() == folderName);
+            return (WaveFolderNode)GetChildNode(parent, folderName);
         }
 
         

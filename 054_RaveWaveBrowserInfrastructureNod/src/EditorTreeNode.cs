@@ -58,14 +58,14 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
         public static bool AllowAutoLock { get; set; }
 
         /// <summary>
-        /// The nearest bank node at or above the node, or null.
+        /// The nearest bank node at or above the node that is not a wave folder, or null.
         /// </summary>
         public static BankNode FindParentBankNode(TreeNode node)
         {
             for (TreeNode current = node; current != null; current = current.Parent)
             {
                 var bankNode = current as BankNode;
-                if (bankNode != null)
+                if (bankNode != null && !(bankNode is WaveFolderNode))
                 {
                     return bankNode;
                 }

@@ -3,10 +3,11 @@ using Rave.WaveBrowser.Infrastructure.Interfaces;
 namespace Rave.WaveBrowser.Infrastructure.Nodes
 {
     /// <summary>
-    /// A folder of waves inside a bank. Waves take it as a bank folder (their paths run through
-    /// it), and it is locked with its bank.
+    /// A folder of waves inside a bank. The callers take it as a bank nested in its bank (waves'
+    /// parents are cast to BankNode); it is locked with the node above it, and the bank a wave
+    /// belongs to is the nearest bank above that is not a wave folder.
     /// </summary>
-    public class WaveFolderNode : BankFolderNode
+    public class WaveFolderNode : BankNode
     {
         private const int BASE_IMAGE_INDEX = 20;
 
@@ -23,6 +24,26 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
         public override string GetTypeDescription()
         {
             return "Wave Folder";
+        }
+
+        public override bool IsNodeTypeLockable()
+        {
+            return false;
+        }
+
+        public override bool LockForEditing()
+        {
+            var parent = Parent as EditorTreeNode;
+            return parent != null && parent.LockForEditing();
+        }
+
+        public override bool TryToLock()
+        {
+            return TryToLockParent();
+        }
+
+        public override void Unlock()
+        {
         }
     }
 }

@@ -445,7 +445,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 menu.Items.Add("Add Waves...", null, (s, e) => AddWaves(node));
                 menu.Items.Add("Add Wave Folder...", null, (s, e) => AskName("Wave folder name", name => DoAction(ActionType.AddWaveFolder, Params(node, null, null, name, platforms, null))));
             }
-            if (node is BankNode)
+            if (node is BankNode && !(node is WaveFolderNode))
             {
                 menu.Items.Add("Build Preview Bank", null, (s, e) => BuildPreviewBank((BankNode)node));
             }
@@ -474,7 +474,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 menu.Items.Add("Add Preset...", null, (s, e) => AskName("Preset", name =>
                     DoAction(ActionType.AddPreset, Params(node, null, null, name, platforms, platforms.ToDictionary(platform => platform, platform => name)))));
             }
-            ActionType? delete = node is PackNode ? ActionType.DeletePack : node is BankNode ? ActionType.DeleteBank : node is WaveNode ? ActionType.DeleteWave
+            ActionType? delete = node is PackNode ? ActionType.DeletePack : node is BankNode && !(node is WaveFolderNode) ? ActionType.DeleteBank : node is WaveNode ? ActionType.DeleteWave
                 : node is BankFolderNode && !(node is WaveFolderNode) ? ActionType.DeleteBankFolder : (ActionType?)null;
             if (delete.HasValue)
             {
