@@ -97,14 +97,14 @@ namespace Rave.Tests
             platforms.Add("XENON");
             platforms.Add("PC");
 
-            IUserAction action = sm_WaveBrowser.CreateAction(ActionType.AddPack, new ActionParams(sm_WaveBrowser, null, null, null, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, "RAVE_TEST", platforms, null, null, null));
+            IUserAction action = sm_WaveBrowser.CreateAction(ActionType.NewFolder, new ActionParams(sm_WaveBrowser, null, null, null, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, "RAVE_TEST", platforms, null, null, null));
             if (action.Action())
                 sm_ActionLog.AddAction(action);
 
             WaveBrowserNodes.EditorTreeNode rave_test = FindNode("RAVE_TEST", sm_WaveBrowser.GetEditorTreeView().GetTreeView().Nodes);
             if (rave_test != null)
             {
-                action = sm_WaveBrowser.CreateAction(ActionType.AddBank, new ActionParams(sm_WaveBrowser, rave_test, null, null, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, "RAVE_TEST_BANK", platforms, null, null, null));
+                action = sm_WaveBrowser.CreateAction(ActionType.NewBank, new ActionParams(sm_WaveBrowser, rave_test, null, null, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, "RAVE_TEST_BANK", platforms, null, null, null));
                 if (action.Action())
                     sm_ActionLog.AddAction(action);
             }
@@ -126,7 +126,7 @@ namespace Rave.Tests
 
                 if (rave_test_bank != null)
                 {
-                    action = sm_WaveBrowser.CreateAction(ActionType.AddWave, new ActionParams(
+                    action = sm_WaveBrowser.CreateAction(ActionType.NewWave, new ActionParams(
                         sm_WaveBrowser, rave_test_bank, null, filepath, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, filename, platforms, null, null, null));
                     if (action.Action())
                     {
@@ -147,7 +147,7 @@ namespace Rave.Tests
                     // expected to refuse; a successful Action here is reported as an error instead
                     // of being logged.
                     wave = FindNode(filename, rave_test_bank.Nodes);
-                    action = sm_WaveBrowser.CreateAction(ActionType.ChangeWave, new ActionParams(sm_WaveBrowser, rave_test_bank, wave, filepath, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, filename, platforms, null, null, null));
+                    action = sm_WaveBrowser.CreateAction(ActionType.EditWave, new ActionParams(sm_WaveBrowser, rave_test_bank, wave, filepath, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, filename, platforms, null, null, null));
                     if (action.Action())
                     {
                         ErrorManager.HandleError("Edit Wave allowed after Add Wave", false);
@@ -170,7 +170,7 @@ namespace Rave.Tests
                 if (rave_test_bank != null)
                 {
                     wave = FindNode(filename, rave_test_bank.Nodes);
-                    action = sm_WaveBrowser.CreateAction(ActionType.ChangeWave, new ActionParams(sm_WaveBrowser, rave_test_bank, wave, filepath, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, filename, platforms, null, null, null));
+                    action = sm_WaveBrowser.CreateAction(ActionType.EditWave, new ActionParams(sm_WaveBrowser, rave_test_bank, wave, filepath, sm_WaveBrowser.GetEditorTreeView().GetTreeView(), sm_ActionLog, filename, platforms, null, null, null));
                     if (action.Action())
                     {
                         sm_ActionLog.AddAction(action);
