@@ -10,6 +10,7 @@ namespace Rave.Controls.Forms.Search
     using Rave.Utils.Popups;
     using Rave.WaveBrowser.Infrastructure.Nodes;
     using Rave.WaveBrowser.Infrastructure.Interfaces;
+    using Rave.WaveBrowser.WaveBrowser;
 
     /// <summary>
     /// Finds speech waves like the wave search, and runs a speech search plug-in on the waves
@@ -48,11 +49,8 @@ namespace Rave.Controls.Forms.Search
             }
 
             var paths = ((CheckedListBox)m_results).CheckedItems.Cast<string>().ToList();
-            var nodes = new ArrayList();
-            foreach (TreeNode node in m_waveBrowser.GetEditorTreeView().GetNodes())
-            {
-                AddWaveNodes(node, paths, nodes);
-            }
+            var nodes = new ArrayList(RaveDriveHelper.FlattenCollection(m_waveBrowser.GetEditorTreeView().GetNodes()).OfType<WaveNode>()
+                                                     .Where(waveNode => paths.Contains(waveNode.GetObjectPath().ToUpper())).ToList());
 
             using (var busy = new frmBusy(false))
             {
@@ -60,19 +58,6 @@ namespace Rave.Controls.Forms.Search
                 busy.SetUnknownDuration(true);
                 busy.Show(this);
                 item.Plugin.Process(m_waveBrowser, m_waveBrowser.GetActionLog(), nodes, busy);
-            }
-        }
-
-        private static void AddWaveNodes(TreeNode node, System.Collections.Generic.List<string> paths, ArrayList nodes)
-        {
-            var waveNode = node as WaveNode;
-            if (waveNode != null && paths.Contains(waveNode.GetObjectPath().ToUpper()))
-            {
-                nodes.Add(waveNode);
-            }
-            foreach (TreeNode child in node.Nodes)
-            {
-                AddWaveNodes(child, paths, nodes);
             }
         }
 

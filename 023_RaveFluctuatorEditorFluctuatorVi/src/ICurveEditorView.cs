@@ -11,10 +11,6 @@ namespace Rave.FluctuatorEditor.FluctuatorViewer
 	/// </summary>
 	public interface ICurveEditorView : IDisposable
 	{
-		double XAxisLength { get; set; }
-
-		double YAxisLength { get; set; }
-
 		bool IsCheckedOut { get; set; }
 
 		ICurveEditorViewModel ViewModel { get; }

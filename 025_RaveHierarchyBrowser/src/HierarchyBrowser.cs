@@ -19,6 +19,7 @@ using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 using Rave.Types.Infrastructure.Structs;
 using Rave.Types.Objects;
 using Rave.Utils;
+using Rave.WaveBrowser.WaveBrowser;
 
 namespace Rave.HierarchyBrowser
 {
@@ -143,7 +144,7 @@ namespace Rave.HierarchyBrowser
         /// </summary>
         public void ShowNode(IObjectInstance objectInstance)
         {
-            ObjectNode node = AllNodes(m_treeView.Nodes).OfType<ObjectNode>().FirstOrDefault(n => n.ObjectInstance == objectInstance);
+            ObjectNode node = RaveDriveHelper.FlattenCollection(m_treeView.Nodes).OfType<ObjectNode>().FirstOrDefault(n => n.ObjectInstance == objectInstance);
             if (node != null)
             {
                 node.EnsureVisible();
@@ -161,7 +162,7 @@ namespace Rave.HierarchyBrowser
                 m_objectInstance = null;
                 m_treeView.Nodes.Clear();
             }
-            else if (AllNodes(m_treeView.Nodes).OfType<ObjectNode>().Any(n => n.ObjectInstance == objectInstance))
+            else if (RaveDriveHelper.FlattenCollection(m_treeView.Nodes).OfType<ObjectNode>().Any(n => n.ObjectInstance == objectInstance))
             {
                 Rebuild();
             }
@@ -245,18 +246,6 @@ namespace Rave.HierarchyBrowser
                 var child = new ObjectRefNode(reference.Key, null, reference.Value, ShouldAppendType);
                 node.Nodes.Add(child);
                 AddReferences(child, reference.Key, new HashSet<IObjectInstance> { reference.Key });
-            }
-        }
-
-        private static IEnumerable<TreeNode> AllNodes(TreeNodeCollection nodes)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                yield return node;
-                foreach (TreeNode child in AllNodes(node.Nodes))
-                {
-                    yield return child;
-                }
             }
         }
 

@@ -26,6 +26,7 @@ using Rave.Types.Infrastructure.Structs;
 using Rave.Types.Objects;
 using Rave.Utils;
 using Rave.WaveBrowser.Infrastructure.Nodes;
+using Rave.WaveBrowser.WaveBrowser;
 using BaseNode = Rave.ObjectBrowser.Infrastructure.Nodes.BaseNode;
 using WaveContainerNode = Rave.WaveBrowser.Infrastructure.Nodes.WaveContainerNode;
 
@@ -281,21 +282,9 @@ namespace Rave.ObjectBrowser
             {
                 FindObjectNodeWithMuteSolo(muteSolo, m_treeView.Nodes, soloed);
             }
-            foreach (SoundNode node in AllNodes(m_treeView.Nodes).OfType<SoundNode>())
+            foreach (SoundNode node in RaveDriveHelper.FlattenCollection(m_treeView.Nodes).OfType<SoundNode>())
             {
                 node.ForeColor = soloed.Contains(node) ? Color.Green : (muted.Contains(node) ? Color.Gray : Color.Empty);
-            }
-        }
-
-        private static IEnumerable<TreeNode> AllNodes(TreeNodeCollection nodes)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                yield return node;
-                foreach (TreeNode child in AllNodes(node.Nodes))
-                {
-                    yield return child;
-                }
             }
         }
 

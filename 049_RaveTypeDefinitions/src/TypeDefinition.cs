@@ -106,16 +106,6 @@ namespace Rave.TypeDefinitions
             return m_descendantTypes;
         }
 
-        /// <summary>
-        /// Distinct non-empty display groups in ordinal sort order.
-        /// </summary>
-        public List<string> GetDisplayGroups()
-        {
-            var groups = Fields.Where(f => !string.IsNullOrEmpty(f.DisplayGroup)).Select(f => f.DisplayGroup).Distinct().ToList();
-            groups.Sort();
-            return groups;
-        }
-
         public override string ToString()
         {
             return Name;

@@ -11,7 +11,7 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
     /// <summary>
     /// Base of the wave browser's tree nodes: a node named after the file or folder it stands
     /// for, whose path is built from its ancestors. It is on one or more platforms, each with the
-    /// state it is shown in and the element of that platform's wave list it came from.
+    /// state it is shown in.
     /// </summary>
     public abstract class EditorTreeNode : TreeNode
     {
@@ -41,7 +41,6 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
         protected readonly IWaveBrowser m_waveBrowser;
         private readonly string m_objectName;
         private readonly Dictionary<string, NodeDisplayState> m_platformStates = new Dictionary<string, NodeDisplayState>();
-        private readonly Dictionary<string, XElement> m_platformXmlNodes = new Dictionary<string, XElement>();
 
         protected EditorTreeNode(IActionLog actionLog, string objectName, IWaveBrowser waveBrowser)
             : base(objectName)
@@ -147,18 +146,12 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
             m_platformStates[platform] = state;
         }
 
+        /// <summary>
+        /// Told the element of the platform's wave list the node was made from; nothing reads it
+        /// back, so it is not kept.
+        /// </summary>
         public void SetPlatformXmlNode(string platform, XElement element)
         {
-            m_platformXmlNodes[platform] = element;
-        }
-
-        /// <summary>
-        /// The element of the platform's wave list the node was made from, or null.
-        /// </summary>
-        public XElement GetPlatformXmlNode(string platform)
-        {
-            XElement element;
-            return m_platformXmlNodes.TryGetValue(platform, out element) ? element : null;
         }
 
         public void UpdateDisplayState(NodeDisplayState state, string platform)

@@ -61,11 +61,8 @@ namespace Xceed.Wpf.AvalonDock.Controls
     {
         public LayoutFloatingWindowControl(LayoutAnchorable anchorable)
         {
-            Model = anchorable;
             Title = anchorable.Title;
             Content = anchorable.Content;
         }
-
-        public LayoutAnchorable Model { get; private set; }
     }
 }

@@ -10,24 +10,18 @@ namespace SharpDX.DirectSound
 {
     public enum CooperativeLevel
     {
-        Normal = 1,
-        Priority = 2,
-        Exclusive = 3,
-        WritePrimary = 4
+        Priority = 2
     }
 
     [Flags]
     public enum PlayFlags
     {
-        None = 0,
-        Looping = 1
+        None = 0
     }
 
     [Flags]
     public enum LockFlags
     {
-        None = 0,
-        FromWriteCursor = 1,
         EntireBuffer = 2
     }
 
@@ -43,16 +37,13 @@ namespace SharpDX.DirectSound
         public int BufferBytes { get; set; }
     }
 
+    /// <summary>
+    /// The device: there is no other program to share it with, so the cooperative level changes nothing.
+    /// </summary>
     public class DirectSound
     {
-        public IntPtr CooperativeWindow { get; private set; }
-
-        public CooperativeLevel CooperativeLevel { get; private set; }
-
         public void SetCooperativeLevel(IntPtr windowHandle, CooperativeLevel level)
         {
-            CooperativeWindow = windowHandle;
-            CooperativeLevel = level;
         }
     }
 
@@ -62,8 +53,6 @@ namespace SharpDX.DirectSound
         private readonly int m_bytesPerSecond;
         private readonly Stopwatch m_clock = new Stopwatch();
         private int m_startPosition;
-        private bool m_looping;
-        private int m_lockOffset;
 
         public SecondarySoundBuffer(DirectSound directSound, SoundBufferDescription description)
         {
@@ -99,14 +88,8 @@ namespace SharpDX.DirectSound
             }
         }
 
-        public byte[] Data
-        {
-            get { return m_data; }
-        }
-
         public void Play(int priority, PlayFlags flags)
         {
-            m_looping = (flags & PlayFlags.Looping) != 0;
             m_clock.Start();
         }
 
@@ -119,20 +102,19 @@ namespace SharpDX.DirectSound
         public void GetCurrentPosition(out int playPosition, out int writePosition)
         {
             long position = m_startPosition + (long)(m_clock.Elapsed.TotalSeconds * m_bytesPerSecond);
-            playPosition = m_data.Length == 0 ? 0 : (int)(m_looping ? position % m_data.Length : Math.Min(position, m_data.Length));
+            playPosition = (int)Math.Min(position, m_data.Length);
             writePosition = playPosition;
         }
 
         /// <summary>
-        /// A stream over the locked bytes; Unlock copies what was written into the buffer.
+        /// A stream over the whole buffer (the only lock SoundPlayback takes); Unlock copies what
+        /// was written into the buffer.
         /// </summary>
         public DataStream Lock(int offset, int sizeBytes, LockFlags flags, out DataStream secondPart)
         {
             secondPart = null;
-            m_lockOffset = (flags & LockFlags.EntireBuffer) != 0 ? 0 : offset;
-            int size = (flags & LockFlags.EntireBuffer) != 0 ? m_data.Length : sizeBytes;
-            var stream = new DataStream(Math.Max(size, 1), true, true);
-            stream.Write(m_data, m_lockOffset, Math.Min(size, m_data.Length - m_lockOffset));
+            var stream = new DataStream(Math.Max(m_data.Length, 1), true, true);
+            stream.Write(m_data, 0, m_data.Length);
             stream.Position = 0;
             return stream;
         }
@@ -140,7 +122,7 @@ namespace SharpDX.DirectSound
         public void Unlock(DataStream firstPart, DataStream secondPart)
         {
             firstPart.Position = 0;
-            firstPart.Read(m_data, m_lockOffset, (int)Math.Min(firstPart.Length, m_data.Length - m_lockOffset));
+            firstPart.Read(m_data, 0, (int)Math.Min(firstPart.Length, m_data.Length));
             firstPart.Dispose();
         }
     }

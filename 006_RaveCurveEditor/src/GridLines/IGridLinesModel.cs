@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Windows.Shapes;
 
 namespace Rave.CurveEditor.GridLines
 {
@@ -14,7 +12,5 @@ namespace Rave.CurveEditor.GridLines
         double Height { get; set; }
 
         double Width { get; set; }
-
-        IList<Line> AllLines { get; }
     }
 }

@@ -46,14 +46,6 @@ namespace Rave.WaveBrowser.WaveBrowser
         }
 
         /// <summary>
-        /// The names of the packs known on this platform.
-        /// </summary>
-        public IEnumerable<string> PackNames
-        {
-            get { return m_packs.Keys; }
-        }
-
-        /// <summary>
         /// The pack's stores; an unknown pack starts with empty ones.
         /// </summary>
         public PackMetadata GetPackMetadata(string packName)

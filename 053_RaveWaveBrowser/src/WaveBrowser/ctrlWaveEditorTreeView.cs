@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using rage;
+using Rave.Controls.Forms.Popups;
 using Rave.Instance;
 using Rave.Plugins.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.Objects;
@@ -542,17 +543,10 @@ namespace Rave.WaveBrowser.WaveBrowser
 
         private void AskName(string prompt, Action<string> use)
         {
-            using (var form = new Form { Text = prompt, Width = 300, Height = 110, FormBorderStyle = FormBorderStyle.FixedDialog, StartPosition = FormStartPosition.CenterParent })
+            frmSimpleInput.InputResult input = frmSimpleInput.GetInput(this, prompt);
+            if (!input.HasBeenCancelled && input.data.Trim().Length > 0)
             {
-                var text = new TextBox { Dock = DockStyle.Top };
-                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
-                form.Controls.Add(text);
-                form.Controls.Add(ok);
-                form.AcceptButton = ok;
-                if (form.ShowDialog(this) == DialogResult.OK && text.Text.Trim().Length > 0)
-                {
-                    use(m_waveBrowser.FormatGameString(text.Text.Trim()));
-                }
+                use(m_waveBrowser.FormatGameString(input.data.Trim()));
             }
         }
     }

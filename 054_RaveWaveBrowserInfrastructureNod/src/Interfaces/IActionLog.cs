@@ -15,8 +15,6 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
 
         IUserAction GetUndoAction();
 
-        IUserAction GetRedoAction();
-
         void UndoLastAction();
 
         void RedoNextAction();
@@ -33,15 +31,7 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
         /// </summary>
         int GetCommitLogCount();
 
-        IUserAction SearchForPackDeletion(string packPath);
-
-        IUserAction SearchForBankDeletion(string bankPath);
-
         IUserAction SearchForWaveDeletion(string wavePath);
-
-        IUserAction SearchForPackAdd(string packPath);
-
-        IUserAction SearchForBankAdd(string bankPath);
 
         IUserAction SearchForWaveAdd(string wavePath);
 

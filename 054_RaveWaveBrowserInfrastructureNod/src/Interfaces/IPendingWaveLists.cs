@@ -22,7 +22,5 @@ namespace Rave.WaveBrowser.Infrastructure.Interfaces
         void ShowBuiltWaves(TreeView treeView, IActionLog log);
 
         void ShowBuiltWavesOfPack(string packName, TreeView treeView, IActionLog log);
-
-        bool ArePendingWavelistsCheckedOut();
     }
 }

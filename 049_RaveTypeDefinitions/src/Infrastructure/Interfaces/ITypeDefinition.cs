@@ -23,6 +23,5 @@ namespace Rave.TypeDefinitions.Infrastructure.Interfaces
         IFieldDefinition[] FindObjectRefFields();
         XmlNode GenerateDefaultXmlNode(XmlDocument parentDoc, string objectName);
         IEnumerable<ITypeDefinition> GetDescendantTypes();
-        List<string> GetDisplayGroups();
     }
 }

@@ -17,7 +17,6 @@ namespace Rave.Types.Infrastructure.Interfaces.ObjectBanks
 
         void ComputeReferences();
         IXmlBank FindBank(string path);
-        IXmlBank FindBankByName(string name);
         IObjectBank FindObjectBank(string path);
         IObjectBank FindObjectBankByName(string name);
         void LoadBank(FileInfo file, string episode, string type);

@@ -13,6 +13,5 @@ namespace Rave.Types.Infrastructure.Interfaces.Validation
         IList<IObjectValidator> ObjectValidators { get; }
 
         bool ValidateObjectBank(IObjectBank objectBank, out StringBuilder errors, out StringBuilder warnings);
-        bool ValidateObjectBanks(IList<IObjectBank> objectBanks, out StringBuilder errors, out StringBuilder warnings);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace Rave.Types.Infrastructure.Interfaces.VariableList
@@ -15,8 +14,6 @@ namespace Rave.Types.Infrastructure.Interfaces.VariableList
 
         IVariableListGroup AddGroup(string path, string label = null, bool includeInPath = true, char delimiter = '.');
         IVariableListItem AddItem(string path, string label = null, char delimiter = '.');
-        System.Windows.Forms.ContextMenu GetContextMenu_Forms(EventHandler handler = null);
-        IList<IVariableListItem> GetGroupItems(string path, char delimiter = '.');
         IVariableListItem GetItem(string path, char delimiter = '.');
         IList<IVariableListGroup> GetSubGroups(string path, char delimiter = '.');
     }
