@@ -1,7 +1,5 @@
-using System;
 using System.Windows;
-using System.Xml;
-using Rave.Plugins.Infrastructure.Interfaces;
+using Rave.Plugins;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 
 namespace MathOperationEditor
@@ -9,48 +7,22 @@ namespace MathOperationEditor
     /// <summary>
     /// Opens the math operation editor on MathOperationSound objects.
     /// </summary>
-    public class MathOperationEditorPlugin : IRAVEObjectEditorPlugin
+    public class MathOperationEditorPlugin : ObjectEditorPlugin
     {
         private readonly MathOperationEditorViewModel m_viewModel = new MathOperationEditorViewModel();
         private MathOperationEditorView m_view;
-        private string m_name = "Math Operation Editor";
 
-        event Action<IObjectInstance> IRAVEObjectEditorPlugin.OnObjectRefClick
+        public MathOperationEditorPlugin()
+            : base("Math Operation Editor", "MathOperationSound")
         {
-            add { }
-            remove { }
         }
 
-        public string ObjectType
-        {
-            get { return "MathOperationSound"; }
-        }
-
-        public UIElement View
+        public override UIElement View
         {
             get { return m_view ?? (m_view = new MathOperationEditorView { DataContext = m_viewModel }); }
         }
 
-        public string GetName()
-        {
-            return m_name;
-        }
-
-        /// <summary>
-        /// Takes the plug-in's name from the Name element of its list node, when it has one.
-        /// </summary>
-        public bool Init(XmlNode settings)
-        {
-            XmlNode name = settings == null ? null : settings["Name"];
-            if (name != null && !string.IsNullOrEmpty(name.InnerText))
-            {
-                m_name = name.InnerText;
-            }
-
-            return true;
-        }
-
-        public void EditObject(IObjectInstance objectInstance)
+        public override void EditObject(IObjectInstance objectInstance)
         {
             m_viewModel.EditObject(objectInstance);
         }

@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel;
-using System.Globalization;
 using System.Windows.Forms;
 using System.Xml;
+using Rave.PropertiesEditor.TemplateCustomNodes;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 
@@ -12,29 +12,16 @@ namespace Rave.PropertiesEditor.CustomNodes
     /// Cell of a floating point field, edited through a NumericEditingControl.
     /// </summary>
     [DesignerCategory("code")]
-    public class ctrlNumericCell : DataGridViewTextBoxCell, IFieldCell
+    public class ctrlNumericCell : ctrlFieldTextCell
     {
-        private string m_alias;
         private NumericEditingControl m_editor;
-        private IFieldDefinitionInstance m_fieldInstance;
-        private IObjectInstance m_objectInstance;
-        private XmlNode m_parentNode;
 
         public override Type EditType
         {
             get { return typeof(NumericEditingControl); }
         }
 
-        public bool IsDefaultValue
-        {
-            get
-            {
-                XmlNode node = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
-                return node == null || node.InnerText == m_fieldInstance.DefaultValue;
-            }
-        }
-
-        public CellType Type
+        public override CellType Type
         {
             get { return CellType.NUMERIC; }
         }
@@ -44,40 +31,18 @@ namespace Rave.PropertiesEditor.CustomNodes
         /// </summary>
         internal static HorizontalAlignment TranslateAlignment(DataGridViewContentAlignment align)
         {
-            switch (align)
-            {
-                case DataGridViewContentAlignment.TopRight:
-                case DataGridViewContentAlignment.MiddleRight:
-                case DataGridViewContentAlignment.BottomRight:
-                    return HorizontalAlignment.Right;
-                case DataGridViewContentAlignment.TopCenter:
-                case DataGridViewContentAlignment.MiddleCenter:
-                case DataGridViewContentAlignment.BottomCenter:
-                    return HorizontalAlignment.Center;
-                default:
-                    return HorizontalAlignment.Left;
-            }
+            return ctrlTemplateNumericCell.TranslateAlignment(align);
         }
 
         public void Init(IObjectInstance objectInstance, XmlNode parent, IFieldDefinitionInstance fieldInstance, string fieldAlias, bool draw)
         {
-            m_objectInstance = objectInstance;
-            m_parentNode = parent;
-            m_fieldInstance = fieldInstance;
-            m_alias = string.IsNullOrEmpty(fieldAlias) ? fieldInstance.Name : fieldAlias;
-            Value = GetValue();
-        }
-
-        private string GetValue()
-        {
-            XmlNode node = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
-            return node != null ? node.InnerText : m_fieldInstance.DefaultValue;
+            Bind(objectInstance, parent, fieldInstance, fieldAlias);
         }
 
         public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
         {
             base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
-            m_editor = DataGridView.EditingControl as NumericEditingControl;
+            m_editor = (NumericEditingControl)DataGridView.EditingControl;
             m_editor.Init(m_objectInstance, m_parentNode, m_fieldInstance, m_alias);
         }
 
@@ -88,16 +53,6 @@ namespace Rave.PropertiesEditor.CustomNodes
                 m_editor.UpdateNode();
             }
             base.DetachEditingControl();
-            Value = GetValue();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            m_objectInstance = null;
-            m_parentNode = null;
-            m_fieldInstance = null;
-            m_editor = null;
-            base.Dispose(disposing);
         }
     }
 }

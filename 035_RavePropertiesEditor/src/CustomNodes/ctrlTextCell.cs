@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Windows.Forms;
 using System.Xml;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.Objects;
@@ -11,68 +10,24 @@ namespace Rave.PropertiesEditor.CustomNodes
     /// missing) when the edit ends and differs from what is stored.
     /// </summary>
     [DesignerCategory("code")]
-    public class ctrlTextCell : DataGridViewTextBoxCell, IFieldCell
+    public class ctrlTextCell : ctrlFieldTextCell
     {
-        private string m_alias;
-        private IFieldDefinitionInstance m_fieldInstance;
-        private IObjectInstance m_objectInstance;
-        private XmlNode m_parentNode;
-
-        public bool IsDefaultValue
-        {
-            get
-            {
-                XmlNode node = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
-                return node == null || node.InnerText == m_fieldInstance.DefaultValue;
-            }
-        }
-
-        public CellType Type
+        public override CellType Type
         {
             get { return CellType.TEXT; }
         }
 
         public void Init(IObjectInstance objectInstance, XmlNode parent, IFieldDefinitionInstance fieldInstance, string fieldAlias)
         {
-            m_objectInstance = objectInstance;
-            m_parentNode = parent;
-            m_fieldInstance = fieldInstance;
-            m_alias = string.IsNullOrEmpty(fieldAlias) ? fieldInstance.Name : fieldAlias;
             ISimpleFieldDefinitionInstance simpleField = fieldInstance.AsSimpleField();
             MaxInputLength = simpleField != null && simpleField.Length > 0 ? simpleField.Length - 1 : 32767;
-            Value = GetValue();
-        }
-
-        private string GetValue()
-        {
-            XmlNode node = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
-            return node != null ? node.InnerText : m_fieldInstance.DefaultValue;
+            Bind(objectInstance, parent, fieldInstance, fieldAlias);
         }
 
         public override void DetachEditingControl()
         {
-            Control editor = DataGridView.EditingControl;
-            if (editor != null && !m_objectInstance.IsReadOnly && editor.Text != GetValue())
-            {
-                XmlNode node = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
-                if (node == null)
-                {
-                    node = m_parentNode.OwnerDocument.CreateElement(m_alias);
-                    m_parentNode.AppendChild(node);
-                }
-                node.InnerText = editor.Text;
-                m_objectInstance.MarkAsDirty();
-            }
+            WriteEditorText();
             base.DetachEditingControl();
-            Value = GetValue();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            m_objectInstance = null;
-            m_parentNode = null;
-            m_fieldInstance = null;
-            base.Dispose(disposing);
         }
     }
 }

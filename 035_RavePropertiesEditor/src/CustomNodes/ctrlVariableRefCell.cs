@@ -13,45 +13,21 @@ namespace Rave.PropertiesEditor.CustomNodes
     /// other name may be typed.
     /// </summary>
     [DesignerCategory("code")]
-    public class ctrlVariableRefCell : DataGridViewTextBoxCell, IFieldCell
+    public class ctrlVariableRefCell : ctrlFieldTextCell
     {
-        private string m_alias;
-        private IFieldDefinitionInstance m_fieldInstance;
-        private IObjectInstance m_objectInstance;
-        private XmlNode m_parentNode;
-
         public override Type EditType
         {
             get { return typeof(VariableRefEditor); }
         }
 
-        public bool IsDefaultValue
-        {
-            get
-            {
-                XmlNode node = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
-                return node == null || node.InnerText == m_fieldInstance.DefaultValue;
-            }
-        }
-
-        public CellType Type
+        public override CellType Type
         {
             get { return CellType.VARREF; }
         }
 
         public void Init(IObjectInstance objectInstance, XmlNode parent, IFieldDefinitionInstance fieldInstance, string fieldAlias, bool draw)
         {
-            m_objectInstance = objectInstance;
-            m_parentNode = parent;
-            m_fieldInstance = fieldInstance;
-            m_alias = string.IsNullOrEmpty(fieldAlias) ? fieldInstance.Name : fieldAlias;
-            Value = GetValue();
-        }
-
-        private string GetValue()
-        {
-            XmlNode node = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
-            return node != null ? node.InnerText : m_fieldInstance.DefaultValue;
+            Bind(objectInstance, parent, fieldInstance, fieldAlias);
         }
 
         public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
@@ -68,28 +44,8 @@ namespace Rave.PropertiesEditor.CustomNodes
 
         public override void DetachEditingControl()
         {
-            Control editor = DataGridView.EditingControl;
-            if (editor != null && !m_objectInstance.IsReadOnly && editor.Text != GetValue())
-            {
-                XmlNode node = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
-                if (node == null)
-                {
-                    node = m_parentNode.OwnerDocument.CreateElement(m_alias);
-                    m_parentNode.AppendChild(node);
-                }
-                node.InnerText = editor.Text;
-                m_objectInstance.MarkAsDirty();
-            }
+            WriteEditorText();
             base.DetachEditingControl();
-            Value = GetValue();
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            m_objectInstance = null;
-            m_parentNode = null;
-            m_fieldInstance = null;
-            base.Dispose(disposing);
         }
     }
 
