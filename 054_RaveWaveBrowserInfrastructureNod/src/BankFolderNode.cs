@@ -23,25 +23,5 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
         {
             return "Bank Folder";
         }
-
-        public override bool IsNodeTypeLockable()
-        {
-            return false;
-        }
-
-        public override bool LockForEditing()
-        {
-            var parent = Parent as EditorTreeNode;
-            return parent != null && parent.LockForEditing();
-        }
-
-        public override bool TryToLock()
-        {
-            return TryToLockParent();
-        }
-
-        public override void Unlock()
-        {
-        }
     }
 }

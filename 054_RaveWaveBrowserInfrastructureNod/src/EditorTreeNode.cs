@@ -239,9 +239,29 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
 
         public abstract int GetBaseIconIndex(IWaveBrowser waveBrowser);
         public abstract string GetTypeDescription();
-        public abstract bool IsNodeTypeLockable();
-        public abstract bool LockForEditing();
-        public abstract bool TryToLock();
-        public abstract void Unlock();
+
+        /// <summary>
+        /// Whether the node is locked on its own; a node that is not (a folder, a tag) is locked
+        /// with the node above it, and a node with no lockable node above it is never locked.
+        /// </summary>
+        public virtual bool IsNodeTypeLockable()
+        {
+            return false;
+        }
+
+        public virtual bool LockForEditing()
+        {
+            var parent = Parent as EditorTreeNode;
+            return parent != null && parent.LockForEditing();
+        }
+
+        public virtual bool TryToLock()
+        {
+            return TryToLockParent();
+        }
+
+        public virtual void Unlock()
+        {
+        }
     }
 }

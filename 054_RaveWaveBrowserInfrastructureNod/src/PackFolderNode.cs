@@ -23,24 +23,5 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
         {
             return "Pack Folder";
         }
-
-        public override bool IsNodeTypeLockable()
-        {
-            return false;
-        }
-
-        public override bool LockForEditing()
-        {
-            return false;
-        }
-
-        public override bool TryToLock()
-        {
-            return false;
-        }
-
-        public override void Unlock()
-        {
-        }
     }
 }

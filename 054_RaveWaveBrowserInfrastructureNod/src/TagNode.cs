@@ -65,25 +65,5 @@ namespace Rave.WaveBrowser.Infrastructure.Nodes
         {
             return "Tag";
         }
-
-        public override bool IsNodeTypeLockable()
-        {
-            return false;
-        }
-
-        public override bool LockForEditing()
-        {
-            var parent = Parent as EditorTreeNode;
-            return parent != null && parent.LockForEditing();
-        }
-
-        public override bool TryToLock()
-        {
-            return TryToLockParent();
-        }
-
-        public override void Unlock()
-        {
-        }
     }
 }
