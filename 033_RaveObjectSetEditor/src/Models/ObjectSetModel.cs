@@ -154,7 +154,6 @@ namespace Rave.ObjectSetEditor.Models
             ITypeDefinition allowed = entryField == null || string.IsNullOrEmpty(entryField.AllowedType) ? null : m_objectInstance.TypeDefinitions.FindTypeDefinition(entryField.AllowedType);
             if (allowed != null)
             {
-                AllowedTypes.Add(allowed.Name);
                 foreach (ITypeDefinition descendant in allowed.GetDescendantTypes())
                 {
                     AllowedTypes.Add(descendant.Name);
