@@ -22,11 +22,6 @@ namespace MetadataLib
                 Load(stream, bigEndian, schemaPath);
         }
 
-        public MetadataFile(Stream stream, bool bigEndian, string schemaPath)
-        {
-            Load(stream, bigEndian, schemaPath);
-        }
-
         public IList<MetadataObject> Objects { get; private set; }
 
         /// <summary>

@@ -11,10 +11,6 @@ namespace rage.ToolLib
         private string m_Value;
         private uint m_Key;
 
-        public Hash()
-        {
-        }
-
         public string Value
         {
             get { return m_Value; }

@@ -118,23 +118,6 @@ namespace WaveSlotDataLib
             Hash t = new Hash { Value = "0" };
             zeroHash = t.Key;
         }
-
-        /// <summary>
-        /// Reads metadata compiled in memory for the named platform. With no pack list, slots
-        /// still come out, but one with a static bank cannot name it and fails the run.
-        /// </summary>
-        public WaveSlotDataGenerator(string platform, bool bigEndian, string schemaPathLocal, string packListPathLocal, Stream input)
-        {
-            SchemaPathLocal = schemaPathLocal;
-            PackListPathLocal = packListPathLocal;
-            BigEndian = bigEndian;
-            Banks = new Dictionary<UInt32, string>();
-
-            input.Position = 0;
-            MetadataFile = new MetadataFile(input, BigEndian, SchemaPathLocal);
-
-            zeroHash = new Hash { Value = "0" }.Key;
-        }
         #endregion //Constructor
 
         #region Public Functions
@@ -147,7 +130,7 @@ namespace WaveSlotDataLib
         public XDocument Run()
         {
             // Load wave bank data
-            if (PackListPathLocal != null && !LoadWaveBanks(PackListPathLocal))
+            if (!LoadWaveBanks(PackListPathLocal))
             {
                 string str = "Failed to load wave bank data";
                 error.AppendLine(str);

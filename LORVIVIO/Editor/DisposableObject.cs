@@ -7,15 +7,15 @@ namespace LORVIVIO.Editor
     /// </summary>
     public abstract class DisposableObject : IDisposable
     {
-        public bool IsDisposed { get; private set; }
+        private bool m_Disposed;
 
         public void Dispose()
         {
-            if (IsDisposed)
+            if (m_Disposed)
             {
                 return;
             }
-            IsDisposed = true;
+            m_Disposed = true;
             DisposeManagedResources();
         }
 

@@ -2,16 +2,10 @@ using System;
 
 namespace LORVIVIO.Editor
 {
+    /// <summary>
+    /// The arguments of a value's change event.
+    /// </summary>
     public class ValueChangedEventArgs<T> : EventArgs
     {
-        public ValueChangedEventArgs(T oldValue, T newValue)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public T OldValue { get; private set; }
-
-        public T NewValue { get; private set; }
     }
 }

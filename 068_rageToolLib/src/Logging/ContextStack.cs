@@ -15,11 +15,6 @@ namespace rage.ToolLib.Logging
             m_Contexts.Push(context);
         }
 
-        public void Pop()
-        {
-            m_Contexts.Pop();
-        }
-
         /// <summary>
         /// The contexts from outermost to innermost, joined with '/'.
         /// </summary>

@@ -8,7 +8,6 @@ namespace rage.ToolLib.Logging
         void Information(string message);
         void Warning(string message);
         void Error(string message);
-        bool HasErrors { get; }
     }
 
     /// <summary>

@@ -17,8 +17,6 @@ namespace rage.ToolLib.Logging
             m_Contexts.Push(context);
         }
 
-        public bool HasErrors { get; private set; }
-
         public void Information(string message)
         {
             Write("Information", message);
@@ -31,7 +29,6 @@ namespace rage.ToolLib.Logging
 
         public void Error(string message)
         {
-            HasErrors = true;
             Write("Error", message);
         }
 

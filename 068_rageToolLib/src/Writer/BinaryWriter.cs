@@ -8,7 +8,7 @@ namespace rage.ToolLib.Writer
     /// Writer for binary streams, the counterpart of Reader.BinaryReader: multi-byte values are
     /// reversed when the target is big-endian.
     /// </summary>
-    public class BinaryWriter : IWriter, IDisposable
+    public class BinaryWriter
     {
         public BinaryWriter(Stream output, bool isBigEndian)
         {
@@ -20,21 +20,6 @@ namespace rage.ToolLib.Writer
 
         public bool IsBigEndian { get; private set; }
 
-        public void Close()
-        {
-            BinWriter.Close();
-        }
-
-        public UInt32 Seek(UInt32 offset, SeekOrigin origin)
-        {
-            return (UInt32)BinWriter.BaseStream.Seek(offset, origin);
-        }
-
-        public UInt32 Tell()
-        {
-            return (UInt32)BinWriter.BaseStream.Position;
-        }
-
         public void Write(SByte value)
         {
             BinWriter.Write(value);
@@ -45,44 +30,34 @@ namespace rage.ToolLib.Writer
             BinWriter.Write(value);
         }
 
-        public void Write(Byte[] bytes, bool needsEndian)
+        private void Write(Byte[] bytes)
         {
-            BinWriter.Write(needsEndian && IsBigEndian ? Utility.Reverse((byte[])bytes.Clone()) : bytes);
+            BinWriter.Write(IsBigEndian ? Utility.Reverse(bytes) : bytes);
         }
 
         public void Write(Int16 value)
         {
-            Write(BitConverter.GetBytes(value), true);
+            Write(BitConverter.GetBytes(value));
         }
 
         public void Write(UInt16 value)
         {
-            Write(BitConverter.GetBytes(value), true);
+            Write(BitConverter.GetBytes(value));
         }
 
         public void Write(Int32 value)
         {
-            Write(BitConverter.GetBytes(value), true);
+            Write(BitConverter.GetBytes(value));
         }
 
         public void Write(UInt32 value)
         {
-            Write(BitConverter.GetBytes(value), true);
-        }
-
-        public void Write(Int64 value)
-        {
-            Write(BitConverter.GetBytes(value), true);
-        }
-
-        public void Write(UInt64 value)
-        {
-            Write(BitConverter.GetBytes(value), true);
+            Write(BitConverter.GetBytes(value));
         }
 
         public void Write(float value)
         {
-            Write(BitConverter.GetBytes(value), true);
+            Write(BitConverter.GetBytes(value));
         }
 
         /// <summary>
@@ -92,13 +67,6 @@ namespace rage.ToolLib.Writer
         {
             BinWriter.Write(Encoding.ASCII.GetBytes(value));
             BinWriter.Write((byte)0);
-        }
-
-        public void Dispose()
-        {
-            if (BinWriter == null) return;
-            BinWriter.Close();
-            BinWriter = null;
         }
     }
 }

@@ -72,7 +72,7 @@ namespace LORVIVIO.Editor.Model
             PropertyInfo property = GetType().GetProperty(names.First());
             if (UndoEngine != null && property != null && property.CanWrite && property.GetSetMethod() != null)
             {
-                UndoEngine.Record(() => property.SetValue(this, oldValue), () => property.SetValue(this, value));
+                UndoEngine.Record(() => property.SetValue(this, oldValue));
             }
             foreach (string name in names)
             {

@@ -27,14 +27,13 @@ namespace LORVIVIO.Editor.Model
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
                 var item = (T)e.NewItems[0];
-                int index = e.NewStartingIndex;
-                engine.Record(() => Remove(item), () => Insert(index, item));
+                engine.Record(() => Remove(item));
             }
             else if (e.Action == NotifyCollectionChangedAction.Remove)
             {
                 var item = (T)e.OldItems[0];
                 int index = e.OldStartingIndex;
-                engine.Record(() => Insert(index, item), () => Remove(item));
+                engine.Record(() => Insert(index, item));
             }
         }
     }

@@ -7,21 +7,17 @@ namespace LORVIVIO.Editor.Model
     {
         /// <summary>Changes are not recorded for undo.</summary>
         Undo,
-        /// <summary>Undone changes are not kept for redo.</summary>
-        Redo,
+        /// <summary>Undo and redo; this engine keeps no redo side, so the same as Undo.</summary>
         Both
     }
 
     /// <summary>
-    /// Records model changes as undo/redo action pairs. While the undo side is suspended
-    /// nothing is recorded; while the redo side is suspended undone changes are not kept.
+    /// Records model changes as undo actions; while suspended nothing is recorded.
     /// </summary>
     public class UndoEngine
     {
-        private readonly Stack<KeyValuePair<Action, Action>> m_Undo = new Stack<KeyValuePair<Action, Action>>();
-        private readonly Stack<KeyValuePair<Action, Action>> m_Redo = new Stack<KeyValuePair<Action, Action>>();
-        private int m_UndoSuspended;
-        private int m_RedoSuspended;
+        private readonly Stack<Action> m_Undo = new Stack<Action>();
+        private int m_Suspended;
         private bool m_Applying;
 
         public bool CanUndo
@@ -29,61 +25,32 @@ namespace LORVIVIO.Editor.Model
             get { return m_Undo.Count > 0; }
         }
 
-        public bool CanRedo
+        public void Record(Action undo)
         {
-            get { return m_Redo.Count > 0; }
-        }
-
-        public void Record(Action undo, Action redo)
-        {
-            if (m_Applying || m_UndoSuspended > 0)
+            if (m_Applying || m_Suspended > 0)
             {
                 return;
             }
-            m_Undo.Push(new KeyValuePair<Action, Action>(undo, redo));
-            m_Redo.Clear();
+            m_Undo.Push(undo);
         }
 
         public void Undo()
         {
-            KeyValuePair<Action, Action> change = m_Undo.Pop();
-            Apply(change.Key);
-            if (m_RedoSuspended == 0)
-            {
-                m_Redo.Push(change);
-            }
-        }
-
-        public void Redo()
-        {
-            KeyValuePair<Action, Action> change = m_Redo.Pop();
-            Apply(change.Value);
-            m_Undo.Push(change);
-        }
-
-        internal void Suspend(SuspendUndoEngineMode mode, int count)
-        {
-            if (mode != SuspendUndoEngineMode.Redo)
-            {
-                m_UndoSuspended += count;
-            }
-            if (mode != SuspendUndoEngineMode.Undo)
-            {
-                m_RedoSuspended += count;
-            }
-        }
-
-        private void Apply(Action action)
-        {
+            Action undo = m_Undo.Pop();
             m_Applying = true;
             try
             {
-                action();
+                undo();
             }
             finally
             {
                 m_Applying = false;
             }
+        }
+
+        internal void Suspend(int count)
+        {
+            m_Suspended += count;
         }
     }
 
@@ -93,15 +60,13 @@ namespace LORVIVIO.Editor.Model
     public class SuspendUndoEngine : DisposableObject
     {
         private readonly UndoEngine m_Engine;
-        private readonly SuspendUndoEngineMode m_Mode;
 
         public SuspendUndoEngine(UndoEngine engine, SuspendUndoEngineMode mode)
         {
             m_Engine = engine;
-            m_Mode = mode;
             if (m_Engine != null)
             {
-                m_Engine.Suspend(mode, 1);
+                m_Engine.Suspend(1);
             }
         }
 
@@ -109,7 +74,7 @@ namespace LORVIVIO.Editor.Model
         {
             if (m_Engine != null)
             {
-                m_Engine.Suspend(m_Mode, -1);
+                m_Engine.Suspend(-1);
             }
         }
     }
