@@ -85,7 +85,7 @@ namespace Solvitra.Audio.Data
 
         /// <summary>
         /// 16-bit samples interleaved in the game's channel order, which is the WAVE order of
-        /// ChannelMapping. With clamp set, samples outside -1..1 are held at full scale.
+        /// ChannelMapping; samples outside -1..1 are held at full scale (every caller clamps).
         /// </summary>
         public short[] GetGameChannelMappedInterleavedShortData(bool clamp)
         {
@@ -94,12 +94,8 @@ namespace Solvitra.Audio.Data
             {
                 for (int c = 0; c < NumChannels; c++)
                 {
-                    double value = ChannelData[c][i] * 32767.0;
-                    if (clamp)
-                    {
-                        value = Math.Max(short.MinValue, Math.Min(short.MaxValue, value));
-                    }
-                    interleaved[i * NumChannels + c] = unchecked((short)(int)Math.Round(value));
+                    double value = Math.Max(short.MinValue, Math.Min(short.MaxValue, ChannelData[c][i] * 32767.0));
+                    interleaved[i * NumChannels + c] = (short)Math.Round(value);
                 }
             }
             return interleaved;

@@ -12,15 +12,14 @@ namespace Wavelib
         }
 
         public bwDataChunk(byte[] rawData, uint numSamples)
-            : this(rawData, numSamples, DataFormat.PCM_Standard)
-        {
-        }
-
-        public bwDataChunk(byte[] rawData, uint numSamples, DataFormat format)
         {
             RawData = rawData;
             NumSamples = numSamples;
-            Format = format;
+        }
+
+        public bwDataChunk(byte[] rawData, uint numSamples, DataFormat format)
+            : this(rawData, numSamples)
+        {
         }
 
         public string ChunkId
@@ -31,8 +30,6 @@ namespace Wavelib
         public byte[] RawData { get; private set; }
 
         public uint NumSamples { get; private set; }
-
-        public DataFormat Format { get; private set; }
 
         public byte[] GetChunkData()
         {

@@ -13,9 +13,9 @@ namespace Wavelib
             Position = position;
         }
 
-        public string Name { get; set; }
+        public string Name { get; private set; }
 
-        public uint Position { get; set; }
+        public uint Position { get; private set; }
     }
 
     public class bwMarkerList : List<bwMarker>

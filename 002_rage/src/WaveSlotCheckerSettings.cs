@@ -6,24 +6,16 @@ namespace rage
 {
     /// <summary>
     /// The WaveSlotChecker element of the project settings: the size limit of each wave slot per
-    /// platform tag, and where over-limit notices are mailed.
+    /// platform tag.
     /// </summary>
     public class WaveSlotCheckerSettings
     {
         public WaveSlotCheckerSettings(XmlNode node)
         {
             WaveSlotLimits = new Dictionary<string, IList<KeyValuePair<string, uint>>>(StringComparer.OrdinalIgnoreCase);
-            NotificationRecipients = new List<string>();
             if (node == null)
             {
                 return;
-            }
-            SmtpHost = Attribute(node, "SmtpHost");
-            SmtpPort = string.IsNullOrEmpty(Attribute(node, "SmtpPort")) ? 25 : int.Parse(Attribute(node, "SmtpPort"));
-            NotificationSender = Attribute(node, "NotificationSender");
-            foreach (XmlNode recipient in node.SelectNodes("Recipient"))
-            {
-                NotificationRecipients.Add(recipient.InnerText);
             }
             foreach (XmlNode limits in node.SelectNodes("Limits"))
             {
@@ -40,14 +32,6 @@ namespace rage
         /// Keyed by platform tag (case ignored); slot names are upper case.
         /// </summary>
         public Dictionary<string, IList<KeyValuePair<string, uint>>> WaveSlotLimits { get; private set; }
-
-        public string SmtpHost { get; private set; }
-
-        public int SmtpPort { get; private set; }
-
-        public string NotificationSender { get; private set; }
-
-        public List<string> NotificationRecipients { get; private set; }
 
         private static string Attribute(XmlNode node, string name)
         {

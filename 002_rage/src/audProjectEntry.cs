@@ -18,31 +18,26 @@ namespace rage
         public string Name
         {
             get { return Node.Attributes["name"] == null ? null : Node.Attributes["name"].Value; }
-            set { ((XmlElement)Node).SetAttribute("name", value); }
         }
 
         public string AssetServer
         {
             get { return Get("AssetServer"); }
-            set { Set("AssetServer", value); }
         }
 
         public string AssetProject
         {
             get { return Get("AssetProject"); }
-            set { Set("AssetProject", value); }
         }
 
         public string UserName
         {
             get { return Get("UserName"); }
-            set { Set("UserName", value); }
         }
 
         public string Password
         {
             get { return Get("Password"); }
-            set { Set("Password", value); }
         }
 
         public string DepotRoot

@@ -19,8 +19,7 @@ namespace rage
     ///     &lt;Platform Name="PC" PlatformTag="PC" IsBigEndian="false" BuildOutput="//depot/audio/build/{platform}/"
     ///               BuildInfo="..." EncryptionKey="..." /&gt;   (any PlatformSetting property, by name)
     ///   &lt;/Platforms&gt;
-    ///   &lt;WaveSlotChecker SmtpHost="..." SmtpPort="25" NotificationSender="..."&gt;
-    ///     &lt;Recipient&gt;a@b&lt;/Recipient&gt;
+    ///   &lt;WaveSlotChecker&gt;
     ///     &lt;Limits Platform="PC"&gt;&lt;Limit Slot="SCRIPT_SPEECH" Size="1024" /&gt;&lt;/Limits&gt;
     ///   &lt;/WaveSlotChecker&gt;
     ///   &lt;BuildModules&gt;&lt;BuildModule&gt;&lt;OutputFile ... /&gt;&lt;/BuildModule&gt;&lt;/BuildModules&gt;

@@ -20,16 +20,7 @@ namespace Solvitra.Audio.Pipeline
     {
         private readonly ConditionalWeakTable<Package, string> keys = new ConditionalWeakTable<Package, string>();
 
-        public CacheClient() : this(Path.Combine(Path.GetTempPath(), "Solvitra.Audio.Cache"))
-        {
-        }
-
-        public CacheClient(string folder)
-        {
-            Folder = folder;
-        }
-
-        public string Folder { get; private set; }
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "Solvitra.Audio.Cache");
 
         /// <summary>
         /// The cached output for this input, or null.
@@ -39,7 +30,7 @@ namespace Solvitra.Audio.Pipeline
             string key = ComputeKey(input);
             keys.Remove(input);
             keys.Add(input, key);
-            string entryFolder = Path.Combine(Folder, key);
+            string entryFolder = Path.Combine(folder, key);
             if (!File.Exists(Path.Combine(entryFolder, "package.xml")))
                 return null;
             try
@@ -57,7 +48,7 @@ namespace Solvitra.Audio.Pipeline
             string key;
             if (!keys.TryGetValue(entry.Input, out key))
                 key = ComputeKey(entry.Input);
-            string entryFolder = Path.Combine(Folder, key);
+            string entryFolder = Path.Combine(folder, key);
             if (Directory.Exists(entryFolder))
                 return;
 

@@ -7,8 +7,6 @@ namespace Solvitra.Audio.Pipeline
     {
         Windows,
         PlayStation3,
-        PlayStation4,
-        Xbox360,
-        XboxOne
+        PlayStation4
     }
 }

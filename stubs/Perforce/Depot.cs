@@ -125,21 +125,6 @@ namespace Stubs.Perforce
 
             return string.Join("/", parts);
         }
-
-        /// <summary>
-        /// "binary" when the file holds a zero byte, else "text".
-        /// </summary>
-        public static string DetectType(string file)
-        {
-            byte[] start = new byte[8000];
-            int read;
-            using (FileStream stream = File.OpenRead(file))
-            {
-                read = stream.Read(start, 0, start.Length);
-            }
-
-            return Array.IndexOf(start, (byte)0, 0, read) >= 0 ? "binary" : "text";
-        }
     }
 
     [XmlRoot("Depot")]
@@ -184,7 +169,7 @@ namespace Stubs.Perforce
                 {
                     string full = Path.Combine(Folder, actual);
                     file = new DepotFile { Path = actual };
-                    file.Revisions.Add(new DepotRevision { Number = 1, Action = "add", Type = Depot.DetectType(full), Time = ToTime(File.GetLastWriteTimeUtc(full)) });
+                    file.Revisions.Add(new DepotRevision { Number = 1, Action = "add", Time = ToTime(File.GetLastWriteTimeUtc(full)) });
                     Files.Add(file);
                 }
             }
@@ -276,7 +261,7 @@ namespace Stubs.Perforce
         /// Writes a new revision of the file: the previous content moves to .p4/rev, the new
         /// content (none for a delete) takes its place.
         /// </summary>
-        public DepotRevision AddRevision(DepotFile file, int change, string action, string type, string content)
+        public DepotRevision AddRevision(DepotFile file, int change, string action, string content)
         {
             string headPath = Path.Combine(Folder, file.Path);
             if (file.Head != null && File.Exists(headPath))
@@ -299,7 +284,6 @@ namespace Stubs.Perforce
                 Number = file.Head == null ? 1 : file.Head.Number + 1,
                 Change = change,
                 Action = action,
-                Type = type,
                 Time = ToTime(DateTime.UtcNow)
             };
             file.Revisions.Add(revision);
@@ -367,9 +351,6 @@ namespace Stubs.Perforce
         public string Action { get; set; }
 
         [XmlAttribute]
-        public string Type { get; set; }
-
-        [XmlAttribute]
         public long Time { get; set; }
     }
 
@@ -398,9 +379,6 @@ namespace Stubs.Perforce
         [XmlAttribute]
         public string Client { get; set; }
 
-        [XmlAttribute]
-        public long Time { get; set; }
-
         public string Description { get; set; }
 
         [XmlElement("Open")]
@@ -423,9 +401,6 @@ namespace Stubs.Perforce
 
         [XmlAttribute]
         public string Action { get; set; }
-
-        [XmlAttribute]
-        public string Type { get; set; }
 
         [XmlAttribute]
         public bool Locked { get; set; }

@@ -276,8 +276,7 @@ namespace Stubs.Perforce
                     Status = "pending",
                     User = User,
                     Client = Client,
-                    Description = description,
-                    Time = DepotState.ToTime(DateTime.UtcNow)
+                    Description = description
                 };
                 state.Changes.Add(change);
                 return change.Number;
@@ -387,7 +386,7 @@ namespace Stubs.Perforce
                     }
 
                     change = PendingChange(state, changeList.NumberAsString);
-                    change.Files.Add(new DepotOpenFile { Path = file.Path, Action = "edit", Type = file.Head.Type, Revision = state.GetHave(Me, relativePath) });
+                    change.Files.Add(new DepotOpenFile { Path = file.Path, Action = "edit", Revision = state.GetHave(Me, relativePath) });
                 }
                 else if (change.GetOpen(relativePath).Action != "edit")
                 {
@@ -421,7 +420,7 @@ namespace Stubs.Perforce
             });
         }
 
-        internal IAsset MarkForAdd(PerforceChangeList changeList, string path, string fileType)
+        internal IAsset MarkForAdd(PerforceChangeList changeList, string path)
         {
             string relativePath = Require(path);
             DepotChange opened = Depot.Run(state =>
@@ -443,7 +442,7 @@ namespace Stubs.Perforce
                     // A new file takes the case of the local file.
                     change = PendingChange(state, changeList.NumberAsString);
                     string filePath = file != null ? file.Path : Depot.FindCase(Workspace, relativePath) ?? relativePath;
-                    change.Files.Add(new DepotOpenFile { Path = filePath, Action = "add", Type = fileType });
+                    change.Files.Add(new DepotOpenFile { Path = filePath, Action = "add" });
                 }
 
                 return change;
@@ -470,7 +469,7 @@ namespace Stubs.Perforce
 
                 int have = state.GetHave(Me, relativePath);
                 change = PendingChange(state, changeList.NumberAsString);
-                change.Files.Add(new DepotOpenFile { Path = file.Path, Action = "delete", Type = file.Head.Type, Revision = have != 0 ? have : file.Head.Number });
+                change.Files.Add(new DepotOpenFile { Path = file.Path, Action = "delete", Revision = have != 0 ? have : file.Head.Number });
                 DeleteFile(LocalFile(file.Path));
                 return change;
             });
@@ -590,8 +589,7 @@ namespace Stubs.Perforce
                     }
 
                     string local = open.Action == "delete" ? null : LocalFile(open.Path);
-                    string type = open.Type ?? (local != null ? Depot.DetectType(local) : file.Head.Type);
-                    DepotRevision revision = state.AddRevision(file, number, open.Action, type, local);
+                    DepotRevision revision = state.AddRevision(file, number, open.Action, local);
                     open.Revision = revision.Number;
                     open.Locked = false;
                     state.SetHave(Me, open.Path, local != null ? revision.Number : 0);
@@ -603,7 +601,6 @@ namespace Stubs.Perforce
 
                 change.Number = number.ToString(CultureInfo.InvariantCulture);
                 change.Status = "submitted";
-                change.Time = DepotState.ToTime(DateTime.UtcNow);
                 change.Description = description ?? change.Description;
                 return change.Number;
             });
@@ -844,7 +841,8 @@ namespace Stubs.Perforce
         }
 
         /// <summary>
-        /// Runs "files": one record per file matching the arguments, for its latest revision.
+        /// Runs "files": one record per file matching the arguments, for its latest revision
+        /// (depotFile, action and time).
         /// </summary>
         public void ActionRequest(P4RunCmdRequest request)
         {
@@ -867,10 +865,7 @@ namespace Stubs.Perforce
                     {
                         var record = new P4Record();
                         record.Fields["depotFile"] = ToDepot(file.Path);
-                        record.Fields["rev"] = file.Head.Number.ToString(CultureInfo.InvariantCulture);
-                        record.Fields["change"] = file.Head.Change.ToString(CultureInfo.InvariantCulture);
                         record.Fields["action"] = file.Head.Action;
-                        record.Fields["type"] = file.Head.Type;
                         record.Fields["time"] = file.Head.Time.ToString(CultureInfo.InvariantCulture);
                         request.RecordSet.Add(record);
                     }

@@ -66,9 +66,12 @@ namespace Stubs.Perforce
             return m_assetManager.Lock(path);
         }
 
+        /// <summary>
+        /// The file type is not kept: nothing here reads it.
+        /// </summary>
         public IAsset MarkAssetForAdd(string path, string fileType = null)
         {
-            return m_assetManager.MarkForAdd(this, path, fileType);
+            return m_assetManager.MarkForAdd(this, path);
         }
 
         public IAsset MarkAssetForDelete(string path)
