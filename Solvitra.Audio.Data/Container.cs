@@ -1,6 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
+using BinaryReader = rage.ToolLib.Reader.BinaryReader;
+using BinaryWriter = rage.ToolLib.Writer.BinaryWriter;
 
 namespace Solvitra.Audio.Data
 {
@@ -62,23 +63,24 @@ namespace Solvitra.Audio.Data
             }
 
             long start = stream.Position;
-            WriteUInt(stream, MAGIC, isBigEndian);
-            WriteUShort(stream, VERSION, isBigEndian);
-            WriteUShort(stream, (ushort)(PackingId | (IsEncrypted ? ENCRYPTED_FLAG : 0)), isBigEndian);
-            WriteUInt(stream, (uint)objects.Count, isBigEndian);
-            WriteUInt(stream, (uint)SerialisedDataOffset, isBigEndian);
+            var writer = new BinaryWriter(stream, isBigEndian);
+            writer.Write(MAGIC);
+            writer.Write(VERSION);
+            writer.Write((ushort)(PackingId | (IsEncrypted ? ENCRYPTED_FLAG : 0)));
+            writer.Write((uint)objects.Count);
+            writer.Write((uint)SerialisedDataOffset);
             foreach (ContainerObject obj in objects)
             {
-                WriteUInt(stream, obj.NameHash ?? 0, isBigEndian);
-                WriteUInt(stream, (uint)obj.Chunks.Count, isBigEndian);
+                writer.Write(obj.NameHash ?? 0);
+                writer.Write((uint)obj.Chunks.Count);
             }
             foreach (ContainerObject obj in objects)
             {
                 foreach (Chunk chunk in obj.Chunks)
                 {
-                    WriteUInt(stream, (uint)chunk.Type, isBigEndian);
-                    WriteUInt(stream, (uint)chunk.SerialisedAtOffset, isBigEndian);
-                    WriteUInt(stream, (uint)chunk.Data.Length, isBigEndian);
+                    writer.Write((uint)chunk.Type);
+                    writer.Write((uint)chunk.SerialisedAtOffset);
+                    writer.Write((uint)chunk.Data.Length);
                 }
             }
             foreach (ContainerObject obj in objects)
@@ -98,17 +100,19 @@ namespace Solvitra.Audio.Data
         public static Container Deserialise(Stream stream)
         {
             long start = stream.Position;
-            byte[] magic = ReadBytes(stream, 4);
-            bool isBigEndian = magic[0] == (byte)(MAGIC >> 24);
-            if (isBigEndian == BitConverter.IsLittleEndian)
-                Array.Reverse(magic);
-            if (BitConverter.ToUInt32(magic, 0) != MAGIC)
-                throw new InvalidDataException("Not an awc container");
+            var reader = new BinaryReader(stream, false);
+            if (reader.ReadUInt() != MAGIC)
+            {
+                stream.Position = start;
+                reader = new BinaryReader(stream, true);
+                if (reader.ReadUInt() != MAGIC)
+                    throw new InvalidDataException("Not an awc container");
+            }
 
-            ReadUShort(stream, isBigEndian);
-            ushort flags = ReadUShort(stream, isBigEndian);
-            uint objectCount = ReadUInt(stream, isBigEndian);
-            uint dataOffset = ReadUInt(stream, isBigEndian);
+            reader.ReadUShort();
+            ushort flags = reader.ReadUShort();
+            uint objectCount = reader.ReadUInt();
+            uint dataOffset = reader.ReadUInt();
 
             bool encrypted = (flags & ENCRYPTED_FLAG) != 0;
             Container container;
@@ -124,14 +128,14 @@ namespace Solvitra.Audio.Data
             List<uint> chunkCounts = new List<uint>();
             for (int i = 0; i < objectCount; i++)
             {
-                objects.Add(new ContainerObject(ReadUInt(stream, isBigEndian)));
-                chunkCounts.Add(ReadUInt(stream, isBigEndian));
+                objects.Add(new ContainerObject(reader.ReadUInt()));
+                chunkCounts.Add(reader.ReadUInt());
             }
             var entries = new List<uint[]>();
             foreach (uint count in chunkCounts)
             {
                 for (int c = 0; c < count; c++)
-                    entries.Add(new[] { ReadUInt(stream, isBigEndian), ReadUInt(stream, isBigEndian), ReadUInt(stream, isBigEndian) });
+                    entries.Add(new[] { reader.ReadUInt(), reader.ReadUInt(), reader.ReadUInt() });
             }
 
             int entry = 0;
@@ -142,7 +146,7 @@ namespace Solvitra.Audio.Data
                 {
                     uint[] e = entries[entry];
                     stream.Position = start + e[1];
-                    Chunk chunk = new Chunk((ChunkType)e[0], ReadBytes(stream, (int)e[2]), 16) { SerialisedAtOffset = e[1] };
+                    Chunk chunk = new Chunk((ChunkType)e[0], reader.ReadBytes((int)e[2], false), 16) { SerialisedAtOffset = e[1] };
                     objects[i].Chunks.Add(chunk);
                     size += e[2];
                 }
@@ -166,49 +170,6 @@ namespace Solvitra.Audio.Data
         {
             while (stream.Position < position)
                 stream.WriteByte(0);
-        }
-
-        private static void WriteBytes(Stream stream, byte[] bytes, bool isBigEndian)
-        {
-            if (isBigEndian == BitConverter.IsLittleEndian)
-                Array.Reverse(bytes);
-            stream.Write(bytes, 0, bytes.Length);
-        }
-
-        private static void WriteUInt(Stream stream, uint value, bool isBigEndian)
-        {
-            WriteBytes(stream, BitConverter.GetBytes(value), isBigEndian);
-        }
-
-        private static void WriteUShort(Stream stream, ushort value, bool isBigEndian)
-        {
-            WriteBytes(stream, BitConverter.GetBytes(value), isBigEndian);
-        }
-
-        private static byte[] ReadBytes(Stream stream, int count)
-        {
-            byte[] bytes = new byte[count];
-            if (stream.Read(bytes, 0, count) != count)
-                throw new EndOfStreamException();
-            return bytes;
-        }
-
-        private static byte[] ReadOrdered(Stream stream, int count, bool isBigEndian)
-        {
-            byte[] bytes = ReadBytes(stream, count);
-            if (isBigEndian == BitConverter.IsLittleEndian)
-                Array.Reverse(bytes);
-            return bytes;
-        }
-
-        private static uint ReadUInt(Stream stream, bool isBigEndian)
-        {
-            return BitConverter.ToUInt32(ReadOrdered(stream, 4, isBigEndian), 0);
-        }
-
-        private static ushort ReadUShort(Stream stream, bool isBigEndian)
-        {
-            return BitConverter.ToUInt16(ReadOrdered(stream, 2, isBigEndian), 0);
         }
     }
 }

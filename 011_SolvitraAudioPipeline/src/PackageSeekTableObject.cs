@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using BinaryWriter = rage.ToolLib.Writer.BinaryWriter;
 
 namespace Solvitra.Audio.Pipeline
 {
@@ -21,8 +22,9 @@ namespace Solvitra.Audio.Pipeline
 
         public void SerializeToStream(Stream stream, bool isBigEndian)
         {
+            var writer = new BinaryWriter(stream, isBigEndian);
             foreach (uint entry in Entries)
-                PackageObjectIO.Write(stream, entry, isBigEndian);
+                writer.Write(entry);
         }
     }
 }

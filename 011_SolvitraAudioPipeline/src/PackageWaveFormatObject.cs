@@ -1,4 +1,5 @@
 using System.IO;
+using BinaryWriter = rage.ToolLib.Writer.BinaryWriter;
 
 namespace Solvitra.Audio.Pipeline
 {
@@ -31,18 +32,19 @@ namespace Solvitra.Audio.Pipeline
 
         public void SerializeToStream(Stream stream, bool isBigEndian)
         {
-            PackageObjectIO.Write(stream, LengthSamples, isBigEndian);
-            PackageObjectIO.Write(stream, LoopPointSamples, isBigEndian);
-            PackageObjectIO.Write(stream, SampleRate, isBigEndian);
-            PackageObjectIO.Write(stream, Headroom, isBigEndian);
-            PackageObjectIO.Write(stream, LoopBegin, isBigEndian);
-            PackageObjectIO.Write(stream, LoopEnd, isBigEndian);
-            PackageObjectIO.Write(stream, PlayEnd, isBigEndian);
-            stream.WriteByte(PlayBegin);
-            stream.WriteByte((byte)Format);
-            PackageObjectIO.Write(stream, FirstPeakSample, isBigEndian);
-            stream.WriteByte((byte)(HasCustomLipsync ? 1 : 0));
-            stream.Write(new byte[3], 0, 3);
+            var writer = new BinaryWriter(stream, isBigEndian);
+            writer.Write(LengthSamples);
+            writer.Write(LoopPointSamples);
+            writer.Write(SampleRate);
+            writer.Write(Headroom);
+            writer.Write(LoopBegin);
+            writer.Write(LoopEnd);
+            writer.Write(PlayEnd);
+            writer.Write(PlayBegin);
+            writer.Write((byte)Format);
+            writer.Write(FirstPeakSample);
+            writer.Write((byte)(HasCustomLipsync ? 1 : 0));
+            writer.BinWriter.Write(new byte[3]);
         }
 
         internal static PackageWaveFormatObject Read(BinaryReader reader)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using BinaryWriter = rage.ToolLib.Writer.BinaryWriter;
 
 namespace Solvitra.Audio.Pipeline
 {
@@ -27,11 +28,12 @@ namespace Solvitra.Audio.Pipeline
 
         public void SerializeToStream(Stream stream, bool isBigEndian)
         {
-            PackageObjectIO.Write(stream, (uint)Count, isBigEndian);
+            var writer = new BinaryWriter(stream, isBigEndian);
+            writer.Write((uint)Count);
             foreach (WaveMetadataMarker marker in this)
             {
-                PackageObjectIO.Write(stream, marker.TimeOffset, isBigEndian);
-                PackageObjectIO.Write(stream, marker.Label, isBigEndian);
+                writer.Write(marker.TimeOffset);
+                PackageObjectIO.Write(writer, marker.Label);
             }
         }
 

@@ -1,6 +1,7 @@
 using System.IO;
 using Solvitra.Audio.Data;
 using Wavelib;
+using BinaryWriter = rage.ToolLib.Writer.BinaryWriter;
 
 namespace Solvitra.Audio.Pipeline
 {
@@ -20,19 +21,20 @@ namespace Solvitra.Audio.Pipeline
 
         public void SerializeToStream(Stream stream, bool isBigEndian)
         {
-            PackageObjectIO.Write(stream, SampleData.SampleRate, isBigEndian);
-            PackageObjectIO.Write(stream, SampleData.NumChannels, isBigEndian);
-            PackageObjectIO.Write(stream, SampleData.NumSamples, isBigEndian);
-            PackageObjectIO.Write(stream, SampleData.LoopStart, isBigEndian);
-            PackageObjectIO.Write(stream, SampleData.LoopEnd, isBigEndian);
+            var writer = new BinaryWriter(stream, isBigEndian);
+            writer.Write(SampleData.SampleRate);
+            writer.Write(SampleData.NumChannels);
+            writer.Write(SampleData.NumSamples);
+            writer.Write(SampleData.LoopStart);
+            writer.Write(SampleData.LoopEnd);
             foreach (float[] channel in SampleData.ChannelData)
                 foreach (float sample in channel)
-                    PackageObjectIO.Write(stream, sample, isBigEndian);
-            PackageObjectIO.Write(stream, SampleData.Markers.Count, isBigEndian);
+                    writer.Write(sample);
+            writer.Write(SampleData.Markers.Count);
             foreach (bwMarker marker in SampleData.Markers)
             {
-                PackageObjectIO.Write(stream, marker.Name, isBigEndian);
-                PackageObjectIO.Write(stream, marker.Position, isBigEndian);
+                PackageObjectIO.Write(writer, marker.Name);
+                writer.Write(marker.Position);
             }
         }
 
