@@ -7,8 +7,6 @@ namespace LORVIVIO.Editor.Model
     /// </summary>
     public interface IModel : INotifyPropertyChanged
     {
-        IModel Parent { get; }
-
         void NotifyPropertyChanged(string propertyName);
     }
 

@@ -1,11 +1,10 @@
 namespace LORVIVIO.SearchLanguage.Model
 {
     /// <summary>
-    /// One hit of a search, shown to the user as Text.
+    /// One hit of a search.
     /// </summary>
     public interface ISearchResult
     {
-        string Text { get; }
     }
 
     /// <summary>
