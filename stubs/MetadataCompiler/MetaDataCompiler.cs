@@ -1,6 +1,6 @@
 // Stand-in for the maker's metadata compiler library (rage.Compiler): compiles the objects of
 // object bank documents by their type definitions into a plain layout:
-//   u32 schema version, u32 object count, then per object: u32 name hash, u32 type hash,
+//   u32 object count, then per object: name and type name (nul-terminated ASCII),
 //   u32 data size, data (each field in definition order: u8/s8/bit/tristate 1 byte, u16/s16/f16
 //   2 bytes, u32/s32/enum 4 bytes, f32 float, anything else the u32 hash of its text; a
 //   repeating composite writes a u32 count before its entries).
@@ -76,12 +76,11 @@ namespace rage.Compiler
                 }
             }
 
-            writer.Write((uint)schemaVersion);
             writer.Write((uint)compiled.Count);
             foreach (KeyValuePair<XElement, byte[]> pair in compiled)
             {
-                writer.Write(new Hash { Value = (string)pair.Key.Attribute("name") }.Key);
-                writer.Write(new Hash { Value = pair.Key.Name.LocalName }.Key);
+                writer.WriteCString((string)pair.Key.Attribute("name"));
+                writer.WriteCString(pair.Key.Name.LocalName);
                 writer.Write((uint)pair.Value.Length);
                 writer.BinWriter.Write(pair.Value);
             }

@@ -26,7 +26,6 @@ using rage;
 using rage.Compiler;
 using rage.Enums;
 using rage.Templates;
-using BinaryReader = rage.ToolLib.Reader.BinaryReader;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 
 namespace MetadataCompiler
@@ -158,24 +157,8 @@ namespace MetadataCompiler
             }
             ms_output.Add(new XElement("Text", "Wrote " + outputPath));
 
-            // The layout: schema version, object count, then name hash, type hash, size and data.
-            string[] names = File.ReadAllLines(outputPath + ".nametable");
-            var sizes = new List<KeyValuePair<string, uint>>();
-            using (var stream = File.OpenRead(outputPath))
-            {
-                var reader = new BinaryReader(stream, projectSettings.GetCurrentPlatform().IsBigEndian);
-                reader.ReadUInt();
-                uint count = reader.ReadUInt();
-                for (int i = 0; i < count; i++)
-                {
-                    reader.ReadUInt();
-                    reader.ReadUInt();
-                    uint size = reader.ReadUInt();
-                    reader.ReadBytes((int)size, false);
-                    sizes.Add(new KeyValuePair<string, uint>(names[i], size));
-                }
-            }
-            return sizes;
+            return new MetadataLib.MetadataFile(outputPath, projectSettings.GetCurrentPlatform().IsBigEndian, null).Objects
+                .Select(obj => new KeyValuePair<string, uint>(obj.Name, (uint)obj.Data.Length)).ToList();
         }
 
         private static IEnumerable<string> XmlFiles(string folder)
