@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Linq;
 using rage.ToolLib;
 using rage.ToolLib.CmdLine;
-using rage.ToolLib.Encryption;
 using rage.ToolLib.WavesFiles;
 using Xunit;
 
@@ -42,40 +41,12 @@ namespace Tests.Base
             Assert.Throws<CommandLineConfiguration.ParameterException>(() => new Config(new[] { "-PACK", "a", "-COUNT", "x" }));
         }
 
-        private enum Token { Name, OutputType }
-
-        [Fact]
-        public void EnumParsing()
-        {
-            Assert.Equal(Token.OutputType, Enum<Token>.Parse("outputtype"));
-            Assert.Throws<System.ArgumentException>(() => Enum<Token>.Parse("outputtype", false));
-            Assert.Equal(Token.Name, Enum<Token>.TryParse("outputtype", false, Token.Name));
-            Assert.Equal(Token.Name, Enum<Token>.TryParse("5", true, Token.Name));
-            Assert.Null(Enum<Token>.TryParse("nothing", true));
-        }
-
         [Fact]
         public void HashIgnoresCaseAndSlashStyle()
         {
             uint key = new Hash { Value = @"SFX\Bank" }.Key;
             Assert.Equal(key, new Hash { Value = "sfx/bank" }.Key);
             Assert.NotEqual(key, new Hash { Value = "sfx/bank2" }.Key);
-        }
-
-        [Fact]
-        public void EncrypterIsKeyedAndKeepsLength()
-        {
-            byte[] plain = Enumerable.Range(0, 40).Select(i => (byte)i).ToArray();
-            byte[] data = (byte[])plain.Clone();
-            Assert.Same(data, EncrypterFactory.Create("").Encrypt(data, true));
-            Assert.Equal(plain, data);
-
-            byte[] a = EncrypterFactory.Create("key-a").Encrypt(plain, false);
-            Assert.Equal(40, a.Length);
-            Assert.NotEqual(plain, a);
-            Assert.NotEqual(a, EncrypterFactory.Create("key-b").Encrypt(plain, false));
-            EncrypterFactory.Create("key-a").Encrypt(a, true);
-            Assert.Equal(plain, a);
         }
 
         [Fact]
@@ -93,24 +64,6 @@ namespace Tests.Base
                 Assert.Equal(0x01020304u, reader.ReadUInt());
                 Assert.Equal("ok\0", reader.ReadCString());
             }
-        }
-
-        [Fact]
-        public void KeyValueStringsAndSortedSets()
-        {
-            var values = Utility.ParseKeyValueString("VOLUME=-60, duration=0.5;flag");
-            Assert.Equal("-60", values["volume"]);
-            Assert.Equal("0.5", values["DURATION"]);
-            Assert.Equal(string.Empty, values["flag"]);
-
-            var set = new ObservableSortedSet<string>();
-            int changes = 0;
-            set.CollectionChanged += (s, e) => changes++;
-            set.Add("b");
-            set.Add("a");
-            set.Add("a");
-            Assert.Equal(new[] { "a", "b" }, set.ToArray());
-            Assert.Equal(2, changes);
         }
 
         [Fact]

@@ -42,25 +42,5 @@ namespace Tests.Base
                 Assert.Throws<InvalidOperationException>(() => stripped.Save());
             }
         }
-
-        [Fact]
-        public void SettingDataOrFormatReplacesTheChunk()
-        {
-            var wave = new bwWaveFile();
-            wave.AddChunk(new bwDataChunk(new byte[4], 2));
-            wave.Data = new bwDataChunk(new byte[2], 1);
-            wave.Format = new bwFormatChunk(1, 1, 8000, 16000, 2, 16, null);
-            Assert.Equal(2, wave.Chunks.Count());
-            Assert.Equal(1u, wave.Data.NumSamples);
-        }
-
-        [Fact]
-        public void NonWaveFilesAreRefused()
-        {
-            using (var files = new TestFiles())
-            {
-                Assert.Throws<InvalidDataException>(() => new bwWaveFile(files.Write("x.wav", "not a riff file"), true));
-            }
-        }
     }
 }

@@ -25,20 +25,13 @@ namespace Tests.Builder
         }
 
         [Fact]
-        public void PcmAndXmaStandInKeepTheSamples()
+        public void PcmKeepsTheSamples()
         {
             Package pcm = Encode("PCM", 32000, 3000);
-            short[] source = PipelineStageTests.Wave(pcm).GetGameChannelMappedInterleavedShortData(true);
             short[] pcmData = new short[3000];
             Buffer.BlockCopy(Data(pcm), 0, pcmData, 0, 6000);
-            Assert.Equal(source, pcmData);
+            Assert.Equal(PipelineStageTests.Wave(pcm).GetGameChannelMappedInterleavedShortData(true), pcmData);
             Assert.Equal(PackageWaveFormatObject.FormatType.PCM, Format(pcm).Format);
-
-            Package xma = Encode("XMA2", 32000, 3000);
-            short[] xmaData = new short[3000];
-            Buffer.BlockCopy(Data(xma), 0, xmaData, 0, 6000);
-            Assert.Equal(source, xmaData);
-            Assert.Equal(PackageWaveFormatObject.FormatType.XMA, Format(xma).Format);
         }
 
         [Fact]

@@ -90,15 +90,11 @@ namespace Tests.Editors
 
             curve.Remove(curve.ControlPoints[1]);
             Assert.Equal(new Point(0.5, 0.5), curve.BezierPoints.Single());
-        }
 
-        [Fact]
-        public void BezierControlPointMakesTheSegmentPassThroughTheGivenPoint()
-        {
-            var control = BezierCurveEvaluator.GetBezier(new Point(1, 3), new Point(0, 0), new Point(2, 2));
-
-            // A quadratic bezier is at 0.25 * start + 0.5 * control + 0.25 * end half way along.
-            Assert.Equal(new Point(1, 3), new Point(0.25 * 0 + 0.5 * control.X + 0.25 * 2, 0.25 * 0 + 0.5 * control.Y + 0.25 * 2));
+            // A handle dragged to a point becomes the control point that makes the segment pass
+            // through it: a quadratic bezier is at 0.25 * start + 0.5 * control + 0.25 * end half way.
+            Point control = BezierCurveEvaluator.GetBezier(new Point(1, 3), new Point(0, 0), new Point(2, 2));
+            Assert.Equal(new Point(1, 3), new Point(0.5 * control.X + 0.25 * 2, 0.5 * control.Y + 0.25 * 2));
         }
 
         [Fact]

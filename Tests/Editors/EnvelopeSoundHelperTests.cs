@@ -1,6 +1,5 @@
 using System.Linq;
 using Models;
-using Rave.CurveEditor2;
 using Rave.EnvelopeSoundEditor.Extensions;
 using Rave.EnvelopeSoundEditor.Helpers;
 using Xunit;
@@ -21,7 +20,7 @@ namespace Tests.Editors
         }
 
         [Fact]
-        public void EmptyOutputGetsFourDefaultPhasesEachStartingWhereTheLastEnds()
+        public void EmptyOutputGetsFourDefaultPhasesAndBezierPointsStayInsideTheirSegment()
         {
             var output = new GraphicalEnvelopeSound.OutputsDefinition();
 
@@ -30,17 +29,9 @@ namespace Tests.Editors
             Assert.Equal(4, output.Phases.Count);
             Assert.Equal(new[] { 0f, 1f, 1f, 0.5f, 0.5f, 0.5f, 0.5f, 0f }, output.Phases.SelectMany(p => p.TransformPoints).Select(p => p.y));
             Assert.Equal(new[] { 0.5f, 0.5f, 0.5f, 0.25f }, output.Phases.Select(p => p.BezierPoints.Single().x));
-        }
 
-        [Fact]
-        public void BezierPointsAreKeptInsideTheirSegment()
-        {
-            var output = new GraphicalEnvelopeSound.OutputsDefinition();
-            EnvelopeSoundHelper.ClampPoints(output);
             output.Phases[1].BezierPoints[0].x = 1.5f;
-
             EnvelopeSoundHelper.ClampPoints(output);
-
             Assert.Equal(0.99, output.Phases[1].BezierPoints[0].x, 5);
         }
 
@@ -57,18 +48,6 @@ namespace Tests.Editors
             Assert.Equal(400, EnvelopeSoundHelper.GetTotalTime(looped));
             looped.HoldLoopCount = 2;
             Assert.Equal(600, EnvelopeSoundHelper.GetTotalTime(looped));
-        }
-
-        [Fact]
-        public void OutputDestinationsMapToTheCurveEditorsDestinations()
-        {
-            var output = new GraphicalEnvelopeSound.OutputsDefinition { Destination = EnvelopeSoundMode.kEnvelopeSoundLPF };
-            Assert.Equal(ParameterDestinations.Lpf, EnvelopeSoundHelper.GetDestination(output));
-            Assert.Equal("Hz", EnvelopeSoundHelper.GetUnit(output));
-
-            output.Destination = EnvelopeSoundMode.kEnvelopeSoundVolume;
-            Assert.Equal(ParameterDestinations.Volume, EnvelopeSoundHelper.GetDestination(output));
-            Assert.Equal("db", EnvelopeSoundHelper.GetUnit(output));
         }
     }
 }

@@ -6,13 +6,18 @@ namespace Tests.Generators
 {
     public class GeneratorTests
     {
+        /// <summary>
+        /// Job 19: a cutscene's banks (the mastered one and the plain one) make its sound set, a
+        /// streaming sound per bank as long as its longest wave and a simple sound per wave, panned
+        /// or sent to a speaker by its name; tags set the sounds' fields.
+        /// </summary>
         [Fact]
         public void CutsceneSoundGeneratorMakesSetsAndSoundsFromBanks()
         {
             XDocument builtWaves = XDocument.Parse(
                 "<Pack name='CUTS'>" +
-                "<Bank name='INTRO_MASTERED'><Wave name='SPEECH.LEFT.WAV' builtName='SPEECH.LEFT.WAV' sourceSize='96000' sourceSampleRate='48000'/></Bank>" +
-                "<Bank name='INTRO'><Tag name='Sound.Volume' value='-3.5'/><Wave name='AMB.WAV' builtName='AMB.WAV' sourceSize='48000' sourceSampleRate='48000'/></Bank>" +
+                "<Bank name='INTRO_MASTERED'><Wave builtName='SPEECH.LEFT.WAV' sourceSize='96000' sourceSampleRate='48000'/></Bank>" +
+                "<Bank name='INTRO'><Tag name='Sound.Volume' value='-3.5'/><Wave builtName='AMB.C.WAV' sourceSize='48000' sourceSampleRate='48000'/></Bank>" +
                 "</Pack>");
             var generator = new CutsceneSoundGenerator.CutsceneSoundGenerator();
             Assert.True(generator.Init(null, null, null, null));
@@ -22,12 +27,14 @@ namespace Tests.Generators
             XElement set = objects.Elements("SoundSet").Single();
             Assert.Equal("CUTSCENES_INTRO_SET", (string)set.Attribute("name"));
             Assert.Equal(new[] { "cuts_intro_mastered:Mastered", "cuts_intro:basic" }, set.Elements("Sounds").Select(s => s.Element("Sound").Value + ":" + s.Element("Name").Value));
-            XElement stream = objects.Elements("StreamingSound").Single(s => (string)s.Attribute("name") == "cuts_intro_mastered");
-            Assert.Equal("1000", stream.Element("Duration").Value);
+            XElement mastered = objects.Elements("StreamingSound").Single(s => (string)s.Attribute("name") == "cuts_intro_mastered");
+            Assert.Equal("1000", mastered.Element("Duration").Value);
+            Assert.Equal("CUTSCENES", mastered.Element("Category").Value);
             Assert.Equal("-350", objects.Elements("StreamingSound").Single(s => (string)s.Attribute("name") == "cuts_intro").Element("Volume").Value);
-            XElement simple = objects.Elements("SimpleSound").Single(s => (string)s.Attribute("name") == "intro_mastered_speech.left");
-            Assert.Equal("307", simple.Element("Pan").Value);
-            Assert.Equal(@"cuts\intro_mastered", simple.Element("WaveRef").Element("BankName").Value);
+            XElement left = objects.Elements("SimpleSound").Single(s => (string)s.Attribute("name") == "intro_mastered_speech.left");
+            Assert.Equal("307", left.Element("Pan").Value);
+            Assert.Equal(@"cuts\intro_mastered", left.Element("WaveRef").Element("BankName").Value);
+            Assert.Equal("yes", objects.Elements("SimpleSound").Single(s => (string)s.Attribute("name") == "intro_amb.c").Element("SpeakerMask").Element("FrontCenter").Value);
         }
 
         [Fact]
