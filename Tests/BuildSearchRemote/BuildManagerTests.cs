@@ -14,6 +14,7 @@ using Solvitra.AssetManager.Infrastructure.Enums;
 using Solvitra.AssetManager.Interfaces;
 using Solvitra.AssetManager.Main;
 using Tests.Core;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.BuildSearchRemote
@@ -29,14 +30,8 @@ namespace Tests.BuildSearchRemote
         internal static CoreProject OpenDepot()
         {
             var project = new CoreProject();
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Rave.slnx")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
+            project.AddSampleDepot();
             string audio = Path.Combine(project.Depot, "audio");
-            File.Delete(Path.Combine(audio, "ProjectSettings.xml"));
-            CoreProject.Copy(Path.Combine(root, "stubs", "SampleDepot", "depot", "audio"), audio);
             string buildInfo = Path.Combine(project.Workspace, "audio", "build", "PC") + "/";
             File.WriteAllText(Path.Combine(audio, "ProjectSettings.xml"),
                 "<ProjectSettings><WaveInputPath>//depot/audio/Waves/</WaveInputPath><WaveSlotSettings>//depot/audio/WaveSlotSettings.xml</WaveSlotSettings>" +
@@ -47,8 +42,8 @@ namespace Tests.BuildSearchRemote
             File.WriteAllText(Path.Combine(audio, "build", "PC", "WaveSlots.xml"), Slots(64));
             string raveSettings = Path.Combine(audio, "RaveSettings.xml");
             File.WriteAllText(raveSettings, File.ReadAllText(raveSettings)
-                .Replace("AudioAssetBuilder/bin/", Path.Combine(root, "AudioAssetBuilder", "bin") + "/")
-                .Replace("stubs/MetadataCompilerProgram/", Path.Combine(root, "stubs", "MetadataCompilerProgram") + "/"));
+                .Replace("AudioAssetBuilder/bin/", Path.Combine(CoreProject.Root, "AudioAssetBuilder", "bin") + "/")
+                .Replace("stubs/MetadataCompilerProgram/", Path.Combine(CoreProject.Root, "stubs", "MetadataCompilerProgram") + "/"));
             project.Open();
             return project;
         }
@@ -79,21 +74,16 @@ namespace Tests.BuildSearchRemote
                 Assert.True(change.Submit());
 
                 var messages = new List<string>();
-                var timer = new Timer { Interval = 100 };
-                timer.Tick += (sender, e) =>
-                {
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
-                    if (dialog != null)
-                    {
-                        // Mono's message box draws its text: it is in a field of the form.
-                        messages.Add(string.Join(" ", dialog.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Select(field => field.GetValue(dialog) as string)));
-                        dialog.Controls.OfType<Button>().First(button => button.Text.Contains("Yes") || button.Text.Contains("OK")).PerformClick();
-                    }
-                };
-                timer.Start();
                 var buildManager = new Rave.BuildManager.BuildManager((IWaveBrowser)new Answers(typeof(IWaveBrowser)).GetTransparentProxy());
-                buildManager.Build(Configuration.BuildSets.Single(), "PC");
-                timer.Dispose();
+                using (new Dialogs(dialog =>
+                {
+                    // Mono's message box draws its text: it is in a field of the form.
+                    messages.Add(string.Join(" ", dialog.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Select(field => field.GetValue(dialog) as string)));
+                    return Dialogs.Click(dialog, "Yes", "OK");
+                }))
+                {
+                    buildManager.Build(Configuration.BuildSets.Single(), "PC");
+                }
 
                 string built = Path.Combine(project.Depot, "audio", "build", "PC");
                 Assert.True(File.Exists(Path.Combine(built, "SFX", "SFX_SAMPLE", "WEAPONS.awc")));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -32,54 +33,37 @@ namespace Tests.BuildSearchRemote
                 RaveInstance.RemoteControl = remoteControl;
                 IObjectInstance viewed = null;
                 remoteControl.OnViewObject += objectInstance => viewed = objectInstance;
-                remoteControl.Start();
-                var game = new TcpClient();
                 try
                 {
-                    for (int attempt = 0; !game.Connected; attempt++)
+                    using (var game = new Game(() =>
                     {
-                        try
+                        remoteControl.Start();
+                        return remoteControl;
+                    }))
+                    {
+                        remoteControl.PlaySound("SHOT");
+                        Assert.Equal("2:SHOT\0", Frame(game.Stream));
+
+                        Manager.Instance = null;
+                        Manager.Instance.SoloedObjectsChanged += e => { };
+                        Manager.Instance.SoloXOR(new MuteSoloObject("SHOT", "SimpleSound"));
+                        Assert.Equal("7:" + Hex(1, Hash("SimpleSound"), Hash("SHOT")), Frame(game.Stream));
+
+                        byte[] request = new byte[16];
+                        BitConverter.GetBytes(8u).CopyTo(request, 0);
+                        BitConverter.GetBytes(8u).CopyTo(request, 4);
+                        BitConverter.GetBytes(Hash("SOUNDS")).CopyTo(request, 8);
+                        BitConverter.GetBytes(Hash("RELOAD")).CopyTo(request, 12);
+                        game.Stream.Write(request, 0, request.Length);
+                        for (int wait = 0; viewed == null && wait < 100; wait++)
                         {
-                            game.Connect("127.0.0.1", 48000);
+                            Thread.Sleep(50);
                         }
-                        catch (SocketException)
-                        {
-                            Assert.True(attempt < 50);
-                            Thread.Sleep(100);
-                        }
+                        Assert.Equal("RELOAD", viewed.Name);
                     }
-                    NetworkStream stream = game.GetStream();
-                    stream.ReadTimeout = 10000;
-                    stream.Write(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 }, 0, 8);
-                    for (int wait = 0; remoteControl.NumClients == 0 && wait < 100; wait++)
-                    {
-                        Thread.Sleep(50);
-                    }
-
-                    remoteControl.PlaySound("SHOT");
-                    Assert.Equal("2:SHOT\0", Frame(stream));
-
-                    Manager.Instance = null;
-                    Manager.Instance.SoloedObjectsChanged += e => { };
-                    Manager.Instance.SoloXOR(new MuteSoloObject("SHOT", "SimpleSound"));
-                    Assert.Equal("7:" + Hex(1, Hash("SimpleSound"), Hash("SHOT")), Frame(stream));
-
-                    byte[] request = new byte[16];
-                    BitConverter.GetBytes(8u).CopyTo(request, 0);
-                    BitConverter.GetBytes(8u).CopyTo(request, 4);
-                    BitConverter.GetBytes(Hash("SOUNDS")).CopyTo(request, 8);
-                    BitConverter.GetBytes(Hash("RELOAD")).CopyTo(request, 12);
-                    stream.Write(request, 0, request.Length);
-                    for (int wait = 0; viewed == null && wait < 100; wait++)
-                    {
-                        Thread.Sleep(50);
-                    }
-                    Assert.Equal("RELOAD", viewed.Name);
                 }
                 finally
                 {
-                    game.Close();
-                    remoteControl.Shutdown();
                     Manager.Instance = null;
                 }
             }
@@ -146,6 +130,83 @@ namespace Tests.BuildSearchRemote
                               ? Encoding.ASCII.GetString(payload)
                               : Hex(Enumerable.Range(0, payload.Length / 4).Select(i => BitConverter.ToUInt32(payload, i * 4)).ToArray());
             return command + ":" + text;
+        }
+    }
+
+    /// <summary>
+    /// A game connected to the editor's remote control on loopback (port 48000), which it has sent
+    /// CONNECT (little-endian). Disposed, it disconnects and shuts the remote control down, and
+    /// waits until the port is free again.
+    /// </summary>
+    internal sealed class Game : IDisposable
+    {
+        private readonly TcpClient m_client = new TcpClient();
+
+        /// <summary>
+        /// Starts the remote control (once the port is free) and connects to it.
+        /// </summary>
+        public Game(Func<Rave.RemoteControl.RemoteControl> start)
+        {
+            WaitForFreePort();
+            RemoteControl = start();
+            try
+            {
+                for (int attempt = 0; !m_client.Connected; attempt++)
+                {
+                    try
+                    {
+                        m_client.Connect("127.0.0.1", 48000);
+                    }
+                    catch (SocketException)
+                    {
+                        Assert.True(attempt < 50);
+                        Thread.Sleep(100);
+                    }
+                }
+                Stream = m_client.GetStream();
+                Stream.ReadTimeout = 10000;
+                Stream.Write(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 }, 0, 8);
+                for (int wait = 0; RemoteControl.NumClients == 0 && wait < 100; wait++)
+                {
+                    Thread.Sleep(50);
+                }
+                Assert.Equal(1, RemoteControl.NumClients);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public Rave.RemoteControl.RemoteControl RemoteControl { get; private set; }
+
+        public NetworkStream Stream { get; private set; }
+
+        public void Dispose()
+        {
+            m_client.Close();
+            RemoteControl.Shutdown();
+            WaitForFreePort();
+        }
+
+        private static void WaitForFreePort()
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                var listener = new TcpListener(IPAddress.Any, 48000);
+                try
+                {
+                    listener.Start();
+                    listener.Stop();
+                    return;
+                }
+                catch (SocketException)
+                {
+                    Assert.True(attempt < 50);
+                    Thread.Sleep(100);
+                }
+            }
         }
     }
 }

@@ -47,9 +47,8 @@ namespace Tests.BuildSearchRemote
         private static string Search(string text, SearchArguments arguments)
         {
             var viewModel = new SearchViewModel(new SearchModel(text, arguments));
-            // The view model is ready once every provider added so far is, which can be before
-            // the last provider has started: wait for each of them.
-            for (int wait = 0; !viewModel.SearchResults.All(provider => provider.IsReady) && wait < 200; wait++)
+            // The view model is ready once every provider is: wait for both.
+            for (int wait = 0; !(viewModel.IsReady && viewModel.SearchResults.All(provider => provider.IsReady)) && wait < 200; wait++)
             {
                 Thread.Sleep(25);
             }

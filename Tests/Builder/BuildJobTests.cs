@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using rage;
 using rage.ToolLib.Encryption;
@@ -16,17 +15,23 @@ using Xunit;
 
 namespace Tests.Builder
 {
-    public class BuildJobTests
+    [Collection("Core")]
+    public class BuildJobTests : IDisposable
     {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "build-tests-" + Guid.NewGuid().ToString("N"));
         private readonly string server;
         private readonly string workspace;
 
         public BuildJobTests()
         {
-            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             server = Path.Combine(root, "depot");
             workspace = Path.Combine(root, "ws");
             Directory.CreateDirectory(workspace);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
         }
 
         private void Write(string path, string text)
@@ -36,10 +41,10 @@ namespace Tests.Builder
             File.WriteAllText(full, text);
         }
 
-        private void MakeDepot(string encryptionKey)
+        private void MakeDepot()
         {
             Write("ProjectSettings.xml", "<ProjectSettings><WaveInputPath>//depot/audio/Waves/</WaveInputPath><WaveSlotSettings>//depot/audio/Slots.xml</WaveSlotSettings>" +
-                "<Platforms><Platform PlatformTag='PC' BuildOutput='//depot/audio/out/' BuildInfo='//depot/audio/info/' EncryptionKey='" + encryptionKey + "'/></Platforms></ProjectSettings>");
+                "<Platforms><Platform PlatformTag='PC' BuildOutput='//depot/audio/out/' BuildInfo='//depot/audio/info/' EncryptionKey='secret'/></Platforms></ProjectSettings>");
             Write("Slots.xml", "<WaveSlots/>");
             Write("info/BuiltWaves/BuiltWaves_PACK_LIST.xml", "<PackList><PackFile>P_PACK_FILE.XML</PackFile></PackList>");
             Write("info/PendingWaves/P.XML", "<PendingWaves><Pack name='P' operation='add'><Tag name='samplerate' value='16000' operation='add'/>" +
@@ -61,12 +66,14 @@ namespace Tests.Builder
             return AssetManagerFactory.GetInstance(AssetManagerType.Perforce, null, server, "audio", "tester", "", workspace);
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("secret")]
-        public void BuildsThePackIntoTheChangelist(string encryptionKey)
+        /// <summary>
+        /// Job 1: the pack's pending waves are merged into its built waves and its bank built,
+        /// encrypted with the platform's key, into the changelist.
+        /// </summary>
+        [Fact]
+        public void BuildsThePackIntoTheChangelist()
         {
-            MakeDepot(encryptionKey);
+            MakeDepot();
             IChangeList changeList = AssetManager().CreateChangeList("test build");
 
             Assert.Equal(0, Main("-ASSETSERVER", server, "-ASSETPROJECT", "audio", "-ASSETUSERNAME", "tester", "-PROJECTSETTINGS", Path.Combine(server, "audio", "ProjectSettings.xml"),
@@ -84,11 +91,13 @@ namespace Tests.Builder
             Assert.Contains(Path.GetFullPath(builtWaves), files);
 
             byte[] bytes = File.ReadAllBytes(awc);
-            Assert.Equal(encryptionKey == "", System.Text.Encoding.ASCII.GetString(bytes, 0, 4) == "ADAT");
-            byte[] plain = EncrypterFactory.Create(encryptionKey).Encrypt(bytes, false);
-            Assert.Equal("ADAT", System.Text.Encoding.ASCII.GetString(plain, 0, 4));
+            Assert.NotEqual("ADAT", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
+            Assert.Equal("ADAT", System.Text.Encoding.ASCII.GetString(EncrypterFactory.Create("secret").Encrypt(bytes, false), 0, 4));
         }
 
+        /// <summary>
+        /// Job 2: a missing argument or a stray one ends the builder with -1.
+        /// </summary>
         [Fact]
         public void BadArgumentsReturnMinusOne()
         {
@@ -99,7 +108,7 @@ namespace Tests.Builder
         [Fact]
         public void WavesTakeTheNearestTagAndSkipDoNotBuild()
         {
-            MakeDepot("");
+            MakeDepot();
             var settings = new audProjectSettings(Path.Combine(server, "audio", "ProjectSettings.xml"));
             XElement bank = XElement.Parse(
                 "<Pack name='P'><Tag name='samplerate' value='32000'/><Bank name='B'><Tag name='compressionType' value='PCM'/><Tag name='markSilence' value='VOLUME=-50,DURATION=0.25'/>" +

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -17,8 +16,12 @@ namespace Tests.Core
     [Collection("Core")]
     public class BankRuleTests
     {
+        /// <summary>
+        /// A bank is checked out and reverted through the asset manager; the objects that use a
+        /// wave are listed under it (once after a check out), and one deleted leaves the list.
+        /// </summary>
         [Fact]
-        public void CheckOutAndRevertThroughTheAssetManager()
+        public void CheckOutDeleteAndRevertThroughTheAssetManager()
         {
             using (var project = new CoreProject())
             {
@@ -26,12 +29,15 @@ namespace Tests.Core
                 IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
                 string original = File.ReadAllText(bank.FilePath);
                 Assert.False(bank.IsCheckedOut);
+                Assert.Equal(new[] { "SHOT" }, WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"].Select(o => o.Name));
 
                 Assert.True(bank.Checkout(false));
                 Assert.True(RaveInstance.AssetManager.IsCheckedOut(bank.FilePath, true));
                 Assert.Contains(bank, RaveInstance.CheckedOutBanks);
+                Assert.Single(WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"]);
                 bank = project.Bank("SOUNDS", "WEAPONS");
                 bank.FindObjectInstance("SHOT").Delete();
+                Assert.Empty(WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"]);
                 Assert.True(bank.Save());
                 Assert.NotEqual(original, File.ReadAllText(bank.FilePath));
 
@@ -75,23 +81,6 @@ namespace Tests.Core
         }
 
         [Fact]
-        public void WaveReferencesFollowTheObjectsThatUseThem()
-        {
-            using (var project = new CoreProject())
-            {
-                project.Open();
-                List<IObjectInstance> users = WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"];
-                Assert.Equal(new[] { "SHOT" }, users.Select(o => o.Name));
-
-                IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
-                Assert.True(bank.Checkout(false));
-                Assert.Single(WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"]);
-                project.Find("SHOT").Delete();
-                Assert.Empty(WaveManager.WaveRefs["SFX_SAMPLE\\WEAPONS\\SHOT"]);
-            }
-        }
-
-        [Fact]
         public void InvalidReferencesStayUnresolvedAndAreReported()
         {
             using (var project = new CoreProject())
@@ -105,7 +94,9 @@ namespace Tests.Core
                 root.Nodes.Add(new SoundNode(broken, null));
                 root.Nodes.Add(new SoundNode(project.Find("SHOT"), null));
                 new InvalidRefsReport().ShowReport(root);
-                string report = File.ReadAllText(Path.Combine(Path.GetTempPath(), "invalid_refs_report.html"));
+                string path = Path.Combine(Path.GetTempPath(), "invalid_refs_report.html");
+                string report = File.ReadAllText(path);
+                File.Delete(path);
                 Assert.Contains("<td>BROKEN</td>", report);
                 Assert.Contains("<td>MISSING</td>", report);
                 Assert.DoesNotContain("<td>SHOT</td>", report);

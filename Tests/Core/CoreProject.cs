@@ -3,41 +3,38 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using rage;
-using rage.ToolLib.Logging;
-using Rave.AssetManager;
+using Rave;
 using Rave.Instance;
-using Rave.Metadata;
-using Rave.Types.Infrastructure.Enums;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
-using Rave.Types.Infrastructure.Structs;
-using Rave.Types.ObjectBanks;
 using Rave.Types.Objects.Templates;
 using Rave.Types.Waves;
-using Rave.Utils;
-using Solvitra.AssetManager.Infrastructure.Enums;
-using Solvitra.AssetManager.Main;
+using Xunit;
 
 namespace Tests.Core
 {
     /// <summary>
-    /// A depot holding the sample project's settings and type definitions (stubs/SampleProject)
-    /// and the banks a test writes, opened the way the editor's start opens a project: settings,
-    /// type definitions, lookup tables, template then object banks, references.
+    /// A depot holding the sample project (stubs/SampleProject) and the banks a test writes,
+    /// with its workspace.
     /// </summary>
     public sealed class CoreProject : IDisposable
     {
+        /// <summary>
+        /// The repository root (the folder of Rave.slnx).
+        /// </summary>
+        internal static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
+
         private readonly string m_root = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
 
         public CoreProject()
         {
-            string sample = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(sample, "Rave.slnx")))
-            {
-                sample = Path.GetDirectoryName(sample);
-            }
-            Copy(Path.Combine(sample, "stubs", "SampleProject", "audio"), Path.Combine(Depot, "audio"));
-            File.Copy(Path.Combine(sample, "stubs", "SampleDepot", "depot", "audio", "ProjectSettings.xml"), Path.Combine(Depot, "audio", "ProjectSettings.xml"));
+            Copy(Path.Combine(Root, "stubs", "SampleProject", "audio"), Path.Combine(Depot, "audio"));
+            File.Copy(Path.Combine(Root, "stubs", "SampleDepot", "depot", "audio", "ProjectSettings.xml"), Path.Combine(Depot, "audio", "ProjectSettings.xml"));
+        }
+
+        private static string FindRoot(string folder)
+        {
+            return File.Exists(Path.Combine(folder, "Rave.slnx")) ? folder : FindRoot(Path.GetDirectoryName(folder));
         }
 
         public string Depot
@@ -60,7 +57,37 @@ namespace Tests.Core
             File.WriteAllText(full, objects);
         }
 
-        public void Open()
+        /// <summary>
+        /// The project's entry in a project list: this depot, this workspace, the sample's settings.
+        /// </summary>
+        public string Entry
+        {
+            get
+            {
+                return "<Project name='Sample'><AssetServer>" + Depot + "</AssetServer><AssetProject>audio</AssetProject><UserName>tester</UserName>" +
+                       "<DepotRoot>" + Workspace + "</DepotRoot><ProjectSettings>//depot/audio/ProjectSettings.xml</ProjectSettings></Project>";
+            }
+        }
+
+        /// <summary>
+        /// Copies the rest of the sample depot (stubs/SampleDepot: waves, wave-slot settings, the
+        /// pending waves) into the depot (before Open).
+        /// </summary>
+        public void AddSampleDepot()
+        {
+            string from = Path.Combine(Root, "stubs", "SampleDepot", "depot", "audio");
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith("ProjectSettings.xml")))
+            {
+                string to = Path.Combine(Depot, "audio", file.Substring(from.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(file, to);
+            }
+        }
+
+        /// <summary>
+        /// Forgets the banks, objects and type definitions an earlier project left in RaveInstance.
+        /// </summary>
+        internal static void Clear()
         {
             RaveInstance.ObjectLookupTables.Clear();
             RaveInstance.AllBankManagers.Clear();
@@ -68,50 +95,21 @@ namespace Tests.Core
             RaveInstance.CheckedOutBanks.Clear();
             Template.TemplateLookupTables.Clear();
             WaveManager.WaveRefs.Clear();
-
-            RaveInstance.AssetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce, null, Depot, "audio", "tester", string.Empty, Workspace);
-            RaveInstance.AssetManager.GetLatest("//depot/...", true);
-            RaveInstance.RaveAssetManager = new RaveAssetManager();
-            RaveInstance.RaveAssetManager.SetAssetManager(RaveInstance.AssetManager);
-
-            var projects = new XmlDocument();
-            projects.LoadXml("<Projects><Project name='Sample'><AssetServer>" + Depot + "</AssetServer><AssetProject>audio</AssetProject><UserName>tester</UserName>" +
-                             "<DepotRoot>" + Workspace + "</DepotRoot><ProjectSettings>//depot/audio/ProjectSettings.xml</ProjectSettings></Project></Projects>");
-            Configuration.Load(new audProjectEntry(projects.DocumentElement.FirstChild));
-
-            foreach (audMetadataType metadataType in Configuration.MetadataTypes)
-            {
-                RaveInstance.AllTypeDefinitions[metadataType.Type] = new Rave.TypeDefinitions.TypeDefinitions(Configuration.GetTypeDefinitionPaths(metadataType.Type), null);
-            }
-            foreach (audMetadataFile metadataFile in Configuration.MetadataFiles)
-            {
-                RaveInstance.ObjectLookupTables[new ObjectLookupId(metadataFile.Type, metadataFile.Episode)] = new System.Collections.Generic.Dictionary<string, IObjectInstance>();
-            }
-            RaveInstance.XmlBankCompiler = new XmlBankMetaDataCompiler(new XmlLog(new NullLogWriter(), new ContextStack(), "tests"), Configuration.ProjectSettings);
-            RaveInstance.TempCompiler = RaveInstance.XmlBankCompiler;
-
-            foreach (audMetadataType metadataType in Configuration.MetadataTypes.Where(type => type.TemplatePath != string.Empty))
-            {
-                var templates = new XmlBankManager(RaveInstance.XmlBankCompiler.MetadataManagers);
-                Load(templates, metadataType.TemplatePath, metadataType.Type, BankTypes.TemplateBank);
-                RaveInstance.AllBankManagers[metadataType.Type + "_TEMPLATE"] = templates;
-            }
-            foreach (audMetadataType metadataType in Configuration.MetadataTypes)
-            {
-                var objects = new XmlBankManager(RaveInstance.XmlBankCompiler.MetadataManagers);
-                Load(objects, metadataType.DataPath, metadataType.Type, BankTypes.ObjectBank);
-                RaveInstance.AllBankManagers[metadataType.Type] = objects;
-            }
-            foreach (IXmlBankManager manager in RaveInstance.AllBankManagers.Values)
-            {
-                manager.ComputeReferences();
-            }
         }
 
-        private static void Load(XmlBankManager manager, string dataPath, string type, BankTypes bankType)
+        /// <summary>
+        /// Opens the project as the editor's start does (EditorStart), with all of the depot got.
+        /// </summary>
+        public void Open()
         {
-            string path = Path.Combine(Configuration.ObjectXmlPath, dataPath.Replace('\\', Path.DirectorySeparatorChar));
-            manager.LoadBanks(path, "BASE", type, RaveInstance.AllTypeDefinitions[type], bankType);
+            Clear();
+            var project = new XmlDocument();
+            project.LoadXml(Entry);
+            EditorStart.LoadConfiguration(new audProjectEntry(project.DocumentElement));
+            RaveInstance.AssetManager.GetLatest("//depot/...", true);
+            EditorStart.LoadTypeDefinitions();
+            EditorStart.LoadBanks();
+            RaveInstance.TempCompiler = RaveInstance.XmlBankCompiler;
         }
 
         public IObjectInstance Find(string name)
@@ -124,7 +122,18 @@ namespace Tests.Core
             return RaveInstance.AllBankManagers[type].FindObjectBankByName(name);
         }
 
-        internal static void Copy(string from, string to)
+        public void Dispose()
+        {
+            Directory.Delete(m_root, true);
+            // A bank checked out leaves its original in the temp folder, under its path in capitals.
+            string originals = Path.GetTempPath() + m_root.ToUpper();
+            if (Directory.Exists(originals))
+            {
+                Directory.Delete(originals, true);
+            }
+        }
+
+        private static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from))
@@ -136,10 +145,14 @@ namespace Tests.Core
                 Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
             }
         }
+    }
 
-        public void Dispose()
-        {
-            Directory.Delete(m_root, true);
-        }
+    /// <summary>
+    /// Tests that fill RaveInstance, listen on the remote-control port (48000) or make asset
+    /// managers run one at a time.
+    /// </summary>
+    [CollectionDefinition("Core")]
+    public class CoreCollection
+    {
     }
 }

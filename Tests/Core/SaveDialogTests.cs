@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -8,6 +7,7 @@ using Rave.Instance;
 using Rave.Metadata.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.ObjectBanks;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.Core
@@ -33,24 +33,15 @@ namespace Tests.Core
                 bank = project.Bank("SOUNDS", "WEAPONS");
                 bank.FindObjectInstance("SHOT").Delete();
 
-                var timer = new Timer { Interval = 100 };
-                timer.Tick += (sender, e) =>
+                using (new Dialogs(dialog =>
                 {
-                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
-                    if (dialog == null)
-                    {
-                        return;
-                    }
-                    timer.Stop();
-                    DataGridView grid = dialog.Controls.OfType<DataGridView>().Single();
-                    grid.Rows[0].Cells[3].Value = true;
+                    dialog.Controls.OfType<DataGridView>().Single().Rows[0].Cells[3].Value = true;
                     dialog.Controls.OfType<TextBox>().Single().Text = "Remove the shot";
-                    dialog.Controls.OfType<Button>().Single(button => button.Text == "OK").PerformClick();
-                };
-                timer.Start();
-
-                Assert.True(XmlBankManager.PromptOnExit(RaveInstance.AllBankManagers));
-                timer.Dispose();
+                    return Dialogs.Click(dialog, "OK");
+                }))
+                {
+                    Assert.True(XmlBankManager.PromptOnExit(RaveInstance.AllBankManagers));
+                }
 
                 Assert.DoesNotContain("SHOT\"", File.ReadAllText(Path.Combine(project.Depot, "audio", "Objects", "Sounds", "WEAPONS.XML")));
                 Assert.False(project.Bank("SOUNDS", "WEAPONS").IsCheckedOut);

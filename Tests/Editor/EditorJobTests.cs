@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Windows.Forms;
 using rage;
 using Rave;
@@ -12,10 +9,10 @@ using Rave.Instance;
 using Rave.Types;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Structs;
-using Rave.Types.Objects.Templates;
-using Rave.Types.Waves;
 using Rave.Utils;
 using Rave.Utils.Reports;
+using Tests.Base;
+using Tests.BuildSearchRemote;
 using Tests.Core;
 using Tests.Panes;
 using Xunit;
@@ -33,76 +30,40 @@ namespace Tests.Editor
         [Fact]
         public void TheStartOpensTheProjectPickedFromTheList()
         {
-            string root = Path.Combine(Path.GetTempPath(), "editor-tests-" + Guid.NewGuid().ToString("N"));
-            string sample = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(sample, "Rave.slnx")))
+            using (var project = new CoreProject())
             {
-                sample = Path.GetDirectoryName(sample);
-            }
-            CoreProject.Copy(Path.Combine(sample, "stubs", "SampleDepot", "depot"), Path.Combine(root, "depot"));
-            CoreProject.Copy(Path.Combine(sample, "stubs", "SampleProject", "audio"), Path.Combine(root, "depot", "audio"));
-            string listPath = Path.Combine(root, "Projects.xml");
-            File.WriteAllText(listPath, "<Projects><Project name='Other' /><Project name='Sample'><AssetServer>" + Path.Combine(root, "depot") +
-                                        "</AssetServer><AssetProject>audio</AssetProject><UserName>tester</UserName><DepotRoot>" + Path.Combine(root, "ws") +
-                                        "</DepotRoot><ProjectSettings>//depot/audio/ProjectSettings.xml</ProjectSettings></Project></Projects>");
-            RaveInstance.ObjectLookupTables.Clear();
-            RaveInstance.AllBankManagers.Clear();
-            RaveInstance.AllTypeDefinitions.Clear();
-            Template.TemplateLookupTables.Clear();
-            WaveManager.WaveRefs.Clear();
-            Rave.RemoteControl.RemoteControl remoteControl = null;
-            try
-            {
-                var projects = new audProjectList(listPath);
-                EditorStart.RememberProject(projects, projects.Projects[1]);
-                audProjectEntry project = new audProjectList(listPath).Projects[0];
-                Assert.Equal("Sample", project.Name);
-
-                EditorStart.LoadConfiguration(project);
-                Assert.Equal(Path.Combine(root, "ws", "audio", "Objects") + Path.DirectorySeparatorChar, Configuration.ObjectXmlPath);
-                EditorStart.LoadTypeDefinitions();
-                EditorStart.LoadBanks();
-                Assert.NotNull(RaveInstance.AllTypeDefinitions["SOUNDS"].FindTypeDefinition("SoundSet"));
-                Assert.Equal(new[] { "CATEGORIES", "SOUNDS", "SOUNDS_TEMPLATE" }, RaveInstance.AllBankManagers.Keys.OrderBy(key => key));
-                var sounds = RaveInstance.ObjectLookupTables[new ObjectLookupId("SOUNDS", "BASE")];
-                Assert.Equal(new[] { "SHOT", "RELOAD" }, sounds["SHOT_AND_RELOAD"].References.Select(r => r.ObjectInstance.Name));
-
-                EditorStart.LoadPlugins();
-                Assert.Contains("Waves.Pending Waves", RaveInstance.PluginManager.ReportPlugins.Select(plugin => plugin.GetName()));
-
-                WaitForFreePort();
-                remoteControl = EditorStart.StartRemoteControl();
-                Assert.Same(remoteControl, RaveInstance.RemoteControl);
-                var game = new TcpClient();
-                for (int attempt = 0; !game.Connected; attempt++)
+                project.AddSampleDepot();
+                string listPath = Path.Combine(project.Depot, "..", "Projects.xml");
+                File.WriteAllText(listPath, "<Projects><Project name='Other' />" + project.Entry + "</Projects>");
+                CoreProject.Clear();
+                try
                 {
-                    try
+                    var projects = new audProjectList(listPath);
+                    EditorStart.RememberProject(projects, projects.Projects[1]);
+                    audProjectEntry picked = new audProjectList(listPath).Projects[0];
+                    Assert.Equal("Sample", picked.Name);
+
+                    EditorStart.LoadConfiguration(picked);
+                    Assert.Equal(Path.Combine(project.Workspace, "audio", "Objects") + Path.DirectorySeparatorChar, Configuration.ObjectXmlPath);
+                    EditorStart.LoadTypeDefinitions();
+                    EditorStart.LoadBanks();
+                    Assert.NotNull(RaveInstance.AllTypeDefinitions["SOUNDS"].FindTypeDefinition("SoundSet"));
+                    Assert.Equal(new[] { "CATEGORIES", "SOUNDS", "SOUNDS_TEMPLATE" }, RaveInstance.AllBankManagers.Keys.OrderBy(key => key));
+                    var sounds = RaveInstance.ObjectLookupTables[new ObjectLookupId("SOUNDS", "BASE")];
+                    Assert.Equal(new[] { "SHOT", "RELOAD" }, sounds["SHOT_AND_RELOAD"].References.Select(r => r.ObjectInstance.Name));
+
+                    EditorStart.LoadPlugins();
+                    Assert.Contains("Waves.Pending Waves", RaveInstance.PluginManager.ReportPlugins.Select(plugin => plugin.GetName()));
+
+                    using (var game = new Game(EditorStart.StartRemoteControl))
                     {
-                        game.Connect("127.0.0.1", 48000);
-                    }
-                    catch (SocketException)
-                    {
-                        Assert.True(attempt < 50);
-                        Thread.Sleep(100);
+                        Assert.Same(game.RemoteControl, RaveInstance.RemoteControl);
                     }
                 }
-                game.GetStream().Write(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 }, 0, 8);
-                for (int wait = 0; remoteControl.NumClients == 0 && wait < 100; wait++)
+                finally
                 {
-                    Thread.Sleep(50);
+                    RaveInstance.PluginManager = null;
                 }
-                Assert.Equal(1, remoteControl.NumClients);
-                game.Close();
-            }
-            finally
-            {
-                RaveInstance.PluginManager = null;
-                if (remoteControl != null)
-                {
-                    remoteControl.Shutdown();
-                    WaitForFreePort();
-                }
-                Directory.Delete(root, true);
             }
         }
 
@@ -123,7 +84,7 @@ namespace Tests.Editor
                 var editor = new Rave.PropertiesEditor.PropertiesEditor { Dock = DockStyle.Fill };
                 form.Controls.Add(editor);
                 form.Show();
-                ToolStrip toolStrip = PaneJobTests.Find<ToolStrip>(editor);
+                ToolStrip toolStrip = Ui.Find<ToolStrip>(editor);
                 editor.EditObject(bank.FindObjectInstance("SHOT"));
                 toolStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Copy").PerformClick();
 
@@ -172,42 +133,21 @@ namespace Tests.Editor
         [Fact]
         public void TheDefaultLayoutIsKeptInTheLayoutStore()
         {
-            string store = LayoutStore.GetLayoutStorePath();
-            Assert.True(Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Rave", "AvLayouts2.0")));
-            string before = LayoutStore.GetDefaultLayout();
-            try
+            string data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            using (var files = new TestFiles())
             {
-                Assert.True(LayoutStore.SaveDefaultLayout(store + @"\Mine.xml"));
-                Assert.Equal(store + @"\Mine.xml", LayoutStore.GetDefaultLayout());
-            }
-            finally
-            {
-                if (before == null)
-                {
-                    File.Delete(store + @"\default.txt");
-                }
-                else
-                {
-                    LayoutStore.SaveDefaultLayout(before);
-                }
-            }
-        }
-
-        private static void WaitForFreePort()
-        {
-            for (int attempt = 0; ; attempt++)
-            {
-                var listener = new TcpListener(IPAddress.Any, 48000);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", files.Dir);
                 try
                 {
-                    listener.Start();
-                    listener.Stop();
-                    return;
+                    string store = LayoutStore.GetLayoutStorePath();
+                    Assert.True(Directory.Exists(Path.Combine(files.Dir, "Rave", "AvLayouts2.0")));
+                    Assert.Null(LayoutStore.GetDefaultLayout());
+                    Assert.True(LayoutStore.SaveDefaultLayout(store + @"\Mine.xml"));
+                    Assert.Equal(store + @"\Mine.xml", LayoutStore.GetDefaultLayout());
                 }
-                catch (SocketException)
+                finally
                 {
-                    Assert.True(attempt < 50);
-                    Thread.Sleep(100);
+                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
                 }
             }
         }

@@ -34,7 +34,7 @@ namespace Tests.Panes
                 var deleted = new List<IObjectInstance>();
                 browser.DeleteObject += deleted.Add;
                 var tree = (ScrollableTreeView)browser.GetTreeView();
-                SoundBankNode bankNode = PaneJobTests.All(tree.Nodes).OfType<SoundBankNode>().Single(node => node.ObjectBank.Name == "WEAPONS");
+                SoundBankNode bankNode = Ui.All(tree.Nodes).OfType<SoundBankNode>().Single(node => node.ObjectBank.Name == "WEAPONS");
 
                 Click(tree, bankNode, "Check Out");
                 IObjectBank bank = bankNode.ObjectBank;
@@ -43,14 +43,14 @@ namespace Tests.Panes
                 {
                     Click(tree, bankNode, "New", "SimpleSound");
                 }
-                SoundNode created = PaneJobTests.All(bankNode.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "NEW_SHOT");
+                SoundNode created = Ui.All(bankNode.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "NEW_SHOT");
                 Assert.Equal("SimpleSound", created.ObjectInstance.TypeName);
                 Assert.True(bank.Save());
                 Assert.Contains("NEW_SHOT", File.ReadAllText(bank.FilePath));
 
                 Click(tree, created, "Delete");
                 Assert.Equal(new[] { "NEW_SHOT" }, deleted.Select(o => o.Name));
-                Assert.DoesNotContain(PaneJobTests.All(bankNode.Nodes).OfType<SoundNode>(), node => node.ObjectInstance.Name == "NEW_SHOT");
+                Assert.DoesNotContain(Ui.All(bankNode.Nodes).OfType<SoundNode>(), node => node.ObjectInstance.Name == "NEW_SHOT");
                 Assert.Null(project.Find("NEW_SHOT"));
                 Assert.True(bank.Save());
                 Assert.DoesNotContain("NEW_SHOT", File.ReadAllText(bank.FilePath));
@@ -74,10 +74,10 @@ namespace Tests.Panes
                 browser.Init("SOUNDS", "Sounds\\", RaveInstance.AllBankManagers["SOUNDS"], RaveInstance.AllTypeDefinitions["SOUNDS"]);
                 Assert.True(project.Bank("SOUNDS", "WEAPONS").Checkout(false));
                 var tree = (ScrollableTreeView)browser.GetTreeView();
-                SoundNode shot = PaneJobTests.All(tree.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "SHOT");
+                SoundNode shot = Ui.All(tree.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "SHOT");
 
                 string told = null;
-                using (new Dialogs(dialog => { told = dialog.Text; dialog.Close(); }))
+                using (new Dialogs(dialog => { told = dialog.Text; dialog.Close(); return true; }))
                 {
                     Click(tree, shot, "Delete");
                 }

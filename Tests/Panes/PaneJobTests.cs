@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -24,8 +24,9 @@ namespace Tests.Panes
     public class PaneJobTests
     {
         /// <summary>
-        /// Job 5: the properties editor shows a checked-out object; a sound dropped on one of its
-        /// object reference cells becomes the field's value in the bank's XML.
+        /// Job 5: the properties editor shows an object; while its bank is not checked out its cells
+        /// are read-only and a sound dropped on one is ignored; checked out, a sound dropped on one of
+        /// its object reference cells becomes the field's value in the bank's XML.
         /// </summary>
         [Fact]
         public void PropertiesEditorChangesAFieldThroughItsCell()
@@ -34,20 +35,31 @@ namespace Tests.Panes
             using (var form = new Form())
             {
                 project.Open();
-                Assert.True(project.Bank("SOUNDS", "WEAPONS").Checkout(false));
-                IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
                 var editor = new Rave.PropertiesEditor.PropertiesEditor { Dock = DockStyle.Fill };
                 form.Controls.Add(editor);
                 form.Show();
-                IObjectInstance multitrack = bank.FindObjectInstance("SHOT_AND_RELOAD");
-                editor.EditObject(multitrack);
+                PropertiesTree tree = Ui.Find<PropertiesTree>(editor);
+                Func<IObjectInstance, DataGridViewCell[]> soundIds = shown =>
+                {
+                    editor.EditObject(shown);
+                    return tree.Rows.Cast<DataGridViewRow>().Where(row => (string)row.Cells[0].Value == "SoundId").Select(row => row.Cells[1]).ToArray();
+                };
 
-                PropertiesTree tree = Find<PropertiesTree>(editor);
-                DataGridViewCell[] soundIds = tree.Rows.Cast<DataGridViewRow>().Where(row => (string)row.Cells[0].Value == "SoundId").Select(row => row.Cells[1]).ToArray();
-                Assert.Equal(new object[] { "SHOT", "RELOAD" }, soundIds.Select(cell => cell.Value));
-                ((IObjectRef)soundIds[1]).Drop(new SoundNode(bank.FindObjectInstance("SHOT"), null));
+                IObjectInstance multitrack = project.Find("SHOT_AND_RELOAD");
+                DataGridViewCell[] cells = soundIds(multitrack);
+                Assert.All(cells, cell => Assert.True(cell.ReadOnly));
+                ((IObjectRef)cells[1]).Drop(new SoundNode(project.Find("SHOT"), null));
+                Assert.Equal(new[] { "SHOT", "RELOAD" }, multitrack.References.Select(r => r.ObjectInstance.Name));
+                Assert.False(multitrack.Bank.IsDirty);
 
-                Assert.Equal("SHOT", soundIds[1].Value);
+                Assert.True(project.Bank("SOUNDS", "WEAPONS").Checkout(false));
+                IObjectBank bank = project.Bank("SOUNDS", "WEAPONS");
+                multitrack = bank.FindObjectInstance("SHOT_AND_RELOAD");
+                cells = soundIds(multitrack);
+                Assert.Equal(new object[] { "SHOT", "RELOAD" }, cells.Select(cell => cell.Value));
+                ((IObjectRef)cells[1]).Drop(new SoundNode(bank.FindObjectInstance("SHOT"), null));
+
+                Assert.Equal("SHOT", cells[1].Value);
                 Assert.Equal(new[] { "SHOT", "SHOT" }, multitrack.References.Select(r => r.ObjectInstance.Name));
                 Assert.DoesNotContain(multitrack, bank.FindObjectInstance("RELOAD").Referencers);
                 Assert.True(bank.Save());
@@ -59,7 +71,7 @@ namespace Tests.Panes
 
         /// <summary>
         /// Job 7: an object dropped on a template bank in the template browser becomes a template
-        /// of that bank, named as asked.
+        /// of that bank, named as asked; a name that is taken is asked again.
         /// </summary>
         [Fact]
         public void TemplateBrowserMakesATemplateFromADroppedObject()
@@ -75,17 +87,26 @@ namespace Tests.Panes
                 form.Show();
                 browser.Init(templates, "Templates\\Sounds\\", "SOUNDS", RaveInstance.AllTypeDefinitions["SOUNDS"]);
 
-                ScrollableTreeView tree = Find<ScrollableTreeView>(browser);
-                TemplateBankNode bankNode = All(tree.Nodes).OfType<TemplateBankNode>().Single();
+                ScrollableTreeView tree = Ui.Find<ScrollableTreeView>(browser);
+                TemplateBankNode bankNode = Ui.All(tree.Nodes).OfType<TemplateBankNode>().Single();
                 tree.LastSelectedNode = bankNode;
                 var dropped = new DataObject(typeof(SoundNode[]).FullName, new[] { new SoundNode(project.Find("SHOT_AND_RELOAD"), null) });
-                using (Dialogs.Input("BURST"))
+                var names = new Queue<string>(new[] { "GUN", "BURST" });
+                var prompts = new List<string>();
+                using (new Dialogs(dialog =>
+                {
+                    prompts.Add(dialog.Controls.OfType<Label>().Single().Text);
+                    dialog.Controls.OfType<TextBox>().Single().Text = names.Dequeue();
+                    dialog.DialogResult = DialogResult.OK;
+                    return true;
+                }))
                 {
                     typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance)
                                    .Invoke(tree, new object[] { new DragEventArgs(dropped, 0, 0, 0, DragDropEffects.All, DragDropEffects.Copy) });
                 }
 
-                Assert.Contains(bankNode.Nodes.OfType<TemplateNode>(), node => node.Template.Name == "BURST");
+                Assert.Equal(new[] { "Template name", "Please enter a valid and unique template name" }, prompts);
+                Assert.Equal(new[] { "BURST", "GUN" }, bankNode.Nodes.OfType<TemplateNode>().Select(node => node.Template.Name).OrderBy(name => name));
                 Assert.Equal("MultitrackSound", Template.TemplateLookupTables["SOUNDS"]["BURST"].Parent.TypeName);
                 Assert.True(bankNode.Bank.Save());
                 var saved = new XmlDocument();
@@ -113,8 +134,8 @@ namespace Tests.Panes
                 baseCategory.ComputeReferences();
                 var browser = new Rave.HierarchyBrowser.HierarchyBrowser();
                 browser.ShowHierarchy(baseCategory);
-                TreeView tree = Find<TreeView>(browser);
-                tree.SelectedNode = All(tree.Nodes).Single(node => node.Text == "SFX");
+                TreeView tree = Ui.Find<TreeView>(browser);
+                tree.SelectedNode = Ui.All(tree.Nodes).Single(node => node.Text == "SFX");
                 var plugin = new CategoryEditor();
                 var settings = new XmlDocument();
                 settings.LoadXml("<Plugin><Name>Category Editor</Name></Plugin>");
@@ -124,13 +145,14 @@ namespace Tests.Panes
                 string[] siblings = null;
                 using (new Dialogs(dialog =>
                 {
-                    var main = Find<ctrlMain>(dialog);
-                    edited = Find<Label>(main).Text;
-                    PropertiesTree fields = Find<PropertiesTree>(main);
+                    var main = Ui.Find<ctrlMain>(dialog);
+                    edited = Ui.Find<Label>(main).Text;
+                    PropertiesTree fields = Ui.Find<PropertiesTree>(main);
                     fields.CurrentCell = fields.Rows.Cast<DataGridViewRow>().Single(row => (string)row.Cells[0].Value == "Volume").Cells[0];
-                    parentValue = Find<ctrlParent>(dialog).Controls.OfType<Label>().First().Text;
-                    siblings = Find<ctrlNodeDisplay>(dialog).Controls.OfType<ctrlSibling>().Select(sibling => sibling.Controls[0].Text).ToArray();
+                    parentValue = Ui.Find<ctrlParent>(dialog).Controls.OfType<Label>().First().Text;
+                    siblings = Ui.Find<ctrlNodeDisplay>(dialog).Controls.OfType<ctrlSibling>().Select(sibling => sibling.Controls[0].Text).ToArray();
                     dialog.Close();
+                    return true;
                 }))
                 {
                     plugin.EditNodes(tree);
@@ -139,31 +161,6 @@ namespace Tests.Panes
                 Assert.Equal("SFX", edited);
                 Assert.Equal("Volume: 0", parentValue);
                 Assert.Equal(new[] { "MUSIC" }, siblings);
-            }
-        }
-
-        internal static T Find<T>(Control parent) where T : Control
-        {
-            foreach (Control control in parent.Controls)
-            {
-                T found = control as T ?? Find<T>(control);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
-
-        internal static System.Collections.Generic.IEnumerable<TreeNode> All(TreeNodeCollection nodes)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                yield return node;
-                foreach (TreeNode child in All(node.Nodes))
-                {
-                    yield return child;
-                }
             }
         }
     }

@@ -4,6 +4,7 @@ using Rave.Instance;
 using Rave.ObjectBrowser.Infrastructure.Nodes;
 using Rave.ObjectExport;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.Plugins
@@ -25,7 +26,7 @@ namespace Tests.Plugins
                 string tool = project.Tool("export", "printf %s \"$*\" > " + output);
                 IObjectBank sounds = project.Waves.Core.Bank("SOUNDS", "WEAPONS"), categories = project.Waves.Core.Bank("CATEGORIES", "CATEGORIES");
 
-                using (PluginProject.Answer("OK"))
+                using (Dialogs.Click("OK"))
                 {
                     project.Plugin<ObjectExport>("<Name>Export</Name><Command>" + tool + "</Command><Parameters>-banks </Parameters><Delimiter> </Delimiter>")
                         .Process(new ArrayList { new SoundBankNode(sounds, new Hashtable()), new SoundBankNode(categories, new Hashtable()) });

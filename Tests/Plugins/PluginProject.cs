@@ -5,9 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using rage;
 using Rave.Plugins.Infrastructure.Interfaces;
-using Rave.Utils;
 using Tests.WaveBrowser;
 using Xunit;
 
@@ -30,6 +28,8 @@ namespace Tests.Plugins
     public sealed class PluginProject : IDisposable
     {
         public readonly WaveProject Waves = new WaveProject();
+
+        private readonly List<string> m_tools = new List<string>();
 
         public string Depot
         {
@@ -55,9 +55,6 @@ namespace Tests.Plugins
         public void Open()
         {
             Waves.Open();
-            var projects = new XmlDocument();
-            projects.LoadXml("<Projects><Project name='Sample'><DepotRoot>" + Workspace + "</DepotRoot><ProjectSettings>//depot/audio/ProjectSettings.xml</ProjectSettings></Project></Projects>");
-            Configuration.Load(new audProjectEntry(projects.DocumentElement.FirstChild));
         }
 
         /// <summary>
@@ -69,6 +66,7 @@ namespace Tests.Plugins
             Directory.CreateDirectory(Waves.Temp);
             File.WriteAllText(path, "#!/bin/sh\n" + script + "\n");
             Process.Start("chmod", "+x " + path).WaitForExit();
+            m_tools.Add(name);
             return path;
         }
 
@@ -99,35 +97,14 @@ namespace Tests.Plugins
             return text;
         }
 
-        /// <summary>
-        /// Clicks the first of these buttons on each modal dialog that opens, until the timer is
-        /// disposed.
-        /// </summary>
-        public static Timer Answer(params string[] buttons)
-        {
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (sender, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(form => form.Modal);
-                Button answer = dialog == null ? null : Controls(dialog).OfType<Button>()
-                    .Where(button => buttons.Contains(button.Text.Replace("&", string.Empty))).OrderBy(button => Array.IndexOf(buttons, button.Text.Replace("&", string.Empty))).FirstOrDefault();
-                if (answer != null)
-                {
-                    answer.PerformClick();
-                }
-            };
-            timer.Start();
-            return timer;
-        }
-
-        private static IEnumerable<Control> Controls(Control parent)
-        {
-            return parent.Controls.Cast<Control>().SelectMany(control => new[] { control }.Concat(Controls(control)));
-        }
-
         public void Dispose()
         {
             Waves.Dispose();
+            // the log of each run of a tool (rageExecuteCommand)
+            foreach (string log in m_tools.SelectMany(tool => Directory.GetFiles(Path.GetTempPath(), tool + "_*.log")))
+            {
+                File.Delete(log);
+            }
         }
     }
 }

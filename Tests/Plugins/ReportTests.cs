@@ -1,8 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
-using rage.ToolLib;
+using System.Windows.Forms;
 using Rave.NameValidation;
 using Rave.WaveBrowser.Infrastructure.Enums;
 using Rave.WaveBrowser.Infrastructure.Nodes;
@@ -16,6 +15,8 @@ using Solvitra.Rave.Reports.PedPlaceholderVoices;
 using Solvitra.Rave.Reports.PedUnusedAssets;
 using Solvitra.Rave.Reports.PedWikiDiff;
 using Solvitra.Rave.Reports.WaveRefs;
+using Tests.Generators;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.Plugins
@@ -234,16 +235,9 @@ namespace Tests.Plugins
                 project.Write("audio/config/PACK_LIST.XML", "<PackList />");
                 using (var writer = new BinaryWriter(File.Create(Path.Combine(project.Depot, "audio", "config", "audioconfig.dat"))))
                 {
-                    // compiled metadata: the slot list names one slot, MUSIC (streamed, 1024 bytes of headers)
                     writer.Write(2u);
-                    writer.Write(Encoding.ASCII.GetBytes("WAVESLOTSLIST\0WaveSlotsList\0"));
-                    writer.Write(16u);
-                    foreach (uint value in new uint[] { 1, 0, 0, new Hash { Value = "MUSIC" }.Key })
-                        writer.Write(value);
-                    writer.Write(Encoding.ASCII.GetBytes("MUSIC\0Slot\0"));
-                    writer.Write(32u);
-                    foreach (uint value in new uint[] { new Hash { Value = "MUSIC" }.Key, 1, 2, 4096, 1024, 0, 2048, 65536 })
-                        writer.Write(value);
+                    WaveSlotDataTests.Object(writer, "WAVESLOTSLIST", "WaveSlotsList", WaveSlotDataTests.List("MUSIC"));
+                    WaveSlotDataTests.Object(writer, "MUSIC", "Slot", WaveSlotDataTests.Slot("MUSIC", 1, 2, 1024, 0));
                 }
                 project.Open();
 
@@ -292,26 +286,21 @@ namespace Tests.Plugins
                 string cmd = project.Tool("cmd", "for last; do :; done; cp \"$last\" " + report);
                 string path = Environment.GetEnvironmentVariable("PATH");
                 Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(cmd) + Path.PathSeparator + path);
-                var choose = new System.Windows.Forms.Timer { Interval = 100 };
-                choose.Tick += (sender, e) =>
-                {
-                    var dialog = System.Windows.Forms.Application.OpenForms.OfType<SelectPack>().SingleOrDefault();
-                    if (dialog != null)
-                    {
-                        dialog.Controls.OfType<System.Windows.Forms.ListBox>().Single().SelectedItem = "SFX_SAMPLE";
-                        dialog.Controls.OfType<System.Windows.Forms.Button>().Single(button => button.Text == "OK").PerformClick();
-                    }
-                };
-                choose.Start();
                 try
                 {
-                    project.Plugin<WavesXslReport>("<Name>Pending</Name><PendingWavesDirectory>{DepotRoot}/audio/build/PC/PendingWaves</PendingWavesDirectory>" +
-                        "<XslPath>{DepotRoot}/audio/Reports/PendingWaves.xsl</XslPath><Platform>PC</Platform><OutputType>html</OutputType><PromptForPack>true</PromptForPack>")
-                        .DisplayResults(project.Waves.Browser, null);
+                    using (new Dialogs(dialog =>
+                    {
+                        dialog.Controls.OfType<ListBox>().Single().SelectedItem = "SFX_SAMPLE";
+                        return Dialogs.Click(dialog, "OK");
+                    }))
+                    {
+                        project.Plugin<WavesXslReport>("<Name>Pending</Name><PendingWavesDirectory>{DepotRoot}/audio/build/PC/PendingWaves</PendingWavesDirectory>" +
+                            "<XslPath>{DepotRoot}/audio/Reports/PendingWaves.xsl</XslPath><Platform>PC</Platform><OutputType>html</OutputType><PromptForPack>true</PromptForPack>")
+                            .DisplayResults(project.Waves.Browser, null);
+                    }
                 }
                 finally
                 {
-                    choose.Dispose();
                     Environment.SetEnvironmentVariable("PATH", path);
                 }
 

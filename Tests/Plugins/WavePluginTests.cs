@@ -11,6 +11,7 @@ using Rave.ReaperSpeechExport;
 using Rave.Utils.Popups;
 using Rave.WaveBrowser.Infrastructure.Enums;
 using Rave.WaveBrowser.Infrastructure.Nodes;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.Plugins
@@ -62,7 +63,7 @@ namespace Tests.Plugins
                 project.Open();
                 string tool = project.Tool("gesture", "for last; do :; done\nfor wave in $(tr '\\\\' / < \"$last\"); do echo '<Gesture><FileName /></Gesture>' > \"${wave%.WAV}.gesture\"; done");
 
-                using (PluginProject.Answer("Yes", "OK"))
+                using (Dialogs.Click("Yes", "OK"))
                 {
                     Run(project, project.Plugin<GestureExport>("<Name>Gestures</Name><Command>" + tool + "</Command><Parameters></Parameters><Delimiter> </Delimiter><WriteToFile>True</WriteToFile>"),
                         project.Waves.Node<BankNode>("SFX_SAMPLE\\WEAPONS"));
@@ -86,7 +87,7 @@ namespace Tests.Plugins
                 string output = Path.Combine(project.Waves.Temp, "speech.txt");
                 string tool = project.Tool("speech", "printf %s \"$*\" > " + output);
 
-                using (PluginProject.Answer("Yes", "OK"))
+                using (Dialogs.Click("Yes", "OK"))
                 {
                     Run(project, project.Plugin<SpeechExport>("<Name>Speech</Name><Command>" + tool + "</Command><Parameters>-waves </Parameters><Delimiter> </Delimiter>"),
                         project.Waves.Node<BankNode>("SFX_SAMPLE\\WEAPONS"));
@@ -110,7 +111,7 @@ namespace Tests.Plugins
                 string output = Path.Combine(project.Waves.Temp, "project.rpp");
                 string reaper = project.Tool("reaper", "cp \"$1\" " + output);
 
-                using (PluginProject.Answer("Yes"))
+                using (Dialogs.Click("Yes"))
                 {
                     Run(project, project.Plugin<ReaperExport>("<Name>Reaper</Name><x64>" + reaper + "</x64>"), project.Waves.Node<BankNode>("SFX_SAMPLE\\WEAPONS"));
                 }
@@ -137,7 +138,7 @@ namespace Tests.Plugins
                 string reaper = project.Tool("reaper", "cp " + temp + "RaveReaperSourceWaves/* " + temp + "RaveReaperDestWaves/");
                 BankNode bank = project.Waves.Node<BankNode>("SFX_SAMPLE\\WEAPONS");
 
-                using (PluginProject.Answer("Yes"))
+                using (Dialogs.Click("Yes"))
                 {
                     project.Plugin<ReaperSpeechExport>("<Name>Reaper</Name><x64>" + reaper + "</x64>")
                         .Process(project.Waves.Browser, project.Waves.Log, new ArrayList { bank }, new frmBusy(false));

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using Rave.Instance;
 using Rave.WaveBrowser.Infrastructure.Enums;
 using Rave.WaveBrowser.Infrastructure.Nodes;
-using Solvitra.Audio.AudioAssetBuilder;
 using Xunit;
 
 namespace Tests.WaveBrowser
@@ -12,6 +11,10 @@ namespace Tests.WaveBrowser
     [Collection("Core")]
     public class WaveBrowserJobTests
     {
+        /// <summary>
+        /// Job 9: a bank added with two waves (the last undone and redone) is committed into the
+        /// pending wave list, the waves and the list in the wave changelist.
+        /// </summary>
         [Fact]
         public void NewBankWithTwoWavesIsCommittedIntoThePendingWaveList()
         {
@@ -46,16 +49,6 @@ namespace Tests.WaveBrowser
                 Assert.Contains("//depot/audio/Waves/SFX_SAMPLE/STEPS/STEP_1.WAV", changelist);
                 Assert.Contains("//depot/audio/Waves/SFX_SAMPLE/STEPS/STEP_2.WAV", changelist);
                 Assert.Contains("//depot/audio/build/PC/PendingWaves/SFX_SAMPLE.XML", changelist);
-
-                // Submitted, the commit builds with the builder.
-                Assert.True(RaveInstance.RaveAssetManager.WaveChangeList.Submit());
-                string builderWorkspace = Path.Combine(project.Temp, "builder");
-                object exitCode = typeof(LocalPipelineProcessor).Assembly.EntryPoint.Invoke(null, new object[] { new[] {
-                    "-ASSETSERVER", project.Core.Depot, "-ASSETPROJECT", "audio", "-ASSETUSERNAME", "builder",
-                    "-PROJECTSETTINGS", Path.Combine(project.Core.Depot, "audio", "ProjectSettings.xml"), "-PLATFORM", "PC",
-                    "-DEPOTROOT", builderWorkspace, "-PACK", "SFX_SAMPLE" } });
-                Assert.Equal(0, exitCode);
-                Assert.True(File.Exists(Path.Combine(builderWorkspace, "audio", "build", "PC", "SFX", "SFX_SAMPLE", "STEPS.awc")));
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using System.Xml.Linq;
 using Rave.Instance;
 using Rave.WaveBrowser.Infrastructure.Enums;
@@ -11,6 +10,7 @@ using Rave.WaveBrowser.Infrastructure.Nodes;
 using Rave.WaveBrowser.UserActions;
 using Rave.WaveBrowser.WaveBrowser;
 using Tests.Core;
+using Tests.Panes;
 using Wavelib;
 
 namespace Tests.WaveBrowser
@@ -25,18 +25,7 @@ namespace Tests.WaveBrowser
 
         public WaveProject()
         {
-            string sample = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(sample, "Rave.slnx")))
-            {
-                sample = Path.GetDirectoryName(sample);
-            }
-            string from = Path.Combine(sample, "stubs", "SampleDepot", "depot", "audio");
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith("ProjectSettings.xml")))
-            {
-                string to = Path.Combine(Core.Depot, "audio", file.Substring(from.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(file, to);
-            }
+            Core.AddSampleDepot();
         }
 
         public ctrlWaveBrowser Browser { get; private set; }
@@ -100,12 +89,7 @@ namespace Tests.WaveBrowser
         /// </summary>
         public T Node<T>(string treePath) where T : EditorTreeNode
         {
-            return Flatten(Browser.GetEditorTreeView().GetNodes()).OfType<T>().Single(node => node.GetTreePath() == treePath);
-        }
-
-        private static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
-        {
-            return nodes.Cast<TreeNode>().SelectMany(node => new[] { node }.Concat(Flatten(node.Nodes)));
+            return Ui.All(Browser.GetEditorTreeView().GetNodes()).OfType<T>().Single(node => node.GetTreePath() == treePath);
         }
 
         /// <summary>
@@ -135,7 +119,10 @@ namespace Tests.WaveBrowser
 
         public void Dispose()
         {
-            Browser.Dispose();
+            if (Browser != null)
+            {
+                Browser.Dispose();
+            }
             Core.Dispose();
         }
     }
