@@ -18,7 +18,8 @@ namespace Tests.Panes
     {
         /// <summary>
         /// Job 4: in the object browser a bank is checked out from its menu, an object is created
-        /// in it and deleted again.
+        /// in it and deleted again; an object other objects refer to is not deleted: the user is
+        /// told to remove the references first.
         /// </summary>
         [Fact]
         public void ObjectBrowserCreatesAndDeletesAnObjectInACheckedOutBank()
@@ -54,36 +55,14 @@ namespace Tests.Panes
                 Assert.Null(project.Find("NEW_SHOT"));
                 Assert.True(bank.Save());
                 Assert.DoesNotContain("NEW_SHOT", File.ReadAllText(bank.FilePath));
-            }
-        }
-
-        /// <summary>
-        /// An object other objects refer to is not deleted: the user is told to remove the
-        /// references first.
-        /// </summary>
-        [Fact]
-        public void ReferencedObjectsAreNotDeleted()
-        {
-            using (var project = new CoreProject())
-            using (var form = new Form())
-            {
-                project.Open();
-                var browser = new ctrlObjectBrowser { Dock = DockStyle.Fill };
-                form.Controls.Add(browser);
-                form.Show();
-                browser.Init("SOUNDS", "Sounds\\", RaveInstance.AllBankManagers["SOUNDS"], RaveInstance.AllTypeDefinitions["SOUNDS"]);
-                Assert.True(project.Bank("SOUNDS", "WEAPONS").Checkout(false));
-                var tree = (ScrollableTreeView)browser.GetTreeView();
-                SoundNode shot = Ui.All(tree.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "SHOT");
 
                 string told = null;
                 using (new Dialogs(dialog => { told = dialog.Text; dialog.Close(); return true; }))
                 {
-                    Click(tree, shot, "Delete");
+                    Click(tree, Ui.All(bankNode.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "SHOT"), "Delete");
                 }
-
                 Assert.Equal("Information", told);
-                Assert.NotNull(project.Bank("SOUNDS", "WEAPONS").FindObjectInstance("SHOT"));
+                Assert.NotNull(bank.FindObjectInstance("SHOT"));
             }
         }
 
