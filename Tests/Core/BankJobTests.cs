@@ -23,7 +23,7 @@ namespace Tests.Core
         {
             using (var project = new CoreProject())
             {
-                project.WriteBank("Sounds/GUNS.XML",
+                project.Write("audio/Objects/Sounds/GUNS.XML",
                     "<Objects><TemplateInstance name='PISTOL' template='GUN'><Fire>RELOAD</Fire></TemplateInstance>" +
                     "<WrapperSound name='RIFLE'><SoundRef>SHOT_AND_RELOAD</SoundRef></WrapperSound></Objects>");
                 project.Open();

@@ -68,7 +68,7 @@ namespace Tests.Core
         {
             using (var project = new CoreProject())
             {
-                project.WriteBank("Sounds/VARS.XML",
+                project.Write("audio/Objects/Sounds/VARS.XML",
                     "<Objects><WrapperSound name='OUTER'><SoundRef>INNER</SoundRef><Variable>game.speed</Variable></WrapperSound>" +
                     "<WrapperSound name='INNER'><SoundRef>SHOT</SoundRef><Variable>game.rpm</Variable></WrapperSound></Objects>");
                 project.Open();
@@ -85,7 +85,7 @@ namespace Tests.Core
         {
             using (var project = new CoreProject())
             {
-                project.WriteBank("Sounds/BROKEN.XML", "<Objects><WrapperSound name='BROKEN'><SoundRef>MISSING</SoundRef></WrapperSound></Objects>");
+                project.Write("audio/Objects/Sounds/BROKEN.XML", "<Objects><WrapperSound name='BROKEN'><SoundRef>MISSING</SoundRef></WrapperSound></Objects>");
                 project.Open();
                 IObjectInstance broken = project.Find("BROKEN");
                 Assert.Null(broken.References.Single(r => r.Node.Name == "SoundRef").ObjectInstance);

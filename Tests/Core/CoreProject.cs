@@ -48,13 +48,14 @@ namespace Tests.Core
         }
 
         /// <summary>
-        /// Writes a bank into the depot under audio/Objects.
+        /// Writes a file into the depot (a path below the depot root, before Open).
         /// </summary>
-        public void WriteBank(string path, string objects)
+        public string Write(string path, string text)
         {
-            string full = Path.Combine(Depot, "audio", "Objects", path);
+            string full = Path.Combine(Depot, path);
             Directory.CreateDirectory(Path.GetDirectoryName(full));
-            File.WriteAllText(full, objects);
+            File.WriteAllText(full, text);
+            return full;
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace Tests.Editor
         {
             using (var project = new CoreProject())
             {
-                project.WriteBank("Sounds/SETS.XML", "<Objects><SoundSet name='GUN_SET'><Sounds><Name>fire</Name><Sound>SHOT</Sound></Sounds>" +
+                project.Write("audio/Objects/Sounds/SETS.XML", "<Objects><SoundSet name='GUN_SET'><Sounds><Name>fire</Name><Sound>SHOT</Sound></Sounds>" +
                                                      "<Sounds><Name>reload</Name><Sound>RELOAD</Sound></Sounds></SoundSet></Objects>");
                 project.Open();
                 string path = Path.Combine(project.Workspace, "report.html");

@@ -35,7 +35,7 @@ namespace Tests.Editors
         /// </summary>
         private static IObjectInstance CheckedOut(CoreProject project, string name)
         {
-            project.WriteBank("Sounds/EDITORS.XML", Bank);
+            project.Write("audio/Objects/Sounds/EDITORS.XML", Bank);
             project.Open();
             Assert.True(project.Bank("SOUNDS", "EDITORS").Checkout(false));
             return project.Find(name);

@@ -125,7 +125,7 @@ namespace Tests.Panes
         {
             using (var project = new CoreProject())
             {
-                project.WriteBank("Categories/MORE.XML", "<Objects><Category name='MUSIC'><Volume>-100</Volume></Category></Objects>");
+                project.Write("audio/Objects/Categories/MORE.XML", "<Objects><Category name='MUSIC'><Volume>-100</Volume></Category></Objects>");
                 project.Open();
                 IObjectInstance baseCategory = project.Find("BASE");
                 var reference = baseCategory.Node.OwnerDocument.CreateElement("CategoryRef");

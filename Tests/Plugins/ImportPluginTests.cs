@@ -80,8 +80,8 @@ namespace Tests.Plugins
         {
             using (var project = new PluginProject())
             {
-                project.Waves.Write("build/PC/BuiltWaves/BuiltWaves_PACK_LIST.xml", "<PackList><PackFile>SS_AB_PACK_FILE.XML</PackFile></PackList>");
-                project.Waves.Write("build/PC/BuiltWaves/SS_AB_PACK_FILE.XML",
+                project.Write("audio/build/PC/BuiltWaves/BuiltWaves_PACK_LIST.xml", "<PackList><PackFile>SS_AB_PACK_FILE.XML</PackFile></PackList>");
+                project.Write("audio/build/PC/BuiltWaves/SS_AB_PACK_FILE.XML",
                     "<Pack name='SS_AB'><BankFolder name='SCRIPTED_SPEECH'><Bank name='A'><WaveFolder name='MARY'><Tag name='voice' value='MARY' /><Wave name='A_BYE_01.WAV' /></WaveFolder></Bank></BankFolder></Pack>");
                 project.Open();
                 PackNode pack = project.Waves.Browser.GetEditorTreeView().GetPackNodes().Single(node => node.GetObjectName() == "SS_AB");

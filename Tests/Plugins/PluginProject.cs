@@ -41,15 +41,9 @@ namespace Tests.Plugins
             get { return Waves.Core.Workspace; }
         }
 
-        /// <summary>
-        /// Writes a file into the depot (a path below the depot root).
-        /// </summary>
         public string Write(string path, string text)
         {
-            string full = Path.Combine(Depot, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(full));
-            File.WriteAllText(full, text);
-            return full;
+            return Waves.Core.Write(path, text);
         }
 
         public void Open()

@@ -74,7 +74,7 @@ namespace Tests.WaveBrowser
         {
             using (var project = new WaveProject())
             {
-                project.Write("build/PC/BuiltWaves/SFX_SAMPLE_PACK_FILE.XML",
+                project.Core.Write("audio/build/PC/BuiltWaves/SFX_SAMPLE_PACK_FILE.XML",
                               "<Pack name='SFX_SAMPLE'><Bank name='WEAPONS'><Wave name='SHOT.WAV'/><Wave name='RELOAD.WAV'/></Bank></Pack>");
                 File.Delete(Path.Combine(project.Core.Depot, "audio", "build", "PC", "PendingWaves", "SFX_SAMPLE.XML"));
                 project.Open();

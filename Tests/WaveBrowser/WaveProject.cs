@@ -41,16 +41,6 @@ namespace Tests.WaveBrowser
         }
 
         /// <summary>
-        /// Writes a depot file under audio/ (before Open).
-        /// </summary>
-        public void Write(string path, string text)
-        {
-            string full = Path.Combine(Core.Depot, "audio", path);
-            Directory.CreateDirectory(Path.GetDirectoryName(full));
-            File.WriteAllText(full, text);
-        }
-
-        /// <summary>
         /// Sets an editor setting of RaveSettings.xml (before Open).
         /// </summary>
         public void Setting(string name, string value)
