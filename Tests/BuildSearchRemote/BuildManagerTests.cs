@@ -19,7 +19,6 @@ using Xunit;
 
 namespace Tests.BuildSearchRemote
 {
-    [Collection("Core")]
     public class BuildManagerTests
     {
         /// <summary>

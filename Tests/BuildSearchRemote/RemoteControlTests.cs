@@ -16,7 +16,6 @@ using Manager = Rave.MuteSoloManager.MuteSoloManager;
 
 namespace Tests.BuildSearchRemote
 {
-    [Collection("Core")]
     public class RemoteControlTests
     {
         /// <summary>

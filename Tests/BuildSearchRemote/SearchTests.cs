@@ -10,7 +10,6 @@ using Xunit;
 
 namespace Tests.BuildSearchRemote
 {
-    [Collection("Core")]
     public class SearchTests
     {
         /// <summary>

@@ -15,7 +15,6 @@ using Xunit;
 
 namespace Tests.Builder
 {
-    [Collection("Core")]
     public class BuildJobTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "build-tests-" + Guid.NewGuid().ToString("N"));

@@ -10,7 +10,6 @@ using Xunit;
 
 namespace Tests.Core
 {
-    [Collection("Core")]
     public class BankJobTests
     {
         /// <summary>

@@ -13,7 +13,6 @@ using Xunit;
 
 namespace Tests.Core
 {
-    [Collection("Core")]
     public class BankRuleTests
     {
         /// <summary>

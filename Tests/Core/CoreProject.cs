@@ -11,6 +11,11 @@ using Rave.Types.Objects.Templates;
 using Rave.Types.Waves;
 using Xunit;
 
+// The tests run one at a time: they share RaveInstance, the asset manager the factory made last
+// and the remote-control port 48000, and Mono (6.8) can crash in native code (g_str_hash) when
+// test classes start in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests.Core
 {
     /// <summary>
@@ -146,14 +151,5 @@ namespace Tests.Core
                 Copy(folder, Path.Combine(to, Path.GetFileName(folder)));
             }
         }
-    }
-
-    /// <summary>
-    /// Tests that fill RaveInstance, listen on the remote-control port (48000) or make asset
-    /// managers run one at a time.
-    /// </summary>
-    [CollectionDefinition("Core")]
-    public class CoreCollection
-    {
     }
 }

@@ -12,7 +12,6 @@ using Xunit;
 
 namespace Tests.Core
 {
-    [Collection("Core")]
     public class SaveDialogTests
     {
         /// <summary>

@@ -19,7 +19,6 @@ using Xunit;
 
 namespace Tests.Editor
 {
-    [Collection("Core")]
     public class EditorJobTests
     {
         /// <summary>

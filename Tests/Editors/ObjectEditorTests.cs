@@ -14,7 +14,6 @@ namespace Tests.Editors
     /// Job 13: the object editors read an object of the sample project, edit it in its checked-out bank
     /// and write it back, as the properties editor's object editor plug-ins run them.
     /// </summary>
-    [Collection("Core")]
     public class ObjectEditorTests
     {
         private const string Bank =

@@ -13,7 +13,6 @@ using Xunit;
 
 namespace Tests.Panes
 {
-    [Collection("Core")]
     public class ObjectBrowserJobTests
     {
         /// <summary>

@@ -20,7 +20,6 @@ using Xunit;
 
 namespace Tests.Panes
 {
-    [Collection("Core")]
     public class PaneJobTests
     {
         /// <summary>

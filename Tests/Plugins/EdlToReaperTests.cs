@@ -11,7 +11,6 @@ using Xunit;
 
 namespace Tests.Plugins
 {
-    [Collection("Plugins")]
     public class EdlToReaperTests
     {
         private const string Listing = @"T R A C K  L I S T I N G

@@ -14,7 +14,6 @@ namespace Tests.Plugins
     /// Job 17: the wave import plug-ins, given the folders dropped on a node of the wave tree,
     /// add banks, folders, tags and waves through the wave browser's actions.
     /// </summary>
-    [Collection("Plugins")]
     public class ImportPluginTests
     {
         private static string Folder(PluginProject project, string name, params string[] waves)

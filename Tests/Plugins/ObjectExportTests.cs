@@ -9,7 +9,6 @@ using Xunit;
 
 namespace Tests.Plugins
 {
-    [Collection("Plugins")]
     public class ObjectExportTests
     {
         /// <summary>

@@ -5,7 +5,6 @@ using Xunit;
 
 namespace Tests.Plugins
 {
-    [Collection("Plugins")]
     public class PluginManagerTests
     {
         /// <summary>

@@ -7,19 +7,9 @@ using System.Windows.Forms;
 using System.Xml;
 using Rave.Plugins.Infrastructure.Interfaces;
 using Tests.WaveBrowser;
-using Xunit;
 
 namespace Tests.Plugins
 {
-    /// <summary>
-    /// The plug-ins take the asset manager the factory made last, which other tests replace:
-    /// these tests run alone.
-    /// </summary>
-    [CollectionDefinition("Plugins", DisableParallelization = true)]
-    public class PluginsCollection
-    {
-    }
-
     /// <summary>
     /// The sample depot and project opened in the wave browser as the editor opens them
     /// (Tests.WaveBrowser.WaveProject), the workspace being the project's depot root; with the

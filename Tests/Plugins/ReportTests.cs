@@ -25,7 +25,6 @@ namespace Tests.Plugins
     /// Job 15: each report (as the Reports menu runs it) writes its report from the data a test
     /// puts into the sample depot, and shows it in a report window.
     /// </summary>
-    [Collection("Plugins")]
     public class ReportTests
     {
         private const string Peds =

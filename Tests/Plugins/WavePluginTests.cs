@@ -21,7 +21,6 @@ namespace Tests.Plugins
     /// depot, do their work through the wave browser and the asset-manager stand-in; their
     /// external tools are shell scripts.
     /// </summary>
-    [Collection("Plugins")]
     public class WavePluginTests
     {
         private static void Run(PluginProject project, Rave.Plugins.Infrastructure.Interfaces.IRAVEWaveBrowserPlugin plugin, EditorTreeNode node)

@@ -8,7 +8,6 @@ using Xunit;
 
 namespace Tests.WaveBrowser
 {
-    [Collection("Core")]
     public class WaveBrowserJobTests
     {
         /// <summary>

@@ -15,7 +15,6 @@ using Xunit;
 
 namespace Tests.WaveBrowser
 {
-    [Collection("Core")]
     public class WaveBrowserRuleTests
     {
         private static Dictionary<string, string> OnPC(string value)
