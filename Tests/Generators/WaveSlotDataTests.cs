@@ -56,7 +56,8 @@ namespace Tests.Generators
         }
 
         /// <summary>
-        /// Job 21.
+        /// Job 21: the slots of the compiled metadata, in the slot list's order, with their sizes,
+        /// load types and static banks.
         /// </summary>
         [Fact]
         public void SlotsComeOutInListOrderWithTheirStaticBanks()
