@@ -10,11 +10,10 @@ using Xunit;
 
 namespace Tests.BuildSearchRemote
 {
-    [Collection("Core")]
     public class SearchTests
     {
         /// <summary>
-        /// The global search over the objects of each type and the built waves, wave folders and
+        /// Job 11: the global search over the objects of each type and the built waves, wave folders and
         /// banks: by name, by name hash (an object's full hash, a wave's 29 bits) and by regular
         /// expression, each provider listing what it found.
         /// </summary>
@@ -47,9 +46,8 @@ namespace Tests.BuildSearchRemote
         private static string Search(string text, SearchArguments arguments)
         {
             var viewModel = new SearchViewModel(new SearchModel(text, arguments));
-            // The view model is ready once every provider added so far is, which can be before
-            // the last provider has started: wait for each of them.
-            for (int wait = 0; !viewModel.SearchResults.All(provider => provider.IsReady) && wait < 200; wait++)
+            // The view model is ready once every provider is: wait for both.
+            for (int wait = 0; !(viewModel.IsReady && viewModel.SearchResults.All(provider => provider.IsReady)) && wait < 200; wait++)
             {
                 Thread.Sleep(25);
             }

@@ -13,12 +13,12 @@ using Xunit;
 
 namespace Tests.Panes
 {
-    [Collection("Core")]
     public class ObjectBrowserJobTests
     {
         /// <summary>
         /// Job 4: in the object browser a bank is checked out from its menu, an object is created
-        /// in it and deleted again.
+        /// in it and deleted again; an object other objects refer to is not deleted: the user is
+        /// told to remove the references first.
         /// </summary>
         [Fact]
         public void ObjectBrowserCreatesAndDeletesAnObjectInACheckedOutBank()
@@ -34,7 +34,7 @@ namespace Tests.Panes
                 var deleted = new List<IObjectInstance>();
                 browser.DeleteObject += deleted.Add;
                 var tree = (ScrollableTreeView)browser.GetTreeView();
-                SoundBankNode bankNode = PaneJobTests.All(tree.Nodes).OfType<SoundBankNode>().Single(node => node.ObjectBank.Name == "WEAPONS");
+                SoundBankNode bankNode = Ui.All(tree.Nodes).OfType<SoundBankNode>().Single(node => node.ObjectBank.Name == "WEAPONS");
 
                 Click(tree, bankNode, "Check Out");
                 IObjectBank bank = bankNode.ObjectBank;
@@ -43,47 +43,25 @@ namespace Tests.Panes
                 {
                     Click(tree, bankNode, "New", "SimpleSound");
                 }
-                SoundNode created = PaneJobTests.All(bankNode.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "NEW_SHOT");
+                SoundNode created = Ui.All(bankNode.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "NEW_SHOT");
                 Assert.Equal("SimpleSound", created.ObjectInstance.TypeName);
                 Assert.True(bank.Save());
                 Assert.Contains("NEW_SHOT", File.ReadAllText(bank.FilePath));
 
                 Click(tree, created, "Delete");
                 Assert.Equal(new[] { "NEW_SHOT" }, deleted.Select(o => o.Name));
-                Assert.DoesNotContain(PaneJobTests.All(bankNode.Nodes).OfType<SoundNode>(), node => node.ObjectInstance.Name == "NEW_SHOT");
+                Assert.DoesNotContain(Ui.All(bankNode.Nodes).OfType<SoundNode>(), node => node.ObjectInstance.Name == "NEW_SHOT");
                 Assert.Null(project.Find("NEW_SHOT"));
                 Assert.True(bank.Save());
                 Assert.DoesNotContain("NEW_SHOT", File.ReadAllText(bank.FilePath));
-            }
-        }
-
-        /// <summary>
-        /// An object other objects refer to is not deleted: the user is told to remove the
-        /// references first.
-        /// </summary>
-        [Fact]
-        public void ReferencedObjectsAreNotDeleted()
-        {
-            using (var project = new CoreProject())
-            using (var form = new Form())
-            {
-                project.Open();
-                var browser = new ctrlObjectBrowser { Dock = DockStyle.Fill };
-                form.Controls.Add(browser);
-                form.Show();
-                browser.Init("SOUNDS", "Sounds\\", RaveInstance.AllBankManagers["SOUNDS"], RaveInstance.AllTypeDefinitions["SOUNDS"]);
-                Assert.True(project.Bank("SOUNDS", "WEAPONS").Checkout(false));
-                var tree = (ScrollableTreeView)browser.GetTreeView();
-                SoundNode shot = PaneJobTests.All(tree.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "SHOT");
 
                 string told = null;
-                using (new Dialogs(dialog => { told = dialog.Text; dialog.Close(); }))
+                using (new Dialogs(dialog => { told = dialog.Text; dialog.Close(); return true; }))
                 {
-                    Click(tree, shot, "Delete");
+                    Click(tree, Ui.All(bankNode.Nodes).OfType<SoundNode>().Single(node => node.ObjectInstance.Name == "SHOT"), "Delete");
                 }
-
                 Assert.Equal("Information", told);
-                Assert.NotNull(project.Bank("SOUNDS", "WEAPONS").FindObjectInstance("SHOT"));
+                Assert.NotNull(bank.FindObjectInstance("SHOT"));
             }
         }
 

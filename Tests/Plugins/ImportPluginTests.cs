@@ -14,7 +14,6 @@ namespace Tests.Plugins
     /// Job 17: the wave import plug-ins, given the folders dropped on a node of the wave tree,
     /// add banks, folders, tags and waves through the wave browser's actions.
     /// </summary>
-    [Collection("Plugins")]
     public class ImportPluginTests
     {
         private static string Folder(PluginProject project, string name, params string[] waves)
@@ -80,8 +79,8 @@ namespace Tests.Plugins
         {
             using (var project = new PluginProject())
             {
-                project.Waves.Write("build/PC/BuiltWaves/BuiltWaves_PACK_LIST.xml", "<PackList><PackFile>SS_AB_PACK_FILE.XML</PackFile></PackList>");
-                project.Waves.Write("build/PC/BuiltWaves/SS_AB_PACK_FILE.XML",
+                project.Write("audio/build/PC/BuiltWaves/BuiltWaves_PACK_LIST.xml", "<PackList><PackFile>SS_AB_PACK_FILE.XML</PackFile></PackList>");
+                project.Write("audio/build/PC/BuiltWaves/SS_AB_PACK_FILE.XML",
                     "<Pack name='SS_AB'><BankFolder name='SCRIPTED_SPEECH'><Bank name='A'><WaveFolder name='MARY'><Tag name='voice' value='MARY' /><Wave name='A_BYE_01.WAV' /></WaveFolder></Bank></BankFolder></Pack>");
                 project.Open();
                 PackNode pack = project.Waves.Browser.GetEditorTreeView().GetPackNodes().Single(node => node.GetObjectName() == "SS_AB");

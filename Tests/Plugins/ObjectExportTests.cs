@@ -4,11 +4,11 @@ using Rave.Instance;
 using Rave.ObjectBrowser.Infrastructure.Nodes;
 using Rave.ObjectExport;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.Plugins
 {
-    [Collection("Plugins")]
     public class ObjectExportTests
     {
         /// <summary>
@@ -25,7 +25,7 @@ namespace Tests.Plugins
                 string tool = project.Tool("export", "printf %s \"$*\" > " + output);
                 IObjectBank sounds = project.Waves.Core.Bank("SOUNDS", "WEAPONS"), categories = project.Waves.Core.Bank("CATEGORIES", "CATEGORIES");
 
-                using (PluginProject.Answer("OK"))
+                using (Dialogs.Click("OK"))
                 {
                     project.Plugin<ObjectExport>("<Name>Export</Name><Command>" + tool + "</Command><Parameters>-banks </Parameters><Delimiter> </Delimiter>")
                         .Process(new ArrayList { new SoundBankNode(sounds, new Hashtable()), new SoundBankNode(categories, new Hashtable()) });
