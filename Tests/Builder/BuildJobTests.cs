@@ -40,10 +40,10 @@ namespace Tests.Builder
             File.WriteAllText(full, text);
         }
 
-        private void MakeDepot()
+        private void MakeDepot(string encryptionKey = "secret")
         {
             Write("ProjectSettings.xml", "<ProjectSettings><WaveInputPath>//depot/audio/Waves/</WaveInputPath><WaveSlotSettings>//depot/audio/Slots.xml</WaveSlotSettings>" +
-                "<Platforms><Platform PlatformTag='PC' BuildOutput='//depot/audio/out/' BuildInfo='//depot/audio/info/' EncryptionKey='secret'/></Platforms></ProjectSettings>");
+                "<Platforms><Platform PlatformTag='PC' BuildOutput='//depot/audio/out/' BuildInfo='//depot/audio/info/' EncryptionKey='" + encryptionKey + "'/></Platforms></ProjectSettings>");
             Write("Slots.xml", "<WaveSlots/>");
             Write("info/BuiltWaves/BuiltWaves_PACK_LIST.xml", "<PackList><PackFile>P_PACK_FILE.XML</PackFile></PackList>");
             Write("info/PendingWaves/P.XML", "<PendingWaves><Pack name='P' operation='add'><Tag name='samplerate' value='16000' operation='add'/>" +
@@ -67,12 +67,14 @@ namespace Tests.Builder
 
         /// <summary>
         /// Job 1: the pack's pending waves are merged into its built waves and its bank built,
-        /// encrypted with the platform's key, into the changelist.
+        /// encrypted with the platform's key (plain when it has none), into the changelist.
         /// </summary>
-        [Fact]
-        public void BuildsThePackIntoTheChangelist()
+        [Theory]
+        [InlineData("secret")]
+        [InlineData("")]
+        public void BuildsThePackIntoTheChangelist(string encryptionKey)
         {
-            MakeDepot();
+            MakeDepot(encryptionKey);
             IChangeList changeList = AssetManager().CreateChangeList("test build");
 
             Assert.Equal(0, Main("-ASSETSERVER", server, "-ASSETPROJECT", "audio", "-ASSETUSERNAME", "tester", "-PROJECTSETTINGS", Path.Combine(server, "audio", "ProjectSettings.xml"),
@@ -90,8 +92,8 @@ namespace Tests.Builder
             Assert.Contains(Path.GetFullPath(builtWaves), files);
 
             byte[] bytes = File.ReadAllBytes(awc);
-            Assert.NotEqual("ADAT", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
-            Assert.Equal("ADAT", System.Text.Encoding.ASCII.GetString(EncrypterFactory.Create("secret").Encrypt(bytes, false), 0, 4));
+            Assert.Equal(encryptionKey == "", "ADAT" == System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
+            Assert.Equal("ADAT", System.Text.Encoding.ASCII.GetString(EncrypterFactory.Create(encryptionKey).Encrypt(bytes, false), 0, 4));
         }
 
         /// <summary>
