@@ -183,8 +183,9 @@ namespace Solvitra.Audio.AudioAssetBuilder
                 {
                     // Resampling runs only when the targeted rate is above the targeted loop
                     // alignment. Otherwise the package passes on unchanged. Both default to 0, so
-                    // a package lacking them skips this stage.
-                    if (inputPack.Properties.GetValue("TargetedSampleRate", 0.0) > inputPack.Properties.GetValue("TargetedLoopAlignment", 0.0))
+                    // a package lacking them skips this stage. They are set on the wave's file.
+                    var properties = inputPack.Files[0].Properties;
+                    if (properties.GetValue("TargetedSampleRate", 0.0) > properties.GetValue("TargetedLoopAlignment", 0.0))
                         return ProcessPackage(cache, inputPack, new Resample());
                     else
                         return inputPack;
@@ -193,15 +194,16 @@ namespace Solvitra.Audio.AudioAssetBuilder
             var peakEnvelope = new TransformBlock<Package, Package>(( inputPack) => ProcessPackage(cache, inputPack, new PeakEnvelope()));
             var wavEncode = new TransformBlock<Package, Package>((inputPack) =>
                 {
-                    // ADPCM is swapped for LINEAR on waves shorter than 1728 samples. A missing
-                    // sample count reads as 0 and so also falls back to LINEAR.
-                    if (inputPack.Properties.GetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString()).Equals(WaveEncode.CompressionType.ADPCM.ToString()) && inputPack.Properties.GetValue("NumberOfSamples", 0.0) < 1728)
+                    // ADPCM is swapped for PCM on waves shorter than 1728 samples. A missing
+                    // sample count reads as 0 and so also falls back to PCM.
+                    var properties = inputPack.Files[0].Properties;
+                    if (properties.GetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString()).Equals(WaveEncode.CompressionType.ADPCM.ToString()) && properties.GetValue("NumberOfSamples", 0.0) < 1728)
                     {
-                        inputPack.Properties.SetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString());
+                        properties.SetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString());
                     }
-                    if (inputPack.Properties.GetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString()).Equals(WaveEncode.CompressionType.ADPCM.ToString()) && inputPack.Properties.GetValue("NumberOfSamples", 0.0) < 192)
+                    if (properties.GetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString()).Equals(WaveEncode.CompressionType.ADPCM.ToString()) && properties.GetValue("NumberOfSamples", 0.0) < 192)
                     {
-                        inputPack.Properties.SetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString());
+                        properties.SetValue("Compression.Type", WaveEncode.CompressionType.PCM.ToString());
                     }
 
                     return ProcessPackage(cache, inputPack, new WaveEncode());

@@ -68,10 +68,15 @@ namespace Solvitra.Audio.AudioAssetBuilder
                     throw new Exception("Pending wave doc invalid: " + pendingWavesFilePath + Environment.NewLine
                         + packName + " name expected but " + pendingWavesFileInfo.getPackName() + " found.");
                 string builtWavesPackListPath = Path.Combine(builtWavesDir, "BuiltWaves_PACK_LIST.xml");
+                XmlBuiltWavesFileInfo builtWavesFileInfo = null;
                 if (pendingWavesFileInfo.GetPackOperation() == XmlPendingWavesFileInfo.Operation.add)
                     addPackFile(builtWavesFilePath, builtWavesPackListPath, changeList);
                 else if (pendingWavesFileInfo.GetPackOperation() == XmlPendingWavesFileInfo.Operation.remove)
+                {
+                    // The record is read before its file is marked for delete, so its banks are removed.
+                    builtWavesFileInfo = new XmlBuiltWavesFileInfo(builtWavesFilePath);
                     removePackFile(builtWavesFilePath, builtWavesPackListPath, changeList);
+                }
                 else {
                     // An existing pack needs its built waves file under version control and not
                     // already checked out. In every other case the build stops here, before the
@@ -83,7 +88,8 @@ namespace Solvitra.Audio.AudioAssetBuilder
                 }
                 
 
-                XmlBuiltWavesFileInfo builtWavesFileInfo = new XmlBuiltWavesFileInfo(builtWavesFilePath);
+                if (builtWavesFileInfo == null)
+                    builtWavesFileInfo = new XmlBuiltWavesFileInfo(builtWavesFilePath);
 
                 // This applies the pending pack element to the built waves record. The returned
                 // messages keep their own log levels.

@@ -31,7 +31,7 @@ namespace Tests.Base
             var config = new Config(new[] { "-pack", "SFX", "-COUNT", "7", "-STAY_OPEN_ON_ERROR", "true" });
             Assert.Equal("SFX", config.Pack);
             Assert.Equal(7, config.Count);
-            Assert.Equal(3, new Config(new[] { "-PACK", "" }).Count);
+            Assert.Equal(3, new Config(new[] { "-PACK", "A" }).Count);
 
             var missing = Assert.Throws<CommandLineConfiguration.ParameterException>(() => new Config(new[] { "-COUNT", "2" }));
             Assert.Contains("-PACK", missing.Message);

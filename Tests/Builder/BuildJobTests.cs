@@ -47,9 +47,9 @@ namespace Tests.Builder
             Write("Slots.xml", "<WaveSlots/>");
             Write("info/BuiltWaves/BuiltWaves_PACK_LIST.xml", "<PackList><PackFile>P_PACK_FILE.XML</PackFile></PackList>");
             Write("info/PendingWaves/P.XML", "<PendingWaves><Pack name='P' operation='add'><Tag name='samplerate' value='16000' operation='add'/>" +
-                "<Bank name='B' operation='add'><Wave name='A.WAV' operation='add' sourceSize='8000' sourceSampleRate='16000'/></Bank></Pack></PendingWaves>");
+                "<Bank name='B' operation='add'><Wave name='A.WAV' operation='add' sourceSize='8000' sourceSampleRate='24000'/></Bank></Pack></PendingWaves>");
             float[] tone = Enumerable.Range(0, 4000).Select(i => (float)(0.3 * Math.Sin(i * 0.2))).ToArray();
-            bwWaveFile wave = bwWaveFile.Create16BitFromChannelData(new[] { tone }, 16000, -1, -1, new bwMarkerList());
+            bwWaveFile wave = bwWaveFile.Create16BitFromChannelData(new[] { tone }, 24000, -1, -1, new bwMarkerList());
             Directory.CreateDirectory(Path.Combine(server, "audio", "Waves", "P", "B"));
             wave.FileName = Path.Combine(server, "audio", "Waves", "P", "B", "A.WAV");
             wave.Save();
@@ -94,16 +94,32 @@ namespace Tests.Builder
             byte[] bytes = File.ReadAllBytes(awc);
             Assert.Equal(encryptionKey == "", "ADAT" == System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
             Assert.Equal("ADAT", System.Text.Encoding.ASCII.GetString(EncrypterFactory.Create(encryptionKey).Encrypt(bytes, false), 0, 4));
+
+            // Once submitted, a pending pack remove marks the pack's banks for delete.
+            Assert.True(changeList.Submit());
+            string pending = Path.Combine(workspace, "audio", "info", "PendingWaves", "P.XML");
+            File.WriteAllText(pending, "<PendingWaves><Pack name='P' operation='remove'/></PendingWaves>");
+            IChangeList removal = AssetManager().CreateChangeList("remove");
+            removal.MarkAssetForAdd(pending);
+            Assert.True(removal.Submit());
+            removal = AssetManager().CreateChangeList("test remove");
+            Assert.Equal(0, Main("-ASSETSERVER", server, "-ASSETPROJECT", "audio", "-ASSETUSERNAME", "tester", "-PROJECTSETTINGS", Path.Combine(server, "audio", "ProjectSettings.xml"),
+                "-PLATFORM", "PC", "-DEPOTROOT", workspace, "-PACK", "P", "-CHANGE", removal.NumberAsString));
+            Assert.Contains(Path.GetFullPath(awc), AssetManager().GetChangeListFiles(removal.NumberAsString, false).Select(Path.GetFullPath));
+            Assert.False(File.Exists(awc));
         }
 
         /// <summary>
-        /// Job 2: a missing argument or a stray one ends the builder with -1.
+        /// Job 2: a missing argument, a stray one or a required one without a value ends the builder with -1.
         /// </summary>
         [Fact]
         public void BadArgumentsReturnMinusOne()
         {
             Assert.Equal(-1, Main("-PLATFORM", "PC"));
             Assert.Equal(-1, Main("stray"));
+            MakeDepot();
+            Assert.Equal(-1, Main("-ASSETSERVER", server, "-ASSETPROJECT", "audio", "-ASSETUSERNAME", "tester", "-PROJECTSETTINGS", Path.Combine(server, "audio", "ProjectSettings.xml"),
+                "-PLATFORM", "-DEPOTROOT", workspace, "-PACK", "P"));
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace rage.ToolLib.CmdLine
 {
     /// <summary>
     /// Fills the public properties of a derived class from "-NAME value" pairs (names ignore
-    /// case). Each one must be given unless it is marked OptionalParameter; a missing optional
+    /// case). Each one must be given a value unless it is marked OptionalParameter; a missing optional
     /// one takes its DefaultValue. The usage lists every parameter with its Description. Names
     /// that match no property are ignored.
     /// </summary>
@@ -32,7 +32,7 @@ namespace rage.ToolLib.CmdLine
             foreach (PropertyInfo property in Parameters)
             {
                 string value;
-                if (values.TryGetValue(property.Name, out value))
+                if (values.TryGetValue(property.Name, out value) && (value.Length > 0 || IsOptional(property)))
                 {
                     try
                     {
