@@ -45,14 +45,6 @@ namespace Solvitra.Rave.Reports.LipsyncOldAnims
         /// </summary>
         public bool Init(XmlNode settings)
         {
-            waveTimestamps = new Dictionary<string, string>();
-
-            errors = new Dictionary<string, IList<string>>();
-            // The order these keys are added sets the order of the sections on the page.
-            errors["Missing Waves"] = new List<string>();
-            errors["Out of Date Custom Anim Files"] = new List<string>();
-            errors["General Errors"] = new List<string>();
-
             assetManager = AssetManagerFactory.GetInstance(AssetManagerType.Perforce);
             if (null == assetManager)
             {
@@ -92,6 +84,15 @@ namespace Solvitra.Rave.Reports.LipsyncOldAnims
         /// </summary>
         public void DisplayResults(IWaveBrowser waveBrowser, Dictionary<string, IObjectBrowser> browsers)
         {
+            // Each run starts with them empty.
+            waveTimestamps = new Dictionary<string, string>();
+
+            errors = new Dictionary<string, IList<string>>();
+            // The order these keys are added sets the order of the sections on the page.
+            errors["Missing Waves"] = new List<string>();
+            errors["Out of Date Custom Anim Files"] = new List<string>();
+            errors["General Errors"] = new List<string>();
+
             InitWaveList();
 
             CheckAnimFiles();

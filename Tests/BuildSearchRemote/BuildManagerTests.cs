@@ -35,7 +35,7 @@ namespace Tests.BuildSearchRemote
             File.WriteAllText(Path.Combine(audio, "ProjectSettings.xml"),
                 "<ProjectSettings><WaveInputPath>//depot/audio/Waves/</WaveInputPath><WaveSlotSettings>//depot/audio/WaveSlotSettings.xml</WaveSlotSettings>" +
                 "<WaveSlotsXmlPath>" + buildInfo + "WaveSlots.xml</WaveSlotsXmlPath>" +
-                "<Platforms><Platform Name='PC' PlatformTag='PC' IsBigEndian='false' BuildOutput='//depot/audio/build/{platform}/' BuildInfo='" + buildInfo + "' EncryptionKey='' /></Platforms>" +
+                "<Platforms><Platform Name='PC' PlatformTag='PC' IsBigEndian='false' BuildOutput='//depot/audio/build/{platform}/' BuildInfo='//depot/audio/build/PC/' EncryptionKey='' /></Platforms>" +
                 "<WaveSlotChecker><Limits Platform='PC'><Limit Slot='SFX' Size='1024' /></Limits></WaveSlotChecker>" +
                 "<BuildModules><BuildModule><OutputFile File='//depot/audio/build/{platform}/WaveSlots.xml' Checkout='true' Resolve='Theirs' /></BuildModule></BuildModules></ProjectSettings>");
             File.WriteAllText(Path.Combine(audio, "build", "PC", "WaveSlots.xml"), Slots(64));

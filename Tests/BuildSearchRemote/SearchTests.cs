@@ -25,7 +25,7 @@ namespace Tests.BuildSearchRemote
                 File.WriteAllText(Path.Combine(project.Workspace, "audio", "build", "PC", "BuiltWaves", "SFX_SAMPLE_PACK_FILE.XML"),
                     "<Pack name='SFX_SAMPLE'><Bank name='WEAPONS'><WaveFolder name='GUNS'>" +
                     "<Wave name='SHOT.WAV' nameHash='" + (int)new Hash { Value = "SHOT" }.Key + "' /></WaveFolder>" +
-                    "<Wave name='RELOAD.WAV' nameHash='1' /></Bank></Pack>");
+                    "<Wave name='RELOAD.WAV' nameHash='2147483649' /></Bank></Pack>");
 
                 Assert.Equal("SOUNDS: SHOT, SHOT_AND_RELOAD | WAVES: SFX_SAMPLE\\WEAPONS\\GUNS\\SHOT.WAV",
                              Search("shot", new SearchArguments { ShouldOnlySearchNames = true }));

@@ -159,7 +159,11 @@ namespace Tests.Plugins
                 project.Write("audio/Waves/SS/HELLO.WAV", "wave");
                 project.Open();
 
-                project.Plugin<LipsyncOldAnims>("<Name>Lipsync</Name><CustomAnimsPath>//depot/anim/lipsync/...</CustomAnimsPath><WavesPath>//depot/audio/Waves/...</WavesPath>").DisplayResults(null, null);
+                var report = project.Plugin<LipsyncOldAnims>("<Name>Lipsync</Name><CustomAnimsPath>//depot/anim/lipsync/...</CustomAnimsPath><WavesPath>//depot/audio/Waves/...</WavesPath>");
+                report.DisplayResults(null, null);
+                PluginProject.Report("Lipsync Report");
+                // Run again from the menu, it starts afresh.
+                report.DisplayResults(null, null);
 
                 Assert.Equal(string.Join(Environment.NewLine, "Missing Waves", "//depot/anim/lipsync/GONE.anim", "Out of Date Custom Anim Files", "//depot/anim/lipsync/HELLO.anim", "General Errors", "None"),
                     PluginProject.Report("Lipsync Report").Replace("Old Lipsync Anim Files", string.Empty).Trim());

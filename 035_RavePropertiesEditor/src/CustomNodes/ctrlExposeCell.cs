@@ -99,7 +99,7 @@ namespace Rave.PropertiesEditor.CustomNodes
 		}
 
 		/// <summary>
-		/// Reads the "EposeAs" attribute exactly as spelled here. A missing node or attribute gives
+		/// Reads the "ExposeAs" attribute the expose editor writes. A missing node or attribute gives
 		/// an empty string.
 		/// </summary>
 		private string GetValue()
@@ -108,9 +108,9 @@ namespace Rave.PropertiesEditor.CustomNodes
 			{
 				m_fieldNode = PropertyEditorUtil.FindXmlNode(m_fieldInstance.Name, m_parentNode);
 			}
-			if ( (m_fieldNode != null) && (m_fieldNode.Attributes["EposeAs"] != null) )
+			if ( (m_fieldNode != null) && (m_fieldNode.Attributes["ExposeAs"] != null) )
 			{
-				return (m_fieldNode.Attributes["EposeAs"].Value);
+				return (m_fieldNode.Attributes["ExposeAs"].Value);
 			}
 			return (String.Empty);
 		}

@@ -314,6 +314,11 @@ namespace Rave.PropertiesEditor.PropertiesTree
             // The template cells work on typed objects: these are made over the instance's and
             // the template objects' nodes, so their changes mark the right banks dirty.
             var instanceObject = new TypedObjectInstance(templateInstance.Node, templateInstance.Bank, templateInstance.Type, templateInstance.Episode, templateInstance.ObjectLookup, templateInstance.TypeDefinitions);
+            // It refers to what the instance refers to through the exposed names.
+            foreach (ObjectRef reference in templateInstance.References)
+            {
+                instanceObject.References.Add(reference);
+            }
             foreach (ITemplateProxyObject proxyObject in template.ProxyObjects)
             {
                 if (proxyObject.TypeDefinition == null)

@@ -12,6 +12,7 @@ using Rave.WaveBrowser.Infrastructure.Nodes;
 using rage;
 using rage.ToolLib;
 using Rave.Utils;
+using Rave.Instance;
 using WPFToolLib.Extensions;
 
 namespace Rave.Search.Model
@@ -119,7 +120,8 @@ namespace Rave.Search.Model
 
             foreach (PlatformSetting platform in Configuration.ActivePlatformSettings)
             {
-                var fullPackListFilename = Path.Combine(platform.BuildInfo, BUILT_WAVES_DIR_NAME, BUILT_WAVES_PACK_LIST_FILENAME);
+                var builtWavesDir = BuiltWavesDir(platform);
+                var fullPackListFilename = Path.Combine(builtWavesDir, BUILT_WAVES_PACK_LIST_FILENAME);
 
                 // Load throws if a platform has no pack list, ending the whole search.
                 XDocument doc = XDocument.Load(fullPackListFilename);
@@ -127,7 +129,7 @@ namespace Rave.Search.Model
                 foreach (var node in doc.Descendants("PackFile"))
                 {
                     // Each PackFile value is a path relative to the BuiltWaves directory.
-                    var fullPackFilePath = Path.Combine(platform.BuildInfo, BUILT_WAVES_DIR_NAME, node.Value);
+                    var fullPackFilePath = Path.Combine(builtWavesDir, node.Value);
                     
                     // A stop request ends only the current pack; the loops here go on loading the
                     // remaining packs.
@@ -162,9 +164,9 @@ namespace Rave.Search.Model
                 if (nameAsXAttribute == null)
                     continue;
                 
-                // The attribute is parsed as a signed int, so negative values are accepted and
+                // The attribute is parsed as signed or unsigned, so negative values are accepted and
                 // masked. For example, -1 becomes 0x1FFFFFFF.
-                var nameAsUint = int.Parse(nameAsXAttribute.Value) & NameMask;
+                var nameAsUint = (uint)long.Parse(nameAsXAttribute.Value) & NameMask;
                 
                 if (nameAsUint != hash)
                     continue;
@@ -198,13 +200,14 @@ namespace Rave.Search.Model
                     return SearchResults;
                 }
 
-                var fullPackListFilename = Path.Combine(platform.BuildInfo, BUILT_WAVES_DIR_NAME, BUILT_WAVES_PACK_LIST_FILENAME);
+                var builtWavesDir = BuiltWavesDir(platform);
+                var fullPackListFilename = Path.Combine(builtWavesDir, BUILT_WAVES_PACK_LIST_FILENAME);
 
                 XDocument doc = XDocument.Load(fullPackListFilename);
 
                 foreach (var node in doc.Descendants("PackFile"))
                 {
-                    var fullPackFilePath = Path.Combine(platform.BuildInfo, BUILT_WAVES_DIR_NAME, node.Value);
+                    var fullPackFilePath = Path.Combine(builtWavesDir, node.Value);
                     XDocument packDoc = XDocument.Load(fullPackFilePath);
 
                     // Only the first Pack element's name is used, upper-cased to match the
@@ -313,6 +316,17 @@ namespace Rave.Search.Model
                 path.Append(containingElement.Attribute("name").Value);
             }
             return path.ToString().ToUpper();
+        }
+
+        /// <summary>
+        /// The platform's built waves folder, got latest and taken locally through the asset
+        /// manager as the builder does (BuildInfo may be a depot path).
+        /// </summary>
+        private static string BuiltWavesDir(PlatformSetting platform)
+        {
+            string builtWavesDir = Path.Combine(platform.BuildInfo, BUILT_WAVES_DIR_NAME + @"\");
+            RaveInstance.AssetManager.GetLatest(builtWavesDir, false);
+            return RaveInstance.AssetManager.GetLocalPath(builtWavesDir);
         }
 
         #region INotifyPropertyChanged
