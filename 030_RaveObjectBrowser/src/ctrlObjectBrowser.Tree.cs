@@ -371,7 +371,7 @@ namespace Rave.ObjectBrowser
                 IObjectBank bank = bankNode.ObjectBank;
                 m_menu.Items.Add("Revert", null, (s, a) => Revert(bankNode)).Enabled = bank.IsCheckedOut || bank.IsLocalCheckout;
                 m_menu.Items.Add("Save", null, (s, a) => bank.Save()).Enabled = bank.IsDirty;
-                m_menu.Items.Add("Get Latest", null, (s, a) => { bank.GetLatest(); bankNode.RecreateSoundNodes(); }).Enabled = !bank.IsCheckedOut;
+                m_menu.Items.Add("Get Latest", null, (s, a) => { bank.GetLatest(); bank.Reload(); bankNode.RecreateSoundNodes(); }).Enabled = !bank.IsCheckedOut;
                 AddNewObjectMenu(bankNode, null);
                 m_menu.Items.Add("New Virtual Folder...", null, (s, a) => NewVirtualFolder(bankNode));
             }
@@ -674,7 +674,10 @@ namespace Rave.ObjectBrowser
             SoundNode[] sounds = m_treeView.SelectedItems.OfType<SoundNode>().ToArray();
             if (sounds.Length > 0)
             {
-                m_treeView.DoDragDrop(sounds, DragDropEffects.Move | DragDropEffects.Copy | DragDropEffects.Link);
+                // Also wrapped in a DataContainer, for the WPF editors (the object set editor).
+                var data = new DataObject(sounds);
+                data.SetData(new DataContainer(sounds));
+                m_treeView.DoDragDrop(data, DragDropEffects.Move | DragDropEffects.Copy | DragDropEffects.Link);
             }
         }
 

@@ -229,6 +229,8 @@ namespace Rave.TemplateBrowser
             TemplateBank newBank = new TemplateBank( path, type, typeDefs, MetadataManagers[ type ].Compiler );
 
             newBank.Load();
+            // Registered with the browser's manager, so saving and checking in (PromptOnExit) list it.
+            bankManager.Banks.Add( newBank );
 
             TemplateBankNode bankNode = AddNodesForBank( newBank );
 

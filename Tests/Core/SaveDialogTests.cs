@@ -48,7 +48,7 @@ namespace Tests.Core
             }
         }
 
-        private class NoCompilers : IXmlBankMetaDataCompiler
+        internal class NoCompilers : IXmlBankMetaDataCompiler
         {
             public IDictionary<string, IMetadataManager> MetadataManagers
             {

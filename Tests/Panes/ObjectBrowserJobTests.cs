@@ -8,6 +8,9 @@ using Rave.ObjectBrowser;
 using Rave.ObjectBrowser.Infrastructure.Nodes;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
+using Solvitra.AssetManager.Infrastructure.Enums;
+using Solvitra.AssetManager.Interfaces;
+using Solvitra.AssetManager.Main;
 using Tests.Core;
 using Xunit;
 
@@ -16,9 +19,9 @@ namespace Tests.Panes
     public class ObjectBrowserJobTests
     {
         /// <summary>
-        /// Job 4: in the object browser a bank is checked out from its menu, an object is created
-        /// in it and deleted again; an object other objects refer to is not deleted: the user is
-        /// told to remove the references first.
+        /// Job 4: in the object browser a bank's Get Latest shows an object another user submitted;
+        /// the bank is checked out from its menu, an object is created in it and deleted again; an
+        /// object other objects refer to is not deleted: the user is told to remove the references first.
         /// </summary>
         [Fact]
         public void ObjectBrowserCreatesAndDeletesAnObjectInACheckedOutBank()
@@ -35,6 +38,16 @@ namespace Tests.Panes
                 browser.DeleteObject += deleted.Add;
                 var tree = (ScrollableTreeView)browser.GetTreeView();
                 SoundBankNode bankNode = Ui.All(tree.Nodes).OfType<SoundBankNode>().Single(node => node.ObjectBank.Name == "WEAPONS");
+
+                IAssetManager other = AssetManagerFactory.GetInstance(AssetManagerType.Perforce, null, project.Depot, "audio", "other", string.Empty, project.Workspace + "-other");
+                other.GetLatest("//depot/...", true);
+                IChangeList change = other.CreateChangeList("theirs");
+                string weapons = other.GetLocalPath("//depot/audio/Objects/Sounds/WEAPONS.XML");
+                change.CheckoutAsset(weapons, false);
+                File.WriteAllText(weapons, File.ReadAllText(weapons).Replace("</Objects>", "<SimpleSound name='THEIRS' /></Objects>"));
+                Assert.True(change.Submit());
+                Click(tree, bankNode, "Get Latest");
+                Assert.Contains(Ui.All(bankNode.Nodes).OfType<SoundNode>(), node => node.ObjectInstance.Name == "THEIRS");
 
                 Click(tree, bankNode, "Check Out");
                 IObjectBank bank = bankNode.ObjectBank;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -14,6 +15,8 @@ using Rave.TemplateBrowser;
 using Rave.TemplateBrowser.Infrastructure.Nodes;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
+using Rave.Types.ObjectBanks;
+using Rave.Utils;
 using Rave.Types.Objects.Templates;
 using Tests.Core;
 using Xunit;
@@ -77,7 +80,8 @@ namespace Tests.Panes
 
         /// <summary>
         /// Job 7: an object dropped on a template bank in the template browser becomes a template
-        /// of that bank, named as asked; a name that is taken is asked again.
+        /// of that bank, named as asked; a name that is taken is asked again. A new template store
+        /// is checked in with the others on leaving.
         /// </summary>
         [Fact]
         public void TemplateBrowserMakesATemplateFromADroppedObject()
@@ -118,6 +122,28 @@ namespace Tests.Panes
                 var saved = new XmlDocument();
                 saved.Load(bankNode.Bank.FilePath);
                 Assert.NotNull(saved.SelectSingleNode("/Templates/Template[@name='BURST']/MultitrackSound[@name='SHOT_AND_RELOAD']"));
+
+                // The store goes below its folder node's path, upper-cased from the local root as on
+                // Windows, whose file system ignores case: the folder is made as that path names it.
+                Directory.CreateDirectory((Configuration.ObjectXmlPath + bankNode.Parent.FullPath).Replace('\\', '/'));
+                using (Dialogs.Input("PISTOLS"))
+                {
+                    typeof(ctrlTemplateBrowser).GetMethod("mnuNewBank_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(browser, new object[] { null, EventArgs.Empty });
+                }
+                RaveInstance.TempCompiler = new SaveDialogTests.NoCompilers();
+                using (new Dialogs(dialog =>
+                {
+                    foreach (DataGridViewRow row in dialog.Controls.OfType<DataGridView>().Single().Rows)
+                    {
+                        row.Cells[3].Value = true;
+                    }
+                    dialog.Controls.OfType<TextBox>().Single().Text = "New templates";
+                    return Dialogs.Click(dialog, "OK");
+                }))
+                {
+                    Assert.True(XmlBankManager.PromptOnExit(RaveInstance.AllBankManagers));
+                }
+                Assert.Empty(RaveInstance.CheckedOutBanks);
             }
         }
 
