@@ -11,6 +11,7 @@ using Rave.WaveBrowser.Infrastructure.Nodes;
 using Rave.WaveBrowser.UserActions;
 using Rave.WaveBrowser.Validators;
 using Rave.WaveBrowser.WaveBrowser;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.WaveBrowser
@@ -139,6 +140,21 @@ namespace Tests.WaveBrowser
 
                 project.Log.UndoLastAction();
                 Assert.Equal(2, project.Node<BankNode>("SFX_SAMPLE\\WEAPONS").GetChildWaveNodes().Count);
+            }
+        }
+
+        [Fact]
+        public void ADropWithABadNameLogsTheWavesAddedBeforeIt()
+        {
+            using (var project = new WaveProject())
+            {
+                project.Open();
+                string[] files = { project.MakeWave(Path.Combine(project.Temp, "boom.wav"), 100), project.MakeWave(Path.Combine(project.Temp, "boom#1.wav"), 100) };
+                using (Dialogs.Click("OK"))
+                {
+                    ((ctrlWaveEditorTreeView)project.Browser.GetEditorTreeView()).HandleDroppedFiles(project.Node<BankNode>("SFX_SAMPLE\\WEAPONS"), files, null);
+                }
+                Assert.NotNull(project.Log.SearchForWaveAdd("SFX_SAMPLE\\WEAPONS\\BOOM.WAV"));
             }
         }
 

@@ -235,7 +235,16 @@ namespace Rave.WaveBrowser.WaveBrowser
                 var actions = new ArrayList();
                 foreach (string file in files.Where(File.Exists))
                 {
-                    IUserAction action = m_waveBrowser.CreateAction(ActionType.AddWave, Params(node, null, file, null, node.GetPlatforms(), null));
+                    IUserAction action;
+                    try
+                    {
+                        action = m_waveBrowser.CreateAction(ActionType.AddWave, Params(node, null, file, null, node.GetPlatforms(), null));
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorManager.HandleError(ex.Message);
+                        continue;
+                    }
                     if (action.Action())
                     {
                         actions.Add(action);
