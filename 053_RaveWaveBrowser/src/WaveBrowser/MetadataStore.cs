@@ -497,7 +497,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                                     case Globals.RemoveOperation:
                                         //Added then removed
                                         //Nothing has happened so remove the change record
-                                        pendingOpAttrib.Remove();
+                                        pendingNode.Remove();
                                         break;
                                     case Globals.ModifyOperation:
                                         //Combine into one new node
