@@ -168,16 +168,21 @@ namespace Tests.WaveBrowser
                 File.WriteAllText(Path.Combine(preview, "old.awc"), "old");
                 project.Setting("PreviewFolder", preview);
                 project.Open();
+                project.Do(ActionType.AddBank, project.Node<PackNode>("SFX_SAMPLE"), name: "GUNS");
+                project.Do(ActionType.AddWave, project.Node<BankNode>("SFX_SAMPLE\\GUNS"), source: project.MakeWave(Path.Combine(project.Temp, "GUN.WAV"), 100));
+                Assert.True(project.Browser.CommitChanges(false));
                 BankNode weapons = project.Node<BankNode>("SFX_SAMPLE\\WEAPONS");
                 project.Do(ActionType.AddTag, weapons, name: "samplerate", value: OnPC("22050"));
                 project.Do(ActionType.AddWave, weapons, source: project.MakeWave(Path.Combine(project.Temp, "EXTRA.WAV"), 1000));
+                var tree = (ctrlWaveEditorTreeView)project.Browser.GetEditorTreeView();
+                Assert.True(tree.MoveWave(project.Node<WaveNode>("SFX_SAMPLE\\WEAPONS\\SHOT.WAV"), project.Node<BankNode>("SFX_SAMPLE\\GUNS")));
 
-                ((ctrlWaveEditorTreeView)project.Browser.GetEditorTreeView()).BuildPreviewBank(weapons);
+                tree.BuildPreviewBank(weapons);
 
                 Assert.Equal(new[] { "WEAPONS.awc" }, Directory.GetFileSystemEntries(preview).Select(Path.GetFileName).ToArray());
                 using (Stream awc = File.OpenRead(Path.Combine(preview, "WEAPONS.awc")))
                 {
-                    Assert.Equal(3, Solvitra.Audio.Data.Container.Deserialise(awc).Objects.Count);
+                    Assert.Equal(2, Solvitra.Audio.Data.Container.Deserialise(awc).Objects.Count);
                 }
             }
         }

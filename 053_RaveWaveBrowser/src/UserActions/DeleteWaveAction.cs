@@ -34,7 +34,7 @@ namespace Rave.WaveBrowser.UserActions
 			ActionParameters = parameters;
 			m_waveBrowser = parameters.WaveBrowser;
 			m_node = parameters.Node;
-			m_parent = (BankNode) ActionParameters.Node.Parent;
+			Node = m_parent = (BankNode) ActionParameters.Node.Parent;
 			m_objectName = ActionParameters.Node.GetObjectName();
 			m_parentPath = m_parent.GetObjectPath();
 			m_previousStates = new Dictionary<string, EditorTreeNode.NodeDisplayState>();
