@@ -156,7 +156,7 @@ namespace Rave.SpeechImport
                     }
                     else
                     {
-                        IUserAction action = waveBrowser.CreateAction(ActionType.AddBankFolder, new ActionParams(waveBrowser, parentNode, null, null, null, actionLog, name, parentNode.GetPlatforms(), null, null, null));
+                        IUserAction action = waveBrowser.CreateAction(ActionType.AddWaveFolder, new ActionParams(waveBrowser, parentNode, null, null, null, actionLog, name, parentNode.GetPlatforms(), null, null, null));
 
                         if (action.Action())
                         {

@@ -35,10 +35,11 @@ namespace Tests.Plugins
                 PackNode pack = project.Waves.Browser.GetEditorTreeView().GetPackNodes().Single();
 
                 project.Plugin<SpeechImport>("<Name>Speech</Name><VoiceTag>yes</VoiceTag>")
-                    .HandleDroppedFiles(project.Waves.Browser, pack, project.Waves.Log, new[] { Folder(project, "FRANKLIN", "HELLO_01.WAV", "HELLO_02.WAV") });
+                    .HandleDroppedFiles(project.Waves.Browser, pack, project.Waves.Log, new[] { Folder(project, "FRANKLIN", "HELLO_01.WAV", "HELLO_02.WAV", Path.Combine("SHOUTS", "HEY_01.WAV")) });
                 Assert.True(project.Waves.Browser.CommitChanges(false));
 
                 Assert.Equal("FRANKLIN", project.Waves.Node<TagNode>("SFX_SAMPLE\\FRANKLIN\\voice").GetCurrentValue("PC"));
+                Assert.NotNull(project.Waves.Node<WaveNode>("SFX_SAMPLE\\FRANKLIN\\SHOUTS\\HEY_01.WAV"));
                 Assert.Equal(new[] { "HELLO_01.WAV:add", "HELLO_02.WAV:add" }, project.Waves.Pending("SFX_SAMPLE").Descendants("Bank").Single(bank => (string)bank.Attribute("name") == "FRANKLIN")
                     .Elements("Wave").Select(wave => (string)wave.Attribute("name") + ":" + (string)wave.Attribute("operation")).OrderBy(wave => wave));
             }
