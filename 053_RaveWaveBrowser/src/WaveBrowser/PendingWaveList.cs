@@ -167,6 +167,23 @@ namespace Rave.WaveBrowser.WaveBrowser
                     {
                         return false;
                     }
+                    // An added pack gets its entry in the pack list, a removed one loses it.
+                    string operation = (string)pack.Value.localMetadataStore.Document.Root.Elements("Pack").Attributes("operation").FirstOrDefault();
+                    string packList = Path.Combine(BuiltFolder, PACK_LIST_FILE);
+                    if (operation == "add" || operation == "remove")
+                    {
+                        if (!assetManager.IsCheckedOut(packList) && WaveChangeList.CheckoutAsset(packList, false) == null)
+                        {
+                            return false;
+                        }
+                        XDocument list = XDocument.Load(packList);
+                        list.Root.Elements("PackFile").Where(entry => entry.Value == Path.GetFileName(BuiltFile(pack.Key))).Remove();
+                        if (operation == "add")
+                        {
+                            list.Root.Add(new XElement("PackFile", Path.GetFileName(BuiltFile(pack.Key))));
+                        }
+                        list.Save(packList);
+                    }
                 }
                 catch (Exception ex)
                 {
