@@ -11,6 +11,7 @@ using Rave.WaveBrowser.Infrastructure.Nodes;
 using Rave.WaveBrowser.UserActions;
 using Rave.WaveBrowser.Validators;
 using Rave.WaveBrowser.WaveBrowser;
+using Tests.Panes;
 using Xunit;
 
 namespace Tests.WaveBrowser
@@ -143,6 +144,21 @@ namespace Tests.WaveBrowser
         }
 
         [Fact]
+        public void ADropWithABadNameLogsTheWavesAddedBeforeIt()
+        {
+            using (var project = new WaveProject())
+            {
+                project.Open();
+                string[] files = { project.MakeWave(Path.Combine(project.Temp, "boom.wav"), 100), project.MakeWave(Path.Combine(project.Temp, "boom#1.wav"), 100) };
+                using (Dialogs.Click("OK"))
+                {
+                    ((ctrlWaveEditorTreeView)project.Browser.GetEditorTreeView()).HandleDroppedFiles(project.Node<BankNode>("SFX_SAMPLE\\WEAPONS"), files, null);
+                }
+                Assert.NotNull(project.Log.SearchForWaveAdd("SFX_SAMPLE\\WEAPONS\\BOOM.WAV"));
+            }
+        }
+
+        [Fact]
         public void APreviewBankIsBuiltIntoTheEmptiedPreviewFolderWithTheUncommittedWaves()
         {
             using (var project = new WaveProject())
@@ -152,16 +168,21 @@ namespace Tests.WaveBrowser
                 File.WriteAllText(Path.Combine(preview, "old.awc"), "old");
                 project.Setting("PreviewFolder", preview);
                 project.Open();
+                project.Do(ActionType.AddBank, project.Node<PackNode>("SFX_SAMPLE"), name: "GUNS");
+                project.Do(ActionType.AddWave, project.Node<BankNode>("SFX_SAMPLE\\GUNS"), source: project.MakeWave(Path.Combine(project.Temp, "GUN.WAV"), 100));
+                Assert.True(project.Browser.CommitChanges(false));
                 BankNode weapons = project.Node<BankNode>("SFX_SAMPLE\\WEAPONS");
                 project.Do(ActionType.AddTag, weapons, name: "samplerate", value: OnPC("22050"));
                 project.Do(ActionType.AddWave, weapons, source: project.MakeWave(Path.Combine(project.Temp, "EXTRA.WAV"), 1000));
+                var tree = (ctrlWaveEditorTreeView)project.Browser.GetEditorTreeView();
+                Assert.True(tree.MoveWave(project.Node<WaveNode>("SFX_SAMPLE\\WEAPONS\\SHOT.WAV"), project.Node<BankNode>("SFX_SAMPLE\\GUNS")));
 
-                ((ctrlWaveEditorTreeView)project.Browser.GetEditorTreeView()).BuildPreviewBank(weapons);
+                tree.BuildPreviewBank(weapons);
 
                 Assert.Equal(new[] { "WEAPONS.awc" }, Directory.GetFileSystemEntries(preview).Select(Path.GetFileName).ToArray());
                 using (Stream awc = File.OpenRead(Path.Combine(preview, "WEAPONS.awc")))
                 {
-                    Assert.Equal(3, Solvitra.Audio.Data.Container.Deserialise(awc).Objects.Count);
+                    Assert.Equal(2, Solvitra.Audio.Data.Container.Deserialise(awc).Objects.Count);
                 }
             }
         }
