@@ -180,7 +180,7 @@ namespace Solvitra.Audio.AudioAssetBuilder
 
                         // Encrypt file
                         PackingTypes packingType = Enum<PackingTypes>.Parse(package.Properties["PackingType"], true);
-                        // Only Aw packing is encrypted, and only when the platform key gives an
+                        // Only bank-loaded packing is encrypted, and only when the platform key gives an
                         // encrypter that reports IsEncrypting. Encryption runs after the plain
                         // bank has been written and recorded, and rewrites the file in place.
                         if (packingType == PackingTypes.BankLoaded)

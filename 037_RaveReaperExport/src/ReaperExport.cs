@@ -354,8 +354,8 @@ namespace Rave.ReaperExport
 			{
 				WaveNode wn = selectedWaveNodes[i];
 				string waveName = wn.GetObjectPath();
-				// Upper-cased with normalised separators. Later Replace calls on RenderPath and
-				// the base path rely on this exact form.
+				// The wave name is upper-cased, the separators normalised. Later Replace calls on
+				// RenderPath and the base path rely on this exact form.
 				string fullPath = ( Configuration.PlatformWavePath + waveName.ToUpper() ).Replace( Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar );
 				busyFrm.SetProgress( (int)( ( (float)i / (float)selectedWaveNodes.Count ) * 100 ) );
 				busyFrm.SetStatusText( "Checking out " + waveName );

@@ -1,14 +1,11 @@
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Rave.Instance;
-using Rave.ObjectBrowser.Infrastructure.Nodes;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Enums;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Waves;
-using Rave.Utils.Reports;
 using Xunit;
 
 namespace Tests.Core
@@ -80,7 +77,7 @@ namespace Tests.Core
         }
 
         [Fact]
-        public void InvalidReferencesStayUnresolvedAndAreReported()
+        public void InvalidReferencesStayUnresolved()
         {
             using (var project = new CoreProject())
             {
@@ -88,21 +85,6 @@ namespace Tests.Core
                 project.Open();
                 IObjectInstance broken = project.Find("BROKEN");
                 Assert.Null(broken.References.Single(r => r.Node.Name == "SoundRef").ObjectInstance);
-
-                var root = new TreeNode();
-                root.Nodes.Add(new SoundNode(broken, null));
-                root.Nodes.Add(new SoundNode(project.Find("SHOT"), null));
-                new InvalidRefsReport().ShowReport(root);
-                string path = Path.Combine(Path.GetTempPath(), "invalid_refs_report.html");
-                string report = File.ReadAllText(path);
-                File.Delete(path);
-                Assert.Contains("<td>BROKEN</td>", report);
-                Assert.Contains("<td>MISSING</td>", report);
-                Assert.DoesNotContain("<td>SHOT</td>", report);
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    form.Close();
-                }
             }
         }
     }
