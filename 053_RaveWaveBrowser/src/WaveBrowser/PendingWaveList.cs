@@ -177,10 +177,11 @@ namespace Rave.WaveBrowser.WaveBrowser
                             return false;
                         }
                         XDocument list = XDocument.Load(packList);
-                        list.Root.Elements("PackFile").Where(entry => entry.Value == Path.GetFileName(BuiltFile(pack.Key))).Remove();
+                        string packFile = Path.GetFileName(BuiltFile(pack.Key));
+                        list.Root.Elements("PackFile").Where(entry => entry.Value == packFile).Remove();
                         if (operation == "add")
                         {
-                            list.Root.Add(new XElement("PackFile", Path.GetFileName(BuiltFile(pack.Key))));
+                            list.Root.Add(new XElement("PackFile", packFile));
                         }
                         list.Save(packList);
                     }
