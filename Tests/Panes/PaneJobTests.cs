@@ -29,7 +29,8 @@ namespace Tests.Panes
         /// Job 5: the properties editor shows an object; while its bank is not checked out its cells
         /// are read-only and a sound dropped on one is ignored; checked out, a sound dropped on one of
         /// its object reference cells becomes the field's value in the bank's XML. A template's object
-        /// shows the names its fields are exposed as, a template instance the objects it sets them to.
+        /// shows the names its fields are exposed as, a template instance the objects it sets them to,
+        /// or the template's own where it sets none.
         /// </summary>
         [Fact]
         public void PropertiesEditorChangesAFieldThroughItsCell()
@@ -37,7 +38,7 @@ namespace Tests.Panes
             using (var project = new CoreProject())
             using (var form = new Form())
             {
-                project.Write("audio/Objects/Sounds/GUNS.XML", "<Objects><TemplateInstance name='PISTOL' template='GUN'><Fire>RELOAD</Fire></TemplateInstance></Objects>");
+                project.Write("audio/Objects/Sounds/GUNS.XML", "<Objects><TemplateInstance name='PISTOL' template='GUN'><Fire>RELOAD</Fire></TemplateInstance><TemplateInstance name='RIFLE' template='GUN' /></Objects>");
                 project.Open();
                 var editor = new Rave.PropertiesEditor.PropertiesEditor { Dock = DockStyle.Fill };
                 form.Controls.Add(editor);
@@ -75,6 +76,8 @@ namespace Tests.Panes
                 Assert.Equal("Fire", tree.Rows.Cast<DataGridViewRow>().Single(row => (string)row.Cells[0].Value == "SoundRef").Cells[4].Value);
                 editor.EditObject(project.Find("PISTOL"));
                 Assert.Equal("RELOAD", tree.Rows.Cast<DataGridViewRow>().Single(row => (string)row.Cells[0].Value == "SoundRef").Cells[1].Value);
+                editor.EditObject(project.Find("RIFLE"));
+                Assert.Equal("SHOT", tree.Rows.Cast<DataGridViewRow>().Single(row => (string)row.Cells[0].Value == "SoundRef").Cells[1].Value);
             }
         }
 

@@ -327,6 +327,10 @@ namespace Rave.PropertiesEditor.PropertiesTree
                 }
                 TreeGridNode proxyNode = AddNode(null, proxyObject.Name + " (" + proxyObject.TypeName + ")", null, null, null, null);
                 TypedObjectInstance templateObject = CreateProxyObject(proxyObject, templateInstance.Episode);
+                foreach (KeyValuePair<IObjectInstance, XmlNode> reference in proxyObject.ExternalReferences)
+                {
+                    templateObject.References.Add(new ObjectRef(reference.Key, reference.Value));
+                }
                 foreach (IFieldDefinition field in proxyObject.TypeDefinition.Fields)
                 {
                     AddTemplateField(proxyNode, template, instanceObject, templateObject, templateInstance.Node, proxyObject.Node, field);
