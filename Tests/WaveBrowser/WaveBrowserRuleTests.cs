@@ -172,7 +172,9 @@ namespace Tests.WaveBrowser
                 project.Do(ActionType.AddWave, project.Node<BankNode>("SFX_SAMPLE\\GUNS"), source: project.MakeWave(Path.Combine(project.Temp, "GUN.WAV"), 100));
                 Assert.True(project.Browser.CommitChanges(false));
                 BankNode weapons = project.Node<BankNode>("SFX_SAMPLE\\WEAPONS");
+                BankNode guns = project.Node<BankNode>("SFX_SAMPLE\\GUNS");
                 project.Do(ActionType.AddTag, weapons, name: "samplerate", value: OnPC("22050"));
+                project.Do(ActionType.AddTag, guns, name: "samplerate", value: OnPC("22050"));
                 project.Do(ActionType.AddWave, weapons, source: project.MakeWave(Path.Combine(project.Temp, "EXTRA.WAV"), 1000));
                 var tree = (ctrlWaveEditorTreeView)project.Browser.GetEditorTreeView();
                 Assert.True(tree.MoveWave(project.Node<WaveNode>("SFX_SAMPLE\\WEAPONS\\SHOT.WAV"), project.Node<BankNode>("SFX_SAMPLE\\GUNS")));
@@ -184,6 +186,17 @@ namespace Tests.WaveBrowser
                 {
                     Assert.Equal(2, Solvitra.Audio.Data.Container.Deserialise(awc).Objects.Count);
                 }
+                tree.BuildPreviewBank(guns);
+                using (Stream awc = File.OpenRead(Path.Combine(preview, "GUNS.awc")))
+                {
+                    Assert.Equal(2, Solvitra.Audio.Data.Container.Deserialise(awc).Objects.Count);
+                }
+
+                var modify = project.Do(ActionType.ModifyTag, project.Node<PackNode>("SFX_SAMPLE"), project.Node<TagNode>("SFX_SAMPLE\\samplerate"), name: "samplerate", value: OnPC("44100"));
+                var delete = project.Do(ActionType.DeleteTag, weapons, project.Node<TagNode>("SFX_SAMPLE\\WEAPONS\\compressionType"));
+                var found = project.Log.SearchForActions(weapons).ToList();
+                Assert.Contains(modify, found);
+                Assert.Contains(delete, found);
             }
         }
     }

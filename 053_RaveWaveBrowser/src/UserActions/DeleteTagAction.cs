@@ -19,7 +19,7 @@ namespace Rave.WaveBrowser.UserActions
 		public DeleteTagAction(IActionParams parameters)
 		{
 			ActionParameters = parameters;
-			m_parent = (EditorTreeNode) ActionParameters.Node.Parent;
+			base.Node = m_parent = (EditorTreeNode) ActionParameters.Node.Parent;
 			m_nodePath = ActionParameters.Node.GetObjectPath();
 			m_node = ActionParameters.Node as TagNode;
 			// Snapshot of every platform's value taken before any change, so undo can restore the

@@ -15,6 +15,7 @@ namespace Rave.WaveBrowser.UserActions
 			ActionParameters = parameters;
 			m_objectPath = ActionParameters.Node.GetObjectPath();
 			m_TagNode = ActionParameters.Node as TagNode;
+			base.Node = m_TagNode;
 			m_OriginalValues = new Dictionary<string, string>(m_TagNode.Values);
 		}
 

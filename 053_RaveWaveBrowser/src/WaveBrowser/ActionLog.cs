@@ -359,7 +359,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                     // part of the bank's path.
                     if(bankNode.FullPath.Contains(moveWaveAction.DeleteWaveAction.Node.FullPath))
                         actions.Add(moveWaveAction);
-                    else if(bankNode.FullPath.Contains(moveWaveAction.AddWaveAction.Node.FullPath))
+                    else if(bankNode.FullPath.Contains(moveWaveAction.AddWaveAction.Node.Parent.FullPath))
                         actions.Add(moveWaveAction);
 
                     continue;
