@@ -23,12 +23,9 @@ namespace Rave.CategoryEditor
     public class ctrlMain : UserControl, ISelectable
     {
         private readonly PropertiesTree m_fields;
-        private readonly IRemoteControl m_remoteControl;
 
         public ctrlMain(IObjectInstance category, IRemoteControl remoteControl, ObjectNode node)
         {
-            m_remoteControl = remoteControl;
-            Node = node;
             Size = new Size(420, 260);
             Padding = new Padding(2);
             m_fields = new PropertiesTree { Dock = DockStyle.Fill };
@@ -43,8 +40,6 @@ namespace Rave.CategoryEditor
 
         public event Action<IFieldDefinition> OnControlDisplay;
         public event Action<Control> OnClickEvent;
-
-        public ObjectNode Node { get; private set; }
 
         public void Select()
         {

@@ -24,7 +24,6 @@ namespace Rave.CategoryEditor
         public ctrlParent(IObjectInstance category, ObjectNode node)
         {
             m_category = category;
-            Node = node;
             Size = new Size(420, 44);
             Padding = new Padding(2);
             m_value = new Label { Dock = DockStyle.Fill, BackColor = SystemColors.Window };
@@ -39,8 +38,6 @@ namespace Rave.CategoryEditor
         }
 
         public event Action<Control> OnClickEvent;
-
-        public ObjectNode Node { get; private set; }
 
         /// <summary>
         /// Shows the category's value of the field (its default when the category has none).

@@ -457,7 +457,6 @@ namespace Rave.ObjectBrowser
             }
             IObjectBank bank = bankNode.ObjectBank;
             IObjectInstance objectInstance = TypeUtils.GenerateNewObjectInstance(bank, name, virtualFolder, RaveInstance.ObjectLookupTables[new ObjectLookupId(bank.Type, bank.Episode)], typeDefinition);
-            TypeUtils.ReportNewObjectCreated(objectInstance);
             bankNode.RecreateSoundNodes();
             FindObject(objectInstance);
         }
@@ -554,7 +553,7 @@ namespace Rave.ObjectBrowser
             List<IObjectInstance> objects = sounds.Select(s => s.ObjectInstance).ToList();
             // The grid shows the fields of the nearest type all the objects are of.
             ITypeDefinition baseType = m_typeDefinitions.FindTypeDefinition(objects[0].TypeName);
-            while (baseType != null && !objects.All(o => IsOfType(o.TypeName, baseType.Name)))
+            while (baseType != null && !objects.All(o => baseType.GetDescendantTypes().Any(t => t.Name == o.TypeName)))
             {
                 baseType = baseType.InheritsFrom == null ? null : m_typeDefinitions.FindTypeDefinition(baseType.InheritsFrom);
             }
@@ -566,18 +565,6 @@ namespace Rave.ObjectBrowser
             var gridEditor = new frmGridEditor();
             gridEditor.Init(objects, baseType);
             gridEditor.Show(ParentForm);
-        }
-
-        private bool IsOfType(string typeName, string ancestor)
-        {
-            for (ITypeDefinition type = m_typeDefinitions.FindTypeDefinition(typeName); type != null; type = type.InheritsFrom == null ? null : m_typeDefinitions.FindTypeDefinition(type.InheritsFrom))
-            {
-                if (type.Name == ancestor)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         private void NewVirtualFolder(SoundBankNode bankNode)
@@ -721,10 +708,13 @@ namespace Rave.ObjectBrowser
                     {
                         TypeUtils.CopyObjectToBank(objectInstance, bankNode.ObjectBank, TypeUtils.GetUniqueObjectName(objectInstance.Name, objectInstance.ObjectLookup), folderName);
                     }
-                    else if (objectInstance.Bank.TryToCheckout())
+                    else
                     {
-                        TypeUtils.MoveObjectToBank(objectInstance, bankNode.ObjectBank, folderName);
-                        FindObjectBankNode(objectInstance.Bank, m_treeView.Nodes).RecreateSoundNodes();
+                        IObjectBank source = objectInstance.Bank;
+                        if (TypeUtils.MoveObjectToBank(objectInstance, bankNode.ObjectBank, folderName))
+                        {
+                            FindObjectBankNode(source, m_treeView.Nodes).RecreateSoundNodes();
+                        }
                     }
                 }
             }

@@ -99,7 +99,12 @@ namespace Xceed.Wpf.AvalonDock.Layout
             foreach (T child in e.NewItems)
             {
                 var element = child as LayoutElement;
-                if (element != null)
+                if (Children.Count(c => c == child) > 1)
+                {
+                    // Added again to the container it is in: the first of its two entries goes.
+                    Children.Remove(child);
+                }
+                else if (element != null)
                 {
                     element.Parent = this;
                 }

@@ -13,6 +13,7 @@ using Rave.PropertiesEditor.PropertiesTree.Nodes;
 using Rave.PropertiesEditor.TemplateCustomNodes;
 using Rave.TypeDefinitions;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
+using Rave.Types;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 using Rave.Types.Infrastructure.Interfaces.Objects.TypedObjects;
@@ -116,10 +117,6 @@ namespace Rave.PropertiesEditor.PropertiesTree
                 return;
             }
             TypedObjectInstance objectInstance = CreateProxyObject(proxyObject, "BASE");
-            foreach (KeyValuePair<IObjectInstance, XmlNode> reference in proxyObject.ExternalReferences)
-            {
-                objectInstance.References.Add(new ObjectRef(reference.Key, reference.Value));
-            }
             ObjectInstance = objectInstance;
             ShowFields(proxyObject.TypeDefinition, objectInstance, null, true);
         }
@@ -145,7 +142,7 @@ namespace Rave.PropertiesEditor.PropertiesTree
             ICompositeFieldDefinitionInstance composite = field.AsCompositeField();
             if (composite != null && composite.Units != "WaveRef")
             {
-                List<XmlNode> elements = parent.ChildNodes.Cast<XmlNode>().Where(n => n.Name == composite.Name).ToList();
+                List<XmlNode> elements = TypeUtils.FindChildXmlNodes(composite.Name, parent).ToList();
                 TreeGridNode listNode = parentNode;
                 if (composite.MaxOccurs > 1)
                 {
@@ -327,10 +324,6 @@ namespace Rave.PropertiesEditor.PropertiesTree
                 }
                 TreeGridNode proxyNode = AddNode(null, proxyObject.Name + " (" + proxyObject.TypeName + ")", null, null, null, null);
                 TypedObjectInstance templateObject = CreateProxyObject(proxyObject, templateInstance.Episode);
-                foreach (KeyValuePair<IObjectInstance, XmlNode> reference in proxyObject.ExternalReferences)
-                {
-                    templateObject.References.Add(new ObjectRef(reference.Key, reference.Value));
-                }
                 foreach (IFieldDefinition field in proxyObject.TypeDefinition.Fields)
                 {
                     AddTemplateField(proxyNode, template, instanceObject, templateObject, templateInstance.Node, proxyObject.Node, field);
@@ -354,7 +347,7 @@ namespace Rave.PropertiesEditor.PropertiesTree
                 {
                     return;
                 }
-                foreach (XmlNode element in templateParent.ChildNodes.Cast<XmlNode>().Where(n => n.Name == composite.Name))
+                foreach (XmlNode element in TypeUtils.FindChildXmlNodes(composite.Name, templateParent))
                 {
                     TreeGridNode node = AddNode(parentNode, composite.Name, null, null, null, null);
                     foreach (IFieldDefinition child in composite.Fields)
@@ -440,12 +433,18 @@ namespace Rave.PropertiesEditor.PropertiesTree
         }
 
         /// <summary>
-        /// An object over a template object's node, in a bank standing for the template's bank.
+        /// An object over a template object's node, in a bank standing for the template's bank, with
+        /// the template object's references.
         /// </summary>
         private static TypedObjectInstance CreateProxyObject(ITemplateProxyObject proxyObject, string episode)
         {
-            return new TypedObjectInstance(proxyObject.Node, new TemplateDummyBank(proxyObject.Template.TemplateBank), proxyObject.Type, episode,
-                                           new Dictionary<string, IObjectInstance>(), proxyObject.Template.TypeDefinitions);
+            var objectInstance = new TypedObjectInstance(proxyObject.Node, new TemplateDummyBank(proxyObject.Template.TemplateBank), proxyObject.Type, episode,
+                                                         new Dictionary<string, IObjectInstance>(), proxyObject.Template.TypeDefinitions);
+            foreach (KeyValuePair<IObjectInstance, XmlNode> reference in proxyObject.ExternalReferences)
+            {
+                objectInstance.References.Add(new ObjectRef(reference.Key, reference.Value));
+            }
+            return objectInstance;
         }
 
         protected override void OnCellContentClick(DataGridViewCellEventArgs e)
@@ -492,7 +491,7 @@ namespace Rave.PropertiesEditor.PropertiesTree
         /// </summary>
         private void AddOccurrence(CompositeFieldNode compositeNode)
         {
-            int count = compositeNode.ParentElement.ChildNodes.Cast<XmlNode>().Count(n => n.Name == compositeNode.Field.Name);
+            int count = TypeUtils.FindChildXmlNodes(compositeNode.Field.Name, compositeNode.ParentElement).Count();
             if (count >= compositeNode.Field.MaxOccurs)
             {
                 return;

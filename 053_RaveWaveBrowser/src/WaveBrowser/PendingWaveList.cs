@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using Rave.Instance;
 using Rave.Utils;
+using Rave.WaveBrowser.Infrastructure.Actions;
 using Rave.WaveBrowser.Infrastructure.Interfaces;
 using Solvitra.AssetManager.Interfaces;
 using Wavelib;
@@ -168,9 +169,9 @@ namespace Rave.WaveBrowser.WaveBrowser
                         return false;
                     }
                     // An added pack gets its entry in the pack list, a removed one loses it.
-                    string operation = (string)pack.Value.localMetadataStore.Document.Root.Elements("Pack").Attributes("operation").FirstOrDefault();
+                    string operation = (string)pack.Value.localMetadataStore.Document.Root.Elements(Globals.PackElementName).Attributes(Globals.ElementOperationAttributeName).FirstOrDefault();
                     string packList = Path.Combine(BuiltFolder, PACK_LIST_FILE);
-                    if (operation == "add" || operation == "remove")
+                    if (operation == Globals.AddOperation || operation == Globals.RemoveOperation)
                     {
                         if (!assetManager.IsCheckedOut(packList) && WaveChangeList.CheckoutAsset(packList, false) == null)
                         {
@@ -179,7 +180,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                         XDocument list = XDocument.Load(packList);
                         string packFile = Path.GetFileName(BuiltFile(pack.Key));
                         list.Root.Elements("PackFile").Where(entry => entry.Value == packFile).Remove();
-                        if (operation == "add")
+                        if (operation == Globals.AddOperation)
                         {
                             list.Root.Add(new XElement("PackFile", packFile));
                         }
