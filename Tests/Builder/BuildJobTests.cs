@@ -10,6 +10,7 @@ using Solvitra.AssetManager.Main;
 using Solvitra.Audio.AudioAssetBuilder;
 using Solvitra.Audio.AudioAssetBuilder.XmlBuildExecutor;
 using Solvitra.Audio.Pipeline;
+using Tests.Base;
 using Wavelib;
 using Xunit;
 
@@ -17,20 +18,20 @@ namespace Tests.Builder
 {
     public class BuildJobTests : IDisposable
     {
-        private readonly string root = Path.Combine(Path.GetTempPath(), "build-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly TestFiles files = new TestFiles();
         private readonly string server;
         private readonly string workspace;
 
         public BuildJobTests()
         {
-            server = Path.Combine(root, "depot");
-            workspace = Path.Combine(root, "ws");
+            server = Path.Combine(files.Dir, "depot");
+            workspace = Path.Combine(files.Dir, "ws");
             Directory.CreateDirectory(workspace);
         }
 
         public void Dispose()
         {
-            Directory.Delete(root, true);
+            files.Dispose();
         }
 
         private void Write(string path, string text)

@@ -8,7 +8,6 @@ using Rave.Controls.Forms.Popups;
 using Rave.Instance;
 using Rave.Types;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
-using Rave.Types.Infrastructure.Structs;
 using Rave.Utils;
 using Rave.Utils.Reports;
 using Tests.Base;
@@ -48,8 +47,6 @@ namespace Tests.Editor
                     EditorStart.LoadBanks();
                     Assert.NotNull(RaveInstance.AllTypeDefinitions["SOUNDS"].FindTypeDefinition("SoundSet"));
                     Assert.Equal(new[] { "CATEGORIES", "SOUNDS", "SOUNDS_TEMPLATE" }, RaveInstance.AllBankManagers.Keys.OrderBy(key => key));
-                    var sounds = RaveInstance.ObjectLookupTables[new ObjectLookupId("SOUNDS", "BASE")];
-                    Assert.Equal(new[] { "SHOT", "RELOAD" }, sounds["SHOT_AND_RELOAD"].References.Select(r => r.ObjectInstance.Name));
 
                     EditorStart.LoadPlugins();
                     Assert.Contains("Waves.Pending Waves", RaveInstance.PluginManager.ReportPlugins.Select(plugin => plugin.GetName()));

@@ -147,6 +147,7 @@ namespace Tests.Panes
                     Assert.True(XmlBankManager.PromptOnExit(RaveInstance.AllBankManagers));
                 }
                 Assert.Empty(RaveInstance.CheckedOutBanks);
+                Assert.Single(Directory.GetFiles(project.Depot, "PISTOLS.XML", SearchOption.AllDirectories));
             }
         }
 
