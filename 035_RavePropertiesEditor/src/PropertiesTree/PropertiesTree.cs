@@ -41,6 +41,8 @@ namespace Rave.PropertiesEditor.PropertiesTree
         private const int ParentColumn = 3;
         private const int ExposeColumn = 4;
 
+        private ITemplateProxyObject m_templateProxy;
+
         public PropertiesTree()
         {
             Columns.Add(new DataGridViewTextBoxColumn { Name = "Field", HeaderText = "Field", Width = 170, ReadOnly = true, SortMode = DataGridViewColumnSortMode.NotSortable });
@@ -70,6 +72,7 @@ namespace Rave.PropertiesEditor.PropertiesTree
         {
             EndEdit();
             ObjectInstance = null;
+            m_templateProxy = null;
             ClearNodes();
         }
 
@@ -112,6 +115,7 @@ namespace Rave.PropertiesEditor.PropertiesTree
         public void EditTemplateProxy(ITemplateProxyObject proxyObject)
         {
             Clear();
+            m_templateProxy = proxyObject;
             if (proxyObject == null || proxyObject.TypeDefinition == null)
             {
                 return;
@@ -512,6 +516,12 @@ namespace Rave.PropertiesEditor.PropertiesTree
         private void EditAgain()
         {
             IObjectInstance objectInstance = ObjectInstance;
+            ITemplateProxyObject templateProxy = m_templateProxy;
+            if (templateProxy != null)
+            {
+                BeginInvoke(new Action(() => EditTemplateProxy(templateProxy)));
+                return;
+            }
             BeginInvoke(new Action(() => EditObject(objectInstance)));
         }
 
