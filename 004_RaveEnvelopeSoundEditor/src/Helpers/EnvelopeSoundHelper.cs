@@ -70,7 +70,7 @@ namespace Rave.EnvelopeSoundEditor.Helpers {
                     else {
                         // Added handles sit at the midpoint of their segment; for example, points
                         // (0, 0) and (1, 0.5) give a handle at (0.5, 0.25).
-                        for (int j = phase.BezierPoints.Count > 0 ? phase.BezierPoints.Count : 1; j < phase.TransformPoints.Count; j++) {
+                        for (int j = phase.BezierPoints.Count + 1; j < phase.TransformPoints.Count; j++) {
                             phase.BezierPoints.Add(new GraphicalEnvelopeSound.OutputsDefinition.PhasesDefinition.BezierPointsDefinition() {
                                 x = (float)(0.5 * (phase.TransformPoints[j].x - phase.TransformPoints[j - 1].x) + phase.TransformPoints[j - 1].x),
                                 y = (float)(0.5 * (phase.TransformPoints[j].y - phase.TransformPoints[j - 1].y) + phase.TransformPoints[j - 1].y)
