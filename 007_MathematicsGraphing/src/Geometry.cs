@@ -17,14 +17,14 @@ namespace Mathematics.Graphing
             {
                 if (Double.IsInfinity(slope1))
                 {
-                    retval = (Math.PI / 2) - Math.Atan(slope2);
+                    retval = (Math.PI / 2) - Math.Abs(Math.Atan(slope2));
                 }
 
                 if (Double.IsInfinity(slope2))
                 {
                     // When both slopes are infinite this branch runs last and Atan of infinity
                     // gives pi/2, so the result is 0.
-                    retval = (Math.PI / 2) - Math.Atan(slope1);
+                    retval = (Math.PI / 2) - Math.Abs(Math.Atan(slope1));
                 }
             }
             else
