@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -43,20 +44,20 @@ namespace Rave.ParameterTransformEditor.CurveEditor.PiecewiseLinear
             {
                 if (isStartOfCurve)
                 {
-                    // The coordinates are appended using the current culture. A culture that uses
+                    // The coordinates are appended using the invariant culture. A culture that uses
                     // a comma as the decimal separator would break the path syntax.
-                    curveGeoStr.Append(controlPoint.XPos);
+                    curveGeoStr.Append(Convert.ToString(controlPoint.XPos, CultureInfo.InvariantCulture));
                     curveGeoStr.Append(",");
-                    curveGeoStr.Append(controlPoint.YPos);
+                    curveGeoStr.Append(Convert.ToString(controlPoint.YPos, CultureInfo.InvariantCulture));
                     curveGeoStr.Append(" L");
                     isStartOfCurve = false;
                 }
                 else
                 {
                     curveGeoStr.Append(" ");
-                    curveGeoStr.Append(controlPoint.XPos);
+                    curveGeoStr.Append(Convert.ToString(controlPoint.XPos, CultureInfo.InvariantCulture));
                     curveGeoStr.Append(",");
-                    curveGeoStr.Append(controlPoint.YPos);
+                    curveGeoStr.Append(Convert.ToString(controlPoint.YPos, CultureInfo.InvariantCulture));
                 }
             }
 
