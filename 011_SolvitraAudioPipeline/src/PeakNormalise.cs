@@ -99,9 +99,9 @@ namespace Solvitra.Audio.Pipeline
                         // Silence offsets are interleaved sample indices, so they and the region
                         // lengths are scaled by the channel count.
                         int interleavingSampleIndex = sampleIndex * waveFile.NumChannels + channelIndex;
-                        // The sample compares against a 16-bit-scale threshold, while
-                        // normalisation treats samples as floats.
-                        if (absolutePeak <= silenceMarkerParameters.SileneceThreshold)
+                        // The float sample is scaled to 16-bit range to compare against the
+                        // 16-bit-scale threshold.
+                        if (absolutePeak * Int16.MaxValue <= silenceMarkerParameters.SileneceThreshold)
                         {
                             if (silenceStart == -1)
                                 silenceStart = interleavingSampleIndex;
