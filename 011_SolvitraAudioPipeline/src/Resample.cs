@@ -104,6 +104,11 @@ namespace Solvitra.Audio.Pipeline
                     int endToAlign = alignment - endOvershoot;
                     end = endToAlign == alignment ? 0 : endToAlign;
                 }
+                else if (waveData.IsLooping)
+                {
+                    loopStart = (int)(loopStart * rate + 0.5);
+                    loopEnd = (int)(loopEnd * rate + 0.5);
+                }
 
                 float[][] resampledWaveData = new float[waveData.NumChannels][];
 
@@ -123,9 +128,9 @@ namespace Solvitra.Audio.Pipeline
                 foreach (var m in waveData.Markers)
                 {
 
-                    // Markers are scaled but not shifted by start_unity, and they are clamped to
+                    // Markers are scaled and shifted by start_unity, and they are clamped to
                     // the last sample.
-                    int newmarkerPosition = (int)(m.Position * rate + 0.5);
+                    int newmarkerPosition = (int)(m.Position * rate + 0.5) + start_unity;
                     if( !(newmarkerPosition < resampled.NumSamples) )
                     {
                         newmarkerPosition = resampled.NumSamples - 1;
