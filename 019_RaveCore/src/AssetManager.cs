@@ -106,9 +106,9 @@ namespace Rave.Core {
 		}
 
 		public static void UnlockWavePath(string path) {
-			// This path is built differently from the one LockWavePath uses (separator before the
-			// path, and ".lock" as its own name), so it may not match a lock made there.
-			string search = Configuration.PlatformWavePath + "\\" + path + "\\.lock";
+			// This path is built the same way as the one LockWavePath uses, so it matches a lock
+			// made there.
+			string search = Configuration.PlatformWavePath + path + ".lock";
 
 			if (WaveChangeList != null) {
 				IAsset lockFile = WaveChangeList.GetAsset(search);
