@@ -302,10 +302,10 @@ namespace Rave.Core {
 
 			ObjectTypes = (TypeDefinition[])typeDefList.ToArray(typeof(TypeDefinition));
 			Enums = (EnumDefinition[])enumList.ToArray(typeof(EnumDefinition));
-			// Inherited fields are copied from the parent's current Fields. If a parent comes
-			// later in the array, it has not merged its own ancestors yet, so deeper levels are
-			// lost. Order in the files matters.
-			foreach (TypeDefinition typeDef in ObjectTypes) {
+			// Inherited fields are copied from the parent's current Fields. Types are visited in
+			// order of inheritance depth, so a parent has merged its own ancestors before its
+			// children copy from it.
+			foreach (TypeDefinition typeDef in ObjectTypes.OrderBy(t => GetInheritanceDepth(t))) {
 				if (typeDef.InheritsFrom != null) {
 					TypeDefinition inherittedTypeDef = FindTypeDefinition(typeDef.InheritsFrom);
 					if (inherittedTypeDef == null)
@@ -319,6 +319,14 @@ namespace Rave.Core {
 			}
 			if (schemaReader != null)
 				schemaReader.Close();
+		}
+
+		private int GetInheritanceDepth(TypeDefinition typeDef) {
+			int depth = 0;
+			for (TypeDefinition t = typeDef; t != null && t.InheritsFrom != null && depth < ObjectTypes.Length;
+			     t = FindTypeDefinition(t.InheritsFrom))
+				depth++;
+			return depth;
 		}
 
 		/// <summary>
@@ -348,6 +356,7 @@ namespace Rave.Core {
 					ms_errorMessage.AppendLine("   AttributeName = " + xmlReader.Name);
 					ms_errorMessage.AppendLine("   AttributeValue = " + xmlReader.Value);
 				}
+				xmlReader.MoveToElement();
 			}
 			ms_errorMessage.AppendLine("-----------------------");
 		}
