@@ -192,10 +192,12 @@ namespace Rave.HierarchyBrowser.CategoriesBrowser
                 string name;
                 if (!this.propertyNameHashes.TryGetValue(hash, out name))
                 {
-                    // An unknown property hash throws, but by this point the categories have
-                    // already been cleared and the counts overwritten. A later update then reads
-                    // with the new counts and unset names.
-                    throw new Exception("Failed to find property name matching hash: " + hash);
+                    // An unknown property hash abandons the header. The categories have already
+                    // been cleared, so the layout is dropped and updates are ignored until the
+                    // next header.
+                    this.categoryNames = null;
+                    this.propertyNames = null;
+                    return;
                 }
 
                 this.propertyNames[i] = name;
