@@ -256,12 +256,18 @@ namespace Rave.HierarchyBrowser.CategoriesBrowser
                 // -2 under a deleted category with -3 stores -5.
                 if (_categoryVolumeDictionary.ContainsKey(parentCategoryInstance))
                 {
-                    _categoryVolumeDictionary[categoryObjectInstance] = (Convert.ToDouble(volume.InnerText) + _categoryVolumeDictionary[parentCategoryInstance]);
+                    _categoryVolumeDictionary[categoryObjectInstance] = (Convert.ToDouble(volume.InnerText, CultureInfo.InvariantCulture) + _categoryVolumeDictionary[parentCategoryInstance]);
                 }
                 else
                 {
-                    _categoryVolumeDictionary[categoryObjectInstance] = Convert.ToDouble(volume.InnerText);
+                    _categoryVolumeDictionary[categoryObjectInstance] = Convert.ToDouble(volume.InnerText, CultureInfo.InvariantCulture);
                 }
+            }
+            else
+            {
+                double parentVolume;
+                _categoryVolumeDictionary.TryGetValue(parentCategoryInstance, out parentVolume);
+                _categoryVolumeDictionary[categoryObjectInstance] = parentVolume;
             }
         }
 
@@ -297,7 +303,7 @@ namespace Rave.HierarchyBrowser.CategoriesBrowser
                 }
                 // Entry is [old, new], where new adds the category's summed volume. A sound at -1
                 // in a category summing to -5 becomes -6.
-                double value = Convert.ToDouble(attenNode.InnerText);
+                double value = Convert.ToDouble(attenNode.InnerText, CultureInfo.InvariantCulture);
                 // Keyed by name; the first value seen wins.
                 if (!VolumeChanges.ContainsKey(instance.Name))
                 {
