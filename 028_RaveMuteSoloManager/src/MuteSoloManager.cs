@@ -597,18 +597,17 @@ namespace Rave.MuteSoloManager
             if (muteObj != null)
             {
                 // The flag is true here, so this removal alone notifies listeners and sends the
-                // list. Mute then re-adds the entry only if some instance already carries newName
-                // and reports being muted.
+                // list. The entry is then added again under newName, since the instance stays muted.
                 MutedObjects.Remove(muteObj);
-                Mute(new MuteSoloObject(newName, typeName));
+                MutedObjects.Add(new MuteSoloObject(newName, typeName));
             }
 
 			if(soloObj != null)
 			{
 				SoloedObjects.Remove(soloObj);
-				// Solo follows the current mode and Shift state, so in XOR mode the renamed object
-				// becomes the only one soloed.
-				Solo(new MuteSoloObject(newName, typeName));
+				// The instance stays soloed, so the entry is added again under newName and the
+				// other soloed objects stay as they are.
+				SoloedObjects.Add(new MuteSoloObject(newName, typeName));
 			}
 		}
 		#endregion Private Methods
