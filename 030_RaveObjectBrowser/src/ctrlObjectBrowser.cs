@@ -532,6 +532,25 @@ namespace Rave.ObjectBrowser
                         var allRemoved = false;
                         if (TryToCheckOutBank(bankNode))
                         {
+                            // An object stays when an object outside the folder, or one that stays, references it.
+                            var keptInstances = new HashSet<IObjectInstance>();
+                            bool keptGrew = true;
+                            while (keptGrew)
+                            {
+                                keptGrew = false;
+                                foreach (IObjectInstance instance in bankInstances)
+                                {
+                                    if (instance.VirtualFolderName == virtualFolderNode.ObjectName && !keptInstances.Contains(instance)
+                                        && instance.Referencers.OfType<IObjectInstance>().Any(refObj => keptInstances.Contains(refObj)
+                                            || !ReferenceEquals(refObj.Bank, bankNode.ObjectBank)
+                                            || refObj.VirtualFolderName != virtualFolderNode.ObjectName))
+                                    {
+                                        keptInstances.Add(instance);
+                                        keptGrew = true;
+                                    }
+                                }
+                            }
+
                             foreach (IObjectInstance instance in bankInstances)
                             {
                                 if (instance.VirtualFolderName == virtualFolderNode.ObjectName)
@@ -542,7 +561,7 @@ namespace Rave.ObjectBrowser
                                         var refObj = refer as IObjectInstance;
 
                                         if (null != refObj
-                                            && ((instance.Referencers.Count != 0)
+                                            && (keptInstances.Contains(refObj)
                                                 || (!ReferenceEquals(refObj.Bank, bankNode.ObjectBank))
                                                 || (refObj.VirtualFolderName != virtualFolderNode.ObjectName)))
                                         {
