@@ -36,6 +36,7 @@ namespace Rave.PropertiesEditor.CustomNodes
         private XmlNode m_fieldNode;
         private IObjectInstance m_object;
         private XmlNode m_parentNode;
+        private bool m_loading;
 
         #region IDataGridViewEditingControl Members
         public object EditingControlFormattedValue
@@ -109,6 +110,7 @@ namespace Rave.PropertiesEditor.CustomNodes
 
             // Sorted is set before items are added, so the list is alphabetical whatever order the
             // lookup table enumerates in.
+            m_loading = true;
             Sorted = true;
 
             Items.Clear();
@@ -120,11 +122,11 @@ namespace Rave.PropertiesEditor.CustomNodes
                 Items.Add(entry.Key);
             }
 
-            // Clearing the selection lets stored text that is not in the list still show. When the
-            // assigned text differs, OnTextChanged runs UpdateNode, which can create the element
-            // here.
+            // Clearing the selection lets stored text that is not in the list still show. Loading
+            // the text does not write back to the XML.
             SelectedItem = null;
             Text = m_fieldNode != null ? m_fieldNode.InnerText : m_fieldInstance.DefaultValue;
+            m_loading = false;
         }
 
         public void UpdateNode()
@@ -179,7 +181,10 @@ namespace Rave.PropertiesEditor.CustomNodes
         protected override void OnTextChanged(EventArgs e)
         {
             // The XML is written before the event is raised, so handlers see the updated node.
-            UpdateNode();
+            if (!m_loading)
+            {
+                UpdateNode();
+            }
             base.OnTextChanged(e);
         }
 
