@@ -119,18 +119,18 @@ namespace Rave.PropertiesEditor.CustomNodes
 			    arr.Sort(new EnumComparer());
 				Items.AddRange(arr.ToArray());
 			}
-		    // Both branches call m_enumDef even when the lookup above found no definition.
+		    // Both branches show no selection when the lookup above found no definition.
 		    if (m_fieldNode != null)
 		    {
                 // node exists, select and use to ensure correct behavior with the data grid
-		        SelectedItem = m_enumDef.FindEnumFromValue(m_fieldNode.InnerText);
+		        SelectedItem = m_enumDef != null ? m_enumDef.FindEnumFromValue(m_fieldNode.InnerText) : null;
 		        Text = SelectedItem != null ? SelectedItem.ToString() : "";
 			}
 			else
 			{
 			    // With no XML node yet, the field's default value is shown, but nothing is written
 			    // until the user picks a value.
-			    IEnumValueEntry enumValue = m_enumDef.FindEnumFromValue(m_fieldInstance.DefaultValue);
+			    IEnumValueEntry enumValue = m_enumDef != null ? m_enumDef.FindEnumFromValue(m_fieldInstance.DefaultValue) : null;
 			    SelectedItem = enumValue;
                 if (enumValue != null)
                 {
