@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows.Forms;
 using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.Objects;
@@ -144,10 +145,15 @@ namespace Rave.PropertiesEditor.CustomNodes
             
             // The range is set before the stored value is loaded. Without a stored element, the
             // field default is used, or 0 when there is none.
+            decimal value;
             if (m_fieldNode != null)
-                m_numeric.Value = Decimal.Parse(m_fieldNode.InnerText);
+                value = Decimal.Parse(m_fieldNode.InnerText, CultureInfo.InvariantCulture);
             else
-                m_numeric.Value = m_fieldInstance.DefaultValue != null ? decimal.Parse(m_fieldInstance.DefaultValue) : 0M;
+                value = m_fieldInstance.DefaultValue != null ? decimal.Parse(m_fieldInstance.DefaultValue, CultureInfo.InvariantCulture) : 0M;
+            // The range is widened to hold the value, so the stored value is kept as it is.
+            m_numeric.Minimum = Math.Min(m_numeric.Minimum, value);
+            m_numeric.Maximum = Math.Max(m_numeric.Maximum, value);
+            m_numeric.Value = value;
 
             m_units.Text = fieldInstance.Units;
             m_units.Visible = !String.IsNullOrEmpty(fieldInstance.Units);
@@ -166,8 +172,8 @@ namespace Rave.PropertiesEditor.CustomNodes
                     fieldNode = m_parentNode.OwnerDocument.CreateElement(m_alias);
                     m_parentNode.AppendChild(fieldNode);
                 }
-                // Written with the current culture, the same culture Init uses to parse it back.
-                fieldNode.InnerText = m_numeric.Value.ToString();
+                // Written with the invariant culture, the same culture Init uses to parse it back.
+                fieldNode.InnerText = m_numeric.Value.ToString(CultureInfo.InvariantCulture);
                 m_objectInstance.MarkAsDirty();
                 m_valueChanged = true;
                 // Tells the grid the cell changed so it commits the edit.
