@@ -32,6 +32,8 @@ namespace Rave.PropertiesEditor.CustomNodes
 
         private IObjectInstance currCurve;
 
+        private bool m_initialising = false;
+
         #region IDataGridViewEditingControl Members
 
         /// <summary>
@@ -108,9 +110,10 @@ namespace Rave.PropertiesEditor.CustomNodes
                 foreach(IObjectInstance curve in TypeUtils.RolloffCurves.ObjectInstances)
                     this.Items.Add(curve.Name);
 
-            // If this changes Text, OnTextChanged runs UpdateNode, which can create the element
-            // and mark the object dirty.
+            // Setting Text here does not run UpdateNode, so the XML and dirty state are left untouched.
+            m_initialising = true;
             this.Text = m_fieldNode != null ? m_fieldNode.InnerText : m_fieldInstance.DefaultValue;
+            m_initialising = false;
 
             objectLookupId = new ObjectLookupId("Curves", "BASE");
             // Registers this object as a referencer of the named curve. currCurve stays null when
@@ -184,8 +187,9 @@ namespace Rave.PropertiesEditor.CustomNodes
 
         protected override void OnTextChanged(EventArgs e)
         {
-            // Every text change, including each typed character, is written to the XML.
-            UpdateNode();
+            // Every text change after Init, including each typed character, is written to the XML.
+            if (!m_initialising)
+                UpdateNode();
             base.OnTextChanged(e);
         }
     }
