@@ -52,7 +52,7 @@ namespace Rave.PropertiesEditor.CustomNodes
                 }
                 // Other units are stored as whole numbers. The cast drops any fraction, so 2.99
                 // gives 2 and -2.99 gives -2.
-                return ((int)m_Numeric.Value).ToString();
+                return ((long)m_Numeric.Value).ToString();
             }
         }
 
@@ -251,16 +251,16 @@ namespace Rave.PropertiesEditor.CustomNodes
             }
             
 
-            int value;
+            long value;
             // The value comes from the stored XML text, then the declared default, then zero.
-            // Int32.Parse throws on text that is not a whole number.
+            // Int64.Parse throws on text that is not a whole number.
             if (m_fieldNode != null)
             {
-                value = Int32.Parse(m_fieldNode.InnerText);
+                value = Int64.Parse(m_fieldNode.InnerText);
             }
             else if(m_simpleFieldInstance.DefaultValue != null)
             {
-                value = Int32.Parse(m_simpleFieldInstance.DefaultValue);
+                value = Int64.Parse(m_simpleFieldInstance.DefaultValue);
             }
             else
             {
@@ -333,22 +333,21 @@ namespace Rave.PropertiesEditor.CustomNodes
             }
 
 
-            // An emptied box still keeps its last Value, so the field default is put back, scaled
-            // into display range when a scalar is set.
+            // An emptied box still keeps its last Value, so the field default is put back, and
+            // the slider position is scaled down from it when a scalar is set.
             if (String.IsNullOrEmpty(m_Numeric.Text))
             {
-                value = this.m_defaultValue;
+                string defaultDisplayValue, defaultUnits;
+                PropertyEditorUtil.ConvertToDisplayValue((long)this.m_defaultValue, m_simpleFieldInstance.Units, out defaultDisplayValue, out defaultUnits);
+                value = Decimal.Parse(defaultDisplayValue);
+                this.m_Numeric.Value = value;
                 if (m_scalarPos != 0 && value >= 0)
                 {
-                    this.m_Numeric.Value = value * m_scalarPos;
+                    value = value / m_scalarPos;
                 }
                 else if (m_scalarNeg != 0 && value <= 0)
                 {
-                    this.m_Numeric.Value = value * m_scalarNeg;
-                }
-                else
-                {
-                    this.m_Numeric.Value = value;
+                    value = value / m_scalarNeg;
                 }
             }
 
