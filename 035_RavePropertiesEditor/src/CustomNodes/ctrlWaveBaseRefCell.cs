@@ -47,7 +47,7 @@ namespace Rave.PropertiesEditor.CustomNodes
 			if (m_object.IsReadOnly || wn == null) return;
 			// The old key must be built before m_bankPath and m_waveName are overwritten, or the
 			// stale reference stays in the index.
-			string myProjectPath = m_bankPath + "\\" + m_waveName;
+			string myProjectPath = m_waveName != null ? m_bankPath + "\\" + m_waveName : m_bankPath;
 			if (WaveManager.WaveRefs.ContainsKey(myProjectPath))
 			{
 				List<IObjectInstance> objs = WaveManager.WaveRefs[myProjectPath];
@@ -168,7 +168,7 @@ namespace Rave.PropertiesEditor.CustomNodes
 			Value = "not set";
 			ToolTipText = string.Empty;
 			//remove from global waverefs list
-			string path = m_bankPath + "\\" + m_waveName;
+			string path = m_waveName != null ? m_bankPath + "\\" + m_waveName : m_bankPath;
 			if (WaveManager.WaveRefs.ContainsKey(path))
 			{
 				List<IObjectInstance> objs = WaveManager.WaveRefs[path];
