@@ -36,15 +36,15 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             get
             {
                 // These units are shown at a hundredth of the stored integer, so 12.34 is returned
-                // as 1234. The int cast truncates toward zero.
+                // as 1234. The long cast truncates toward zero.
                 switch (m_Field.Units)
                 {
                     case "mB":
                     case "0.01units":
                     case "cents":
-                        return ((int)(m_Numeric.Value * 100)).ToString();
+                        return ((long)(m_Numeric.Value * 100)).ToString();
                     default:
-                        return ((int)m_Numeric.Value).ToString();
+                        return ((long)m_Numeric.Value).ToString();
                 }
             }
         }
@@ -73,7 +73,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
         {
             string result;
             string ldisplayunits;
-            int temp;
+            long temp;
 
             // Differing Min and Max mean explicit limits. Otherwise the range comes from the "ms"
             // unit, then from the data size.
@@ -215,21 +215,21 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             }
 
             // Start value priority: the object's node, then the template's node, then the field
-            // default, then zero. int.Parse throws on any non-integer text.
+            // default, then zero. long.Parse throws on any non-integer text.
             if (m_FieldNode != null)
             {
                 // use this value if present
-                temp = int.Parse(m_FieldNode.InnerText);
+                temp = long.Parse(m_FieldNode.InnerText);
             }
             else if (m_TemplateFieldNode != null)
             {
                 // use value from the template if available
-                temp = int.Parse(m_TemplateFieldNode.InnerText);
+                temp = long.Parse(m_TemplateFieldNode.InnerText);
             }
             else if (m_Field.DefaultValue != null)
             {
                 // use the field's default value if available
-                temp = int.Parse(m_Field.DefaultValue);
+                temp = long.Parse(m_Field.DefaultValue);
             }
             else
             // use zero
