@@ -192,17 +192,17 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
                 
             if (m_FieldNode != null)
             {
-                SelectedItem = m_EnumDef.FindEnumFromValue(m_FieldNode.InnerText);
-                this.Text = SelectedItem.ToString();
+                SelectedItem = m_EnumDef == null ? null : m_EnumDef.FindEnumFromValue(m_FieldNode.InnerText);
+                this.Text = SelectedItem == null ? "" : SelectedItem.ToString();
             }
             else if (m_TemplateFieldNode != null)
             {
-                SelectedItem = m_EnumDef.FindEnumFromValue(m_TemplateFieldNode.InnerText);
-                this.Text = SelectedItem.ToString();
+                SelectedItem = m_EnumDef == null ? null : m_EnumDef.FindEnumFromValue(m_TemplateFieldNode.InnerText);
+                this.Text = SelectedItem == null ? "" : SelectedItem.ToString();
             }
             else // Use the Default Value in the props.xml
             {
-                IEnumValueEntry enumEntry = m_EnumDef.FindEnumFromValue(m_Field.DefaultValue);
+                IEnumValueEntry enumEntry = m_EnumDef == null ? null : m_EnumDef.FindEnumFromValue(m_Field.DefaultValue);
                 SelectedItem = enumEntry;
                 if (enumEntry != null)
                 {
