@@ -7,6 +7,7 @@ using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.Infrastructure.Interfaces.Objects.Templates;
 using Rave.Types.Infrastructure.Interfaces.Objects.TypedObjects;
 using System.Xml;
+using System.Globalization;
 namespace Rave.PropertiesEditor.TemplateCustomNodes
 {
     [DesignerCategory("code")]
@@ -145,17 +146,17 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             {
                 // decimal.Parse throws on text that is not a number, and setting Value outside
                 // Minimum and Maximum throws as well.
-                Value = decimal.Parse(m_FieldNode.InnerText);
+                Value = decimal.Parse(m_FieldNode.InnerText, CultureInfo.InvariantCulture);
             }
             else if (m_TemplateFieldNode != null)
             {
-                Value = decimal.Parse(m_TemplateFieldNode.InnerText);
+                Value = decimal.Parse(m_TemplateFieldNode.InnerText, CultureInfo.InvariantCulture);
             }
             else
             {
                 if (m_Field.DefaultValue != null)
                 {
-                    Value = decimal.Parse(m_Field.DefaultValue);
+                    Value = decimal.Parse(m_Field.DefaultValue, CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -203,7 +204,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
                     m_FieldNode = m_ParentNode.OwnerDocument.CreateElement(m_Alias);
                     m_ParentNode.AppendChild(m_FieldNode);
                 }
-                m_FieldNode.InnerText = Value.ToString();
+                m_FieldNode.InnerText = Value.ToString(CultureInfo.InvariantCulture);
                 m_Object.MarkAsDirty();
                 m_TemplateObject.MarkAsDirty();
                 valueChanged = true;
