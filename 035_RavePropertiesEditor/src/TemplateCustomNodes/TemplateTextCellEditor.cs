@@ -136,8 +136,8 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
 
 		/// <summary>
 		/// Same alias scheme as the slider: the lower-cased name plus the first free number, and
-		/// the template gets the field with its default if it lacks it. The template object is not
-		/// marked dirty here.
+		/// the template gets the field with its default if it lacks it. The template object is
+		/// marked dirty when it changes.
 		/// </summary>
 		public void UpdateNode()
 		{
@@ -170,6 +170,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
 				// Mark  current property as exposed
 				//
 				((XmlElement)m_TemplateFieldNode).SetAttribute("ExposeAs", m_Alias);
+				m_TemplateObject.MarkAsDirty();
 
 				// Create new node
 				//
