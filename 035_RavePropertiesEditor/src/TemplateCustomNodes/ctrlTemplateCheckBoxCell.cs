@@ -91,6 +91,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             // The alias is cleared first so a template that stops exposing the field is not looked
             // up under a stale alias.
             m_Alias = string.Empty;
+            m_FieldNode = null;
             if (m_TemplateFieldNode != null && m_TemplateFieldNode.Attributes["ExposeAs"] != null)
             {
                 m_Alias = m_TemplateFieldNode.Attributes["ExposeAs"].Value;
