@@ -196,8 +196,12 @@ namespace Rave.RadioImport
 							}
 							// The node is looked up again after the add action, because the action
 							// creates the node itself. If the action failed, this returns null,
-							// and the cast and CreateTags then fail.
+							// and the folder is skipped.
 							bankFolder = (BankFolderNode)GetChildNode(parent, extension);
+							if (bankFolder == null)
+							{
+								continue;
+							}
 							CreateTags(waveBrowser, actionLog, bankFolder, actions);
 						}
 
@@ -288,6 +292,11 @@ namespace Rave.RadioImport
 				// The node is looked up again after the add action. The code after this point
 				// assumes the bank exists.
 				bank = (BankNode)GetChildNode(parent, extension);
+				if (bank == null)
+				{
+					ErrorManager.HandleError("Could not import wave " + file, false);
+					return;
+				}
 			}
 
 			//Check to see if the waves already exist in the bank
@@ -386,16 +395,18 @@ namespace Rave.RadioImport
 				            // channel.
 				            var samples = new byte[(uint)(0.5 * dataChunk.RawData.Length)];
 				            int newIndex = 0;
-				            // Copies the 2-byte sample at byte offset chan*2 of every 4-byte
-				            // interleaved frame, so chan 0 takes the left channel and chan 1 the
-				            // right. This holds only for 16-bit stereo PCM; other bit depths give
-				            // wrong samples or run past the end of the data, which the catch below
-				            // reports as an unsupported wave.
-				            for (int index = chan * 2; index < dataChunk.RawData.Length; index += 4)
+				            // Copies the sample of this channel from every interleaved frame, using
+				            // the block align of the source format as the frame size, so chan 0
+				            // takes the left channel and chan 1 the right.
+				            int frameBytes = (int)waveFile.Format.BlockAlign;
+				            int sampleBytes = frameBytes / 2;
+				            for (int index = chan * sampleBytes; index < dataChunk.RawData.Length; index += frameBytes)
 				            {
-				                samples[newIndex] = dataChunk.RawData[index];
-				                samples[newIndex + 1] = dataChunk.RawData[index + 1];
-				                newIndex += 2;
+				                for (int b = 0; b < sampleBytes; b++)
+				                {
+				                    samples[newIndex + b] = dataChunk.RawData[index + b];
+				                }
+				                newIndex += sampleBytes;
 				            }
 				            var newChunk = new bwDataChunk(samples, dataChunk.NumSamples,
 									bwDataChunk.DataFormat.PCM_Standard);
