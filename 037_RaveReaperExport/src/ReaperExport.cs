@@ -207,6 +207,7 @@ namespace Rave.ReaperExport
 				if(string.IsNullOrEmpty(filename))
 				{
 					ErrorManager.HandleInfo("Failed to generate Reaper project file...");
+					DeleteLipsyncFiles( checkedOutWavesWithLipsyncData );
 					RevertWaves( busyFrm );
 					return;
 				}
@@ -222,6 +223,7 @@ namespace Rave.ReaperExport
 				}
 				else
 				{
+					DeleteLipsyncFiles( checkedOutWavesWithLipsyncData );
 					RevertWaves( busyFrm );
 				}
 			}
@@ -258,6 +260,7 @@ namespace Rave.ReaperExport
 						{
 							lipsyncData = binR.ReadBytes( (int)binR.BaseStream.Length );
 						}
+						File.Delete( wave + LipsyncExtension );
 
 						bwWaveFile waveFile = new bwWaveFile( wave );
 						if( waveFile.Format.SignificantBitsPerSample != 16 )
@@ -295,7 +298,20 @@ namespace Rave.ReaperExport
 			catch( Exception ex )
 			{
 				ErrorManager.HandleError( "Failed to add pending changes: " + ex.Message );
+				DeleteLipsyncFiles( checkOutWavesWithLipsyncData );
 				RevertWaves( busyFrm );
+			}
+		}
+
+		private static void DeleteLipsyncFiles( IEnumerable<string> waves )
+		{
+			foreach( var wave in waves )
+			{
+				string lipsyncFile = wave + LipsyncExtension;
+				if( File.Exists( lipsyncFile ) )
+				{
+					File.Delete( lipsyncFile );
+				}
 			}
 		}
 
@@ -367,6 +383,8 @@ namespace Rave.ReaperExport
 					if( asset.ChangeList != RaveInstance.RaveAssetManager.WaveChangeList )
 					{
 						ErrorManager.HandleInfo( "Asset is already checked out in another change list; unable to edit: " + fullPath );
+						DeleteLipsyncFiles( checkedOutWavesWithLipsyncData );
+						RevertWaves( busyFrm );
 						return false;
 					}
 				}
@@ -417,6 +435,7 @@ namespace Rave.ReaperExport
 				var sbMessage = string.Format( "Rave Encountered the following errors during check out. Do you wish to continue?{0}{0}{1}", Environment.NewLine, sb );
 				if( ErrorManager.HandleQuestion( sbMessage, MessageBoxButtons.YesNo, DialogResult.No ) == DialogResult.No )
 				{
+					DeleteLipsyncFiles( checkedOutWavesWithLipsyncData );
 					RevertWaves( busyFrm );
 					return false;
 				}
