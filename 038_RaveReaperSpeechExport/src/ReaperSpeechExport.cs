@@ -506,8 +506,8 @@ namespace Rave.ReaperSpeechExport
 
 				// Lip-sync bytes are stashed in a side file before the chunks are stripped below,
 				// so they can be written back onto the processed copy once the editor has rendered
-				// it. CreateNew throws if a stale .lipsync file is left from an earlier run; the
-				// catch then records that wave as an error, though the copy is already in
+				// it. A stale .lipsync file left from an earlier run is overwritten; any other
+				// failure is recorded by the catch as an error, though the copy is already in
 				// checkedOutWaves.
 				checkedOutWaves.Add(processedWaveFile);
 
@@ -521,7 +521,7 @@ namespace Rave.ReaperSpeechExport
 						bwRaveChunk raveChunk = chunk as bwRaveChunk;
 						if (null != raveChunk)
 						{
-							using (var bw = new BinaryWriter(new FileStream(processedWaveFile + LipsyncExtension, FileMode.CreateNew)))
+							using (var bw = new BinaryWriter(new FileStream(processedWaveFile + LipsyncExtension, FileMode.Create)))
 							{
 								checkedOutWavesWithLipsyncData.Add(processedWaveFile);
 								bw.Write(raveChunk.Bytes);
