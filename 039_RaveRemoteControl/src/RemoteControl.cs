@@ -411,9 +411,12 @@ namespace Rave.RemoteControl
                             Debug.WriteLine("Client connected!");
                             RemoteControlClientState client = new RemoteControlClientState(this, tcpClient, clientDisconnectedCompiler);
                             client.OnViewObject += this.RccsOnViewObject;
-                            clients.Add(
-                                client,
-                                (client.TcpClient.Client.RemoteEndPoint as IPEndPoint).Address.ToString());
+                            lock (clients)
+                            {
+                                clients.Add(
+                                    client,
+                                    (client.TcpClient.Client.RemoteEndPoint as IPEndPoint).Address.ToString());
+                            }
                         }
                     }
                     catch (Exception e)
