@@ -645,9 +645,10 @@ namespace Rave.ScriptedSpeechImport
                 {
                     // Determine the shortened name and the column name
                     string shortName = Path.GetFileName(filename);
-                    // Every .WAV name needs an underscore, because without one IndexOf returns -1
-                    // and Substring throws. MH_CLEARCRASH_01.WAV goes into bank MH.
-                    string firstFolder = shortName.Substring(0, shortName.IndexOf('_'));
+                    // A name without an underscore is grouped under its whole name, and validation
+                    // reports it as invalid. MH_CLEARCRASH_01.WAV goes into bank MH.
+                    int underscoreIndex = shortName.IndexOf('_');
+                    string firstFolder = underscoreIndex < 0 ? shortName : shortName.Substring(0, underscoreIndex);
 
                     if (waves.ContainsKey(firstFolder))
                     {
