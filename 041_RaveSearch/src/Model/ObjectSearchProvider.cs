@@ -88,6 +88,7 @@ namespace Rave.Search.Model
 
             // The term is upper-cased once here and each candidate below, so both sides compare in
             // the same case.
+            var regexPattern = searchString;
             if (!args.IsCaseSensitive)
             {
                 searchString = searchString.ToUpper();
@@ -162,10 +163,17 @@ namespace Rave.Search.Model
                 }
                 else if (args.RegexMode)
                 {
-                    // An invalid pattern throws out of Search.
-                    if (Regex.IsMatch(searchItem, searchString))
+                    // An invalid pattern ends the search.
+                    try
                     {
-                        SearchResults.Add(new SearchResult(instance.Name, instance.Episode));
+                        if (Regex.IsMatch(searchItem, regexPattern, args.IsCaseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase))
+                        {
+                            SearchResults.Add(new SearchResult(instance.Name, instance.Episode));
+                        }
+                    }
+                    catch (ArgumentException)
+                    {
+                        break;
                     }
                 }
                 else if (searchItem.Contains(searchString))
