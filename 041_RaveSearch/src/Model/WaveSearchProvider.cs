@@ -80,7 +80,7 @@ namespace Rave.Search.Model
         public ObservableSortedSet<SearchResult> Search(string searchString, SearchArguments args)
         {
             // Upper-casing also turns a "0x" prefix into "0X", which the hash parser accepts.
-            if (!args.IsCaseSensitive)
+            if (!args.IsCaseSensitive && (!args.RegexMode || args.ExactNameMatch || args.MultiTermSearch))
             {
                 searchString = searchString.ToUpper();
             }
@@ -267,9 +267,16 @@ namespace Rave.Search.Model
                     }
                     else if (regexMode)
                     {
-                        if (!Regex.IsMatch(nodeName, searchTerm))
+                        try
                         {
-                            continue;
+                            if (!Regex.IsMatch(nodeName, searchTerm, isCaseSensitive ? RegexOptions.None : RegexOptions.IgnoreCase))
+                            {
+                                continue;
+                            }
+                        }
+                        catch (ArgumentException)
+                        {
+                            return;
                         }
                     }
                     else if (!nodeName.Contains(searchTerm))
