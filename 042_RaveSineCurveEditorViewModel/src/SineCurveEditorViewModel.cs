@@ -178,7 +178,7 @@ namespace Rave.SineCurveEditor.ViewModel
             var top = Clamp ? 1 : VerticalScaling + VerticalOffset;
             lineChartPlotter.Visible = new Rect(
                 Convert.ToDouble(MinInput),
-                bottom,
+                Math.Min(bottom, top),
                 Math.Abs(MaxInput - MinInput),
                 Math.Abs(top - bottom));
             // A factor above 1 enlarges the visible area, leaving about a 10% margin around the
@@ -471,6 +471,12 @@ namespace Rave.SineCurveEditor.ViewModel
             // Determine where the cursor is and include
             var graphMouseDown = e.GetPosition(lineChartPlotter.CentralGrid);
             var mouseTranslate = lineChartPlotter.Viewport.Transform.ScreenToViewport(graphMouseDown);
+
+            // Nothing has been plotted yet.
+            if (PointDictionary == null)
+            {
+                return;
+            }
 
             // Determine the closest point on the graph.
             var closest = PointDictionary.Keys.Aggregate((x, y) => Math.Abs(x - mouseTranslate.X) < Math.Abs(y - mouseTranslate.X) ? x : y);
