@@ -144,7 +144,10 @@ namespace Rave.SpeechExport
             // Returns when the user cancels after errors, which already reverted the change list,
             // or when no wave could be checked out.
             if (!CheckOutWaves() || 0 == m_CheckedOut.Count)
+            {
+                CleanupTemporaryFiles();
                 return;
+            }
                         
             string fileList = CreateFileList();
 
