@@ -67,6 +67,7 @@ namespace Rave.TagEditor
         public event PropertyChangedEventHandler PropertyChanged;
         private IObjectInstance _objectInstance;
         private string _alias;
+        private string _lastText = string.Empty;
 
         internal void OnKeyDown(KeyEventArgs p)
         {
@@ -88,9 +89,9 @@ namespace Rave.TagEditor
             if (p.Key.Equals(Key.Back))
             {
                 var txt = p.Source as TextBox;
-                // Backspace removes the last tag only when the box is empty, so ordinary text
-                // editing is unaffected.
-                if (txt != null && txt.Text.Length == 0)
+                // Backspace removes the last tag only when the box was already empty before the
+                // key, so ordinary text editing is unaffected.
+                if (txt != null && txt.Text.Length == 0 && _lastText.Length == 0)
                 {
                     if (Tags.Count > 0)
                     {
@@ -99,6 +100,12 @@ namespace Rave.TagEditor
                         SetList();
                     }
                 }
+            }
+
+            var box = p.Source as TextBox;
+            if (box != null)
+            {
+                _lastText = box.Text;
             }
         }
 
