@@ -192,16 +192,21 @@ namespace Rave.TemplateBrowser
 
             TreeNode selectedFolder = treeView.LastSelectedNode;
 
-            while ( !( selectedFolder is TemplateFolderNode ) )
+            while ( selectedFolder != null && !( selectedFolder is TemplateFolderNode ) )
             {
-                selectedFolder = treeView.LastSelectedNode.Parent;
+                selectedFolder = selectedFolder.Parent;
             }
 
             // The bank file path mirrors the tree path under the object XML root. The tree uses
             // "\" as its separator. Folder "TEMPLATES\FOO" with name "BAR" gives root +
             // "TEMPLATES\FOO\BAR.XML". The upper-case extension matches what AddNodesForBank
             // strips.
-            string path = Configuration.ObjectXmlPath + selectedFolder.FullPath + "\\" + bankName + ".XML";
+            string path = null == selectedFolder
+                ? Path.Combine( BasePath, bankName + ".XML" )
+                : Configuration.ObjectXmlPath + selectedFolder.FullPath + "\\" + bankName + ".XML";
+
+            if ( File.Exists( path ) )
+                throw new Exception( "Template store " + bankName + " already exists" );
 
             // Writes a document holding only an empty Templates root element, so Load below has a
             // valid file to read.
@@ -320,7 +325,7 @@ namespace Rave.TemplateBrowser
                 {
                     // Uses the same stripping as SaveTreeState so element names and node texts
                     // compare equal. For example, "MY BANK (1)" becomes "MYBANK1".
-                    string name = Regex.Replace( cTreeNode.Text, "[^\\w-]+", string.Empty );
+                    string name = XmlConvert.EncodeLocalName( Regex.Replace( cTreeNode.Text, "[^\\w-]+", string.Empty ) );
 
                     if ( cXmlNode.Name != name )
                         continue;
@@ -428,7 +433,7 @@ namespace Rave.TemplateBrowser
             // nodes.
             foreach ( TreeNode cNode in treeNodes )
             {
-                string name = Regex.Replace( cNode.Text, "[^\\w-]+", string.Empty );
+                string name = XmlConvert.EncodeLocalName( Regex.Replace( cNode.Text, "[^\\w-]+", string.Empty ) );
                 XmlNode node = parentNode.OwnerDocument.CreateElement( name );
                 parentNode.AppendChild( node );
                 if ( cNode.IsExpanded )
@@ -490,7 +495,7 @@ namespace Rave.TemplateBrowser
             #endregion
 
             // An exact type comparison, so subclasses of TemplateBankNode are not accepted here.
-            if ( instance != null && treeView.LastSelectedNode.GetType() == typeof( TemplateBankNode ) )
+            if ( instance != null && treeView.LastSelectedNode != null && treeView.LastSelectedNode.GetType() == typeof( TemplateBankNode ) )
             {
                 TemplateBankNode node = treeView.LastSelectedNode as TemplateBankNode;
 
@@ -763,7 +768,16 @@ namespace Rave.TemplateBrowser
                 // Upper-cased to match the upper-case path parts used by AddNodesForBank.
                 string storeName = input.data.ToUpper();
 
-                ITemplateBank newBank = CreateNewBank( storeName );
+                ITemplateBank newBank;
+                try
+                {
+                    newBank = CreateNewBank( storeName );
+                }
+                catch ( Exception ex )
+                {
+                    ErrorManager.HandleInfo( ex.Message, false );
+                    return;
+                }
 
                 newBank.Checkout( false );
             }
