@@ -160,30 +160,39 @@ namespace Rave.TypeDefinitions
             Enums = (EnumDefinition[])enumList.ToArray(typeof(EnumDefinition));
 
             // if the object inherits from another object, add the fields from that object
+            HashSet<ITypeDefinition> merged = new HashSet<ITypeDefinition>();
             foreach (ITypeDefinition objType in ObjectTypes)
             {
-                if (objType.InheritsFrom != null)
-                {
-                    ITypeDefinition parentType = FindTypeDefinition(objType.InheritsFrom);
-                    if (parentType == null)
-                    {
-                        // One unknown parent aborts the load, after ObjectTypes and Enums have
-                        // already been replaced.
-                        throw new Exception("Object inherits from unknown type");
-                    }
-
-                    // the child object should get the fields of the parent object
-                    ArrayList fields = new ArrayList();
-                    // Parent fields go first, then the child's own.
-                    fields.AddRange(parentType.Fields);
-                    fields.AddRange(objType.Fields);
-                    objType.Fields = (IFieldDefinition[])fields.ToArray(typeof(IFieldDefinition));
-                }
+                MergeInheritedFields(objType, merged);
             }
 
             if (schemaReader != null)
             {
                 schemaReader.Close();
+            }
+        }
+
+        private void MergeInheritedFields(ITypeDefinition objType, HashSet<ITypeDefinition> merged)
+        {
+            if (objType.InheritsFrom != null && merged.Add(objType))
+            {
+                ITypeDefinition parentType = FindTypeDefinition(objType.InheritsFrom);
+                if (parentType == null)
+                {
+                    // One unknown parent aborts the load, after ObjectTypes and Enums have
+                    // already been replaced.
+                    throw new Exception("Object inherits from unknown type");
+                }
+
+                // the parent gets its inherited fields first
+                MergeInheritedFields(parentType, merged);
+
+                // the child object should get the fields of the parent object
+                ArrayList fields = new ArrayList();
+                // Parent fields go first, then the child's own.
+                fields.AddRange(parentType.Fields);
+                fields.AddRange(objType.Fields);
+                objType.Fields = (IFieldDefinition[])fields.ToArray(typeof(IFieldDefinition));
             }
         }
 
@@ -221,6 +230,7 @@ namespace Rave.TypeDefinitions
                     ms_errorMessage.AppendLine("   AttributeName = " + validator.Name);
                     ms_errorMessage.AppendLine("   AttributeValue = " + validator.Value);
                 }
+                validator.MoveToElement();
             }
 
             ms_errorMessage.AppendLine("-----------------------");
