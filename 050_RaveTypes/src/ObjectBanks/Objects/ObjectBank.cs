@@ -496,9 +496,9 @@ namespace Rave.Types.ObjectBanks.Objects
 
                     // A file that is checked out but not locked by the current user is treated as
                     // a local checkout. It is only a full checkout when locked by the current
-                    // user.
-                    IsLocalCheckout = !status.IsLockedByMe;
-                    IsCheckedOut = status.IsLocked && status.IsLockedByMe;
+                    // user. A failed lookup (already reported) counts as not locked by me.
+                    IsLocalCheckout = status == null || !status.IsLockedByMe;
+                    IsCheckedOut = status != null && status.IsLocked && status.IsLockedByMe;
 
                     this.Asset = null;
                     if (IsCheckedOut || IsLocalCheckout)
