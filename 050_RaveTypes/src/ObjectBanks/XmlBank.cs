@@ -549,6 +549,9 @@ namespace Rave.Types.ObjectBanks
                                 aChangeList.Value.RemoveAsset(assetForChangeList);
                         }
                         // The checkout result is ignored and the save goes ahead either way.
+                        // Checkout reloads from disc, so the edits are written first and read back.
+                        File.SetAttributes(FilePath, File.GetAttributes(FilePath) & ~FileAttributes.ReadOnly);
+                        Document.Save(FilePath);
                         Checkout(IsLocalCheckout);
                     }
                     // Make sure the file is not read-only before saving
