@@ -430,10 +430,14 @@ namespace Rave.Types.ObjectBanks
 				{
 					Directory.CreateDirectory(directory.FullName);
 				}
+				else
+				{
+					return;
+				}
 			}
 
-			// Still runs after the missing-directory prompt; if the user declined to create it,
-			// this call throws DirectoryNotFoundException to the caller.
+			// Still runs after the missing-directory prompt if the user created it; a declined
+			// prompt returns before this point.
 			var subDirectories = directory.GetDirectories();
 			foreach(var subDirectory in subDirectories)
 			{
