@@ -32,6 +32,7 @@ namespace Rave.Types.Objects.Templates
         {
             Template = template;
             IsDummy = isDummy;
+            m_subscribedTemplate = template;
 
             if (!isDummy)
             {
@@ -80,7 +81,7 @@ namespace Rave.Types.Objects.Templates
         {
             if (!IsDummy)
             {
-                Template.TemplateBank.BankStatusChanged -= OnBankStatusChanged;
+                m_subscribedTemplate.TemplateBank.BankStatusChanged -= OnBankStatusChanged;
             }
             base.RemoveBankDelegate();
         }
@@ -200,6 +201,9 @@ namespace Rave.Types.Objects.Templates
         /// Marks whether the template instance was constructed for validation purposes and is not actually attached to a template
         /// </summary>
         public bool IsDummy { get; private set; }
+
+        // The template whose bank the status handler was subscribed to in the constructor
+        private readonly ITemplate m_subscribedTemplate;
         #endregion // ObjectInstance properties
 
         #region ObjectInstance Event Handlers
@@ -208,7 +212,7 @@ namespace Rave.Types.Objects.Templates
         {
             // The template is looked up again by name in the table for this object's Type; the
             // indexer throws if no table exists for that Type.
-            if (Rave.Types.Objects.Templates.Template.TemplateLookupTables[this.Type].ContainsKey(Template.Name))
+            if (null != Template && Rave.Types.Objects.Templates.Template.TemplateLookupTables[this.Type].ContainsKey(Template.Name))
             {
                 Template = Rave.Types.Objects.Templates.Template.TemplateLookupTables[this.Type][Template.Name];
                 Template.AddReferencer(this);
