@@ -121,7 +121,7 @@ namespace Rave.Types.Objects.Validators
                     IEnumerable<IObjectInstance> children = objectInstance.References.Select(reference => reference.ObjectInstance);
                     List<IObjectInstance> childList = 
                         children.Where(child => typesToCheck.Contains(child.TypeName)).ToList();
-                    if (childList.Any())
+                    if (childList.Any() || typesToCheck.Contains(objectInstance.TypeName))
                     {
                         var warning = string.Format(
                             "Object instance '{0}' is child of SoundSet '{1}' but has no category set in hierarchy",
