@@ -151,6 +151,10 @@ namespace Rave.Types
                 var writer = new rage.ToolLib.Writer.BinaryWriter(request.Stream, request.ProjectSettings.GetCurrentPlatform().IsBigEndian);
                 request.Compiler.Compile(docEntries, writer, request.MetadataFile, 0, EnumRuntimeMode.rmodPipelineAssets, null, request.EditMode);
             }
+            catch (Exception exception)
+            {
+                HandleMetadataCompileWarning("CompileMetadataInMemoryWorker", exception);
+            }
             finally
             {
                 // Clearing the flag under the write lock pairs with the read lock in the polling
@@ -335,7 +339,7 @@ namespace Rave.Types
                     elem.InnerXml = node.InnerXml;
                     foreach (XmlAttribute attribNode in node.Attributes)
                     {
-                        var newAttribute = (XmlAttribute)attribNode.Clone();
+                        var newAttribute = (XmlAttribute)destObject.Node.OwnerDocument.ImportNode(attribNode, true);
                         elem.SetAttributeNode(newAttribute);
                     }
 
@@ -584,10 +588,10 @@ namespace Rave.Types
         public static bool CopyObjectToBank(IObjectInstance Object, IObjectBank targetBank, String newName, String virtualFolderName)
         {
             ObjectLookupId lookupId = new ObjectLookupId(targetBank.Type, targetBank.Episode);
-            if (Object.Episode != targetBank.Episode && RaveInstance.ObjectLookupTables[lookupId].ContainsKey(Object.Name))
+            if (RaveInstance.ObjectLookupTables[lookupId].ContainsKey(newName))
             {
                 // sound name is already in use 
-                ErrorManager.HandleInfo("The destination bank already contains a sound with the same name - " + Object.Name);
+                ErrorManager.HandleInfo("The destination bank already contains a sound with the same name - " + newName);
                 return false;
             }
 
