@@ -47,7 +47,7 @@ namespace Rave.Utils
                 Directory.CreateDirectory(logDirectory);
             }
             // Log's will be called: Date_Time.csv.
-            string Date = DateTime.Now.ToString("yyyy_M_dd__H_M_s");
+            string Date = DateTime.Now.ToString("yyyy_M_dd__H_m_s");
             string LogName = Date + ".csv";
             string ErrorLog = System.IO.Path.Combine(logDirectory, LogName);
 
@@ -182,11 +182,12 @@ namespace Rave.Utils
             try
             {
                 // Time,Severity,Message
-                string time = DateTime.Now.ToString("H:M:s");
-                string escapedMessage = message;
-                // The fields are joined with bare commas, so a message or details containing
-                // commas or newlines spreads over extra columns or lines.
-                string full = string.Format("{0},{1},{2},{3}", time, severity, escapedMessage, details);
+                string time = DateTime.Now.ToString("H:m:s");
+                string escapedMessage = "\"" + (message ?? string.Empty).Replace("\"", "\"\"") + "\"";
+                string escapedDetails = "\"" + (details ?? string.Empty).Replace("\"", "\"\"") + "\"";
+                // The message and details are quoted, with inner quotes doubled, so commas or
+                // newlines in them stay within their own fields.
+                string full = string.Format("{0},{1},{2},{3}", time, severity, escapedMessage, escapedDetails);
 
                 outputLog.WriteLine(full);
                 // Flushing after every line keeps each row on disk even if the process ends
