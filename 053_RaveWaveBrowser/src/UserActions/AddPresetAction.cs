@@ -121,7 +121,7 @@ namespace Rave.WaveBrowser.UserActions
                 {
                     m_Parent.Nodes.Remove(m_Node);
                 }
-
+                m_Node = null;
             }
             return true;
         }
