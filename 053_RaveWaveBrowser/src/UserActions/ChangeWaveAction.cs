@@ -96,7 +96,9 @@ namespace Rave.WaveBrowser.UserActions
     {
       try
       {
-        // The target is overwritten without clearing read-only first, unlike the add actions.
+        // Read-only is cleared on the target first, as in the add actions, so it can be overwritten.
+        if (File.Exists(m_wavePath))
+          File.SetAttributes(m_wavePath, File.GetAttributes(m_wavePath) & ~FileAttributes.ReadOnly);
         File.Copy(ActionParameters.SourcePath, m_wavePath, true);
       }
       catch (Exception e)
