@@ -183,6 +183,11 @@ namespace Rave.WaveBrowser.UserActions
             // check out the target wave file to modify
             try
             {
+                if (RaveInstance.RaveAssetManager.WaveChangeList == null)
+                {
+                    RaveInstance.RaveAssetManager.WaveChangeList = RaveInstance.AssetManager.CreateChangeList("[Rave] Wave/Midi Changelist");
+                }
+
                 if (!RaveInstance.AssetManager.IsCheckedOut(destWavePath, false))
                 {
                     if (null == RaveInstance.RaveAssetManager.WaveChangeList.CheckoutAsset(destWavePath, true))
