@@ -95,12 +95,17 @@ namespace Rave.WaveBrowser.UserActions
 			{
 				if(treeView.InvokeRequired)
 				{
-					// On the marshalled path the result of DeleteWaveNode is not checked, so the
-					// action still reports success.
+					// On the marshalled path the result of DeleteWaveNode is captured and checked
+					// after the call returns.
+					bool deleted = false;
 					treeView.Invoke((MethodInvoker) delegate
 					{
-						editorTreeView.DeleteWaveNode(m_parent.FullPath, m_waveName, m_skipReferenceCheck);
+						deleted = editorTreeView.DeleteWaveNode(m_parent.FullPath, m_waveName, m_skipReferenceCheck);
 					});
+					if(!deleted)
+					{
+						return false;
+					}
 				}
 				else
 				{
