@@ -176,11 +176,15 @@ namespace Rave.WaveBrowser.UserActions
         {
             try
             {
-                // Undoes in reverse order, then points the references back from the new bank to
-                // the old one.
+                // Points the references back from the new bank to the old one, then undoes in
+                // reverse order.
+                if (!UpdateObjectsReferencingWave(m_newBankPath, m_oldBankPath, m_waveName))
+                {
+                    return false;
+                }
+
                 this.DeleteWaveAction.Undo();
                 this.AddWaveAction.Undo();
-                UpdateObjectsReferencingWave(m_newBankPath, m_oldBankPath, m_waveName);
             }
             catch (Exception ex)
             {
