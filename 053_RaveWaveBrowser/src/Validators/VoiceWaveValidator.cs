@@ -49,9 +49,9 @@ namespace Rave.WaveBrowser.Validators
                     bool isProcessedWave = waveName.Contains(".PROCESSED");
 
                     // The version parse has already succeeded at this point. If the name has no
-                    // underscore, the parsed text is the whole name, and LastIndexOf returns -1,
-                    // which makes Substring throw.
-                    string nameWithoutVersion = waveName.Substring(0, waveName.LastIndexOf('_'));
+                    // underscore, the parsed text is the whole name, and the name without the
+                    // version is empty.
+                    string nameWithoutVersion = waveName.Substring(0, Math.Max(waveName.LastIndexOf('_'), 0));
 
                     string waveId = Path.Combine(waveNode.Parent.FullPath, nameWithoutVersion);
                     if (isProcessedWave)
@@ -72,10 +72,12 @@ namespace Rave.WaveBrowser.Validators
 
                     IList<uint> versionNumbers = voiceWave.Value;
 
-                    // Versions are checked in tree order without sorting. Takes 2, 1 would
-                    // therefore be reported as a gap, the same as 1, 3.
+                    // Versions are checked in ascending order, so takes 2, 1 form a complete
+                    // sequence, while 1, 3 are reported as a gap.
+                    List<uint> sortedVersionNumbers = new List<uint>(versionNumbers);
+                    sortedVersionNumbers.Sort();
                     uint expectedVersionNumber = 1;
-                    foreach (uint number in versionNumbers)
+                    foreach (uint number in sortedVersionNumbers)
                     {
                         if (number == expectedVersionNumber)
                         {
