@@ -26,11 +26,12 @@ namespace Rave.WaveBrowser.WaveBrowser
         }
 
         /// <summary>
-        /// Pushes a new edit onto the undo stack. The redo stack is left as it is.
+        /// Pushes a new edit onto the undo stack. The redo stack is cleared.
         /// </summary>
         public void AddAction(IUserAction action)
         {
             m_undoLog.Add(action);
+            m_redoLog.Clear();
         }
 
         /// <summary>
