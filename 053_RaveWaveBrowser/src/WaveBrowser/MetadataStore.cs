@@ -905,9 +905,8 @@ namespace Rave.WaveBrowser.WaveBrowser
                 else if (pendingOp == Globals.ModifyOperation && operation == Globals.RemoveOperation)
                 {
                     // Node to be modified has been found in a datastore external to the one being updated
-                    // and we are now wanting to remove the element. Remove element from graph and return null.
-                    pendingElement.Remove();
-                    return null;
+                    // and we are now wanting to remove the element. It becomes a removed node.
+                    pendingElement.SetAttributeValue(Globals.ElementOperationAttributeName, operation);
                 }
                 else if (pendingOp == Globals.ModifyOperation && operation == Globals.AddOperation)
                 {
