@@ -363,7 +363,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                     // suffix.
                     tabArray[i] = aux.Substring(0, aux.Length - 4) + ms_channelExtension[i] + ".WAV";
 
-                    pathTabArray[i] = Path.GetTempPath() + tabArray[i];
+                    pathTabArray[i] = Path.Combine(Path.GetDirectoryName(file), tabArray[i]);
 
                     // If one channel fails to save, nothing from this file is added, because the
                     // error was already reported.
@@ -421,7 +421,7 @@ namespace Rave.WaveBrowser.WaveBrowser
         {
             var completedPath = bankPath;
 
-            var j = 0;
+            var j = 1;
             // Walks back from the deepest segment to find the deepest folder that already exists.
             // It stops at index 2 and never reaches the pack or the bank.
             for (var i = split.Length - 1; i > 1; i--)
@@ -436,9 +436,9 @@ namespace Rave.WaveBrowser.WaveBrowser
                     node = (EditorTreeNode)GetNodeFromPath(node, currentFolderPath);
                 }
 
-                j = i;
                 if (((TreeNode)node).FullPath.Equals(currentFolderPath, StringComparison.CurrentCultureIgnoreCase))
                 {
+                    j = i;
                     break;
                 }
             }
@@ -446,6 +446,7 @@ namespace Rave.WaveBrowser.WaveBrowser
             // Folders are added from the first segment not found under node, down to the target
             // bank path, and each new folder becomes the parent of the next one.
             var wasVisited = j;
+            completedPath = string.Join("\\", split, 0, wasVisited);
             // An empty segment, from a doubled separator, ends folder creation early.
             for (var i = wasVisited; i < split.Length; i++)
             {
