@@ -125,5 +125,13 @@ namespace SharpDX.DirectSound
             firstPart.Read(m_data, 0, (int)Math.Min(firstPart.Length, m_data.Length));
             firstPart.Dispose();
         }
+
+        /// <summary>
+        /// Releases the buffer; playback stops.
+        /// </summary>
+        public void Dispose()
+        {
+            m_clock.Reset();
+        }
     }
 }

@@ -134,7 +134,12 @@ namespace Rave.WaveBrowser.WaveBrowser
                 desc.BufferBytes = desc.BufferBytes + (desc.BufferBytes % (reader.Data.RawData.Length - loopStart));
             }
             
-            // Any previous buffer is replaced by the new one and is not disposed here.
+            // Any previous buffer is disposed before it is replaced by the new one.
+            if (m_buffer != null)
+            {
+                m_buffer.Dispose();
+                m_buffer = null;
+            }
             CreateBuffer(reader, desc);           
         }
 
