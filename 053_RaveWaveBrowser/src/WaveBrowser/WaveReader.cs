@@ -116,9 +116,11 @@ namespace Rave.WaveBrowser.WaveBrowser
                             break;
                         case "iXML":
                             m_iXML.ReadChunk(chunkSize, m_FileStream);
+                            m_FileStream.Seek(chunkSize & 1, SeekOrigin.Current);
                             break;
                         case "smpl":
                             m_smpl.ReadChunk(chunkSize, m_FileStream);
+                            m_FileStream.Seek(chunkSize & 1, SeekOrigin.Current);
                             break;
                         default:
                             // Unknown chunks are kept whole, with their 8-byte header, in file
@@ -126,6 +128,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                             var saveThis = new Byte[chunkSize + 8];
                             dw1.CopyTo(saveThis, 0);
                             m_FileStream.Read(saveThis, 8, (int) chunkSize);
+                            m_FileStream.Seek(chunkSize & 1, SeekOrigin.Current);
                             m_unknownChunks.Add(saveThis);
                             break;
                     }
@@ -437,13 +440,14 @@ namespace Rave.WaveBrowser.WaveBrowser
                 m_DataSize = chunkSize;
                 m_Data = new short[m_DataSize];
                 // Two bytes per sample: a 1001-byte chunk gives 500 samples, and the odd byte
-                // stays unread.
+                // and its pad byte are skipped.
                 m_NumSamples = (int) (m_DataSize/2);
 
                 for (var a = 0; a < m_NumSamples; a++)
                 {
                     m_Data[a] = br.ReadInt16();
                 }
+                inFS.Seek((long) (m_DataSize - m_NumSamples*2 + (m_DataSize & 1)), SeekOrigin.Current);
             }
 
             /// <summary>
