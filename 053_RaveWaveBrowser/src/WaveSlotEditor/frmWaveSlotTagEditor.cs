@@ -97,6 +97,7 @@ namespace Rave.WaveBrowser.WaveSlotEditor
             else
             {
                 Node.Key = newKey;
+                Node.Platform = newPlatform;
                 Node.Value = newValue;
             }
 
