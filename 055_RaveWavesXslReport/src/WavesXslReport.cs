@@ -162,7 +162,7 @@ namespace Rave.WavesXslReport
             string outputPath = Path.Combine(tempPath, string.Format("Rave_{0}_WavesXslReport.{1}", m_platform, m_outputType).Replace(" ", String.Empty));
             using (FileStream outputFile = File.Open(outputPath, FileMode.Create, FileAccess.Write))
             {
-                XmlWriterSettings settings = new XmlWriterSettings();
+                XmlWriterSettings settings = transform.OutputSettings.Clone();
                 settings.Indent = true;
                 // The FileStream is owned by the outer using block, so the writer must not close
                 // it; the stream is flushed and disposed there instead.
