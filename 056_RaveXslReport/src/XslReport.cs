@@ -57,7 +57,6 @@ namespace Rave.XslReport
             }
 
             var xslTrans = new XslCompiledTransform();
-            xslTrans.Load(m_xslPath);
 
             // we want to be working on a project platform not the configured platform
             ProjectSettings.SetCurrentPlatformByTag(m_platform); 
@@ -70,6 +69,7 @@ namespace Rave.XslReport
             assetManager.GetLatest(m_schemaPath,false);
             assetManager.GetLatest(m_builtWavesPackFilePath,false);
             assetManager.GetLatest(m_xslPath,false);
+            xslTrans.Load(m_xslPath);
 
             // The wave-slot data is built from the numbered audio config chosen by
             // GetAudioConfigPath, not the raw configured path.
@@ -113,7 +113,7 @@ namespace Rave.XslReport
                 // The number is what follows the first four characters of the extension, which are
                 // the dot and three more. For example, "audio.cfg.plat12" has the extension
                 // ".plat12", giving "12".
-                string num = platform.Substring(4);
+                string num = platform.Length > 4 ? platform.Substring(4) : string.Empty;
 
                 // Files whose suffix is not an integer, including the unnumbered base file, are
                 // skipped.
