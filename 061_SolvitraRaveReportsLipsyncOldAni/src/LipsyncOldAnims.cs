@@ -128,9 +128,13 @@ namespace Solvitra.Rave.Reports.LipsyncOldAnims
                     continue;
                 }
 
-                // Keys are lower-cased file names without folders, so two waves with the same name
-                // in different folders produce a duplicate key and Add throws an
-                // ArgumentException.
+                // Keys are lower-cased file names without folders, so a later wave with the same
+                // name in a different folder is listed under general errors and skipped.
+                if (waveTimestamps.ContainsKey(baseFilename))
+                {
+                    errors["General Errors"].Add("Duplicate wave file name: " + fullFilename);
+                    continue;
+                }
                 waveTimestamps.Add(baseFilename, record.Fields["time"]);
             }
         }
