@@ -76,7 +76,11 @@ namespace LORVIVIO.Text.Model
 
             // Loaded items land on top of the seeded slots; an item for an existing slot modifies
             // it rather than adding a duplicate.
-            Deserialise(reader);
+            using (SuspendUndoEngine suspender = new SuspendUndoEngine(UndoEngine, SuspendUndoEngineMode.Both))
+            {
+                Deserialise(reader);
+            }
+
             // Attached after loading so deserialised values are not undoable.
             _internal.SetUndoEngineProvider(this);
         }
