@@ -271,7 +271,7 @@ namespace LORVIVIO.Text.Model
             // projections stay local.
             if (base.SetProperty(ref field, value, comparer, names))
             {
-                if (this.Line.Projections.IndexOf(this) == 0)
+                if (this.Line != null && this.Line.Projections.IndexOf(this) == 0)
                 {
                     foreach (String name in names)
                     {
@@ -318,10 +318,12 @@ namespace LORVIVIO.Text.Model
                     {
                         this._projectionType = Guid.Empty;
                     }
+                    continue;
                 }
                 else if (String.Equals("AudioFilepath", reader.Name))
                 {
                     this._audioFilepath = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (String.Equals("AudioType", reader.Name))
                 {
@@ -330,10 +332,12 @@ namespace LORVIVIO.Text.Model
                     {
                         this._audioType = Configurations.DefaultAudioTypeId;
                     }
+                    continue;
                 }
                 else if (String.Equals("Dialogue", reader.Name))
                 {
                     this._dialogue = reader.ReadElementContentAsString();
+                    continue;
                 }
                 else if (String.Equals("Export", reader.Name))
                 {
