@@ -83,7 +83,7 @@ namespace rage.ToolLib.ProcessTimer
                     // Truncates to two decimals rather than rounding. For example, 12.3456 becomes
                     // 1234.56, then 1234, then 12.34.
                     var truncatedValue = System.Math.Truncate(timing.Value * 100) / 100;
-                    outFile.WriteLine(timing.Key + "," + truncatedValue);
+                    outFile.WriteLine(timing.Key + "," + truncatedValue.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
         }
