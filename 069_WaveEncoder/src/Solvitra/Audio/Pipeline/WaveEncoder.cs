@@ -111,7 +111,7 @@ namespace Solvitra.Audio.Pipeline
             if (loopEndAsBlockAligned > 65535 || loopEndAsBlockAligned * 128 != xmaInfo.LoopBegin + xmaInfo.LoopLength)
                 throw new Exception("Invalid Loop End");
 
-            uint beginAsBlockAligned = xmaInfo.PlayBegin;
+            uint beginAsBlockAligned = xmaInfo.PlayBegin / 128;
             // Play begin must fit a byte. When it is unusable, encoding still succeeds: a warning
             // is printed and 0 is used.
             if (beginAsBlockAligned > 255 || beginAsBlockAligned * 128 != xmaInfo.PlayBegin)
