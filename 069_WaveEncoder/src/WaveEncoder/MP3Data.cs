@@ -34,9 +34,6 @@ namespace WaveEncoder
         /// <param name="preserveTransients">True to preserve the original start / loop points</param>
         public MP3Data(PCMData pcmData, int compression, bool preserveTransients)
         {
-            // Captured before preprocessing, because PreprocessData can prepend silence or append
-            // repeats and post-processing needs the length the caller supplied.
-            var originalDataLength = pcmData.Data.Length;
             pcmData = PreprocessData(pcmData, preserveTransients);
             
             // MPEG-1 Layer III frames hold 1152 samples per channel; the padding and trimming
@@ -83,8 +80,9 @@ namespace WaveEncoder
             // Each entry is the byte length of one frame, in stream order, not an offset.
             this.seekTable = MP3Parser.GenerateSeekTable(encodedData).ToArray();
 
-            // Passes the loop start after preprocessing but the data length from before it.
-            var processedData = PostProcessMp3Frames(this.encodedData, samplesPerFrame, this.seekTable, (int)pcmData.LoopStart, originalDataLength);
+            // Passes the loop start and the data length, both after preprocessing, and the frame
+            // size in interleaved samples, as they count.
+            var processedData = PostProcessMp3Frames(this.encodedData, samplesPerFrame * pcmData.NumChannels, this.seekTable, (int)pcmData.LoopStart, pcmData.Data.Length);
             
             this.encodedData = processedData.Item1;
             this.seekTable = processedData.Item2;
@@ -152,7 +150,7 @@ namespace WaveEncoder
                 }
 
                 return new Tuple<byte[], UInt16[]>(mp3Data.Skip(skipNumBytes).Take(takeNumBytes).ToArray(), 
-                                                         seekTable.Skip(begin).Take(seekTable.Length - begin).ToArray());
+                                                         seekTable.Skip(begin).Take(end - begin).ToArray());
 	        }
 	        else if(loopStart > 0)
             {
@@ -173,7 +171,7 @@ namespace WaveEncoder
                 }
 
                 return new Tuple<byte[], UInt16[]>(mp3Data.Skip(seekTable[0]).Take((int)totalFrameBytes).ToArray(), 
-                                              seekTable.Skip(1).Take(seekTable.Length - 1).ToArray());
+                                              seekTable.Skip(1).Take(numFrames - 1).ToArray());
             }
 	        else
             {
