@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Solvitra.Audio.Data;
 using Solvitra.Audio.Pipeline;
 using Xunit;
 
@@ -72,6 +73,24 @@ namespace Tests.Builder
             Assert.Equal(0xE0, data[1] & 0xE0);
             Assert.Equal(data.Length, seek.Sum(e => (long)e));
             Assert.Equal(PackageWaveFormatObject.FormatType.MP3, Format(mp3).Format);
+        }
+
+        [Fact]
+        public void LoopedMp3FramesAndSeekTableAgree()
+        {
+            float[] tone = Enumerable.Range(0, 32000).Select(i => (float)(0.5 * Math.Sin(2 * Math.PI * 440 * i / 32000))).ToArray();
+            // A whole-sound loop (mono), and a loop from the middle (stereo, whose frames hold both channels).
+            foreach (var wave in new[] { new WaveSample(32000, new[] { tone }, 0, 31999), new WaveSample(32000, new[] { tone, tone }, 12000, 31999) })
+            {
+                var package = new Package();
+                package.Files.Add(new PackageFile { ObjectName = "LOOP", ObjectType = "wav", Object = new PackageWaveObject(wave) });
+                package.Files[0].Properties.SetValue(WaveEncode.COMPRESSION_TYPE, "MP3");
+                Package mp3 = new WaveEncode().Process(new PeakEnvelope().Process(new PeakNormalise().Process(package)));
+                uint[] seek = ((PackageSeekTableObject)mp3.Files.Single(f => f.ObjectType == "Seek").Object).Entries;
+
+                Assert.Equal(Data(mp3).Length, seek.Sum(e => (long)e));
+                Assert.Equal(0xFF, Data(mp3)[0]);
+            }
         }
     }
 }

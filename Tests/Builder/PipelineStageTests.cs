@@ -36,6 +36,21 @@ namespace Tests.Builder
         }
 
         [Fact]
+        public void PeakNormaliseMarksTheSilentRegion()
+        {
+            float[] data = Enumerable.Range(0, 48000).Select(i => i >= 16000 && i < 32000 ? 0f : (float)(0.5 * Math.Sin(2 * Math.PI * 997 * i / 48000))).ToArray();
+            var file = new PackageFile { ObjectName = "TONE", ObjectType = "wav", Object = new PackageWaveObject(new WaveSample(48000, new[] { data }, -1, 47999)) };
+            file.Properties.SetValue(PeakNormalise.ADD_SILENCE_MARKERS, true);
+            var package = new Package();
+            package.Files.Add(file);
+
+            // Float samples are compared on the 16-bit scale: only the 16000 silent samples form a region.
+            Wavelib.bwMarker marker = Wave(new PeakNormalise().Process(package)).Markers.Single();
+            Assert.Equal(16000u, marker.Position);
+            Assert.StartsWith("SILENCE:0.33", marker.Name);
+        }
+
+        [Fact]
         public void ResampleHalvesTheRateKeepingThePitch()
         {
             Package package = WavePackage(0.5, 48000, 4800, 1000);
@@ -57,6 +72,30 @@ namespace Tests.Builder
             package.Files[0].Properties.SetValue(Resample.TARGETED_SAMPLERATE, 32000.0);
             package.Files[0].Properties.SetValue(Resample.LOOP_ALIGNMENT, 256.0);
             Assert.Equal(1024, Wave(new Resample().Process(package)).NumSamples);
+        }
+
+        [Fact]
+        public void ResampleMovesLoopPointsAndMarkersWithTheData()
+        {
+            // Without alignment the loop points are scaled by the rate.
+            float[] tone = Enumerable.Range(0, 4800).Select(i => (float)(0.5 * Math.Sin(2 * Math.PI * 1000 * i / 48000))).ToArray();
+            var looped = new Package();
+            looped.Files.Add(new PackageFile { ObjectName = "LOOP", ObjectType = "wav", Object = new PackageWaveObject(new WaveSample(48000, new[] { tone }, 1000, 3999)) });
+            looped.Files[0].Properties.SetValue(Resample.TARGETED_SAMPLERATE, 24000.0);
+            WaveSample halved = Wave(new Resample().Process(looped));
+            Assert.Equal(500, halved.LoopStart);
+            Assert.Equal(2000, halved.LoopEnd);
+
+            // With alignment the leading padding moves the markers with the loop start.
+            var aligned = new Package();
+            var sample = new WaveSample(32000, new[] { tone.Take(1000).ToArray() }, 100, 611);
+            sample.Markers.Add(new Wavelib.bwMarker("HIT", 300));
+            aligned.Files.Add(new PackageFile { ObjectName = "ALIGNED", ObjectType = "wav", Object = new PackageWaveObject(sample) });
+            aligned.Files[0].Properties.SetValue(Resample.TARGETED_SAMPLERATE, 32000.0);
+            aligned.Files[0].Properties.SetValue(Resample.LOOP_ALIGNMENT, 256.0);
+            WaveSample padded = Wave(new Resample().Process(aligned));
+            Assert.Equal(256, padded.LoopStart);
+            Assert.Equal(456u, padded.Markers.Single().Position);
         }
 
         [Fact]
