@@ -41,6 +41,18 @@ namespace Tests.Core
                 Assert.Equal(original, File.ReadAllText(bank.FilePath));
                 Assert.False(bank.IsCheckedOut);
                 Assert.NotNull(project.Find("SHOT"));
+
+                // A dirty bank that the asset manager no longer has open is checked out again on save, keeping its edits.
+                Assert.True(bank.Checkout(false));
+                IObjectInstance reload = bank.FindObjectInstance("RELOAD");
+                reload.Node.AppendChild(reload.Node.OwnerDocument.CreateElement("Volume")).InnerText = "-300";
+                reload.MarkAsDirty();
+                bank.Asset.Revert(false);
+                Assert.False(RaveInstance.AssetManager.IsCheckedOut(bank.FilePath, true));
+                Assert.True(bank.Save());
+                Assert.True(bank.IsCheckedOut);
+                Assert.Contains("<Volume>-300</Volume>", File.ReadAllText(bank.FilePath));
+                Assert.Contains("<Volume>-300</Volume>", project.Find("RELOAD").Node.OuterXml);
             }
         }
 
@@ -49,7 +61,12 @@ namespace Tests.Core
         {
             using (var project = new CoreProject())
             {
+                // A type listed before the type it inherits from still gets that type's inherited fields.
+                project.Write("audio/TypeDefinitions/Order.xml", "<TypeDefinitions><TypeDefinition name='Child' inheritsFrom='Middle'><Field name='C' type='u8' /></TypeDefinition>" +
+                    "<TypeDefinition name='Middle' inheritsFrom='Base'><Field name='M' type='u8' /></TypeDefinition><TypeDefinition name='Base'><Field name='B' type='u8' /></TypeDefinition></TypeDefinitions>");
                 project.Open();
+                var ordered = new Rave.TypeDefinitions.TypeDefinitions(new[] { Path.Combine(project.Workspace, "audio", "TypeDefinitions", "Order.xml") }, null);
+                Assert.Equal(new[] { "B", "M", "C" }, ordered.FindTypeDefinition("Child").Fields.Select(f => f.Name));
                 ITypeDefinitions sounds = RaveInstance.AllTypeDefinitions["SOUNDS"];
                 Assert.Equal(new[] { "Volume", "Category", "WaveRef", "PlayMode" }, sounds.FindTypeDefinition("SimpleSound").Fields.Select(f => f.Name));
                 ITypeDefinition sound = sounds.FindTypeDefinition("Sound");
