@@ -60,6 +60,10 @@ namespace Tests.WaveBrowser
                 project.Log.UndoLastAction();
                 Assert.Equal("32000", tag.GetCurrentValue("PC"));
                 project.Log.RedoNextAction();
+                // A new edit after an undo leaves nothing to redo.
+                project.Log.UndoLastAction();
+                project.Do(ActionType.ModifyTag, weapons, tag, name: "samplerate", value: OnPC("44100"));
+                Assert.Null(((ActionLog)project.Log).GetRedoAction());
                 Assert.True(project.Browser.CommitChanges(false));
 
                 XElement bank = project.Pending("SFX_SAMPLE").Root.Element("Pack").Element("Bank");
@@ -91,6 +95,24 @@ namespace Tests.WaveBrowser
                 XElement pendingPack = project.Pending("SFX_SAMPLE").Root.Element("Pack");
                 Assert.Null(pendingPack.Attribute("operation"));
                 Assert.Equal("remove", (string)pendingPack.Element("Bank").Attribute("operation"));
+            }
+        }
+
+        [Fact]
+        public void ABuiltTagThatIsModifiedAndThenDeletedIsRecordedAsRemoved()
+        {
+            using (var project = new WaveProject())
+            {
+                project.Core.Write("audio/build/PC/BuiltWaves/SFX_SAMPLE_PACK_FILE.XML",
+                              "<Pack name='SFX_SAMPLE'><Bank name='WEAPONS'><Tag name='samplerate' value='32000'/><Wave name='SHOT.WAV'/><Wave name='RELOAD.WAV'/></Bank></Pack>");
+                File.Delete(Path.Combine(project.Core.Depot, "audio", "build", "PC", "PendingWaves", "SFX_SAMPLE.XML"));
+                project.Open();
+                BankNode weapons = project.Node<BankNode>("SFX_SAMPLE\\WEAPONS");
+                TagNode tag = project.Node<TagNode>("SFX_SAMPLE\\WEAPONS\\samplerate");
+                project.Do(ActionType.ModifyTag, weapons, tag, name: "samplerate", value: OnPC("44100"));
+                project.Do(ActionType.DeleteTag, weapons, tag);
+                Assert.True(project.Browser.CommitChanges(false));
+                Assert.Equal("remove", (string)project.Pending("SFX_SAMPLE").Root.Element("Pack").Element("Bank").Element("Tag").Attribute("operation"));
             }
         }
 
