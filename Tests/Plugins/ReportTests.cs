@@ -283,6 +283,9 @@ namespace Tests.Plugins
         {
             using (var project = new PluginProject())
             {
+                project.Write("audio/Reports/Names.xsl",
+                    "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:output method='text'/>" +
+                    "<xsl:param name='pack'/><xsl:template match='/'><xsl:for-each select='//Pack[@name=$pack]//Wave'><xsl:value-of select='@name'/>,</xsl:for-each></xsl:template></xsl:stylesheet>");
                 project.Write("audio/build/PC/PendingWaves/OTHER.XML", "<PendingWaves><Pack name='OTHER' operation='add'><Bank name='B' operation='add'><Wave name='NOISE.WAV' operation='add' /></Bank></Pack></PendingWaves>");
                 project.Open();
                 string report = Path.Combine(project.Waves.Temp, "report.html");
@@ -301,17 +304,29 @@ namespace Tests.Plugins
                             "<XslPath>{DepotRoot}/audio/Reports/PendingWaves.xsl</XslPath><Platform>PC</Platform><OutputType>html</OutputType><PromptForPack>true</PromptForPack>")
                             .DisplayResults(project.Waves.Browser, null);
                     }
+                    string text = File.ReadAllText(report);
+                    Assert.Contains("<h2>Pending Waves PC</h2>", text);
+                    Assert.Contains("<td>SFX_SAMPLE</td>\n", text.Replace("\r\n", "\n"));
+                    Assert.Contains("<td>RELOAD.WAV</td>", text);
+                    Assert.DoesNotContain("NOISE", text);
+
+                    // A stylesheet with text output gives a plain text report (txt, the default output type).
+                    using (new Dialogs(dialog =>
+                    {
+                        dialog.Controls.OfType<ListBox>().Single().SelectedItem = "SFX_SAMPLE";
+                        return Dialogs.Click(dialog, "OK");
+                    }))
+                    {
+                        project.Plugin<WavesXslReport>("<Name>Names</Name><PendingWavesDirectory>{DepotRoot}/audio/build/PC/PendingWaves</PendingWavesDirectory>" +
+                            "<XslPath>{DepotRoot}/audio/Reports/Names.xsl</XslPath><Platform>PC</Platform><PromptForPack>true</PromptForPack>")
+                            .DisplayResults(project.Waves.Browser, null);
+                    }
+                    Assert.Equal("SHOT.WAV,RELOAD.WAV,", File.ReadAllText(report));
                 }
                 finally
                 {
                     Environment.SetEnvironmentVariable("PATH", path);
                 }
-
-                string text = File.ReadAllText(report);
-                Assert.Contains("<h2>Pending Waves PC</h2>", text);
-                Assert.Contains("<td>SFX_SAMPLE</td>\n", text.Replace("\r\n", "\n"));
-                Assert.Contains("<td>RELOAD.WAV</td>", text);
-                Assert.DoesNotContain("NOISE", text);
             }
         }
     }
