@@ -53,7 +53,7 @@ namespace Tests.BuildSearchRemote
         }
 
         /// <summary>
-        /// Job 10: a batch build of the sample build set: the builder builds the pack and the compiler
+        /// A batch build of the sample build set: the builder builds the pack and the compiler
         /// stand-in the sounds, both into changelists that are submitted; the compiler's output
         /// shows in the output window; the wave-slot file, changed on the server while checked
         /// out here, is resolved to the server's, whose size is over the limit.

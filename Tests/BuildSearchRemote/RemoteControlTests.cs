@@ -19,7 +19,7 @@ namespace Tests.BuildSearchRemote
     public class RemoteControlTests
     {
         /// <summary>
-        /// Job 12: a game on loopback: after CONNECT it is sent the sound to play and the solo list, and
+        /// A game on loopback: after CONNECT it is sent the sound to play and the solo list, and
         /// its view-object request reaches OnViewObject with the object.
         /// </summary>
         [Fact]

@@ -13,7 +13,7 @@ namespace Tests.BuildSearchRemote
     public class SearchTests
     {
         /// <summary>
-        /// Job 11: the global search over the objects of each type and the built waves, wave folders and
+        /// The global search over the objects of each type and the built waves, wave folders and
         /// banks: by name, by name hash (an object's full hash, a wave's 29 bits) and by regular
         /// expression, each provider listing what it found.
         /// </summary>

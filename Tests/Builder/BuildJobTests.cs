@@ -67,7 +67,7 @@ namespace Tests.Builder
         }
 
         /// <summary>
-        /// Job 1: the pack's pending waves are merged into its built waves and its bank built,
+        /// The pack's pending waves are merged into its built waves and its bank built,
         /// encrypted with the platform's key (plain when it has none), into the changelist.
         /// </summary>
         [Theory]
@@ -111,7 +111,7 @@ namespace Tests.Builder
         }
 
         /// <summary>
-        /// Job 2: a missing argument, a stray one or a required one without a value ends the builder with -1.
+        /// A missing argument, a stray one or a required one without a value ends the builder with -1.
         /// </summary>
         [Fact]
         public void BadArgumentsReturnMinusOne()

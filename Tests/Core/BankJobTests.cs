@@ -13,7 +13,7 @@ namespace Tests.Core
     public class BankJobTests
     {
         /// <summary>
-        /// Job 6: banks load through XmlBankManager with their references, template instances
+        /// Banks load through XmlBankManager with their references, template instances
         /// find their template, objects are created, renamed and deleted in a checked-out bank,
         /// which validates and saves.
         /// </summary>

@@ -21,7 +21,7 @@ namespace Tests.Editor
     public class EditorJobTests
     {
         /// <summary>
-        /// Job 3: the project picked from the project list is remembered first; its settings,
+        /// The project picked from the project list is remembered first; its settings,
         /// type definitions and banks (the depot's, got into the workspace) and the plug-ins of
         /// its plug-in list fill RaveInstance, and the remote control listens for the game.
         /// </summary>
@@ -64,7 +64,7 @@ namespace Tests.Editor
         }
 
         /// <summary>
-        /// Job 3: the properties editor puts the object it shows on the object clipboard, the
+        /// The properties editor puts the object it shows on the object clipboard, the
         /// clipboard editor changes its XML in its bank, and Paste copies the base sound's fields
         /// into another sound, leaving its own.
         /// </summary>

@@ -11,7 +11,7 @@ using ParameterDestinations = Rave.CurveEditor2.ParameterDestinations;
 namespace Tests.Editors
 {
     /// <summary>
-    /// Job 13: the object editors read an object of the sample project, edit it in its checked-out bank
+    /// The object editors read an object of the sample project, edit it in its checked-out bank
     /// and write it back, as the properties editor's object editor plug-ins run them.
     /// </summary>
     public class ObjectEditorTests

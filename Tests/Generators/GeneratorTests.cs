@@ -7,7 +7,7 @@ namespace Tests.Generators
     public class GeneratorTests
     {
         /// <summary>
-        /// Job 19: a cutscene's banks (the mastered one and the plain one) make its sound set, a
+        /// A cutscene's banks (the mastered one and the plain one) make its sound set, a
         /// streaming sound per bank as long as its longest wave and a simple sound per wave, panned
         /// or sent to a speaker by its name; tags set the sounds' fields.
         /// </summary>

@@ -56,7 +56,7 @@ namespace Tests.Generators
         }
 
         /// <summary>
-        /// Job 21: the slots of the compiled metadata, in the slot list's order, with their sizes,
+        /// The slots of the compiled metadata, in the slot list's order, with their sizes,
         /// load types and static banks.
         /// </summary>
         [Fact]

@@ -19,7 +19,7 @@ namespace Tests.Panes
     public class ObjectBrowserJobTests
     {
         /// <summary>
-        /// Job 4: in the object browser a bank's Get Latest shows an object another user submitted;
+        /// In the object browser a bank's Get Latest shows an object another user submitted;
         /// the bank is checked out from its menu, an object is created in it and deleted again; an
         /// object other objects refer to is not deleted: the user is told to remove the references first.
         /// </summary>

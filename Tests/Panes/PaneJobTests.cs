@@ -26,7 +26,7 @@ namespace Tests.Panes
     public class PaneJobTests
     {
         /// <summary>
-        /// Job 5: the properties editor shows an object; while its bank is not checked out its cells
+        /// The properties editor shows an object; while its bank is not checked out its cells
         /// are read-only and a sound dropped on one is ignored; checked out, a sound dropped on one of
         /// its object reference cells becomes the field's value in the bank's XML. A template's object
         /// shows the names its fields are exposed as, a template instance the objects it sets them to,
@@ -82,7 +82,7 @@ namespace Tests.Panes
         }
 
         /// <summary>
-        /// Job 7: an object dropped on a template bank in the template browser becomes a template
+        /// An object dropped on a template bank in the template browser becomes a template
         /// of that bank, named as asked; a name that is taken is asked again. A new template store
         /// is checked in with the others on leaving.
         /// </summary>
@@ -152,7 +152,7 @@ namespace Tests.Panes
         }
 
         /// <summary>
-        /// Job 8: the category editor plug-in opens on the category selected in a hierarchy
+        /// The category editor plug-in opens on the category selected in a hierarchy
         /// browser, between its parent and its siblings; the parent shows its value of the field
         /// chosen in the edited category.
         /// </summary>

@@ -24,7 +24,7 @@ CHANNEL 	EVENT   	CLIP NAME      	START TIME    	END TIME      	DURATION      	S
 ";
 
         /// <summary>
-        /// Job 20: a recording-session listing becomes a DAW project: a track of items per listed
+        /// A recording-session listing becomes a DAW project: a track of items per listed
         /// track (its recorded waves fetched from the depot), and a video track for the line's
         /// video, which the ambient speech spreadsheet names.
         /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests.Plugins
 {
     /// <summary>
-    /// Job 17: the wave import plug-ins, given the folders dropped on a node of the wave tree,
+    /// The wave import plug-ins, given the folders dropped on a node of the wave tree,
     /// add banks, folders, tags and waves through the wave browser's actions.
     /// </summary>
     public class ImportPluginTests

@@ -12,7 +12,7 @@ namespace Tests.Plugins
     public class ObjectExportTests
     {
         /// <summary>
-        /// Job 18: the object browser plug-in checks out the selected banks in one changelist
+        /// The object browser plug-in checks out the selected banks in one changelist
         /// and runs its command on their files.
         /// </summary>
         [Fact]

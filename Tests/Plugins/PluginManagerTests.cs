@@ -8,7 +8,7 @@ namespace Tests.Plugins
     public class PluginManagerTests
     {
         /// <summary>
-        /// Job 14: the shipped plug-in list (named by the sample project's settings) loads the
+        /// The shipped plug-in list (named by the sample project's settings) loads the
         /// Rave.Plugins assembly, creates each listed plug-in with its node and sorts it into
         /// its lists; the Reaper plug-ins need Reaper where the list names it.
         /// </summary>

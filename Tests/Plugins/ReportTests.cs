@@ -22,7 +22,7 @@ using Xunit;
 namespace Tests.Plugins
 {
     /// <summary>
-    /// Job 15: each report (as the Reports menu runs it) writes its report from the data a test
+    /// Each report (as the Reports menu runs it) writes its report from the data a test
     /// puts into the sample depot, and shows it in a report window.
     /// </summary>
     public class ReportTests

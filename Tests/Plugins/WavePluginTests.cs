@@ -17,7 +17,7 @@ using Xunit;
 namespace Tests.Plugins
 {
     /// <summary>
-    /// Job 16: the wave browser plug-ins, run from the wave tree's menu on a node of the sample
+    /// The wave browser plug-ins, run from the wave tree's menu on a node of the sample
     /// depot, do their work through the wave browser and the asset-manager stand-in; their
     /// external tools are shell scripts.
     /// </summary>

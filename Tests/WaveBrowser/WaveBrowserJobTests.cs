@@ -11,7 +11,7 @@ namespace Tests.WaveBrowser
     public class WaveBrowserJobTests
     {
         /// <summary>
-        /// Job 9: a bank added with two waves (the last undone and redone) is committed into the
+        /// A bank added with two waves (the last undone and redone) is committed into the
         /// pending wave list, the waves and the list in the wave changelist.
         /// </summary>
         [Fact]
