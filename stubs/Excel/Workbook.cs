@@ -1,4 +1,4 @@
-// Stand-in for the spreadsheet reader 022_RaveEdlToReaper calls (namespace Excel: Workbook,
+// Stand-in for the spreadsheet reader Rave.EdlToReaper calls (namespace Excel: Workbook,
 // worksheet, Row, Cell). Only the members it calls, reading .xlsx files through ExcelDataReader.
 using System.Collections.Generic;
 using System.IO;
