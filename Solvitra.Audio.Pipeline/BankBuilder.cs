@@ -82,13 +82,12 @@ namespace Solvitra.Audio.Pipeline
                     if (pair.Value.midFile != null) containerObject.Chunks.Add(CreateChunk(pair.Value.midFile, platform, container is ContainerWaveLoaded, encrypter));
                 }
 
-                // Set once any format chunk is seen; despite the name, true means a format chunk
-                // is present.
-                bool possibleNoFormatChunk = false;
+                // Set once any format chunk is seen.
+                bool hasFormatChunk = false;
                 foreach (PackageFile packageFile in pair.Value.otherFiles)
                 {
                     if (packageFile.ObjectType.ToUpper().Equals(ChunkType.Format.ToString().ToUpper()))
-                        possibleNoFormatChunk = true;
+                        hasFormatChunk = true;
 
                     // Marker chunks are dropped for PlayStation3, PlayStation4 and Windows; other
                     // platforms keep them.
@@ -107,7 +106,7 @@ namespace Solvitra.Audio.Pipeline
 
                 // A non-streamed wave must carry either a mid-info chunk or a format chunk,
                 // otherwise the bank is rejected.
-                if (!(container is ContainerStreamed) && pair.Value.midFile == null && !possibleNoFormatChunk) throw new Exception("Wave missing format chunk - " + pair.Key);
+                if (!(container is ContainerStreamed) && pair.Value.midFile == null && !hasFormatChunk) throw new Exception("Wave missing format chunk - " + pair.Key);
 
                 if (isGlobalObject)
                 {

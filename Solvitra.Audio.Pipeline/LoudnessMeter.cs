@@ -58,14 +58,14 @@ namespace Solvitra.Audio.Pipeline
                     squaredSummedUpSignal[i] += Math.Pow(filteredWave[channelNum][i], 2) * channelWeight;
                 }
             }
-            // Despite the names these are sample counts: 400 ms blocks stepped by 100 ms, e.g.
+            // Sample counts: 400 ms blocks stepped by 100 ms, e.g.
             // 19200 and 4800 at 48 kHz.
-            int framesizeMomentaryLoudnessInSeconds = (int)Math.Round(0.4 * waveFile.SampleRate);
-            int framesizeMomentaryLoudnessSlidingInSeconds = (int)Math.Round(0.1 * waveFile.SampleRate);
+            int framesizeMomentaryLoudnessInSamples = (int)Math.Round(0.4 * waveFile.SampleRate);
+            int framesizeMomentaryLoudnessSlidingInSamples = (int)Math.Round(0.1 * waveFile.SampleRate);
 
-            values.MomentaryLoudness = getLoudnessPerFrame(squaredSummedUpSignal, framesizeMomentaryLoudnessInSeconds, framesizeMomentaryLoudnessSlidingInSeconds);
+            values.MomentaryLoudness = getLoudnessPerFrame(squaredSummedUpSignal, framesizeMomentaryLoudnessInSamples, framesizeMomentaryLoudnessSlidingInSamples);
 
-            List<double> squareMeanList = getSquareMeanPerFrame(squaredSummedUpSignal, framesizeMomentaryLoudnessInSeconds, framesizeMomentaryLoudnessSlidingInSeconds);
+            List<double> squareMeanList = getSquareMeanPerFrame(squaredSummedUpSignal, framesizeMomentaryLoudnessInSamples, framesizeMomentaryLoudnessSlidingInSamples);
 
             // Relative gate is the absolute-gated loudness minus 10 LU; blocks below it are
             // dropped for the integrated value.
@@ -76,10 +76,10 @@ namespace Solvitra.Audio.Pipeline
 
             // Short-term windows are 3 s with a 0.75 s step, e.g. 144000 and 36000 samples at 48
             // kHz.
-            int framesizeShortTermLoudnessInSeconds = (int)Math.Round(3.0 * waveFile.SampleRate);
-            int framesizeShortTermLoudnessSlidingInSeconds = (int)Math.Round(framesizeShortTermLoudnessInSeconds / 4.0);
+            int framesizeShortTermLoudnessInSamples = (int)Math.Round(3.0 * waveFile.SampleRate);
+            int framesizeShortTermLoudnessSlidingInSamples = (int)Math.Round(framesizeShortTermLoudnessInSamples / 4.0);
             
-            values.ShortTermLoudness = getLoudnessPerFrame(squaredSummedUpSignal, framesizeShortTermLoudnessInSeconds, framesizeShortTermLoudnessSlidingInSeconds);
+            values.ShortTermLoudness = getLoudnessPerFrame(squaredSummedUpSignal, framesizeShortTermLoudnessInSamples, framesizeShortTermLoudnessSlidingInSamples);
 
             // This input is a list of loudness values in LUFS rather than mean squares, and the
             // gated list built from it is not used afterwards.
@@ -91,7 +91,7 @@ namespace Solvitra.Audio.Pipeline
                 if (valueDouble >= relativeThresholdRange)
 	                    gatedSquareMeanList.Add(valueDouble);
 	        }
-            List<double> squareMeanShortTerm = getSquareMeanPerFrame(squaredSummedUpSignal, framesizeShortTermLoudnessInSeconds, framesizeShortTermLoudnessSlidingInSeconds);
+            List<double> squareMeanShortTerm = getSquareMeanPerFrame(squaredSummedUpSignal, framesizeShortTermLoudnessInSamples, framesizeShortTermLoudnessSlidingInSamples);
             // Range is computed afresh from short-term mean squares, not from the values gated
             // just above.
             values.LoudnessRange = getLoudnessRange(squareMeanShortTerm);

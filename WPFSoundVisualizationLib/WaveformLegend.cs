@@ -100,16 +100,16 @@ namespace WPFSoundVisualizationLib
             WriteableBitmap _imageBMP = Horizontal ? BitmapFactory.New((int)width, (int)height / 2) : 
                 BitmapFactory.New((int)width / 2, (int)height); //generate a new containing bitmap
             Dictionary<float, Color> currentLegend = GetLegendColors(50f);
-            float shorter = Horizontal ? width : height; //grab our longer coord.
+            float longSide = Horizontal ? width : height; //grab our longer coord.
 
             _imageBMP.Clear(); //clears our empty writeable bmp
             using (var _bmpContext = _imageBMP.GetBitmapContext())
             {
-                // shorter holds the long side. Each key gets an equal band, so 510 pixels over 51
+                // Each key gets an equal band, so 510 pixels over 51
                 // keys gives 10 each. The first key (-100) is drawn at the right or bottom end,
                 // and the bands move toward 0 at the left or top.
-                float singleMeasure = shorter / currentLegend.Count;
-                float loc = shorter;
+                float singleMeasure = longSide / currentLegend.Count;
+                float loc = longSide;
 
                 foreach (float db in currentLegend.Keys)
                 {
@@ -131,11 +131,10 @@ namespace WPFSoundVisualizationLib
                 }
             }
             Canvas _canvas = new Canvas(); //create a canvas to return
-            shorter = Horizontal ? width : height; //grab our longer measure.
 
             // Cheight is both the font size and the label offset: a 400 wide horizontal legend
             // gives 20, and a 350 tall vertical one gives 10.
-            int Cheight = Horizontal ? (int)(shorter / 20) : (int)(shorter / 35d); //break our measure into 20ths or 35ths
+            int Cheight = Horizontal ? (int)(longSide / 20) : (int)(longSide / 35d); //break our measure into 20ths or 35ths
             // The step is Count/10 in integer maths and stays positive only with at least 10 keys;
             // the 51 keys from GetLegendColors(50f) give a step of 5 and 11 labels.
             for (int i = 0; i < currentLegend.Keys.Count; i+= (currentLegend.Keys.Count / 10))

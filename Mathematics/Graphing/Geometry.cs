@@ -60,10 +60,9 @@ namespace Mathematics.Graphing
             // The direction (dx, dy) is normalised, so only its direction matters; a zero vector
             // gives NaN coordinates.
             var denom = Math.Sqrt((dx * dx) + (dy * dy));
-            var ruise = distance;
 
-            var dey = ((dy * ruise) / denom);
-            var dex = (dx * ruise / denom);
+            var dey = ((dy * distance) / denom);
+            var dex = (dx * distance / denom);
 
             var np = new Point(p.X + dex, p.Y + dey);
 

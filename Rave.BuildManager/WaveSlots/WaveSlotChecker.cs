@@ -94,9 +94,9 @@ namespace Rave.BuildManager.WaveSlots
                 String platform = s.Platform;
 
                 // Find pre-built xml for the same platform
-                var sizesPost = sizesPreBuild.FirstOrDefault(pre => pre.Platform == platform);
+                var sizesPre = sizesPreBuild.FirstOrDefault(pre => pre.Platform == platform);
                 // Every post-build platform needs a pre-build result, or the whole check throws.
-                if (null == sizesPost)
+                if (null == sizesPre)
                 {
                     throw new Exception(String.Format("List A does not contain result set for platform {0} to compare against.", platform));
                 }
@@ -114,10 +114,9 @@ namespace Rave.BuildManager.WaveSlots
                     String desc = item.Key;
                     UInt32 sizePost = item.Value;
 
-                    // The variable named sizesPost holds the pre-build sizes for this platform.
                     UInt32 sizePre = 0;
-                    if (sizesPost.Sizes.ContainsKey(desc))
-                        sizePre = sizesPost.Sizes[desc];
+                    if (sizesPre.Sizes.ContainsKey(desc))
+                        sizePre = sizesPre.Sizes[desc];
 
                     // Look for matching limit
                     String substring = Regex.Replace(desc, @"\d*$", String.Empty).TrimEnd('_');
