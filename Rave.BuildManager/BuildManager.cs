@@ -459,7 +459,7 @@ namespace Rave.BuildManager
 
 			// The cast to object makes this a reference null check; an empty string would still
 			// add the flag with no value.
-			if (null != (object)runtimeMode)
+			if (null != runtimeMode)
 			{
 				result.Append(" -runtimemode " + runtimeMode);
 			}

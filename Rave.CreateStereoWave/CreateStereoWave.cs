@@ -100,7 +100,7 @@ namespace Rave.CreateStereoWave
 
                         // Order here is selection order, not left then right; the list holds both
                         // paths whichever way round the channels were picked.
-                        string listItem = basepath + ((EditorTreeNode)selectedWaves[0]).GetObjectPath();
+                        string listItem = basepath + selectedWaves[0].GetObjectPath();
                         if (selectedWaves.Count > 1)
                         {
                             listItem += m_delimiter;
@@ -109,11 +109,11 @@ namespace Rave.CreateStereoWave
                         {
                             if (i < (selectedWaves.Count - 1))
                             {
-                                listItem = listItem + basepath + ((EditorTreeNode)selectedWaves[i]).GetObjectPath() + m_delimiter;
+                                listItem = listItem + basepath + selectedWaves[i].GetObjectPath() + m_delimiter;
                             }
                             else
                             {
-                                listItem = listItem + basepath + ((EditorTreeNode)selectedWaves[i]).GetObjectPath();
+                                listItem = listItem + basepath + selectedWaves[i].GetObjectPath();
                             }
                         }                        
                         

@@ -151,7 +151,7 @@ namespace Rave.GestureExport
 
             foreach (EditorTreeNode node in nodes)
             {
-                string packName = ((EditorTreeNode)EditorTreeNode.FindParentPackNode(node)).GetObjectName();
+                string packName = EditorTreeNode.FindParentPackNode(node).GetObjectName();
                 packs.Add(packName);
             }
 
@@ -176,13 +176,11 @@ namespace Rave.GestureExport
 
             foreach (string pendingList in pendingLists)
             {
-                string pendingWavesFile = pendingList;
-
                 // If any pack's pending list is already in a pending change list, the whole run
                 // stops before anything is fetched or checked out.
-                if (RaveInstance.AssetManager.ExistsInPendingChangeList(pendingWavesFile))
+                if (RaveInstance.AssetManager.ExistsInPendingChangeList(pendingList))
                 {
-                    string packName = Path.GetFileNameWithoutExtension(pendingWavesFile);
+                    string packName = Path.GetFileNameWithoutExtension(pendingList);
                     ErrorManager.HandleInfo("Pending wave list for " + packName +
                                             " pack must be checked in/reverted before using this plugin");
                     return false;
@@ -590,7 +588,7 @@ namespace Rave.GestureExport
                     string fileName = Path.GetFileNameWithoutExtension(gestureEntry.WavePath);
 
                     var actionParams = new ActionParams(waveBrowser, gestureEntry.BankNode, gestureEntry.WaveNode, gestureEntry.TempWavePath, null, actionLog,
-                        fileName, ((EditorTreeNode)gestureEntry.WaveNode).GetPlatforms(), null, null, new List<string>{ ".gesture" });
+                        fileName, gestureEntry.WaveNode.GetPlatforms(), null, null, new List<string>{ ".gesture" });
 
                     IUserAction action = waveBrowser.CreateAction(ActionType.ChangeWaveFile, actionParams);
 

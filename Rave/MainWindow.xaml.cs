@@ -814,8 +814,7 @@ namespace Rave
             // This matches only an ArgumentException raised by Windows Forms from inside
             // WindowsFormsHost.RestoreFocusedChild. Such errors are dropped silently. Every other
             // thread exception still reaches the message box.
-            bool flag = e is ArgumentException && e.Source == "System.Windows.Forms" && stackTrace.IndexOf("System.Windows.Forms.Integration.WindowsFormsHost.RestoreFocusedChild", StringComparison.Ordinal) >= 0;
-            return flag;
+            return e is ArgumentException && e.Source == "System.Windows.Forms" && stackTrace.IndexOf("System.Windows.Forms.Integration.WindowsFormsHost.RestoreFocusedChild", StringComparison.Ordinal) >= 0;
         }
 
         private void FindSpeechWaves_Click(object sender, RoutedEventArgs e)

@@ -165,9 +165,7 @@ namespace Solvitra.Audio.AudioAssetBuilder
             }
 
             // The finished bank goes through the same cache as the wave stages.
-            var storeOutput = ProcessPackage(cache, bankPackage, new BankBuilder());
-
-            return storeOutput;
+            return ProcessPackage(cache, bankPackage, new BankBuilder());
 
 
         }

@@ -39,7 +39,7 @@ namespace Solvitra.Audio.AudioAssetBuilder
             assetManager.GetLatest(builtWavesDir, false);
             builtWavesDir = assetManager.GetLocalPath(builtWavesDir);
             // The built waves file name is the upper-cased pack name, while the pending waves file
-            // at line 51 keeps the pack name's case.
+            // (pendingWavesFilePath) keeps the pack name's case.
             string builtWavesFilePath = Path.Combine(builtWavesDir, String.Format("{0}_PACK_FILE.XML", packName.ToUpper()));
             
             logger.Info("Getting latest PendingWaves...");

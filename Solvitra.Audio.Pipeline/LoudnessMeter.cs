@@ -87,9 +87,8 @@ namespace Solvitra.Audio.Pipeline
             List<double> gatedSquareMeanList = new List<double>();
             foreach (var value in values.ShortTermLoudness)
 	        {
-                double valueDouble = (double)value;
-                if (valueDouble >= relativeThresholdRange)
-	                    gatedSquareMeanList.Add(valueDouble);
+                if (value >= relativeThresholdRange)
+	                    gatedSquareMeanList.Add(value);
 	        }
             List<double> squareMeanShortTerm = getSquareMeanPerFrame(squaredSummedUpSignal, framesizeShortTermLoudnessInSamples, framesizeShortTermLoudnessSlidingInSamples);
             // Range is computed afresh from short-term mean squares, not from the values gated

@@ -80,14 +80,12 @@ namespace Solvitra.Audio.Pipeline
             byte playBegin,
             ushort playEnd)
          {
-            var inputObject = (inputFile.Object as PackageWaveObject);
-            Solvitra.Audio.Data.WaveSample sampleData = inputObject.SampleData;
             return new PackageWaveFormatObject()
             {
                 LoopPointSamples = loopPointSample,
                 SampleRate = sampleRate,
                 LengthSamples = lengthSamples,
-                Headroom = (ushort)((double)inputFile.Properties.GetValue(HEADROOM, 0.0d) * 100.0d),
+                Headroom = (ushort)(inputFile.Properties.GetValue(HEADROOM, 0.0d) * 100.0d),
                 FirstPeakSample = (ushort)inputFile.Properties.GetValue(FIRSTPEAKSAMPLE, 0.0d),
                 HasCustomLipsync = inputFile.Properties.GetValue(HAS_LIPSYNC, false),
                 Format = format,

@@ -11,7 +11,7 @@ namespace Mathematics.Graphing {
         /// Point radius and half-length of tick marks, in screen units.
         /// </summary>
         public static DependencyProperty RadiusProperty =
-            DependencyProperty.Register("Radius", typeof(double), typeof(GraphStyle), new PropertyMetadata((double)2.0));
+            DependencyProperty.Register("Radius", typeof(double), typeof(GraphStyle), new PropertyMetadata(2.0));
 
         public double Radius {
             get { return (double)GetValue(RadiusProperty); }
@@ -19,7 +19,7 @@ namespace Mathematics.Graphing {
         }
 
         public static DependencyProperty ThicknessProperty =
-            DependencyProperty.Register("Thickness", typeof(double), typeof(GraphStyle), new PropertyMetadata((double)1.0));
+            DependencyProperty.Register("Thickness", typeof(double), typeof(GraphStyle), new PropertyMetadata(1.0));
 
         public double Thickness {
             get { return (double)GetValue(ThicknessProperty); }

@@ -10,8 +10,6 @@ namespace Mathematics.Graphing {
     /// </summary>
     public class Graphing {
         public static PathGeometry BezierFromFunction(Mathematics.BaseClasses.FunctionBase f, double start, double end, int segments, Function mXTransform, Function mYTransform) {
-            // This Path is never used; only the geometry is returned.
-            var p = new Path();
             var tf = new TransformedFunction(f, mXTransform, mYTransform);
 
             return BezierGeometry(tf, start, end, segments);

@@ -19,37 +19,36 @@ namespace Rave.CurveEditor2.Helpers
         public static System.Numerics.Vector2 GetBezierVector(System.Numerics.Vector2 lowXPoint, Tuple<float, float, float> magAndAngle, System.Numerics.Vector2 highXPoint)
         {
             //Retrieve angle and distance
-            var angle = magAndAngle.Item3;
+            var handleDistance = magAndAngle.Item3;
             // Tuple layout from GetMagAndAngle: Item1 is the angle in radians, Item2 the segment
-            // length when measured, Item3 the handle's distance from the high-X point. The local
-            // names do not follow that layout.
-            var distanceRatio = magAndAngle.Item1;
-            var p2Distance = magAndAngle.Item2;
+            // length when measured, Item3 the handle's distance from the high-X point.
+            var angle = magAndAngle.Item1;
+            var measuredLength = magAndAngle.Item2;
 
             //Get distance between points
-            var apDistance = lowXPoint - highXPoint;
-            var apModulus = apDistance.Length();
+            var direction = lowXPoint - highXPoint;
+            var segmentLength = direction.Length();
 
             // Coincident control points give a zero vector, which Normalize turns into NaN
             // components.
-            apDistance = System.Numerics.Vector2.Normalize(apDistance);
+            direction = System.Numerics.Vector2.Normalize(direction);
 
             // Apply Rotation
-            var sinAngle = (float)Math.Sin(distanceRatio);
-            var cosAngle = (float)Math.Cos(distanceRatio);
+            var sinAngle = (float)Math.Sin(angle);
+            var cosAngle = (float)Math.Cos(angle);
 
             // Rotates the unit direction from the high-X point toward the low-X point by the
             // stored angle. The handle distance then scales with the segment: measured at length 2
             // with distance 1, a segment stretched to length 4 puts the handle 2 away at the same
             // angle.
             var rotated = new System.Numerics.Vector2(
-                apDistance.X * cosAngle - apDistance.Y * sinAngle,
-                apDistance.X * sinAngle + apDistance.Y * cosAngle);
+                direction.X * cosAngle - direction.Y * sinAngle,
+                direction.X * sinAngle + direction.Y * cosAngle);
 
             // Apply Scale
             // Find angle
             // Add to p1
-            var result = highXPoint + (apModulus/p2Distance) * angle * rotated;
+            var result = highXPoint + (segmentLength/measuredLength) * handleDistance * rotated;
 
             // Clamp the result vector
             result.X = result.X.Clamp(lowXPoint.X + 0.01f, highXPoint.X - 0.01f);
@@ -81,17 +80,17 @@ namespace Rave.CurveEditor2.Helpers
             lineABPoint = System.Numerics.Vector2.Normalize(lineABPoint);
 
             // Get the angle between the normalised vectors, clamp it just to round off instanced which have become, for example, 1.00001
-            var distanceRatio = (float) Math.Acos(System.Numerics.Vector2.Dot(lineAB, lineABPoint).Clamp(-1.0f, 1.0f));
+            var angle = (float) Math.Acos(System.Numerics.Vector2.Dot(lineAB, lineABPoint).Clamp(-1.0f, 1.0f));
 
             // If the Bezier point is above the point AB, then flip the angle vector
             if (lineABPoint.Y > lineAB.Y)
             {
                 // Acos yields only 0 to π, so the sign records which side of the segment the
                 // handle lies on.
-                distanceRatio *= -1;
+                angle *= -1;
             }
 
-            return new Tuple<float, float, float>(distanceRatio, apModulus, p2Distance);
+            return new Tuple<float, float, float>(angle, apModulus, p2Distance);
         }
 
         /// <summary>
@@ -101,9 +100,7 @@ namespace Rave.CurveEditor2.Helpers
         public static double GetXLerp(this Tuple<float, float, float> magAndAngle)
         {
             var a = Math.Cos(Math.Abs(magAndAngle.Item1 % Math.PI / 2))*magAndAngle.Item3;
-            var dvd = (magAndAngle.Item2 - a)/magAndAngle.Item2;
-
-            return dvd;
+            return (magAndAngle.Item2 - a)/magAndAngle.Item2;
         }
 
         /// <summary>

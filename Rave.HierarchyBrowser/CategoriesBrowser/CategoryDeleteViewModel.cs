@@ -122,7 +122,7 @@ namespace Rave.HierarchyBrowser.CategoriesBrowser
                 {
                     IMetaDataCompiler compiler = RaveInstance.XmlBankCompiler.MetadataManagers[objectInstance.Type].Compiler;
                     rage.Templates.ITemplateManager manager = compiler.CreateTemplateManager();
-                    //had a problem in the past caused by sorting the parameters in templates and the compiler expecting them in a certain order(bug #200278) so now load all templates from parameter main and child banks
+                    //had a problem in the past caused by sorting the parameters in templates and the compiler expecting them in a certain order so now load all templates from parameter main and child banks
                     foreach (IXmlBank bank in RaveInstance.AllBankManagers[templateManagerName].Banks)
                     {
                         manager.Load(bank.Document.ToXDoc());
@@ -151,7 +151,7 @@ namespace Rave.HierarchyBrowser.CategoriesBrowser
             // returns true; an unknown type ends the walk with false.
             while (type != null)
             {
-                if ("SOUND".ToUpper() == type.ToUpper())
+                if ("SOUND" == type.ToUpper())
                 {
                     return true;
                 }
