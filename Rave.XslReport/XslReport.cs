@@ -109,11 +109,11 @@ namespace Rave.XslReport
 
             foreach (string pathFile in Directory.GetFiles(folder, PathPattern + "*", SearchOption.TopDirectoryOnly))
             {
-                string platform = Path.GetExtension(pathFile);
+                string extension = Path.GetExtension(pathFile);
                 // The number is what follows the first four characters of the extension, which are
                 // the dot and three more. For example, "audio.cfg.plat12" has the extension
                 // ".plat12", giving "12".
-                string num = platform.Length > 4 ? platform.Substring(4) : string.Empty;
+                string num = extension.Length > 4 ? extension.Substring(4) : string.Empty;
 
                 // Files whose suffix is not an integer, including the unnumbered base file, are
                 // skipped.

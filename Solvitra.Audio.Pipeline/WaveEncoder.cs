@@ -104,17 +104,17 @@ namespace Solvitra.Audio.Pipeline
             // The package stores loop points as 16-bit counts of 128-sample blocks. Unaligned or
             // oversized values are rejected rather than rounded.
             uint loopBeginAsBlockAligned = xmaInfo.LoopBegin / 128;
-            if (loopBeginAsBlockAligned > 65535 || loopBeginAsBlockAligned * 128 != xmaInfo.LoopBegin)
+            if (loopBeginAsBlockAligned > UInt16.MaxValue || loopBeginAsBlockAligned * 128 != xmaInfo.LoopBegin)
                 throw new Exception("Invalid Loop Begin");
 
             uint loopEndAsBlockAligned = (xmaInfo.LoopBegin + xmaInfo.LoopLength) / 128;
-            if (loopEndAsBlockAligned > 65535 || loopEndAsBlockAligned * 128 != xmaInfo.LoopBegin + xmaInfo.LoopLength)
+            if (loopEndAsBlockAligned > UInt16.MaxValue || loopEndAsBlockAligned * 128 != xmaInfo.LoopBegin + xmaInfo.LoopLength)
                 throw new Exception("Invalid Loop End");
 
             uint beginAsBlockAligned = xmaInfo.PlayBegin / 128;
             // Play begin must fit a byte. When it is unusable, encoding still succeeds: a warning
             // is printed and 0 is used.
-            if (beginAsBlockAligned > 255 || beginAsBlockAligned * 128 != xmaInfo.PlayBegin)
+            if (beginAsBlockAligned > byte.MaxValue || beginAsBlockAligned * 128 != xmaInfo.PlayBegin)
             {
                 Console.WriteLine("Warning: Invalid play begin: " + beginAsBlockAligned );
                 beginAsBlockAligned = 0;
@@ -122,7 +122,7 @@ namespace Solvitra.Audio.Pipeline
 
             uint endAsBlockAligned = (xmaInfo.PlayBegin + xmaInfo.PlayLength) / 128;
             // An unusable play end becomes 0 with a warning instead of failing the encode.
-            if (endAsBlockAligned > 65535 || endAsBlockAligned * 128 != xmaInfo.PlayBegin + xmaInfo.PlayLength)
+            if (endAsBlockAligned > UInt16.MaxValue || endAsBlockAligned * 128 != xmaInfo.PlayBegin + xmaInfo.PlayLength)
             {
                 Console.Out.WriteLine("warning: Invalid play end: " + endAsBlockAligned);
                 endAsBlockAligned = 0;

@@ -44,45 +44,44 @@ namespace WaveEncoder
             // 44100 becomes 48000. For example, 22050 becomes 32000.
             if(sampleRate <= 32000)
             {
-                sampleRate = (int)32000;
+                sampleRate = 32000;
             }
             else if (sampleRate <= 44100)
             {
-                sampleRate = (int)44100;
+                sampleRate = 44100;
             }
             else
             {
-                sampleRate = (int)48000;
+                sampleRate = 48000;
             }
             
-            var fs = from samples in pcmData.Data
-                     select samples;
+            IEnumerable<short> samples = pcmData.Data;
             
             // Pads the buffer to a whole number of frames. For example, stereo makes a frame 2304
             // shorts; with 5000 shorts, 5000 % 2304 = 392, so 1912 shorts are added.
-            var remainderBytes = samplesPerFrame * pcmData.NumChannels - (pcmData.Data.Length % (samplesPerFrame * pcmData.NumChannels));
+            var paddingSamples = samplesPerFrame * pcmData.NumChannels - (pcmData.Data.Length % (samplesPerFrame * pcmData.NumChannels));
             // The length is already frame-aligned, so no padding is added instead of a full frame.
-            if (remainderBytes == samplesPerFrame * pcmData.NumChannels)
+            if (paddingSamples == samplesPerFrame * pcmData.NumChannels)
             {
-                remainderBytes = 0;
+                paddingSamples = 0;
             }
             
             // Looping sounds get one extra silent frame beyond the alignment padding.
             if(pcmData.LoopStart == 0)
             {
-                remainderBytes += samplesPerFrame * (int)pcmData.NumChannels;
+                paddingSamples += samplesPerFrame * pcmData.NumChannels;
             }
             
-            var remainder = new short[remainderBytes];
-            fs = fs.Concat(remainder);
+            var remainder = new short[paddingSamples];
+            samples = samples.Concat(remainder);
             
-            this.encodedData = MP3Encoder.EncodePcmData(fs.ToArray(), pcmData.NumChannels, compression, sampleRate, samplesPerFrame);
+            this.encodedData = MP3Encoder.EncodePcmData(samples.ToArray(), pcmData.NumChannels, compression, sampleRate, samplesPerFrame);
             // Each entry is the byte length of one frame, in stream order, not an offset.
             this.seekTable = MP3Parser.GenerateSeekTable(encodedData).ToArray();
 
             // Passes the loop start and the data length, both after preprocessing, and the frame
             // size in interleaved samples, as they count.
-            var processedData = PostProcessMp3Frames(this.encodedData, samplesPerFrame * pcmData.NumChannels, this.seekTable, (int)pcmData.LoopStart, pcmData.Data.Length);
+            var processedData = PostProcessMp3Frames(this.encodedData, samplesPerFrame * pcmData.NumChannels, this.seekTable, pcmData.LoopStart, pcmData.Data.Length);
             
             this.encodedData = processedData.Item1;
             this.seekTable = processedData.Item2;
@@ -100,7 +99,7 @@ namespace WaveEncoder
             int loopStart = pcmData.LoopStart;
             if(pcmData.LoopStart == -1 && preserveTransients)
             {
-                int zero_padding = 2 * 608 * (int)pcmData.NumChannels;
+                int zero_padding = 2 * 608 * pcmData.NumChannels;
                 d = new Int16[zero_padding].Concat(pcmData.Data);
 	        }
 	        else if(pcmData.LoopStart == 0)
@@ -111,9 +110,9 @@ namespace WaveEncoder
             {
                 // For example, 1000 shorts with a loop start of 400 give a 600-short loop, a
                 // 2200-short buffer and a new loop start of 1000.
-                int loopLength = (int)pcmData.Data.Length - (int)pcmData.LoopStart;
-                d = pcmData.Data.Concat(pcmData.Data.Skip((int)pcmData.LoopStart).Take((int)loopLength)).Concat(pcmData.Data.Skip((int)pcmData.LoopStart).Take((int)loopLength));
-                loopStart = (int)pcmData.LoopStart + (int)loopLength;
+                int loopLength = pcmData.Data.Length - pcmData.LoopStart;
+                d = pcmData.Data.Concat(pcmData.Data.Skip(pcmData.LoopStart).Take(loopLength)).Concat(pcmData.Data.Skip(pcmData.LoopStart).Take(loopLength));
+                loopStart = pcmData.LoopStart + loopLength;
 	        }
 
             return new PCMData(d.ToArray(), pcmData.NumChannels, pcmData.SampleRate, loopStart);
@@ -161,7 +160,7 @@ namespace WaveEncoder
                 int newLoopStart = loopStart + originalDataSize;
                 // Number of frames up to and including the one holding newLoopStart. Frame 0 is
                 // skipped and frames 1 to numFrames-1 are kept.
-                int numFrames = (int)((newLoopStart / samplesPerFrame) + 1);
+                int numFrames = ((newLoopStart / samplesPerFrame) + 1);
 
                 int totalFrameBytes = 0;
 
@@ -170,7 +169,7 @@ namespace WaveEncoder
                     totalFrameBytes += seekTable[i];
                 }
 
-                return new Tuple<byte[], UInt16[]>(mp3Data.Skip(seekTable[0]).Take((int)totalFrameBytes).ToArray(), 
+                return new Tuple<byte[], UInt16[]>(mp3Data.Skip(seekTable[0]).Take(totalFrameBytes).ToArray(), 
                                               seekTable.Skip(1).Take(numFrames - 1).ToArray());
             }
 	        else
@@ -183,7 +182,7 @@ namespace WaveEncoder
 			        totalFrameBytes -= seekTable[0] + seekTable[table_size-1];
 
                     return new Tuple<byte[], ushort[]>(mp3Data.Skip(seekTable[0]).Take(totalFrameBytes).ToArray(),
-                                                       seekTable.Skip(1).Take((int)seekTable.Length - 2).ToArray());
+                                                       seekTable.Skip(1).Take(seekTable.Length - 2).ToArray());
                 }
                 else
                 {
@@ -321,11 +320,11 @@ namespace WaveEncoder
                         int frameHasPadding = (mp3Data[i + 2] >> 1) & 0x1;
 
                         int frameSlotSize = frameHasPadding * ms_mpegSlotBytes[mpegLayerId];
-                        int bitrateSlotSize = 1152;
+                        int samplesPerFrame = 1152;
                         // This is 144 * bitrate / sampleRate plus the padding slot. For example,
                         // 128000 bps at 44100 Hz gives 417 bytes, or 418 with padding. Integer
                         // division truncates.
-                        int frameLength = (bitrateSlotSize / 8) * mpegBitRate / mpegSampleRate + frameSlotSize;
+                        int frameLength = (samplesPerFrame / 8) * mpegBitRate / mpegSampleRate + frameSlotSize;
 
                         table.Add((UInt16)frameLength);
 

@@ -343,17 +343,17 @@ namespace WaveSlotDataLib
             // A byte with no SlotLoadType member comes out as its number, not a name.
             typeElem.Value = (Enum.ToObject(typeof(SlotLoadType), slotLoadType)).ToString();
 
-            XElement muhsElem = new XElement("MaxHeaderSize");
-            slotElem.Add(muhsElem);
-            muhsElem.SetAttributeValue("value", maxHeaderSize);
+            XElement maxHeaderSizeElem = new XElement("MaxHeaderSize");
+            slotElem.Add(maxHeaderSizeElem);
+            maxHeaderSizeElem.SetAttributeValue("value", maxHeaderSize);
 
-            XElement mumsElem = new XElement("MaxMetadataSize");
-            slotElem.Add(mumsElem);
-            mumsElem.SetAttributeValue("value", maxMetadataSize);
+            XElement maxMetadataSizeElem = new XElement("MaxMetadataSize");
+            slotElem.Add(maxMetadataSizeElem);
+            maxMetadataSizeElem.SetAttributeValue("value", maxMetadataSize);
 
-            XElement mudsElem = new XElement("MaxDataSize");
-            slotElem.Add(mudsElem);
-            mudsElem.SetAttributeValue("value", maxDataSize);
+            XElement maxDataSizeElem = new XElement("MaxDataSize");
+            slotElem.Add(maxDataSizeElem);
+            maxDataSizeElem.SetAttributeValue("value", maxDataSize);
 
             // Size holds the header size. It is written after the max sizes even though it is read
             // before them.

@@ -71,7 +71,7 @@ namespace Rave.WaveBrowser.UserActions
       {
         ErrorManager.HandleInfo("There is a pending delete for \"" + m_assetPath + "\" - you must commit your changes before trying to add this file again");
       }
-      else if (Node != null && ((TreeNode)ActionParameters.ParentNode).Nodes.Cast<EditorTreeNode>().Any(node => node.GetObjectName() == Node.GetObjectName()))
+      else if (Node != null && ActionParameters.ParentNode.Nodes.Cast<EditorTreeNode>().Any(node => node.GetObjectName() == Node.GetObjectName()))
       {
       }
       else
@@ -130,13 +130,13 @@ namespace Rave.WaveBrowser.UserActions
       if (Node == null)
         return false;
 
-      if (((TreeNode)ActionParameters.ParentNode).TreeView.InvokeRequired)
+      if (ActionParameters.ParentNode.TreeView.InvokeRequired)
       {
-        ((TreeNode)ActionParameters.ParentNode).TreeView.Invoke(new Action<TreeNode>(((TreeNode)ActionParameters.ParentNode).Nodes.Remove), Node);
+        ActionParameters.ParentNode.TreeView.Invoke(new Action<TreeNode>(ActionParameters.ParentNode.Nodes.Remove), Node);
       }
       else
       {
-        ((TreeNode)ActionParameters.ParentNode).Nodes.Remove(Node);
+        ActionParameters.ParentNode.Nodes.Remove(Node);
       }
       return true;
     }
@@ -242,7 +242,7 @@ namespace Rave.WaveBrowser.UserActions
       summaryString.Append(Path.GetExtension(m_waveName)==".MID"?"midi ":"wave ");
       summaryString.Append(m_waveName);
       summaryString.Append(" in ");
-      summaryString.Append(((TreeNode)ActionParameters.ParentNode).Text);
+      summaryString.Append(ActionParameters.ParentNode.Text);
       summaryString.Append(" added on ");
       summaryString.Append(platformString.ToString());
       return summaryString.ToString();

@@ -47,7 +47,7 @@ namespace Rave.WaveBrowser.UserActions
       // refused.
       if (m_Node != null)
       {
-        foreach (EditorTreeNode check in ((TreeNode)ActionParameters.ParentNode).Nodes)
+        foreach (EditorTreeNode check in ActionParameters.ParentNode.Nodes)
         {
           if (check.GetObjectName() == (m_Node).GetObjectName())
           {
@@ -78,7 +78,7 @@ namespace Rave.WaveBrowser.UserActions
         // Only the direct parent is expanded, unlike the wave add, which expands every ancestor.
         ActionParameters.ParentNode.Expand();
 
-        ((TreeNode)m_Node).TreeView.SelectedNode = m_Node;
+        m_Node.TreeView.SelectedNode = m_Node;
 
         // A failure to create the directory is only written to debug output; the action still
         // counts as done.
@@ -110,13 +110,13 @@ namespace Rave.WaveBrowser.UserActions
         ErrorManager.HandleInfo("Unable to delete the directory");
       }
       
-      if (((TreeNode)ActionParameters.ParentNode).TreeView.InvokeRequired)
+      if (ActionParameters.ParentNode.TreeView.InvokeRequired)
       {
-        ((TreeNode)ActionParameters.ParentNode).TreeView.Invoke(new Action<TreeNode>(((TreeNode)ActionParameters.ParentNode).Nodes.Remove), m_Node);
+        ActionParameters.ParentNode.TreeView.Invoke(new Action<TreeNode>(ActionParameters.ParentNode.Nodes.Remove), m_Node);
       }
       else
       {
-        ((TreeNode)ActionParameters.ParentNode).Nodes.Remove(m_Node);
+        ActionParameters.ParentNode.Nodes.Remove(m_Node);
       }
       return true;
     }

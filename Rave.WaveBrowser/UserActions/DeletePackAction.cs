@@ -17,7 +17,7 @@ namespace Rave.WaveBrowser.UserActions
     public class DeletePackAction : UserAction
     {
         private readonly string m_FolderPath;
-        private readonly string m_ObjectName;
+        private readonly string m_AssetPath;
         private readonly List<string> m_Platforms;
         private readonly Dictionary<string, EditorTreeNode.NodeDisplayState> m_PreviousStates;
         private bool bDeleteAll;
@@ -26,16 +26,16 @@ namespace Rave.WaveBrowser.UserActions
         public DeletePackAction(IActionParams parameters)
         {
             ActionParameters = parameters;
-            // Holds the pack's full object path, not just its name. It serves as the asset path,
-            // the pending-list key, and, after the platform wave path, the disk folder.
-            m_ObjectName = ActionParameters.Node.GetObjectPath();
+            // The pack's full object path serves as the asset path, the pending-list key, and,
+            // after the platform wave path, the disk folder.
+            m_AssetPath = ActionParameters.Node.GetObjectPath();
             m_TreeView = parameters.TreeView;
             m_PreviousStates = new Dictionary<string, EditorTreeNode.NodeDisplayState>();
             m_Platforms = new List<string>(parameters.Platforms);
 
             StringBuilder stringBuilder = new StringBuilder();
             stringBuilder.Append(Configuration.PlatformWavePath);
-            stringBuilder.Append(m_ObjectName);
+            stringBuilder.Append(m_AssetPath);
             m_FolderPath = stringBuilder.ToString();
         }
 
@@ -48,7 +48,7 @@ namespace Rave.WaveBrowser.UserActions
 
         public override string GetAssetPath()
         {
-            return m_ObjectName;
+            return m_AssetPath;
         }
 
         #endregion
@@ -135,7 +135,7 @@ namespace Rave.WaveBrowser.UserActions
             foreach (string platform in m_Platforms)
             {
                 ActionParameters.WaveBrowser.GetPendingWaveLists().GetPendingWaveList(platform).RecordDeletePack(
-                    m_ObjectName);
+                    m_AssetPath);
             }
 
             return true;
@@ -173,7 +173,7 @@ namespace Rave.WaveBrowser.UserActions
                 return false;
             }
 
-            temporaryWaveList.RecordDeletePack(m_ObjectName);
+            temporaryWaveList.RecordDeletePack(m_AssetPath);
 
             return true;
         }
@@ -192,7 +192,7 @@ namespace Rave.WaveBrowser.UserActions
 
             StringBuilder builder = new StringBuilder();
             builder.Append("delete pack ");
-            builder.Append(m_ObjectName);
+            builder.Append(m_AssetPath);
             builder.Append(" on ");
             builder.Append(platforms.ToString());
             return builder.ToString();

@@ -613,7 +613,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 EditorTreeNode treeNode = treeNodes.Cast<EditorTreeNode>().FirstOrDefault(tn => tn.GetObjectPath().Equals(elementPath));
                 if (treeNode != null)
                 {
-                        bool wavcallistmarkers = false;
+                        bool hasMarkersChunk = false;
                             //implemented this for CalList MARKERS chunk to update states after Receiveasset messages
                         if (xmlNode.Name == Globals.WaveElementName)
                         {
@@ -629,12 +629,12 @@ namespace Rave.WaveBrowser.WaveBrowser
                                     // this platform.
                                     if (chunkname == "MARKERS")
                                     {
-                                        wavcallistmarkers = true;
+                                        hasMarkersChunk = true;
                                     }
                                 }
                             }
                         }
-                        if (wavcallistmarkers)
+                        if (hasMarkersChunk)
                         {
                             treeNode.AddPlatform(platform, EditorTreeNode.NodeDisplayState.UnbuiltAssetReceived);
                         }
@@ -708,7 +708,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 }
                 if (newTreeNode != null)
                 {
-                    bool wavcallistmarkers = false;
+                    bool hasMarkersChunk = false;
                     //implemented this for CalList MARKERS chunk to update states
                     if (xmlNode.Name == Globals.WaveElementName)
                     {
@@ -723,7 +723,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                                     string name = chunkname.Value;
                                     if (name == "MARKERS")
                                     {
-                                        wavcallistmarkers = true;
+                                        hasMarkersChunk = true;
                                         break;
                                     }
                                 }
@@ -731,7 +731,7 @@ namespace Rave.WaveBrowser.WaveBrowser
 
                         }
                     }
-                    if (wavcallistmarkers)
+                    if (hasMarkersChunk)
                     {
                         newTreeNode.AddPlatform(platform, EditorTreeNode.NodeDisplayState.UnbuiltAssetReceived);
                     }
@@ -855,12 +855,12 @@ namespace Rave.WaveBrowser.WaveBrowser
             }
 
             if (elementRoot == null) throw new Exception("Couldn't find parent");
-            string elementName2 = path.Substring(lastMatchPoint);
+            string leafName = path.Substring(lastMatchPoint);
             // The last segment is matched exactly against the name attributes of direct children.
             // A match means an entry already exists, and the requested operation is merged into it
             // instead of adding a duplicate.
-            XAttribute attrib = elementRoot.Elements().Attributes(Globals.ElementNameAttributeName).FirstOrDefault(candidate => candidate.Value.Equals(elementName2));
-            if (attrib != null && attrib.Value.Equals(elementName2))
+            XAttribute attrib = elementRoot.Elements().Attributes(Globals.ElementNameAttributeName).FirstOrDefault(candidate => candidate.Value.Equals(leafName));
+            if (attrib != null && attrib.Value.Equals(leafName))
             {
                 //Node already exists so change it's operation
                 var pendingElement = attrib.Parent;
@@ -893,7 +893,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                     // set the name back as it isn't considered an operation in itself, and set it back to being
                     // a modified node that is flagged as being added.
                     pendingElement.Attributes().Remove();
-                    pendingElement.SetAttributeValue(Globals.ElementNameAttributeName, elementName2);
+                    pendingElement.SetAttributeValue(Globals.ElementNameAttributeName, leafName);
                     pendingElement.SetAttributeValue(Globals.ElementOperationAttributeName, Globals.ModifyOperation);
                 }
                 else if (pendingOp == Globals.RemoveOperation && operation == Globals.ModifyOperation)
@@ -917,7 +917,7 @@ namespace Rave.WaveBrowser.WaveBrowser
             }
             // Create a new element to attach to the
             var newElement = new XElement(type);
-            newElement.SetAttributeValue(Globals.ElementNameAttributeName, elementName2);
+            newElement.SetAttributeValue(Globals.ElementNameAttributeName, leafName);
             newElement.SetAttributeValue(Globals.ElementOperationAttributeName, operation);
             elementRoot.Add(newElement);
 

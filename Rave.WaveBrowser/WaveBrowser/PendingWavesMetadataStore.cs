@@ -189,11 +189,11 @@ namespace Rave.WaveBrowser.WaveBrowser
                 // 'Clean up' empty packs up the chain. We've removed the bank so maybe there are now empty packs. Remove them
                 while (upChainElement != null && !upChainElement.HasElements && upChainElement != Document.Root)
                 {
-                    XElement nextUpChainElement = upChainElement;
+                    XElement emptyElement = upChainElement;
                     // The parent must be read before Remove, because a removed element no longer
                     // has a parent to climb to.
                     upChainElement = upChainElement.Parent;
-                    nextUpChainElement.Remove();
+                    emptyElement.Remove();
                 }
             }
         }

@@ -334,14 +334,14 @@ namespace Rave.WaveBrowser.WaveBrowser
             uint channel = waveFile.Format.NumChannels;
             // Holds one wave name per channel. Channels beyond two would overrun
             // ms_channelExtension.
-            var tabArray = new string[channel];
+            var channelWaveNames = new string[channel];
 
             if (waveFile.Format.SignificantBitsPerSample != 16)
             {
                 throw new Exception(string.Format("The file you are trying to import has a bit rate of {0}. Only 16 bit wav file are supported.", waveFile.Format.SignificantBitsPerSample));
             }
 
-            var pathTabArray = new string[channel];
+            var channelWavePaths = new string[channel];
 
             // Names are upper-cased with spaces replaced by underscores to match wave node names,
             // which are compared in upper case below.
@@ -349,8 +349,8 @@ namespace Rave.WaveBrowser.WaveBrowser
 
             if (channel == 1)
             {
-                tabArray[0] = fileName;
-                pathTabArray[0] = file;
+                channelWaveNames[0] = fileName;
+                channelWavePaths[0] = file;
             }
             else
             {
@@ -358,38 +358,37 @@ namespace Rave.WaveBrowser.WaveBrowser
 
                 for (int i = 0; i < channel; i++)
                 {
-                    var aux = fileName;
                     // Drops a four-character extension such as ".WAV" and appends the channel
                     // suffix.
-                    tabArray[i] = aux.Substring(0, aux.Length - 4) + ms_channelExtension[i] + ".WAV";
+                    channelWaveNames[i] = fileName.Substring(0, fileName.Length - 4) + ms_channelExtension[i] + ".WAV";
 
-                    pathTabArray[i] = Path.Combine(Path.GetDirectoryName(file), tabArray[i]);
+                    channelWavePaths[i] = Path.Combine(Path.GetDirectoryName(file), channelWaveNames[i]);
 
                     // If one channel fails to save, nothing from this file is added, because the
                     // error was already reported.
-                    if (!CreateWaveFilePerChannel(waveFile, i, pathTabArray[i], markers))
+                    if (!CreateWaveFilePerChannel(waveFile, i, channelWavePaths[i], markers))
                         return;
                 }
             }
 
-            var existentWaveTab = new WaveNode[channel];
+            var existingWaveNodes = new WaveNode[channel];
 
-            for (int j = 0; j < tabArray.Length; j++)
+            for (int j = 0; j < channelWaveNames.Length; j++)
             {
                 for (int i = 0; i < bankNode.Nodes.Count; i++)
                 {
                     // An exact type check, so subclasses of WaveNode are not matched.
                     if (bankNode.Nodes[i].GetType() == typeof(WaveNode))
                     {
-                        if (((WaveNode)bankNode.Nodes[i]).GetObjectName().ToUpper() == tabArray[j])
+                        if (((WaveNode)bankNode.Nodes[i]).GetObjectName().ToUpper() == channelWaveNames[j])
                         {
-                            existentWaveTab[j] = (WaveNode)bankNode.Nodes[i];
+                            existingWaveNodes[j] = (WaveNode)bankNode.Nodes[i];
                         }
                     }
                 }
             }
 
-            for (int i = 0; i < existentWaveTab.Length; i++)
+            for (int i = 0; i < existingWaveNodes.Length; i++)
             {
                 var platforms = bankNode.GetPlatforms();
 
@@ -397,9 +396,9 @@ namespace Rave.WaveBrowser.WaveBrowser
                 if (platforms.Count <= 0)
                     continue;
 
-                if (existentWaveTab[i] == null)
+                if (existingWaveNodes[i] == null)
                 {
-                    var action = new AddWaveAction(new ActionParams(wavebrowser, bankNode, null, pathTabArray[i], null, actionLog, null, platforms, null, null, null));
+                    var action = new AddWaveAction(new ActionParams(wavebrowser, bankNode, null, channelWavePaths[i], null, actionLog, null, platforms, null, null, null));
                     if (action.Action())
                     {
                         userActions.Add(action);
@@ -408,7 +407,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 else
                 {
                     // A replacement keeps the existing wave's own platforms, not the bank's.
-                    var action = new ChangeWaveAction(new ActionParams(wavebrowser, bankNode, existentWaveTab[i], pathTabArray[i], null, actionLog, null, existentWaveTab[i].GetPlatforms(), null, null, null));
+                    var action = new ChangeWaveAction(new ActionParams(wavebrowser, bankNode, existingWaveNodes[i], channelWavePaths[i], null, actionLog, null, existingWaveNodes[i].GetPlatforms(), null, null, null));
                     if (action.Action())
                     {
                         userActions.Add(action);

@@ -58,7 +58,7 @@ namespace Rave.WaveBrowser.WaveBrowser
         public void Read()
         {
             //Start: Read in the header
-            var dw1 = new byte[8];
+            var chunkHeader = new byte[8];
 
             // Read 8 bytes "RIFFssss", where ssss = RIFF chunk size
             //ReadUInt32 wont cut it here, because it's BOM is diffrent, so
@@ -72,11 +72,11 @@ namespace Rave.WaveBrowser.WaveBrowser
             // chunk ID starts with a zero byte.
             while (!eof)
             {
-                if (m_FileStream.Read(dw1, 0, 8) > 0)
+                if (m_FileStream.Read(chunkHeader, 0, 8) > 0)
                 {
                     // Check first 4 bytes for ID
 
-                    id = Encoding.ASCII.GetString(dw1, 0, 4);
+                    id = Encoding.ASCII.GetString(chunkHeader, 0, 4);
                     if (id[0] == 0x0)
                     {
                         eof = true;
@@ -84,10 +84,10 @@ namespace Rave.WaveBrowser.WaveBrowser
                     }
                     // Next 4 bytes should have the chunk size - read it from the array,
                     // where it is stored little-endian
-                    chunkSize = dw1[4];
-                    chunkSize += (uint) dw1[5] << 8;
-                    chunkSize += (uint) dw1[6] << 16;
-                    chunkSize += (uint) dw1[7] << 24;
+                    chunkSize = chunkHeader[4];
+                    chunkSize += (uint) chunkHeader[5] << 8;
+                    chunkSize += (uint) chunkHeader[6] << 16;
+                    chunkSize += (uint) chunkHeader[7] << 24;
 
                     // A chunk cannot extend past the end of the file
                     var remaining = m_FileStream.Length - m_FileStream.Position;
@@ -125,11 +125,11 @@ namespace Rave.WaveBrowser.WaveBrowser
                         default:
                             // Unknown chunks are kept whole, with their 8-byte header, in file
                             // order.
-                            var saveThis = new Byte[chunkSize + 8];
-                            dw1.CopyTo(saveThis, 0);
-                            m_FileStream.Read(saveThis, 8, (int) chunkSize);
+                            var unknownChunk = new Byte[chunkSize + 8];
+                            chunkHeader.CopyTo(unknownChunk, 0);
+                            m_FileStream.Read(unknownChunk, 8, (int) chunkSize);
                             m_FileStream.Seek(chunkSize & 1, SeekOrigin.Current);
-                            m_unknownChunks.Add(saveThis);
+                            m_unknownChunks.Add(unknownChunk);
                             break;
                     }
                 }
@@ -224,7 +224,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 // Example: 0 gives 32768/65536 = 0.5, mid-height; 32767 lands at the bottom, since
                 // screen y grows downward.
                 y += 32768;
-                var py2 = (int) ((float) (y/65536.0f)*visBounds.Height);
+                var py2 = (int) ((y/65536.0f)*visBounds.Height);
                 int px2 = x;
                 px2 = (int) ((px2 - end)*xFactor) + (int) (visBounds.Left);
 
@@ -241,7 +241,7 @@ namespace Rave.WaveBrowser.WaveBrowser
             {
                 int y = m_Data[x];
                 y += 32768;
-                var py2 = (int) ((float) (y/65536.0f)*visBounds.Height);
+                var py2 = (int) ((y/65536.0f)*visBounds.Height);
                 int px2 = x;
                 px2 = (int) ((px2 - start)*xFactor);
                 px2 += (int) (visBounds.Width/2);
@@ -447,7 +447,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 {
                     m_Data[a] = br.ReadInt16();
                 }
-                inFS.Seek((long) (m_DataSize - m_NumSamples*2 + (m_DataSize & 1)), SeekOrigin.Current);
+                inFS.Seek(m_DataSize - m_NumSamples*2 + (m_DataSize & 1), SeekOrigin.Current);
             }
 
             /// <summary>
@@ -527,7 +527,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 m_BitsPerSample = br.ReadUInt16();
 
                 // skip any extra format bytes to the end of the chunk
-                inFS.Seek((long) (m_FmtSize + startPos + 8), SeekOrigin.Begin);
+                inFS.Seek(m_FmtSize + startPos + 8, SeekOrigin.Begin);
             }
 
             public override string ToString()
@@ -618,7 +618,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 bw.Write(m_header.manufacturer);
                 bw.Write(m_header.product);
                 bw.Write(m_header.samplePeriod);
-                bw.Write(m_header.MIDIUnityNode);
+                bw.Write(m_header.MIDIUnityNote);
                 bw.Write(m_header.MIDIPitchFraction);
                 bw.Write(m_header.SMPTEFormat);
                 bw.Write(m_header.SMPTEOffset);
@@ -649,7 +649,7 @@ namespace Rave.WaveBrowser.WaveBrowser
                 m_header.manufacturer   = reader.ReadInt32();
                 m_header.product        = reader.ReadInt32();
                 m_header.samplePeriod   = reader.ReadInt32();
-                m_header.MIDIUnityNode  = reader.ReadInt32();
+                m_header.MIDIUnityNote  = reader.ReadInt32();
                 m_header.MIDIPitchFraction = reader.ReadInt32();
                 m_header.SMPTEFormat    = reader.ReadInt32();
                 m_header.SMPTEOffset    = reader.ReadInt32();
@@ -688,7 +688,7 @@ namespace Rave.WaveBrowser.WaveBrowser
             {
                 public autSampleLoop[] Loops;
                 public int MIDIPitchFraction;
-                public int MIDIUnityNode;
+                public int MIDIUnityNote;
                 public int SMPTEFormat;
                 public int SMPTEOffset;
                 public int manufacturer;

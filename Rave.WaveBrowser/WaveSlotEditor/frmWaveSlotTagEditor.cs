@@ -14,7 +14,7 @@ namespace Rave.WaveBrowser.WaveSlotEditor
         /// </summary>
         private readonly TreeNode parent;
 
-        private WaveSlotTagNode eb;
+        private WaveSlotTagNode m_node;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="frmWaveSlotTagEditor" /> class.
@@ -31,7 +31,7 @@ namespace Rave.WaveBrowser.WaveSlotEditor
             Init();
         }
 
-        public WaveSlotTagNode Node { get { return eb; } private set { eb = value; } }
+        public WaveSlotTagNode Node { get { return m_node; } private set { m_node = value; } }
 
         private void Init()
         {

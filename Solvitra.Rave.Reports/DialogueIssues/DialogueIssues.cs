@@ -284,10 +284,10 @@ namespace Solvitra.Rave.Reports.DialogueIssues
         private static bool IsCutsceneConversation(XElement lineElem)
         {
             XElement convElem = lineElem.Ancestors("Conversation").First();
-            XAttribute ranAttr = convElem.Attribute("cutscene");
+            XAttribute cutsceneAttr = convElem.Attribute("cutscene");
             // A missing cutscene attribute counts as a cutscene, so only conversations with
             // cutscene set to something other than "true" are checked.
-            return ((null == ranAttr) || (ranAttr.Value.ToUpper() == "TRUE"));
+            return ((null == cutsceneAttr) || (cutsceneAttr.Value.ToUpper() == "TRUE"));
         }
 
         private string GetLineInfo(XElement lineElem)

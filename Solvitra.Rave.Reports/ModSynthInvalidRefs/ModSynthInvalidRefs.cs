@@ -74,9 +74,9 @@ namespace Solvitra.Rave.Reports.ModSynthInvalidRefs
                             // FirstOrDefault yields false when no ExportForGame child exists, so a
                             // missing flag counts the same as any value other than "yes" (compared
                             // case-insensitively).
-                            bool attrExists = childNodes.Select(node => node.InnerText.ToLower().Equals("yes")).FirstOrDefault();
+                            bool isExportedForGame = childNodes.Select(node => node.InnerText.ToLower().Equals("yes")).FirstOrDefault();
 
-                            if (!attrExists)
+                            if (!isExportedForGame)
                             {
                                 invalidRefs.Add(modsyn);
                             }

@@ -338,14 +338,14 @@ namespace Solvitra.Rave.Reports.PedUnusedAssets
                 // A listed pack file that is missing locally makes XDocument.Load throw, which
                 // aborts the whole report.
                 XDocument xDoc = XDocument.Load(localPackFilePath);
-                foreach (XElement tagunityElement in xDoc.Descendants("Tag"))
+                foreach (XElement tagElement in xDoc.Descendants("Tag"))
                 {
-                    XAttribute nameAttrib = tagunityElement.Attribute("name");
+                    XAttribute nameAttrib = tagElement.Attribute("name");
                     // Only Tag elements whose name attribute is "voice", in any case, contribute.
                     // A tag that lacks a value attribute is ignored.
                     if(null != nameAttrib && true == nameAttrib.Value.ToLower().Equals("voice"))
                     {
-                        XAttribute valueAttrib = tagunityElement.Attribute("value");
+                        XAttribute valueAttrib = tagElement.Attribute("value");
                         if(null != valueAttrib)
                         { 
                             voices.Add(valueAttrib.Value.ToLower());

@@ -140,20 +140,18 @@ namespace Rave.WaveBrowser.WaveBrowser.TagEditor
 			var allPlatforms = new HashSet<string>();
 			// This is a union of OriginalPlatforms over all tags. It stays empty unless the dialog
 			// was opened on an existing TagNode.
-			var commonPlatforms = new HashSet<string>();
+			var originalPlatforms = new HashSet<string>();
 
 			// We need to know which platforms are available in total
 			foreach (var tagData in tags)
 			{
 				foreach (string platform in tagData.ParentNode.GetPlatforms())
 				{
-					string p = platform;
-					allPlatforms.Add(p);
+					allPlatforms.Add(platform);
 				}
 				foreach (string platform in tagData.OriginalPlatforms)
 				{
-					String p = platform;
-					commonPlatforms.Add(p);
+					originalPlatforms.Add(platform);
 				}
 			}
 
@@ -169,7 +167,7 @@ namespace Rave.WaveBrowser.WaveBrowser.TagEditor
 
 				// For multiple tags, tags[0].TagNode is always null
 				if (((tagEditorMode == TagEditorMode.SingleTag) && (tags[0].TagNode == null)) || 
-					 (commonPlatforms.Count() == 0))
+					 (originalPlatforms.Count() == 0))
 				{
 					if ((ctrlWaveBrowser.ActivePlatform == "All") || 
 						 (ctrlWaveBrowser.ActivePlatform == p))
@@ -179,7 +177,7 @@ namespace Rave.WaveBrowser.WaveBrowser.TagEditor
 				}
 				else
 				{
-					if (commonPlatforms.Contains(p))
+					if (originalPlatforms.Contains(p))
 					{
 						cb.Checked = true;
 					}
@@ -385,7 +383,7 @@ namespace Rave.WaveBrowser.WaveBrowser.TagEditor
 				}
 				if (platformsModify.Count > 0)
 				{
-					var modifyTag = new ModifyTagAction(new ActionParams(m_waveBrowser, tagData.ParentNode, (TagNode)tagData.TagNode, null, null, m_actionLog, cbTagName.Text, new List<String>(platformsModify.Keys), platformsModify, null, null));
+					var modifyTag = new ModifyTagAction(new ActionParams(m_waveBrowser, tagData.ParentNode, tagData.TagNode, null, null, m_actionLog, cbTagName.Text, new List<String>(platformsModify.Keys), platformsModify, null, null));
 					if (modifyTag.Action())
 					{
 						if (tagEditorMode == TagEditorMode.SingleTag)
@@ -401,7 +399,7 @@ namespace Rave.WaveBrowser.WaveBrowser.TagEditor
 				// Deleting is only possible when an existing tag node was being edited.
 				if (tagData.TagNode != null && platformsDelete.Count > 0)
 				{
-					var deleteTag = new DeleteTagAction(new ActionParams(m_waveBrowser, tagData.ParentNode, (TagNode)tagData.TagNode, null, null, null, ((EditorTreeNode)tagData.TagNode).GetObjectName(), platformsDelete, null, null, null));
+					var deleteTag = new DeleteTagAction(new ActionParams(m_waveBrowser, tagData.ParentNode, tagData.TagNode, null, null, null, tagData.TagNode.GetObjectName(), platformsDelete, null, null, null));
 					if (deleteTag.Action())
 					{
 						if (tagEditorMode == TagEditorMode.SingleTag)
