@@ -152,11 +152,10 @@ namespace Solvitra.Audio.Pipeline
             UInt16 version = 1; // For backwards compatibility
             UInt16 preserveStartEnd = (UInt16)(preserveTransients ? 1 : 0);
 		
-            var outputSeekTable = mp3Data.SeekTable;
 		
 
             return new EncoderResult(mp3Data.Data, 
-                                     new PackageSeekTableObject(outputSeekTable), 
+                                     new PackageSeekTableObject(mp3Data.SeekTable), 
                                      PackageWaveFormatObject.FormatType.MP3, 
                                      (UInt16)sampleRate, 
                                      loopOffsetSamples, 

@@ -91,8 +91,7 @@ namespace Rave.WaveBrowser.WaveBrowser
 
             // The bank is looked up by its display text, not its full path.
             XmlBuiltBankNodeInfo xmlBankNodeInfo = builtWavesInfo.GetBuiltBankInfo(bankNode.Text);
-            BankBuildConfiguration config = xmlBankNodeInfo.getBankBuildConfiguration(Rave.Instance.RaveInstance.AssetManager, Configuration.ProjectSettings, new XmlWaveSlotSettingsInfo(Configuration.WaveSlotFile));
-            return config;
+            return xmlBankNodeInfo.getBankBuildConfiguration(Rave.Instance.RaveInstance.AssetManager, Configuration.ProjectSettings, new XmlWaveSlotSettingsInfo(Configuration.WaveSlotFile));
         }
     }
 }

@@ -617,9 +617,8 @@ namespace Rave.WaveBrowser.WaveBrowser
                             //implemented this for CalList MARKERS chunk to update states after Receiveasset messages
                         if (xmlNode.Name == Globals.WaveElementName)
                         {
-                            foreach (XElement chunkslot in xmlNode.Elements())
+                            foreach (XElement chunkNode in xmlNode.Elements())
                             {
-                                XElement chunkNode = chunkslot;
                                 if (chunkNode.Name == Globals.ChunkElementName)
                                 {
                                     XAttribute chunkNameAttrib = chunkNode.Attribute(Globals.ElementNameAttributeName);
@@ -712,9 +711,8 @@ namespace Rave.WaveBrowser.WaveBrowser
                     //implemented this for CalList MARKERS chunk to update states
                     if (xmlNode.Name == Globals.WaveElementName)
                     {
-                        foreach (XElement chunkslot in xmlNode.Elements())
+                        foreach (XElement chunkNode in xmlNode.Elements())
                         {
-                            XElement chunkNode = chunkslot;
                             if (chunkNode.Name == Globals.ChunkElementName)
                             {
                                 XAttribute chunkname = chunkNode.Attribute(Globals.ElementNameAttributeName);

@@ -312,12 +312,11 @@ namespace Solvitra.Rave.Reports.DialogueIssues
             XElement soundRefElem = waveElem.Parent;
             // The Tag on the wave's parent is preferred. Otherwise the nearest "VOICE" Tag
             // ancestor is used. If there is none, First throws.
-            XElement voiceTagElem =
+            return
                 soundRefElem.Elements("Tag").
                 FirstOrDefault(e => e.Attribute("name").Value.ToUpper() == "VOICE") ??
                 waveElem.Ancestors("Tag").
                 First(e => e.Attribute("name").Value.ToUpper() == "VOICE");
-            return voiceTagElem;
         }
 
         private static string GetPath(XElement elem)
