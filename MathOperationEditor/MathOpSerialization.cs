@@ -351,14 +351,11 @@ namespace MathOperationEditor
             opNode.AppendChild(ownerDocument.CreateTextNode(op));
             node.AppendChild(opNode);
 
-            XmlNode param1 = SerializeParam(ParseTokens.Param1, mathOp.Param1, ownerDocument);
-            node.AppendChild(param1);
+            node.AppendChild(SerializeParam(ParseTokens.Param1, mathOp.Param1, ownerDocument));
 
-            XmlNode param2 = SerializeParam(ParseTokens.Param2, mathOp.Param2, ownerDocument);
-            node.AppendChild(param2);
+            node.AppendChild(SerializeParam(ParseTokens.Param2, mathOp.Param2, ownerDocument));
 
-            XmlNode param3 = SerializeParam(ParseTokens.Param3, mathOp.Param3, ownerDocument);
-            node.AppendChild(param3);
+            node.AppendChild(SerializeParam(ParseTokens.Param3, mathOp.Param3, ownerDocument));
 
             XmlElement result = ownerDocument.CreateElement(ParseTokens.Result.ToString());
             if (string.IsNullOrEmpty(mathOp.Result.ExposeAs) == false)

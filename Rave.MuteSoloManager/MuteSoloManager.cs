@@ -141,24 +141,22 @@ namespace Rave.MuteSoloManager
 
 			// This stays true only when every selected object is already muted. An empty selection
 			// leaves it true, so nothing changes but the send and the event still happen.
-			bool isAnyMuted = true;
+			bool areAllMuted = true;
 			// The selection is enumerated twice, so a lazy sequence must yield the same objects
 			// both times.
-			foreach (IObjectInstance obj in listOfSoundObjects)
+			foreach (IObjectInstance objectInstance in listOfSoundObjects)
             {
-				IObjectInstance objectInstance = obj;
 				if (!objectInstance.IsMuted)
                 {
-                    isAnyMuted = false;
+                    areAllMuted = false;
                 }
             }
 
 			//We unmute the selection if all of them are muted, otherwise we mute all of them.
-			if (isAnyMuted)
+			if (areAllMuted)
 			{
-				foreach (IObjectInstance obj in listOfSoundObjects)
+				foreach (IObjectInstance objectInstance in listOfSoundObjects)
 				{
-					IObjectInstance objectInstance = obj;
 					RemoveMute(new MuteSoloObject(objectInstance.Name, objectInstance.TypeName));
 				}
 			}
@@ -196,11 +194,10 @@ namespace Rave.MuteSoloManager
 		public void Mute(MuteSoloObject muteSoloObject)
 		{
 			int mutedvalue = 0;
-			foreach (IObjectInstance sobj in ObjectInstance.GetObjectsMatchingName(muteSoloObject.Name))
+			foreach (IObjectInstance objectInstance in ObjectInstance.GetObjectsMatchingName(muteSoloObject.Name))
 			{
-				if (sobj.TypeName == muteSoloObject.TypeName)
+				if (objectInstance.TypeName == muteSoloObject.TypeName)
 				{
-					IObjectInstance objectInstance = sobj;
 					if (objectInstance.TypeName == muteSoloObject.TypeName)
 					{
 						if (objectInstance.Mute())
@@ -237,11 +234,10 @@ namespace Rave.MuteSoloManager
 		public void RemoveMute(MuteSoloObject muteSoloObject)
 		{
 			int removedvalue = 0;
-			foreach (IObjectInstance sobj in ObjectInstance.GetObjectsMatchingName(muteSoloObject.Name))
+			foreach (IObjectInstance objectInstance in ObjectInstance.GetObjectsMatchingName(muteSoloObject.Name))
 			{
-				if (sobj.TypeName == muteSoloObject.TypeName)
+				if (objectInstance.TypeName == muteSoloObject.TypeName)
 				{
-					IObjectInstance objectInstance = sobj;
 					if (objectInstance.Mute(false))
 					{
 						removedvalue++;
@@ -339,9 +335,8 @@ namespace Rave.MuteSoloManager
 			MuteSoloObject[] oldSoloedObjects = new MuteSoloObject[SoloedObjects.Count];
 			SoloedObjects.CopyTo(oldSoloedObjects, 0);
 
-			foreach (IObjectInstance obj in listOfSoundObjects)
+			foreach (IObjectInstance objectInstance in listOfSoundObjects)
             {
-                IObjectInstance objectInstance = obj;
                 if (!objectInstance.IsSoloed)
                 {
                     isAllSoloed = false;
@@ -352,9 +347,8 @@ namespace Rave.MuteSoloManager
 			//clearing the other soloed objects first when in XOR mode.
 			if (isAllSoloed)		//	revert selected if isAllSoloed
 			{
-				foreach (IObjectInstance obj in listOfSoundObjects)
+				foreach (IObjectInstance objectInstance in listOfSoundObjects)
                 {
-                    IObjectInstance objectInstance = obj;
                     RemoveSolo(new MuteSoloObject(objectInstance.Name, objectInstance.TypeName));
 				}
             }
@@ -366,9 +360,8 @@ namespace Rave.MuteSoloManager
 				{
 					RemoveSoloAll();
 				}
-				foreach (IObjectInstance obj in listOfSoundObjects)
+				foreach (IObjectInstance objectInstance in listOfSoundObjects)
                 {
-                    IObjectInstance objectInstance = obj;
                     SoloLatch(new MuteSoloObject(objectInstance.Name, objectInstance.TypeName));
                 }
 			}
@@ -414,9 +407,8 @@ namespace Rave.MuteSoloManager
         public void RemoveSolo(MuteSoloObject soloedObject)
         {
             int removedvalue = 0;
-            foreach (IObjectInstance sobj in ObjectInstance.GetObjectsMatchingName(soloedObject.Name))
+            foreach (IObjectInstance objectInstance in ObjectInstance.GetObjectsMatchingName(soloedObject.Name))
             {
-                IObjectInstance objectInstance = sobj;
                 if (soloedObject.TypeName == objectInstance.TypeName)
                 {
                     if (objectInstance.Solo(false))
@@ -455,11 +447,10 @@ namespace Rave.MuteSoloManager
         public void SoloLatch(MuteSoloObject muteSoloObject)
         {
             int soloedvalue = 0;
-            foreach (IObjectInstance sobj in ObjectInstance.GetObjectsMatchingName(muteSoloObject.Name))
+            foreach (IObjectInstance objectInstance in ObjectInstance.GetObjectsMatchingName(muteSoloObject.Name))
             {
-                if (sobj.TypeName == muteSoloObject.TypeName)
+                if (objectInstance.TypeName == muteSoloObject.TypeName)
                 {
-                    IObjectInstance objectInstance = sobj;
                     if (objectInstance.TypeName == muteSoloObject.TypeName)
                     {
                         if (objectInstance.Solo())
@@ -615,10 +606,10 @@ namespace Rave.MuteSoloManager
 		/// <summary>
 		/// Revert callback method for reverting an object bank, so we don't leak muted or soloed objects that no longer exist.
 		/// </summary>
-		/// <param name="muteSoloObject">Object bank that's being reverted.</param>
-		public void OnRevert(IObjectBank muteSoloObject)
+		/// <param name="objectBank">Object bank that's being reverted.</param>
+		public void OnRevert(IObjectBank objectBank)
 		{
-			foreach (var objectInstance in muteSoloObject.ObjectInstances)
+			foreach (var objectInstance in objectBank.ObjectInstances)
 			{
 				// Here the match is case-sensitive, unlike in Rename.
 				MuteSoloObject mutedObj = MutedObjects.FirstOrDefault(p => (p.Name == objectInstance.Name && p.TypeName == objectInstance.TypeName));

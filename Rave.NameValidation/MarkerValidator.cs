@@ -118,7 +118,7 @@ namespace Rave.NameValidation
 
                             foreach (WaveNode waveNode in waveNodes)
                             {
-                                IsNameValid(waveNode, sb);
+                                CheckName(waveNode, sb);
 
                             }
 
@@ -188,7 +188,7 @@ namespace Rave.NameValidation
             }
         }
 
-        private void IsNameValid(WaveNode wn, StringBuilder sb) 
+        private void CheckName(WaveNode wn, StringBuilder sb) 
         {
             String name = wn.GetObjectName();
             // Remove .WAV

@@ -55,8 +55,8 @@ namespace Rave.ObjectBrowser
 
         // The piece in ctrlObjectBrowser.cs raises ChangelistModified and DeleteObject through
         // these.
-        private Action q;
-        private Action<IObjectInstance> r;
+        private Action m_changelistModified;
+        private Action<IObjectInstance> m_deleteObject;
 
         public ctrlObjectBrowser()
         {
@@ -80,8 +80,8 @@ namespace Rave.ObjectBrowser
 
         public event Action ChangelistModified
         {
-            add { q += value; }
-            remove { q -= value; }
+            add { m_changelistModified += value; }
+            remove { m_changelistModified -= value; }
         }
 
         /// <summary>
@@ -89,8 +89,8 @@ namespace Rave.ObjectBrowser
         /// </summary>
         public event Action<IObjectInstance> DeleteObject
         {
-            add { r += value; }
-            remove { r -= value; }
+            add { m_deleteObject += value; }
+            remove { m_deleteObject -= value; }
         }
 
         public event Action<IObjectInstance> AuditionSound;
@@ -311,7 +311,7 @@ namespace Rave.ObjectBrowser
             }
             bankNode.RecreateSoundNodes();
             objectNode = FindSoundNode(bankNode, name);
-            q.Raise();
+            m_changelistModified.Raise();
             return true;
         }
 
@@ -326,7 +326,7 @@ namespace Rave.ObjectBrowser
                 return false;
             }
             bankNode.RecreateSoundNodes();
-            q.Raise();
+            m_changelistModified.Raise();
             return true;
         }
 
@@ -341,7 +341,7 @@ namespace Rave.ObjectBrowser
             {
                 MuteSoloManager.MuteSoloManager.Instance.OnRevert(bankNode.ObjectBank);
                 bankNode.RecreateSoundNodes();
-                q.Raise();
+                m_changelistModified.Raise();
             }
         }
 
@@ -535,7 +535,7 @@ namespace Rave.ObjectBrowser
             }
             MakeLocalOnTree(soundNode.ObjectInstance, baseName.data, newBaseName.data, new Hashtable());
             FindObjectBankNode(soundNode.ObjectInstance.Bank, m_treeView.Nodes).RecreateSoundNodes();
-            q.Raise();
+            m_changelistModified.Raise();
         }
 
         private void WrapInContextSound(SoundNode soundNode)
@@ -544,7 +544,7 @@ namespace Rave.ObjectBrowser
             if (context != null)
             {
                 FindObject(context);
-                q.Raise();
+                m_changelistModified.Raise();
             }
         }
 
@@ -634,7 +634,7 @@ namespace Rave.ObjectBrowser
             AddNodesForBank(bank);
             bank.Checkout(false);
             FindObjectBank(bank);
-            q.Raise();
+            m_changelistModified.Raise();
         }
 
         private void NewFolder(FolderNode folderNode)
@@ -731,7 +731,7 @@ namespace Rave.ObjectBrowser
                 }
             }
             bankNode.RecreateSoundNodes();
-            q.Raise();
+            m_changelistModified.Raise();
         }
 
         /// <summary>

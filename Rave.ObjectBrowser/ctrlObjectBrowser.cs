@@ -387,7 +387,7 @@ namespace Rave.ObjectBrowser
                     {
                         if (!soundBankNode.ObjectBank.Lock())
                         {
-                            // A failed lock or checkout stops the whole loop, so q is not raised
+                            // A failed lock or checkout stops the whole loop, so m_changelistModified is not raised
                             // for banks already done.
                             return;
                         }
@@ -404,14 +404,13 @@ namespace Rave.ObjectBrowser
                 }
             }
 
-            q.Raise();
+            m_changelistModified.Raise();
         }
 
-        private void CollapseNames(bool showFullName)
+        private void CollapseNames(bool collapse)
         {
-            // m_collapse is true when names are to be shortened, even though the parameter is
-            // named showFullName.
-            m_collapse = showFullName;
+            // m_collapse is true when names are to be shortened.
+            m_collapse = collapse;
             m_treeView.BeginUpdate();
             DoCollapse(m_treeView.Nodes);
             m_treeView.EndUpdate();
@@ -452,7 +451,7 @@ namespace Rave.ObjectBrowser
                         objectNode.ObjectInstance.Delete();
                         objectNode.Remove();
 
-                        r.Raise(objectNode.ObjectInstance);
+                        m_deleteObject.Raise(objectNode.ObjectInstance);
                     }
                     else if (node.GetType() == typeof (SoundBankNode))
                     {
@@ -496,7 +495,7 @@ namespace Rave.ObjectBrowser
                             bankNode.Remove();
                             xmlBankManager.RemoveBank(bankNode.ObjectBank);
 
-                            q.Raise();
+                            m_changelistModified.Raise();
                         }
                     }
                     else if (node.GetType() == typeof (FolderNode))
@@ -529,7 +528,7 @@ namespace Rave.ObjectBrowser
                         // The instances are copied to a list first because instance.Delete()
                         // changes the bank's collection while it is being walked.
                         var bankInstances = new List<IObjectInstance>(bankNode.ObjectBank.ObjectInstances);
-                        var allRemoved = false;
+                        var anyKept = false;
                         if (TryToCheckOutBank(bankNode))
                         {
                             // An object stays when an object outside the folder, or one that stays, references it.
@@ -580,21 +579,20 @@ namespace Rave.ObjectBrowser
                                             if (ReferenceEquals(child.ObjectInstance, instance))
                                             {
                                                 child.Remove();
-                                                r.Raise(child.ObjectInstance);
+                                                m_deleteObject.Raise(child.ObjectInstance);
                                                 break;
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        allRemoved = true;
+                                        anyKept = true;
                                     }
                                 }
                             }
 
-                            // allRemoved is set when an object was kept, so here it means that
-                            // some objects were not deleted.
-                            if (allRemoved)
+                            // anyKept is set when an object was kept.
+                            if (anyKept)
                             {
                                 Rave.Utils.ErrorManager.HandleInfo("Some objects within the virtual folder " + virtualFolderNode.Text + " are referenced by other objects and/or templates; these objects have not been deleted");
                             }

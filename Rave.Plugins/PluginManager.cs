@@ -249,11 +249,9 @@ namespace Rave.Plugins
             if (m_objectEditorPlugins.ContainsKey(objectType))
             {
                 // Create the object editor plugin.
-                var objectEditorPlugin = CreateAndInitialize<IRAVEObjectEditorPlugin>(
+                return CreateAndInitialize<IRAVEObjectEditorPlugin>(
                     m_objectEditorPluginXml[objectType],
                     m_objectEditorPlugins[objectType]);
-
-                return objectEditorPlugin;
             }
 
             // Null means no editor is registered for this object type.

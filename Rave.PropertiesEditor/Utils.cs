@@ -15,7 +15,7 @@ namespace Rave.PropertiesEditor
         {
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
             // Used as the fallback without checking that default.ico exists.
-            string text = baseIconPath + "default.ico";
+            string defaultIconPath = baseIconPath + "default.ico";
             if (typeDefs.ObjectTypes != null)
             {
                 ITypeDefinition[] objectTypes = typeDefs.ObjectTypes;
@@ -26,32 +26,31 @@ namespace Rave.PropertiesEditor
                     // separator.
                     if (File.Exists(baseIconPath + typeDefinition.Name + ".ico"))
                     {
-                        string value = baseIconPath + typeDefinition.Name + ".ico";
-                        dictionary.Add(typeDefinition.Name, value);
+                        dictionary.Add(typeDefinition.Name, baseIconPath + typeDefinition.Name + ".ico");
                     }
                     else
                     {
-                        bool flag = false;
+                        bool foundAncestorIcon = false;
                         if (typeDefinition.InheritsFrom != null)
                         {
                             // Walks up the InheritsFrom chain until a lookup returns null. The
                             // loop has no cycle guard, so the chain must end.
-                            for (ITypeDefinition typeDefinition2 = typeDefinition.TypeDefinitions.FindTypeDefinition(typeDefinition.InheritsFrom); typeDefinition2 != null; typeDefinition2 = typeDefinition2.TypeDefinitions.FindTypeDefinition(typeDefinition2.InheritsFrom))
+                            for (ITypeDefinition ancestor = typeDefinition.TypeDefinitions.FindTypeDefinition(typeDefinition.InheritsFrom); ancestor != null; ancestor = ancestor.TypeDefinitions.FindTypeDefinition(ancestor.InheritsFrom))
                             {
-                                string text2 = baseIconPath + typeDefinition2.Name + ".ico";
-                                if (File.Exists(text2))
+                                string ancestorIconPath = baseIconPath + ancestor.Name + ".ico";
+                                if (File.Exists(ancestorIconPath))
                                 {
-                                    flag = true;
-                                    dictionary.Add(typeDefinition.Name, text2);
+                                    foundAncestorIcon = true;
+                                    dictionary.Add(typeDefinition.Name, ancestorIconPath);
                                     // Stop at the nearest ancestor that has an icon, so closer
                                     // ancestors win over more distant ones.
                                     break;
                                 }
                             }
                         }
-                        if (!flag)
+                        if (!foundAncestorIcon)
                         {
-                            dictionary.Add(typeDefinition.Name, text);
+                            dictionary.Add(typeDefinition.Name, defaultIconPath);
                         }
                     }
                 }
@@ -59,12 +58,11 @@ namespace Rave.PropertiesEditor
                 // same default fallback.
                 if (File.Exists(baseIconPath + "TemplateInstance.ico"))
                 {
-                    string value = baseIconPath + "TemplateInstance.ico";
-                    dictionary.Add("TemplateInstance", value);
+                    dictionary.Add("TemplateInstance", baseIconPath + "TemplateInstance.ico");
                 }
                 else
                 {
-                    dictionary.Add("TemplateInstance", text);
+                    dictionary.Add("TemplateInstance", defaultIconPath);
                 }
             }
             return dictionary;

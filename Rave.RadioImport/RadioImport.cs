@@ -57,7 +57,7 @@ namespace Rave.RadioImport
         }
 		#endregion
 
-		#region IMessageRouter Members
+		#region IRAVEPlugin Members
 
 		/// <summary>
 		/// Initializes the plug-in using its configuration file.
@@ -163,8 +163,8 @@ namespace Rave.RadioImport
 				// Upper-cases the last path segment, so the tests below ignore case. The name
 				// holds a path to a wave if it contains ".WAV" anywhere, and a folder if it has no
 				// dot at all. Names with some other dot are skipped without a message.
-				string extension = Path.GetFileName(file).ToUpper();
-				if (extension.ToUpper().Contains(WAVE_EXTENSION)) //Wave imported so we are ready to split it
+				string fileName = Path.GetFileName(file).ToUpper();
+				if (fileName.ToUpper().Contains(WAVE_EXTENSION)) //Wave imported so we are ready to split it
 				{
 					// The exact type is compared, so subclasses of BankFolderNode or PackNode are
 					// rejected.
@@ -177,19 +177,19 @@ namespace Rave.RadioImport
 						ErrorManager.HandleInfo("Waves can only be dropped onto a Bankfolder or Pack", false);
 					}
 				}
-				else if (!extension.Contains(".")) //Is a base folder, so add it and process it all in one go
+				else if (!fileName.Contains(".")) //Is a base folder, so add it and process it all in one go
 				{
 					if (parent.GetType() == typeof(PackNode))
 					{
 						//Add BankFolder
-						BankFolderNode bankFolder = (BankFolderNode)GetChildNode(parent, extension);
+						BankFolderNode bankFolder = (BankFolderNode)GetChildNode(parent, fileName);
 						// A new bank folder is given tag nodes only when it is first created.
 						// Dropping a folder whose bank folder already exists reuses it without
 						// adding tags again.
 						if (bankFolder == null)
 						{
-							waveBrowser.GetEditorTreeView().SetText("Adding Bank Folder " + extension);
-							IUserAction action = waveBrowser.CreateAction(ActionType.AddBankFolder, new ActionParams(waveBrowser, parent, null, null, null, actionLog, extension, parent.GetPlatforms(), null, null, null));
+							waveBrowser.GetEditorTreeView().SetText("Adding Bank Folder " + fileName);
+							IUserAction action = waveBrowser.CreateAction(ActionType.AddBankFolder, new ActionParams(waveBrowser, parent, null, null, null, actionLog, fileName, parent.GetPlatforms(), null, null, null));
 							if (action.Action())
 							{
 								actions.Add(action);
@@ -197,7 +197,7 @@ namespace Rave.RadioImport
 							// The node is looked up again after the add action, because the action
 							// creates the node itself. If the action failed, this returns null,
 							// and the folder is skipped.
-							bankFolder = (BankFolderNode)GetChildNode(parent, extension);
+							bankFolder = (BankFolderNode)GetChildNode(parent, fileName);
 							if (bankFolder == null)
 							{
 								continue;
@@ -216,7 +216,7 @@ namespace Rave.RadioImport
 						{
 							filePaths[j] = waves[j].FullName;
 						}
-						waveBrowser.GetEditorTreeView().SetText("Importing: " + extension);
+						waveBrowser.GetEditorTreeView().SetText("Importing: " + fileName);
 						Import(waveBrowser, actionLog, bankFolder, filePaths, actions);
 					}
 					else
@@ -241,12 +241,12 @@ namespace Rave.RadioImport
 
 		    // Drops the last four characters, which assumes a ".wav" style extension. The bank is
 		    // named after the upper-cased file name, so one bank is created per dropped wave.
-		    string truncatedFileName = file.Substring(0, file.Length - 4);
-            string extension = Path.GetFileName(truncatedFileName).ToUpper();
+		    string truncatedFileName = file.Substring(0, file.Length - WAVE_EXTENSION.Length);
+            string bankName = Path.GetFileName(truncatedFileName).ToUpper();
 
 			
 			//Display import information
-			waveBrowser.GetEditorTreeView().SetText("Importing: " + extension + WAVE_EXTENSION);
+			waveBrowser.GetEditorTreeView().SetText("Importing: " + bankName + WAVE_EXTENSION);
 			waveBrowser.GetEditorTreeView().SetText("Loading Wave File.....");
 			//Load in the specified wave
 			//Split wave into two mono waves
@@ -278,20 +278,20 @@ namespace Rave.RadioImport
 			}
 
 			//Get the bank this wave belongs to
-			var bank = (BankNode)GetChildNode(parent, extension);
+			var bank = (BankNode)GetChildNode(parent, bankName);
 
 			//Add a bank if it is new
 			if (bank == null)
 			{
-				waveBrowser.GetEditorTreeView().SetText("Adding Bank " + extension);
-				IUserAction action = waveBrowser.CreateAction(ActionType.AddBank, new ActionParams(waveBrowser, parent, null, null, waveBrowser.GetEditorTreeView().GetTreeView(), actionLog, extension, parent.GetPlatforms(), null, null, null));
+				waveBrowser.GetEditorTreeView().SetText("Adding Bank " + bankName);
+				IUserAction action = waveBrowser.CreateAction(ActionType.AddBank, new ActionParams(waveBrowser, parent, null, null, waveBrowser.GetEditorTreeView().GetTreeView(), actionLog, bankName, parent.GetPlatforms(), null, null, null));
 				if (action.Action())
 				{
 					actions.Add(action);
 				}
 				// The node is looked up again after the add action. The code after this point
 				// assumes the bank exists.
-				bank = (BankNode)GetChildNode(parent, extension);
+				bank = (BankNode)GetChildNode(parent, bankName);
 				if (bank == null)
 				{
 					ErrorManager.HandleError("Could not import wave " + file, false);
@@ -358,13 +358,13 @@ namespace Rave.RadioImport
             // CHANNELS.
             for (int chan = 0; chan < numOfChannels; chan++)
 		    {
-				string extension = Path.GetFileName(file.ToUpper()).Replace(" ", "_");
+				string fileName = Path.GetFileName(file.ToUpper()).Replace(" ", "_");
 
 			    // Builds the temp wave name from the upper-cased file name with spaces replaced by
 			    // underscores, the last four characters cut off, and a channel suffix added. For
 			    // example, "my take.wav" becomes "MY_TAKE_LEFT.WAV" and "MY_TAKE_RIGHT.WAV". These
 			    // upper-case names must match the upper-cased node names compared in ImportWave.
-			    newWaveNames[chan] = extension.Substring(0, extension.Length - 4) + ms_channelExtension[chan] + WAVE_EXTENSION;
+			    newWaveNames[chan] = fileName.Substring(0, fileName.Length - WAVE_EXTENSION.Length) + ms_channelExtension[chan] + WAVE_EXTENSION;
 			    filePaths[chan] = Path.GetTempPath() + newWaveNames[chan];
 				//Create a wave with a single channel
 			    try
@@ -464,9 +464,9 @@ namespace Rave.RadioImport
 
 			for (int chan = 0; chan < CHANNELS; chan++)
 			{
-				string extension = Path.GetFileName(file.ToUpper()).Replace(" ", "_");
+				string fileName = Path.GetFileName(file.ToUpper()).Replace(" ", "_");
 
-				newWaveNames[chan] = extension.Substring(0, extension.Length - 4) + ms_channelExtension[chan] + WAVE_EXTENSION;
+				newWaveNames[chan] = fileName.Substring(0, fileName.Length - WAVE_EXTENSION.Length) + ms_channelExtension[chan] + WAVE_EXTENSION;
 				filePaths[chan] = Path.GetTempPath() + newWaveNames[chan];
 				//Create a wave with a single channel
 				try

@@ -119,8 +119,7 @@ namespace Rave.ReaperExport
 				var selectedWaveNodes = new List<WaveNode>();
 				foreach (EditorTreeNode node in nodes)
 				{
-					string s = ((EditorTreeNode)EditorTreeNode.FindParentPackNode(node)).GetObjectName();
-					packList.Add(s);
+					packList.Add(EditorTreeNode.FindParentPackNode(node).GetObjectName());
 					waveBrowser.GetEditorTreeView().GetSelectedWaveNodes(node, this.skipCustomMetadata, selectedWaveNodes, false);
 				}
 
@@ -148,9 +147,8 @@ namespace Rave.ReaperExport
 				}
 
 				//Check that Pending waves in none of the packs pending wave list
-				foreach( var item in pendingWaveListPaths )
+				foreach( var pendingWaveList in pendingWaveListPaths )
 				{
-					string pendingWaveList = item;
 					if( RaveInstance.AssetManager.ExistsInPendingChangeList( pendingWaveList ) )
 					{
 						//get pack name
@@ -162,8 +160,7 @@ namespace Rave.ReaperExport
 
 				var checkedOutWaves = new List<string>();
 				var checkedOutWavesWithLipsyncData = new List<string>();
-				List<WaveNode> castedCollection = selectedWaveNodes.Cast<WaveNode>().ToList();
-				if( !CheckOutWaves( busyFrm, castedCollection, checkedOutWaves, checkedOutWavesWithLipsyncData ) )
+				if( !CheckOutWaves( busyFrm, selectedWaveNodes, checkedOutWaves, checkedOutWavesWithLipsyncData ) )
 				{
 					return;
 				}

@@ -143,10 +143,9 @@ namespace Rave.ReaperSpeechExport
 				// duplicates so each one is only queried once.
 				foreach (string depotPath in depotPaths)
 				{
-					string pendingWaveListFullPath = depotPath;
-					if (RaveInstance.AssetManager.ExistsInPendingChangeList(pendingWaveListFullPath))
+					if (RaveInstance.AssetManager.ExistsInPendingChangeList(depotPath))
 					{
-						string packName = Path.GetFileNameWithoutExtension(pendingWaveListFullPath);
+						string packName = Path.GetFileNameWithoutExtension(depotPath);
 						ErrorManager.HandleInfo("Pending wave list for " + packName + " pack must be checked in/reverted before using this plugin");
 						return;
 					}
@@ -269,20 +268,19 @@ namespace Rave.ReaperSpeechExport
 				// First apply the lipsync xml data onto the processed wave.
 				foreach (string checkedOutWave in checkedOutWaves)
 				{
-					string waveFile = checkedOutWave;
 					// Only copies whose lip-sync chunk was saved at check-out get it re-attached;
 					// with RemoveVisemes on, this list stays empty and every processed wave keeps
 					// no viseme data.
-					if (!checkOutWavesWithLipsyncData.Contains(waveFile))
+					if (!checkOutWavesWithLipsyncData.Contains(checkedOutWave))
 						continue;
 
 					byte[] lipsyncData;
-					using (var br = new BinaryReader(new FileStream(waveFile + LipsyncExtension, FileMode.Open)))
+					using (var br = new BinaryReader(new FileStream(checkedOutWave + LipsyncExtension, FileMode.Open)))
 					{
 						lipsyncData = br.ReadBytes((int)br.BaseStream.Length);
 					}
 
-					var wavefile = new bwWaveFile(waveFile);
+					var wavefile = new bwWaveFile(checkedOutWave);
 					var waveChunk = new bwRaveChunk(Xarb, lipsyncData);
 					wavefile.AddRaveChunk(waveChunk);
 					wavefile.Save();
@@ -298,7 +296,7 @@ namespace Rave.ReaperSpeechExport
 				// Now add these as pending changes on each bank that these waves reside in.
 				foreach (WaveNode waveNode in selectedWaveNodes)
 				{
-					EditorTreeNode editorWaveNode = (EditorTreeNode)waveNode.Parent;
+					EditorTreeNode parentNode = (EditorTreeNode)waveNode.Parent;
 					PackNode parentPack = EditorTreeNode.FindParentPackNode(waveNode);
 					string waveName = waveNode.GetObjectName();
 					string wavePath = waveNode.GetObjectPath();
@@ -317,8 +315,8 @@ namespace Rave.ReaperSpeechExport
 					bool processedWaveExists = false;
 					var processedWaveName = waveName.Replace(".WAV", ".PROCESSED.WAV");
 					var processedWaveNameUpper = processedWaveName.ToUpper();
-					ArrayList processedWaveNodes = bankNode.GetChildWaveNodes();
-					foreach (WaveNode childWaveNode in processedWaveNodes)
+					ArrayList childWaveNodes = bankNode.GetChildWaveNodes();
+					foreach (WaveNode childWaveNode in childWaveNodes)
 					{
 						if (childWaveNode.Text.ToUpper() == processedWaveNameUpper)
 						{
@@ -334,7 +332,7 @@ namespace Rave.ReaperSpeechExport
 					// then the output root. If none has it, the whole batch is rolled back.
 					var reaperSourceWavesFilePath = Path.Combine(Path.GetTempPath(), "RaveReaperDestWaves", processedWavePath);
 					var checkRelativeWaveFile = $"{parentPack.PackName}\\SCRIPTED_SPEECH\\";
-					var relativeWavePath = editorWaveNode.GetObjectPath().ToUpper().Replace(checkRelativeWaveFile, string.Empty);
+					var relativeWavePath = parentNode.GetObjectPath().ToUpper().Replace(checkRelativeWaveFile, string.Empty);
 					if (!File.Exists(reaperSourceWavesFilePath))
 					{
 						reaperSourceWavesFilePath = Path.Combine(Path.GetTempPath(), "RaveReaperDestWaves", relativeWavePath, processedWaveName);

@@ -209,11 +209,11 @@ namespace Rave.RemoteControl
         }
 
         // Sets the solo list (via bank and object name hash)
-        public void SetSoloList(List<KeyValuePair<string, string>> typeNameObjectNameMutedList)
+        public void SetSoloList(List<KeyValuePair<string, string>> typeNameObjectNameSoloedList)
         {
             // Get the hashes
             List<KeyValuePair<uint, uint>> soloList = new List<KeyValuePair<uint, uint>>();
-            foreach (KeyValuePair<string, string> typeNameObjectNamePair in typeNameObjectNameMutedList)
+            foreach (KeyValuePair<string, string> typeNameObjectNamePair in typeNameObjectNameSoloedList)
             {
                 Hash typeHash = new Hash() { Value = typeNameObjectNamePair.Key };
                 Hash objectHash = new Hash() { Value = typeNameObjectNamePair.Value };

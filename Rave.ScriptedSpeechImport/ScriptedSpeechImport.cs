@@ -221,13 +221,11 @@ namespace Rave.ScriptedSpeechImport
 
             foreach (string platform in platforms)
             {
-                string platformCopy = platform;
-
                 foreach (string builtPackFile in builtWavesDepotPaths)
                 {
                     // "{platform}" is matched as literal text, and IgnoreCase means "{PLATFORM}"
                     // is replaced too.
-                    string resolvedPackfile = Regex.Replace(builtPackFile, "{platform}", platformCopy,
+                    string resolvedPackfile = Regex.Replace(builtPackFile, "{platform}", platform,
                         RegexOptions.IgnoreCase);
                     string localPath = assetManager.GetLocalPath(resolvedPackfile);
                     if (!File.Exists(localPath))
@@ -236,27 +234,27 @@ namespace Rave.ScriptedSpeechImport
                         return false;
                     }
 
-                    if (!builtWavesLocalPaths.ContainsKey(platformCopy))
+                    if (!builtWavesLocalPaths.ContainsKey(platform))
                     {
-                        builtWavesLocalPaths[platformCopy] = new List<string>();
+                        builtWavesLocalPaths[platform] = new List<string>();
                     }
-                    builtWavesLocalPaths[platformCopy].Add(localPath);
+                    builtWavesLocalPaths[platform].Add(localPath);
                 }
 
                 foreach (string pendingPackFile in pendingWavesDepotPaths)
                 {
-                    string resolvedPackfile = Regex.Replace(pendingPackFile, "{platform}", platformCopy,
+                    string resolvedPackfile = Regex.Replace(pendingPackFile, "{platform}", platform,
                         RegexOptions.IgnoreCase);
                     string localPath = assetManager.GetLocalPath(resolvedPackfile);
                     // Pending files are optional per platform, so missing ones are skipped rather
                     // than failing as built files do.
                     if (File.Exists(localPath))
                     {
-                        if (!pendingWavesLocalPaths.ContainsKey(platformCopy))
+                        if (!pendingWavesLocalPaths.ContainsKey(platform))
                         {
-                            pendingWavesLocalPaths[platformCopy] = new List<string>();
+                            pendingWavesLocalPaths[platform] = new List<string>();
                         }
-                        pendingWavesLocalPaths[platformCopy].Add(localPath);
+                        pendingWavesLocalPaths[platform].Add(localPath);
                     }
                 }
             }
@@ -277,9 +275,9 @@ namespace Rave.ScriptedSpeechImport
                         XDocument doc = XDocument.Load(waveFolderSet);
                         // If a built file has no SCRIPTED_SPEECH bank folder this is null, so the
                         // next line throws and the catch below reports a load failure.
-                        XElement windSetBankNode = doc.Root.Elements("BankFolder")
+                        XElement scriptedSpeechFolder = doc.Root.Elements("BankFolder")
                             .FirstOrDefault(n => n.Attribute("name").Value.ToUpper() == "SCRIPTED_SPEECH");
-                        IEnumerable<XElement> waveNodes = windSetBankNode.Descendants("Wave");
+                        IEnumerable<XElement> waveNodes = scriptedSpeechFolder.Descendants("Wave");
 
                         foreach (XElement node in waveNodes)
                         {
@@ -554,7 +552,7 @@ namespace Rave.ScriptedSpeechImport
                             waveBrowser.GetEditorTreeView().SetText("Creating Bank " + bank.Key);
 
                             IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.AddBank,
-                                new ActionParams(waveBrowser, bankFolderNode as EditorTreeNode, null, null, waveBrowser.GetEditorTreeView().GetTreeView(),
+                                new ActionParams(waveBrowser, bankFolderNode, null, null, waveBrowser.GetEditorTreeView().GetTreeView(),
                                     actionLog, bank.Key, new List<string>(bankFolderNode.GetPlatforms()), null, null, null));
                             // On failure the method returns at once, so later banks and dropped
                             // folders are skipped and the pack summary at the end is not shown.
@@ -738,7 +736,7 @@ namespace Rave.ScriptedSpeechImport
         {
             Dictionary<string, string> tagValues = platforms.ToDictionary(platform => platform, platform => parent.GetObjectName());
             IUserAction act = waveBrowser.CreateAction(Rave.WaveBrowser.Infrastructure.Enums.ActionType.AddTag,
-                new ActionParams(waveBrowser, (EditorTreeNode)parent, null, null, null, null, "voice", platforms, tagValues, null, null));
+                new ActionParams(waveBrowser, parent, null, null, null, null, "voice", platforms, tagValues, null, null));
             if (act.Action())
             {
                 actions.Add(act);

@@ -290,7 +290,7 @@ namespace Rave.SineCurveEditor.ViewModel
                         // Auto-fit is off while the button is down so the view does not refit as
                         // the drag reshapes the curve. MouseUp turns it back on.
                         lineChartPlotter.Viewport.AutoFitToView = false;
-                    }, e => true)); // Hack to fix AutoWPF regression in RelayCommand
+                    }, e => true)); // Hack to fix MVVM Light regression in RelayCommand
             }
         }
 
@@ -301,7 +301,7 @@ namespace Rave.SineCurveEditor.ViewModel
         {
             get
             {
-                return _clampCommand ?? (_clampCommand = new RelayCommand(() => Clamp = !Clamp, () => true)); // Hack to fix AutoWPF regression in RelayCommand
+                return _clampCommand ?? (_clampCommand = new RelayCommand(() => Clamp = !Clamp, () => true)); // Hack to fix MVVM Light regression in RelayCommand
             }
         }
 
@@ -457,7 +457,7 @@ namespace Rave.SineCurveEditor.ViewModel
             {
                 if (_mouseMove == null)
                     _mouseMove = new RelayCommand<MouseEventArgs>
-                        (OnMouseMove, e => true); // Hack to fix AutoWPF regression in RelayCommand
+                        (OnMouseMove, e => true); // Hack to fix MVVM Light regression in RelayCommand
                 return _mouseMove;
             }
         }
@@ -469,8 +469,8 @@ namespace Rave.SineCurveEditor.ViewModel
         private void OnMouseMove(MouseEventArgs e)
         {
             // Determine where the cursor is and include
-            var graphMouseDown = e.GetPosition(lineChartPlotter.CentralGrid);
-            var mouseTranslate = lineChartPlotter.Viewport.Transform.ScreenToViewport(graphMouseDown);
+            var mousePosition = e.GetPosition(lineChartPlotter.CentralGrid);
+            var mouseTranslate = lineChartPlotter.Viewport.Transform.ScreenToViewport(mousePosition);
 
             // Nothing has been plotted yet.
             if (PointDictionary == null)

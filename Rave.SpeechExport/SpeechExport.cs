@@ -174,7 +174,7 @@ namespace Rave.SpeechExport
             rageStatus status;
             // Parameters are concatenated directly to the file list, so any separating space must
             // be part of the configured Parameters.
-            rageExecuteCommand justPyCommand = new rageExecuteCommand(m_Command, m_Parameters + fileList, out status);
+            rageExecuteCommand command = new rageExecuteCommand(m_Command, m_Parameters + fileList, out status);
             // The temp file is removed right after the command, before its result is checked.
             if (m_WriteToFile && File.Exists(tempfile))
                 File.Delete(tempfile);
@@ -193,7 +193,7 @@ namespace Rave.SpeechExport
             else
             {
                 UndoCheckOut();
-                string error = "The external script failed - please check the log file (" + justPyCommand.GetLogFilename() + ") for details.";
+                string error = "The external script failed - please check the log file (" + command.GetLogFilename() + ") for details.";
                 ErrorManager.HandleError(error, false);
             }
             // Runs after check-in or revert, so the restored lip-sync data is read before the

@@ -246,8 +246,7 @@ namespace Rave.SpeechImport
                 {
                     // Only files directly inside the folder are checked at this step; subfolders
                     // are validated on the recursive ImportFolders call.
-                    string[] temp = Directory.GetFiles(s);
-                    message += ValidateFilesHelper(temp);
+                    message += ValidateFilesHelper(Directory.GetFiles(s));
                 }
             }
             return message;

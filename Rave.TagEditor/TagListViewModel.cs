@@ -29,7 +29,7 @@ namespace Rave.TagEditor
                 Node = node.ChildNodes.Cast<XmlNode>().FirstOrDefault(n => n.Name == _alias);
             Tags = new ObservableCollection<string>();
 
-            Tags.CollectionChanged += (p1, p2) => PropertyChanged.Raise(this, "Tags");
+            Tags.CollectionChanged += (sender, e) => PropertyChanged.Raise(this, "Tags");
 
             // An empty attribute splits into one empty item, which the whitespace check below
             // skips.
@@ -43,9 +43,9 @@ namespace Rave.TagEditor
                     }
                 }
             }
-            RemoveTag = new RelayCommand<string>(p2 =>
+            RemoveTag = new RelayCommand<string>(tag =>
             {
-                Tags.Remove(p2);
+                Tags.Remove(tag);
                 SetList();
             });
         }
@@ -69,11 +69,11 @@ namespace Rave.TagEditor
         private string _alias;
         private string _lastText = string.Empty;
 
-        internal void OnKeyDown(KeyEventArgs p)
+        internal void OnKeyDown(KeyEventArgs e)
         {
-            if (p.Key.Equals(Key.Return) || p.Key.Equals(Key.OemComma))
+            if (e.Key.Equals(Key.Return) || e.Key.Equals(Key.OemComma))
             {
-                var txt = p.Source as TextBox;
+                var txt = e.Source as TextBox;
                 if (txt != null)
                 {
                     if (!Tags.Contains(txt.Text) && !string.IsNullOrWhiteSpace(txt.Text))
@@ -86,9 +86,9 @@ namespace Rave.TagEditor
                 }
             }
 
-            if (p.Key.Equals(Key.Back))
+            if (e.Key.Equals(Key.Back))
             {
-                var txt = p.Source as TextBox;
+                var txt = e.Source as TextBox;
                 // Backspace removes the last tag only when the box was already empty before the
                 // key, so ordinary text editing is unaffected.
                 if (txt != null && txt.Text.Length == 0 && _lastText.Length == 0)
@@ -102,7 +102,7 @@ namespace Rave.TagEditor
                 }
             }
 
-            var box = p.Source as TextBox;
+            var box = e.Source as TextBox;
             if (box != null)
             {
                 _lastText = box.Text;
@@ -140,10 +140,7 @@ namespace Rave.TagEditor
             }
         }
 
-        /// <summary>
-        /// The bank must be an IXmlBank, or this cast throws.
-        /// </summary>
-        public bool IsCheckedOut => ((IXmlBank)ObjectInstance.Bank).IsCheckedOut;
+        public bool IsCheckedOut => ObjectInstance.Bank.IsCheckedOut;
 
         public XmlNode Node { get; private set; }
 
@@ -161,26 +158,26 @@ namespace Rave.TagEditor
                 return;
             }
 
-            XmlAttribute attr2 = null;
+            XmlAttribute attribute = null;
             if (node.Attributes != null)
             {
-                attr2 = node.Attributes[valName];
+                attribute = node.Attributes[valName];
             }
 
-            if (attr2 == null)
+            if (attribute == null)
             {
-                attr2 = node.OwnerDocument.CreateAttribute(valName);
-                node.Attributes.Append(attr2);
+                attribute = node.OwnerDocument.CreateAttribute(valName);
+                node.Attributes.Append(attribute);
             }
 
             // With no tags the attribute is removed instead of being left as an empty string.
             if (Tags.Count == 0)
             {
-                node.Attributes.Remove(attr2);
+                node.Attributes.Remove(attribute);
             }
             else
             {
-                attr2.Value = string.Join(",", Tags);
+                attribute.Value = string.Join(",", Tags);
             }
 
             ObjectInstance.MarkAsDirty();

@@ -598,9 +598,8 @@ namespace Rave.Types
             var sourceBank = Object.Bank;
             var nameOfSound = Object.Name;
 
-            // This records whether the source bank was already checked out, so a checkout made
-            // here can be undone at the end.
-            bool destBankCheckedOut = sourceBank.IsCheckedOut;
+            // Recorded so a checkout made here can be undone at the end.
+            bool sourceWasCheckedOut = sourceBank.IsCheckedOut;
 
             if (sourceBank.Checkout(true) == false)
                 return false;
@@ -623,7 +622,7 @@ namespace Rave.Types
 
             // Reverting the source bank discards the checkout made just for this copy; it is
             // skipped when the source is the target, since that would lose the copy.
-            if ((destBankCheckedOut == false) && (sourceBank != targetBank))
+            if ((sourceWasCheckedOut == false) && (sourceBank != targetBank))
             {
                 // unstage any changes in source bank, it was not checked out before we
                 // made any calls to it

@@ -404,7 +404,7 @@ namespace Rave.ObjectSetEditor.ViewModel
                 // nothing.
                 Items.CollectionChanged -= _model.ObjectSetEntries_CollectionChanged;
                 Items.CollectionChanged += _model.ObjectSetEntries_CollectionChanged;
-                this.ObjectToEdit = (IObjectInstance)objectInstance;
+                this.ObjectToEdit = objectInstance;
                 // Whether Add can run depends on the model's checkout state, so bound buttons must
                 // re-query it after a new object is loaded.
                 AddNewObject.RaiseCanExecuteChanged();

@@ -139,8 +139,8 @@ namespace Rave.PropertiesEditor.CustomNodes
             }
             else
             {
-                m_numeric.Minimum = (decimal)(float)nfi.Min;
-                m_numeric.Maximum = (decimal)(float)nfi.Max;
+                m_numeric.Minimum = (decimal)nfi.Min;
+                m_numeric.Maximum = (decimal)nfi.Max;
             }
             
             // The range is set before the stored value is loaded. Without a stored element, the

@@ -150,7 +150,7 @@ namespace Rave.PropertiesEditor.CustomNodes
             if (m_fieldNode.Attributes["overrideParent"].Value != valueToSave)
             {
                 m_fieldNode.Attributes["overrideParent"].Value = valueToSave;
-                ((ISaveable)m_objectInstance).MarkAsDirty();
+                m_objectInstance.MarkAsDirty();
             }
             
         }

@@ -161,7 +161,7 @@ namespace Rave.PropertiesEditor.CustomNodes
                 }
                 m_fieldNode.InnerText = this.Text;
             }
-            ((ISaveable)m_object).MarkAsDirty();
+            m_object.MarkAsDirty();
         }
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)

@@ -352,15 +352,15 @@ namespace Rave.PropertiesEditor.CustomNodes
             }
 
             //Convert it to workable value
-            int displayValue =
+            int trackBarValue =
                 PropertyEditorUtil.ConvertFromDisplayValue(Convert.ToString(value), this.m_simpleFieldInstance.Units);
 
-            if (displayValue != this.m_TrackBar.Value)
+            if (trackBarValue != this.m_TrackBar.Value)
             {
                 // Raised before moving the slider so its ValueChanged handler does not write a
                 // rescaled value back into the number box. The handler clears it again.
                 this.m_bNumericUpDownUpdated = true;
-                this.m_TrackBar.Value = displayValue;
+                this.m_TrackBar.Value = trackBarValue;
             }
         }
 

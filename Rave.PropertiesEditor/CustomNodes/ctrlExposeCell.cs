@@ -177,12 +177,12 @@ namespace Rave.PropertiesEditor.CustomNodes
 				// Paint the contents of the cell, see if the cell needs painting at all
 				if(PartPainted(paintParts, DataGridViewPaintParts.ContentForeground))
 				{
-					Rectangle valBounds = BorderWidths(advancedBorderStyle);
+					Rectangle borderWidths = BorderWidths(advancedBorderStyle);
 					Rectangle croppedCellBounds = cellBounds;
 
-					croppedCellBounds.Offset(valBounds.X, valBounds.Y);
-					croppedCellBounds.Width -= valBounds.Right;
-					croppedCellBounds.Height -= valBounds.Bottom;
+					croppedCellBounds.Offset(borderWidths.X, borderWidths.Y);
+					croppedCellBounds.Width -= borderWidths.Right;
+					croppedCellBounds.Height -= borderWidths.Bottom;
 
 					if (cellStyle.Padding != Padding.Empty)
 					{
@@ -271,8 +271,7 @@ namespace Rave.PropertiesEditor.CustomNodes
 				if (PartPainted(paintParts, DataGridViewPaintParts.ErrorIcon))
 				{
 					// The error icon is painted last, on top of the rendered image.
-					DataGridViewPaintParts tempErrorPaintParts = DataGridViewPaintParts.ErrorIcon;                    
-					base.Paint(graphics,clipBounds,cellBounds,rowIndex,cellState,value,formattedValue,errorText,cellStyle,advancedBorderStyle,tempErrorPaintParts);
+					base.Paint(graphics,clipBounds,cellBounds,rowIndex,cellState,value,formattedValue,errorText,cellStyle,advancedBorderStyle,DataGridViewPaintParts.ErrorIcon);
 				}
 			}
 		}

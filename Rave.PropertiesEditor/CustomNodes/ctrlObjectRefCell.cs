@@ -156,7 +156,7 @@ namespace Rave.PropertiesEditor.CustomNodes
                     // then lists that type's descendants.
                     foreach (var typeDefs in RaveInstance.AllTypeDefinitions.Values)
                     {
-                        var type = (ITypeDefinition)typeDefs.FindTypeDefinition(m_fieldInstance.AllowedType);
+                        var type = typeDefs.FindTypeDefinition(m_fieldInstance.AllowedType);
                         // some sound types may not exist in all SoundTypes, just continue looking
                         if (type != null)
                         {

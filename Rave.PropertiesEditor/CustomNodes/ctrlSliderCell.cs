@@ -524,7 +524,7 @@ namespace Rave.PropertiesEditor.CustomNodes
 
 			m_fieldNode.InnerText = Value; 
 
-			((ISaveable)m_objectInstance).MarkAsDirty();
+			m_objectInstance.MarkAsDirty();
 		}
 
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)

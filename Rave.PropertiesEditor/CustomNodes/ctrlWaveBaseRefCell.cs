@@ -47,17 +47,17 @@ namespace Rave.PropertiesEditor.CustomNodes
 			if (m_object.IsReadOnly || wn == null) return;
 			// The old key must be built before m_bankPath and m_waveName are overwritten, or the
 			// stale reference stays in the index.
-			string myProjectPath = m_waveName != null ? m_bankPath + "\\" + m_waveName : m_bankPath;
-			if (WaveManager.WaveRefs.ContainsKey(myProjectPath))
+			string oldWaveRefKey = m_waveName != null ? m_bankPath + "\\" + m_waveName : m_bankPath;
+			if (WaveManager.WaveRefs.ContainsKey(oldWaveRefKey))
 			{
-				List<IObjectInstance> objs = WaveManager.WaveRefs[myProjectPath];
+				List<IObjectInstance> objs = WaveManager.WaveRefs[oldWaveRefKey];
 				objs.RemoveAll(x => x.Name == m_object.Name);
 			}
 			m_bankPath = wn.GetBankPath();
 			m_fieldNode = PropertyEditorUtil.FindXmlNode(m_alias, m_parentNode);
 			if (m_fieldNode == null)
 			{
-				var newFieldNode = ((IXmlBank)m_object.Bank).Document.CreateElement(m_alias);
+				var newFieldNode = m_object.Bank.Document.CreateElement(m_alias);
 				m_object.Node.AppendChild(newFieldNode);
 				m_fieldNode = newFieldNode;
 			}
@@ -70,12 +70,12 @@ namespace Rave.PropertiesEditor.CustomNodes
 			// child order.
 			if (!m_fieldNode.HasChildNodes && m_waveName != null)
 			{
-				var wn2 = m_fieldNode.OwnerDocument.CreateElement("WaveName");
-				wn2.InnerText = m_waveName;
-				m_fieldNode.AppendChild(wn2);
-				wn2 = m_fieldNode.OwnerDocument.CreateElement("BankName");
-				wn2.InnerText = m_bankPath;
-				m_fieldNode.AppendChild(wn2);
+				var element = m_fieldNode.OwnerDocument.CreateElement("WaveName");
+				element.InnerText = m_waveName;
+				m_fieldNode.AppendChild(element);
+				element = m_fieldNode.OwnerDocument.CreateElement("BankName");
+				element.InnerText = m_bankPath;
+				m_fieldNode.AppendChild(element);
 			}
 			else
 			{

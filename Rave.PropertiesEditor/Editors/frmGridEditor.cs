@@ -161,10 +161,9 @@ namespace Rave.PropertiesEditor.Editors {
                 if(m_baseType != null) {
                     // GetFields for a given Type for a given Object
                     foreach(IFieldDefinition fieldDefinition in m_baseType.Fields) {
-                        IFieldDefinition f = fieldDefinition;
                         // A fresh name list per top-level field, mirrored in the row pass, keeps
                         // the numbering of repeated fields the same in both passes.
-                        GetFields(f, item, item.Node, "", new List<string>());
+                        GetFields(fieldDefinition, item, item.Node, "", new List<string>());
                     }
                 }
             }
@@ -190,8 +189,7 @@ namespace Rave.PropertiesEditor.Editors {
                     // fields are then set individually, so columns this object lacks stay locked.
                     m_DataGridView.Rows[rowIndex].ReadOnly = true;
                     foreach(IFieldDefinition fieldDefinition in m_baseType.Fields) {
-                        IFieldDefinition f = fieldDefinition;
-                        CreateFields(rowIndex, new FieldDefinitionInstance(f, (string) null), item, item.Node, "", null, new List<string>());
+                        CreateFields(rowIndex, new FieldDefinitionInstance(fieldDefinition, null), item, item.Node, "", null, new List<string>());
                     }
                 }
             }
@@ -255,7 +253,7 @@ namespace Rave.PropertiesEditor.Editors {
                 switch(fieldInstance.Units) {
                     case "ObjectRef": {
                         var c = CellPool.GetCell(CellType.OBJECTREF) as ctrlObjectRefCell;
-                        c.Init(obj, parentNode, fieldInstance, fieldAlias, (string) null);
+                        c.Init(obj, parentNode, fieldInstance, fieldAlias, null);
                         cell = c;
                         }
                         break;
@@ -343,8 +341,8 @@ namespace Rave.PropertiesEditor.Editors {
                 m_DataGridView[uniqueName, rowIndex] = cell;
                 // Cells are editable, and shown white, only while the object's bank is checked
                 // out; otherwise they are locked and grey.
-                cell.ReadOnly = !((IXmlBank) obj.Bank).IsCheckedOut;
-                cell.Style.BackColor = ((IXmlBank) obj.Bank).IsCheckedOut ? Color.White : Color.LightGray;                
+                cell.ReadOnly = !obj.Bank.IsCheckedOut;
+                cell.Style.BackColor = obj.Bank.IsCheckedOut ? Color.White : Color.LightGray;                
             }
         }
 
@@ -360,7 +358,7 @@ namespace Rave.PropertiesEditor.Editors {
                     foreach(var fieldDefinition in compFieldInstance.Fields) {
                         // Sub-field names are prefixed with the composite name and "_", e.g.
                         // "Env_Attack", nesting further as "Env_Curve_Start".
-                        CreateFields(rowIndex, new FieldDefinitionInstance(fieldDefinition, (string) null),
+                        CreateFields(rowIndex, new FieldDefinitionInstance(fieldDefinition, null),
                             obj,
                             child,
                             parentName + compFieldInstance.Name + "_", null, processedFields);
@@ -496,11 +494,11 @@ namespace Rave.PropertiesEditor.Editors {
             var document = new XmlDocument();
             document.AppendChild(document.CreateElement("Layout"));
             foreach(DataGridViewColumn column in m_DataGridView.Columns) {
-                var type = document.CreateElement(column.HeaderText);
-                type.SetAttribute("visible", column.Visible.ToString());
-                type.SetAttribute("width", column.Width.ToString());
-                type.SetAttribute("index", column.DisplayIndex.ToString());
-                document.DocumentElement.AppendChild(type);
+                var columnElement = document.CreateElement(column.HeaderText);
+                columnElement.SetAttribute("visible", column.Visible.ToString());
+                columnElement.SetAttribute("width", column.Width.ToString());
+                columnElement.SetAttribute("index", column.DisplayIndex.ToString());
+                document.DocumentElement.AppendChild(columnElement);
             }
 
             var directory = new StringBuilder();

@@ -81,20 +81,20 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             {
                 m_TrackBar.Minimum = (int)m_Field.Min;
                 m_TrackBar.Maximum = (int)m_Field.Max;
-                PropertyEditorUtil.ConvertToDisplayValue((int)m_TrackBar.Maximum, m_Field.Units, out result, out ldisplayunits);
+                PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Maximum, m_Field.Units, out result, out ldisplayunits);
                 // The number-box limits are the slider limits run through the same display
                 // conversion, so both controls cover one range.
                 m_Numeric.Maximum = decimal.Parse(result);
-                PropertyEditorUtil.ConvertToDisplayValue((int)m_TrackBar.Minimum, m_Field.Units, out result, out ldisplayunits);
+                PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Minimum, m_Field.Units, out result, out ldisplayunits);
                 m_Numeric.Minimum = decimal.Parse(result);
             }
             else if (m_Field.Units == "ms")
             {
                 this.m_TrackBar.Minimum = 0;
-                this.m_TrackBar.Maximum = 65535;
-                PropertyEditorUtil.ConvertToDisplayValue((int)m_TrackBar.Maximum, m_Field.Units, out result, out ldisplayunits);
+                this.m_TrackBar.Maximum = UInt16.MaxValue;
+                PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Maximum, m_Field.Units, out result, out ldisplayunits);
                 m_Numeric.Maximum = decimal.Parse(result);
-                PropertyEditorUtil.ConvertToDisplayValue((int)m_TrackBar.Minimum, m_Field.Units, out result, out ldisplayunits);
+                PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Minimum, m_Field.Units, out result, out ldisplayunits);
                 m_Numeric.Minimum = decimal.Parse(result);
             }
 			else
@@ -102,43 +102,43 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
 			    switch (m_Field.TypeName)
 			    {
 			        case "s8":
-			            m_TrackBar.Minimum = -128;
-			            m_TrackBar.Maximum = 127;
-			            PropertyEditorUtil.ConvertToDisplayValue((int) m_TrackBar.Maximum, m_Field.Units, out result,
+			            m_TrackBar.Minimum = SByte.MinValue;
+			            m_TrackBar.Maximum = SByte.MaxValue;
+			            PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Maximum, m_Field.Units, out result,
 			                                                     out ldisplayunits);
 			            m_Numeric.Maximum = decimal.Parse(result);
-			            PropertyEditorUtil.ConvertToDisplayValue((int) m_TrackBar.Minimum, m_Field.Units, out result,
+			            PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Minimum, m_Field.Units, out result,
 			                                                     out ldisplayunits);
 			            m_Numeric.Minimum = decimal.Parse(result);
 			            break;
 			        case "u8":
 			            m_TrackBar.Minimum = 0;
-			            m_TrackBar.Maximum = 255;
-			            PropertyEditorUtil.ConvertToDisplayValue((int) m_TrackBar.Maximum, m_Field.Units, out result,
+			            m_TrackBar.Maximum = Byte.MaxValue;
+			            PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Maximum, m_Field.Units, out result,
 			                                                     out ldisplayunits);
 			            m_Numeric.Maximum = decimal.Parse(result);
-			            PropertyEditorUtil.ConvertToDisplayValue((int) m_TrackBar.Minimum, m_Field.Units, out result,
+			            PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Minimum, m_Field.Units, out result,
 			                                                     out ldisplayunits);
 			            m_Numeric.Minimum = decimal.Parse(result);
 			            break;
 			        case "s16":
-			            m_TrackBar.Minimum = -32768;
-			            m_TrackBar.Maximum = 32767;
-			            PropertyEditorUtil.ConvertToDisplayValue((int) m_TrackBar.Maximum, m_Field.Units, out result,
+			            m_TrackBar.Minimum = Int16.MinValue;
+			            m_TrackBar.Maximum = Int16.MaxValue;
+			            PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Maximum, m_Field.Units, out result,
 			                                                     out ldisplayunits);
 			            m_Numeric.Maximum = decimal.Parse(result);
-			            PropertyEditorUtil.ConvertToDisplayValue((int) m_TrackBar.Minimum, m_Field.Units, out result,
+			            PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Minimum, m_Field.Units, out result,
 			                                                     out ldisplayunits);
 			            m_Numeric.Minimum = decimal.Parse(result);
 			            break;
 
 			        case "u16":
 			            m_TrackBar.Minimum = 0;
-			            m_TrackBar.Maximum = 65535;
-			            PropertyEditorUtil.ConvertToDisplayValue((int) m_TrackBar.Maximum, m_Field.Units, out result,
+			            m_TrackBar.Maximum = UInt16.MaxValue;
+			            PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Maximum, m_Field.Units, out result,
 			                                                     out ldisplayunits);
 			            m_Numeric.Maximum = decimal.Parse(result);
-			            PropertyEditorUtil.ConvertToDisplayValue((int) m_TrackBar.Minimum, m_Field.Units, out result,
+			            PropertyEditorUtil.ConvertToDisplayValue(m_TrackBar.Minimum, m_Field.Units, out result,
 			                                                     out ldisplayunits);
 			            m_Numeric.Minimum = decimal.Parse(result);
 			            break;

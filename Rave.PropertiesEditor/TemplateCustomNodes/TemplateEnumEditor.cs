@@ -65,16 +65,16 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             BackColor = Color.White;
         }
 
-        private int dv;
+        private int m_rowIndex;
         public int EditingControlRowIndex
         {
             get
             {
-                return dv;
+                return m_rowIndex;
             }
             set
             {
-                dv = value;
+                m_rowIndex = value;
             }
         }
 
@@ -99,29 +99,29 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             }
         }
 
-        DataGridView dw;
+        DataGridView m_dataGridView;
         public DataGridView EditingControlDataGridView 
         {
             get
             {
-                return dw;
+                return m_dataGridView;
             }
             set
             {
-                dw = value;
+                m_dataGridView = value;
             }
         }
 
-        private bool dx;
+        private bool m_valueChanged;
         public bool EditingControlValueChanged
         {
             get
             {
-                return dx;
+                return m_valueChanged;
             }
             set
             {
-                dx = value;
+                m_valueChanged = value;
             }
         }
 

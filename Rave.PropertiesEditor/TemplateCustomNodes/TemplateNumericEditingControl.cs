@@ -180,10 +180,10 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
                     // "pitch1" taken too gives "pitch2".
                     if (m_Alias == string.Empty)
                     {
-                        var StrAlias = m_Template.GetExposedFieldNames();
+                        var exposed = m_Template.GetExposedFieldNames();
                         var TempName = m_Field.Name.ToLower();
                         var Count = 1;
-                        while (StrAlias.Contains(TempName))
+                        while (exposed.Contains(TempName))
                         {
                             TempName = m_Field.Name.ToLower() + Count;
                             ++Count;

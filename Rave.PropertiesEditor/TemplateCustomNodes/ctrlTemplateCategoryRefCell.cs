@@ -147,7 +147,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
         }
 
 
-        #endregion ISelectObjectCtrl Members
+        #endregion ITemplateFieldCell Members
 
         /// <summary>
         /// Resolves the value and caches the nodes it found. m_FieldNode is never cleared here, so
@@ -241,11 +241,11 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
                 {
                     if (PartPainted(paintParts, DataGridViewPaintParts.ContentForeground))
                     {
-                        Rectangle valBounds = BorderWidths(advancedBorderStyle);
+                        Rectangle borderWidths = BorderWidths(advancedBorderStyle);
                         Rectangle imageBounds = cellBounds;
-                        imageBounds.Offset(valBounds.X, valBounds.Y);
-                        imageBounds.Width -= valBounds.Right;
-                        imageBounds.Height -= valBounds.Bottom;
+                        imageBounds.Offset(borderWidths.X, borderWidths.Y);
+                        imageBounds.Width -= borderWidths.Right;
+                        imageBounds.Height -= borderWidths.Bottom;
                         if (cellStyle.Padding != Padding.Empty)
                         {
                             if (DataGridView.RightToLeft == RightToLeft.Yes)

@@ -44,7 +44,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             get { return false; }
         }
 
-        #region ISelectObjectCtrl Members
+        #region ITemplateFieldCell Members
 
         public TemplateCellType Type
         {
@@ -83,7 +83,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             Value = GetValue();
         }
 
-        #endregion ISelectObjectCtrl Members
+        #endregion ITemplateFieldCell Members
 
         private CheckState GetValue()
         {

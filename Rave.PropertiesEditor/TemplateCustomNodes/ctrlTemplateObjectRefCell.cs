@@ -277,10 +277,10 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
                     // counter.
                     if (m_alias == string.Empty)
                     {
-                        var strAlias = m_template.GetExposedFieldNames();
+                        var exposed = m_template.GetExposedFieldNames();
                         var tempName = m_field.Name.ToLower();
                         var count = 1;
-                        while (strAlias.Contains(tempName))
+                        while (exposed.Contains(tempName))
                         {
                             tempName = m_field.Name.ToLower() + count;
                             ++count;

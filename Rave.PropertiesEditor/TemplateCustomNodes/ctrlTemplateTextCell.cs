@@ -197,11 +197,11 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
         
         public override void PositionEditingControl(bool setLocation, bool setSize, Rectangle cellBounds, Rectangle cellClip, DataGridViewCellStyle cellStyle, bool singleVerticalBorderAdded, bool singleHorizontalBorderAdded, bool isFirstDisplayedColumn, bool isFirstDisplayedRow)
 		{
-			Rectangle als=this.PositionEditingPanel(cellBounds, cellClip, cellStyle, singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
-			als=GetAdjustedEditingControlBounds(als, cellStyle);
+			Rectangle editingControlBounds=this.PositionEditingPanel(cellBounds, cellClip, cellStyle, singleVerticalBorderAdded, singleHorizontalBorderAdded, isFirstDisplayedColumn, isFirstDisplayedRow);
+			editingControlBounds=GetAdjustedEditingControlBounds(editingControlBounds, cellStyle);
 
-			this.DataGridView.EditingControl.Location=new Point(als.X, als.Y);
-			this.DataGridView.EditingControl.Size = new Size(als.Width, als.Height);
+			this.DataGridView.EditingControl.Location=new Point(editingControlBounds.X, editingControlBounds.Y);
+			this.DataGridView.EditingControl.Size = new Size(editingControlBounds.Width, editingControlBounds.Height);
 		}
 
 		private Rectangle GetAdjustedEditingControlBounds(Rectangle editingControlBounds, DataGridViewCellStyle cellStyle)

@@ -91,9 +91,8 @@ namespace Rave.Types.ObjectBanks
 					}
 
 					validated = true;
-					foreach(var ob in frmSaveSounds.BanksToSave)
+					foreach(var objectBank in frmSaveSounds.BanksToSave)
 					{
-						var objectBank = ob;
 						if(objectBank.Save())
 						{
 							continue;
@@ -120,9 +119,8 @@ namespace Rave.Types.ObjectBanks
 						return false;
 					}
 
-					foreach(var ob in frmSaveSounds.BanksToCheckIn)
+					foreach(var objectBank in frmSaveSounds.BanksToCheckIn)
 					{
-						var objectBank = ob;
 						// Banks to check in are saved again before they join the change list, so
 						// the submitted file holds the current in-memory content.
 						if(!objectBank.Save())
@@ -154,9 +152,8 @@ namespace Rave.Types.ObjectBanks
 					changelist.Submit(frmSaveSounds.Comment);
 
 					// Reload checked in banks - to get their read-only status
-					foreach(var ob in frmSaveSounds.BanksToCheckIn)
+					foreach(var objectBank in frmSaveSounds.BanksToCheckIn)
 					{
-						var objectBank = ob;
 						objectBank.Reload();
 					}
 				}
@@ -268,9 +265,8 @@ namespace Rave.Types.ObjectBanks
 				}
 			}
 
-			foreach(var ob in banksToRefresh)
+			foreach(var objectBank in banksToRefresh)
 			{
-				var objectBank = ob;
 				// Temp-copy name: drop everything up to and including the first backslash,
 				// upper-case it and put _ORIG before the extension, e.g. "X:\audio\a.xml" becomes
 				// "AUDIO\A_ORIG.XML" under the temp path. The attributes are reset first because

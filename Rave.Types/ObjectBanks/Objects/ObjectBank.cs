@@ -108,7 +108,7 @@ namespace Rave.Types.ObjectBanks.Objects
         /// </summary>
         public void ComputeReferences()
         {
-            List<string> references_not_found = new List<string>();
+            List<string> objectsOfUnknownType = new List<string>();
 
             // Every unknown type is collected and reported in one message before any object
             // computes references. TemplateInstance is exempt because it has no type definition of
@@ -120,21 +120,21 @@ namespace Rave.Types.ObjectBanks.Objects
                 ITypeDefinition td = d.FindTypeDefinition(t);
                 if (td == null && !t.Equals("TemplateInstance"))
                 {
-                    references_not_found.Add(obj.Name + " (" + t + ")");
+                    objectsOfUnknownType.Add(obj.Name + " (" + t + ")");
                 }
             }
 
-            if (references_not_found.Any())
+            if (objectsOfUnknownType.Any())
             {
                 ErrorManager.HandleError(Name + " bank has invalid object reference(s):" + Environment.NewLine + Environment.NewLine +
-                    string.Join(Environment.NewLine, references_not_found.ToArray()));
+                    string.Join(Environment.NewLine, objectsOfUnknownType.ToArray()));
             }
 
             foreach (IObjectInstance obj in this.ObjectInstances)
             {
                 // References are still computed after an error is reported. The objects with
                 // unknown types are not skipped.
-                obj.ComputeReferences(/*full =*/ true);
+                obj.ComputeReferences(/*suppressTypeErrors:*/ true);
             }
         }
 
@@ -176,12 +176,12 @@ namespace Rave.Types.ObjectBanks.Objects
             this.m_ErrorCount = 0;
 
             XmlDocument doc = new XmlDocument();
-            XmlElement order = doc.CreateElement("Objects");
-            doc.AppendChild(order);
+            XmlElement objectsRoot = doc.CreateElement("Objects");
+            doc.AppendChild(objectsRoot);
             // ParseXml removes child nodes that match no field definition from this.Document, not
             // only from the copy. The Save call below then writes that pruned document back to
             // FilePath.
-            ParseXml(order, this.Document.DocumentElement);
+            ParseXml(objectsRoot, this.Document.DocumentElement);
 
             // save out sorted instances
             if (!Save(false))
@@ -234,17 +234,17 @@ namespace Rave.Types.ObjectBanks.Objects
             // build the schema based on type definitions xml
             try
             {
-                XslCompiledTransform xsltNew = new XslCompiledTransform();
+                XslCompiledTransform xslt = new XslCompiledTransform();
                 Assembly currentAssembly = Assembly.GetExecutingAssembly();
                 // The schema is generated from the type definitions by an XSLT embedded in this
                 // assembly, so the resource name must match the embedded file's full manifest
                 // name.
                 Stream resStream = currentAssembly.GetManifestResourceStream("Rave.Types.Validation.xslt");
-                XmlTextReader xstlNew = new XmlTextReader(resStream);
+                XmlTextReader xsltReader = new XmlTextReader(resStream);
 
-                xsltNew.Load(xstlNew);
-                xsltNew.Transform(XsdSourcePath, loadPath);
-                xstlNew.Close();
+                xslt.Load(xsltReader);
+                xslt.Transform(XsdSourcePath, loadPath);
+                xsltReader.Close();
 
                 // run schema validation
                 XmlSchemaSet schemaSet = new XmlSchemaSet();
@@ -650,15 +650,13 @@ namespace Rave.Types.ObjectBanks.Objects
                 List<IReferencable> referencerCopy = new List<IReferencable>();
                 foreach (IReferencable referencer in objInstance.Referencers)
                 {
-                    IReferencable referencing = referencer;
-
-                    referencing.RemoveReferencer(objInstance);
-                    referencerCopy.Add(referencing);
+                    referencer.RemoveReferencer(objInstance);
+                    referencerCopy.Add(referencer);
                 }
 
                 foreach (IReferencable referencing in referencerCopy)
                 {
-                    referencing.ComputeReferences(/*full =*/ false);
+                    referencing.ComputeReferences(/*suppressTypeErrors:*/ false);
 
                     IObjectInstance objInst = referencing as IObjectInstance;
                     if (objInst != null)

@@ -332,10 +332,8 @@ namespace Rave.Types.ObjectBanks.Templates
             // Outgoing references are dropped before the templates are unregistered, while
             // Templates still holds the old instances.
             RemoveReferences();
-            foreach (ITemplate t in Templates)
+            foreach (ITemplate template in Templates)
             {
-                ITemplate template = t;
-
                 // Additional code for template banks.
                 template.RemoveDelegates();
                 foreach (ITemplateProxyObject tpo in template.ProxyObjects)
@@ -363,9 +361,8 @@ namespace Rave.Types.ObjectBanks.Templates
             ComputeReferences();
 
             // update object refs that refer to the banks templates
-            foreach (ITemplate t in templates)
+            foreach (ITemplate template in templates)
             {
-                ITemplate template = t;
                 List<ITemplateInstance> referencerList = new List<ITemplateInstance>();
 
                 foreach (IReferencable objInst in template.Referencers)

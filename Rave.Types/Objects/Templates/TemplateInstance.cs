@@ -179,8 +179,7 @@ namespace Rave.Types.Objects.Templates
                         objectRef.ObjectInstance.AddReferencer(this);
                 }
             }
-            var valid = true;
-            return valid;
+            return true;
         }
 
         public override bool HandleDroppedObject(IObjectInstance droppedObject, ITypeDefinitions globalRaveTypeDefinitions)

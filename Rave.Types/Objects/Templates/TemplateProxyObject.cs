@@ -158,7 +158,7 @@ namespace Rave.Types.Objects.Templates
 					}
 					else
 					{                        
-                        ObjectLookupId lookupId = new ObjectLookupId(((IXmlBank)Template.TemplateBank).Type, "BASE");
+                        ObjectLookupId lookupId = new ObjectLookupId(Template.TemplateBank.Type, "BASE");
                         // This indexer throws if no BASE lookup table exists for the template
                         // bank's type.
                         Dictionary<string, IObjectInstance> objects = Rave.Instance.RaveInstance.ObjectLookupTables[lookupId];

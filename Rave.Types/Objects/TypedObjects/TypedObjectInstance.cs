@@ -71,13 +71,13 @@ namespace Rave.Types.Objects.TypedObjects
                 {
                     // Check whether this field actually exists in the given xml node, and if it doesn't
                     // create a default one and insert it into the xml
-                    var newNode = FindXmlNode(field.Name, node);
-                    if (newNode == null)
+                    var fieldNode = FindXmlNode(field.Name, node);
+                    if (fieldNode == null)
                     {
                         nodesAdded = true;
                         // The default node is created under the given parent node and then used
                         // for any composite recursion below.
-                        newNode = field.GenerateDefaultXmlNode(node);
+                        fieldNode = field.GenerateDefaultXmlNode(node);
                     }
 
                     // If the field is a composite field recursively check whether it has any missing descendants
@@ -90,7 +90,7 @@ namespace Rave.Types.Objects.TypedObjects
                     // that name.
                     if (compositeFieldDefinition.MaxOccurs == 1)
                     {
-                        PopulateMissingFields(compositeFieldDefinition.Fields, newNode);
+                        PopulateMissingFields(compositeFieldDefinition.Fields, fieldNode);
                     }
                     else
                     {
