@@ -457,8 +457,8 @@ namespace Rave.BuildManager
 				result.Append(syncChangelistNumber);
 			}
 
-			// The cast to object makes this a reference null check; an empty string would still
-			// add the flag with no value.
+			// Only a null mode leaves the flag out; an empty string would still add the flag with
+			// no value.
 			if (null != runtimeMode)
 			{
 				result.Append(" -runtimemode " + runtimeMode);

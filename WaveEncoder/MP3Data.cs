@@ -160,7 +160,7 @@ namespace WaveEncoder
                 int newLoopStart = loopStart + originalDataSize;
                 // Number of frames up to and including the one holding newLoopStart. Frame 0 is
                 // skipped and frames 1 to numFrames-1 are kept.
-                int numFrames = ((newLoopStart / samplesPerFrame) + 1);
+                int numFrames = newLoopStart / samplesPerFrame + 1;
 
                 int totalFrameBytes = 0;
 
