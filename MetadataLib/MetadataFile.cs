@@ -44,8 +44,8 @@ namespace MetadataLib
             uint count = reader.ReadUInt();
             for (uint i = 0; i < count; i++)
             {
-                string name = reader.ReadCString().TrimEnd('\0');
-                string typeName = reader.ReadCString().TrimEnd('\0');
+                string name = reader.ReadCString();
+                string typeName = reader.ReadCString();
                 if (knownTypes != null && !knownTypes.Contains(typeName))
                     throw new Exception("Object " + name + " has type " + typeName + ", which the schema does not define");
                 MetadataObject obj = new MetadataObject(name, typeName, reader.ReadBytes((int)reader.ReadUInt(), false));

@@ -473,11 +473,11 @@ namespace Rave.MuteSoloManager
 		public void SoloXOR(MuteSoloObject muteSoloObject)
 		{
 			int soloedvalue = 0;
-			// Unlike SoloLatch, instances are matched by name only, so same-named instances of
-			// every type are soloed.
+			// As in SoloLatch, instances are matched by name and type, so only the tracked entry's
+			// instances are soloed.
 			foreach (IObjectInstance sobj in ObjectInstance.GetObjectsMatchingName(muteSoloObject.Name))
 			{
-				if (sobj.Solo())
+				if (sobj.TypeName == muteSoloObject.TypeName && sobj.Solo())
 				{
 					soloedvalue++;
 				}
@@ -496,7 +496,10 @@ namespace Rave.MuteSoloManager
 				RemoveSoloAll();
 				foreach (IObjectInstance sobj in ObjectInstance.GetObjectsMatchingName(muteSoloObject.Name))
 				{
-					sobj.Solo();
+					if (sobj.TypeName == muteSoloObject.TypeName)
+					{
+						sobj.Solo();
+					}
 				}
 				// The flag is false, so this add raises no event of its own. The Replace event
 				// below covers it.

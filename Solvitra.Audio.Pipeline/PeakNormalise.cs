@@ -96,8 +96,8 @@ namespace Solvitra.Audio.Pipeline
                     peakThisFile = Math.Max(peakThisFile, absolutePeak);
                     if (silenceMarkerParameters != null)
                     {
-                        // Silence offsets are interleaved sample indices, so they and the region
-                        // lengths are scaled by the channel count.
+                        // Silence offsets are interleaved sample indices; region lengths are
+                        // divided by the channel count before the threshold and the seconds.
                         int interleavingSampleIndex = sampleIndex * waveFile.NumChannels + channelIndex;
                         // The float sample is scaled to 16-bit range to compare against the
                         // 16-bit-scale threshold.
@@ -112,9 +112,9 @@ namespace Solvitra.Audio.Pipeline
                             {
                                 // A silent run still open at the end of a channel is never marked,
                                 // and silenceStart carries over into the next channel.
-                                if (interleavingSampleIndex - silenceStart > silenceMarkerParameters.SilenceRegionLengthThreshold)
+                                if ((interleavingSampleIndex - silenceStart) / waveFile.NumChannels > silenceMarkerParameters.SilenceRegionLengthThreshold)
                                 {
-                                    waveFile.Markers.Add(new bwMarker(string.Format("SILENCE:{0}", (interleavingSampleIndex - silenceStart) / (float)waveFile.SampleRate), (uint)silenceStart));
+                                    waveFile.Markers.Add(new bwMarker(string.Format("SILENCE:{0}", (interleavingSampleIndex - silenceStart) / waveFile.NumChannels / (float)waveFile.SampleRate), (uint)silenceStart));
                                 }
                                 silenceStart = -1;
                             }

@@ -247,7 +247,7 @@ namespace Rave.PropertiesEditor.CustomNodes
                         if (ms_renderingBitmap.Width < contentBounds.Width || ms_renderingBitmap.Height < contentBounds.Height)
                         {
                             ms_renderingBitmap.Dispose();
-                            ms_renderingBitmap = new Bitmap(contentBounds.Width, contentBounds.Height);
+                            ms_renderingBitmap = new Bitmap(Math.Max(1, contentBounds.Width), Math.Max(1, contentBounds.Height));
                         }
 
                         // The combo box must have the grid as parent to render like the grid's
@@ -362,6 +362,11 @@ namespace Rave.PropertiesEditor.CustomNodes
 	        m_fieldNode = null;
 	        m_fieldInstance = null;
             m_editor = null;
+            // The hidden combo box painted from is parented to the grid, which would keep it.
+            if (disposing && m_comboBox != null)
+            {
+                m_comboBox.Dispose();
+            }
 	
 	        base.Dispose( disposing );
         }

@@ -210,7 +210,7 @@ namespace Rave.PropertiesEditor.CustomNodes
 						ms_renderingBitmap.Height < croppedCellBounds.Height)
 					{
 						ms_renderingBitmap.Dispose();
-						ms_renderingBitmap = new Bitmap(croppedCellBounds.Width, croppedCellBounds.Height);
+						ms_renderingBitmap = new Bitmap(Math.Max(1, croppedCellBounds.Width), Math.Max(1, croppedCellBounds.Height));
 					}
 
 					// parent the drawing window to the DataGridView
@@ -348,6 +348,11 @@ namespace Rave.PropertiesEditor.CustomNodes
 			m_fieldNode = null;
 			m_fieldInstance = null;
 			m_editor = null;
+			// The hidden control painted from is parented to the grid, which would keep it.
+			if (disposing && m_expose != null)
+			{
+				m_expose.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 

@@ -199,7 +199,7 @@ namespace Rave.PropertiesEditor.CustomNodes
                             // bounds becomes 250x22. A later 200x30 cell then replaces it again
                             // with 200x30.
                             ms_renderingBitmap.Dispose();
-                            ms_renderingBitmap = new Bitmap(valBounds.Width, valBounds.Height);
+                            ms_renderingBitmap = new Bitmap(Math.Max(1, valBounds.Width), Math.Max(1, valBounds.Height));
                         }
                         if (m_comboBox.Parent != DataGridView)
                         {
@@ -324,7 +324,11 @@ namespace Rave.PropertiesEditor.CustomNodes
             m_fieldNode = null;
             m_fieldInstance = null;
             m_editor = null;
-            
+            // The hidden combo box painted from is parented to the grid, which would keep it.
+            if (disposing && m_comboBox != null)
+            {
+                m_comboBox.Dispose();
+            }
 
             base.Dispose(disposing);
         }

@@ -236,7 +236,7 @@ namespace Rave.PropertiesEditor.CustomNodes
 						{
 							// Resize the bitmap to fit the cell
 							ms_renderingBitmap.Dispose();
-							ms_renderingBitmap = new Bitmap(bounds.Width, bounds.Height);
+							ms_renderingBitmap = new Bitmap(Math.Max(1, bounds.Width), Math.Max(1, bounds.Height));
 						}
 
 						// Reassigned only when it differs, so repainting does not re-parent the
@@ -370,6 +370,9 @@ namespace Rave.PropertiesEditor.CustomNodes
 
 			if (m_editor != null)
 				m_editor.Dispose();
+			// The hidden slider painted from is parented to the grid, which would keep it.
+			if (disposing && m_slider != null)
+				m_slider.Dispose();
 
 			base.Dispose(disposing);
 		}

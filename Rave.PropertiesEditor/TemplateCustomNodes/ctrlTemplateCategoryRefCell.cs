@@ -268,7 +268,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
                         if (sm_RenderingBitmap.Width < imageBounds.Width || sm_RenderingBitmap.Height < imageBounds.Height)
                         {
                             sm_RenderingBitmap.Dispose();
-                            sm_RenderingBitmap = new Bitmap(imageBounds.Width, imageBounds.Height);
+                            sm_RenderingBitmap = new Bitmap(Math.Max(1, imageBounds.Width), Math.Max(1, imageBounds.Height));
                         }
                         // The combo box must have a parent for DrawToBitmap to lay it out. It is
                         // moved above the visible area so it never shows on screen.
@@ -388,6 +388,11 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             m_FieldNode = null;
             m_Field = null;
             m_Editor = null;
+            // The hidden combo box painted from is parented to the grid, which would keep it.
+            if (disposing && m_ComboBox != null)
+            {
+                m_ComboBox.Dispose();
+            }
             base.Dispose(disposing);
         }
         #endregion ## IDisposable Members ##

@@ -309,7 +309,7 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
                         {
                             // Update the bitmap size
                             sm_RenderingBitmap.Dispose();
-                            sm_RenderingBitmap = new Bitmap(valBounds.Width, valBounds.Height);
+                            sm_RenderingBitmap = new Bitmap(Math.Max(1, valBounds.Width), Math.Max(1, valBounds.Height));
                         }
                         
                         // Update the NumericUpDown rendering control 
@@ -442,6 +442,11 @@ namespace Rave.PropertiesEditor.TemplateCustomNodes
             m_FieldNode = null;
             m_Editor = null;
             m_Field = null;
+            // The hidden control painted from is parented to the grid, which would keep it.
+            if (disposing && m_PaintingNumericUpDown != null)
+            {
+                m_PaintingNumericUpDown.Dispose();
+            }
 
             base.Dispose(disposing);
         }

@@ -62,7 +62,7 @@ namespace Tests.Base
                 Assert.Equal(bigEndian ? (byte)1 : (byte)4, stream.ToArray()[0]);
                 var reader = new rage.ToolLib.Reader.BinaryReader(stream, bigEndian);
                 Assert.Equal(0x01020304u, reader.ReadUInt());
-                Assert.Equal("ok\0", reader.ReadCString());
+                Assert.Equal("ok", reader.ReadCString());
             }
         }
 

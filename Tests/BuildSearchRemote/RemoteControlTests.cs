@@ -69,23 +69,25 @@ namespace Tests.BuildSearchRemote
         }
 
         /// <summary>
-        /// XOR leaves the object soloed alone, latch adds it, soloing an all-soloed selection
-        /// unsolos it; muting a selection mutes all unless all are muted, which unmutes them.
+        /// XOR leaves the object soloed alone (not a same-named object of another type), latch
+        /// adds it, soloing an all-soloed selection unsolos it; muting a selection mutes all unless all are muted, which unmutes them.
         /// </summary>
         [Fact]
         public void SoloXorAndLatchAndMuteSelection()
         {
             using (var project = new CoreProject())
             {
+                project.Write("audio/Objects/Categories/MORE.XML", "<Objects><Category name='SHOT' /></Objects>");
                 project.Open();
                 RaveInstance.RemoteControl = new Rave.RemoteControl.RemoteControl();
                 Manager.Instance = null;
                 Manager manager = Manager.Instance;
                 manager.SoloedObjectsChanged += e => { };
                 manager.MutedObjectsChanged += e => { };
-                IObjectInstance shot = project.Find("SHOT"), reload = project.Find("RELOAD");
+                IObjectInstance shot = project.Bank("SOUNDS", "WEAPONS").FindObjectInstance("SHOT"), reload = project.Find("RELOAD");
 
                 manager.SoloXOR(new MuteSoloObject("SHOT", "SimpleSound"));
+                Assert.False(project.Bank("CATEGORIES", "MORE").FindObjectInstance("SHOT").IsSoloed);
                 manager.SoloXOR(new MuteSoloObject("RELOAD", "SimpleSound"));
                 Assert.False(shot.IsSoloed);
                 Assert.Equal(new[] { "RELOAD" }, manager.SoloedObjects.Select(o => o.Name));

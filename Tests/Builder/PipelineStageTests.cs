@@ -38,16 +38,20 @@ namespace Tests.Builder
         [Fact]
         public void PeakNormaliseMarksTheSilentRegion()
         {
-            float[] data = Enumerable.Range(0, 48000).Select(i => i >= 16000 && i < 32000 ? 0f : (float)(0.5 * Math.Sin(2 * Math.PI * 997 * i / 48000))).ToArray();
-            var file = new PackageFile { ObjectName = "TONE", ObjectType = "wav", Object = new PackageWaveObject(new WaveSample(48000, new[] { data }, -1, 47999)) };
-            file.Properties.SetValue(PeakNormalise.ADD_SILENCE_MARKERS, true);
-            var package = new Package();
-            package.Files.Add(file);
+            Func<float[]> data = () => Enumerable.Range(0, 48000).Select(i => i >= 16000 && i < 32000 || i >= 4000 && i < 8000 ? 0f : (float)(0.5 * Math.Sin(2 * Math.PI * 997 * i / 48000))).ToArray();
+            foreach (float[][] channels in new[] { new[] { data() }, new[] { data(), data() } })
+            {
+                var file = new PackageFile { ObjectName = "TONE", ObjectType = "wav", Object = new PackageWaveObject(new WaveSample(48000, channels, -1, 47999)) };
+                file.Properties.SetValue(PeakNormalise.ADD_SILENCE_MARKERS, true);
+                var package = new Package();
+                package.Files.Add(file);
 
-            // Float samples are compared on the 16-bit scale: only the 16000 silent samples form a region.
-            Wavelib.bwMarker marker = Wave(new PeakNormalise().Process(package)).Markers.Single();
-            Assert.Equal(16000u, marker.Position);
-            Assert.StartsWith("SILENCE:0.33", marker.Name);
+                // Float samples are compared on the 16-bit scale: only the 16000 silent samples form a region (the
+                // 4000 are under 0.15 s), once a channel, at their interleaved offset and in seconds of one channel.
+                Wavelib.bwMarker[] markers = Wave(new PeakNormalise().Process(package)).Markers.ToArray();
+                Assert.Equal(Enumerable.Range(0, channels.Length).Select(c => (uint)(16000 * channels.Length + c)), markers.Select(m => m.Position));
+                Assert.All(markers, marker => Assert.StartsWith("SILENCE:0.33", marker.Name));
+            }
         }
 
         [Fact]

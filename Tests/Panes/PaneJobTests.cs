@@ -9,15 +9,20 @@ using Rave.CategoryEditor;
 using Rave.Controls.Forms;
 using Rave.Instance;
 using Rave.ObjectBrowser.Infrastructure.Nodes;
+using Rave.PropertiesEditor;
+using Rave.PropertiesEditor.CustomNodes;
 using Rave.PropertiesEditor.Infrastructure.Interfaces;
 using Rave.PropertiesEditor.PropertiesTree;
+using Rave.PropertiesEditor.TemplateCustomNodes;
 using Rave.TemplateBrowser;
 using Rave.TemplateBrowser.Infrastructure.Nodes;
+using Rave.TypeDefinitions.Infrastructure.Interfaces;
 using Rave.Types.Infrastructure.Interfaces.ObjectBanks;
 using Rave.Types.Infrastructure.Interfaces.Objects;
 using Rave.Types.ObjectBanks;
 using Rave.Utils;
 using Rave.Types.Objects.Templates;
+using Rave.UIControls.TreeGridView;
 using Tests.Core;
 using Xunit;
 
@@ -73,7 +78,16 @@ namespace Tests.Panes
                 Assert.Equal("SHOT", saved.SelectSingleNode("//MultitrackSound/SoundRef[2]/SoundId").InnerText);
 
                 editor.EditObject(Template.TemplateLookupTables["SOUNDS"]["GUN"].ProxyObjects.Single());
-                Assert.Equal("Fire", tree.Rows.Cast<DataGridViewRow>().Single(row => (string)row.Cells[0].Value == "SoundRef").Cells[4].Value);
+                DataGridViewRow soundRef = tree.Rows.Cast<DataGridViewRow>().Single(row => (string)row.Cells[0].Value == "SoundRef");
+                Assert.Equal("Fire", soundRef.Cells[4].Value);
+                // Drawn, the expose cell paints even where a wide cell's padding leaves it no height.
+                var exposeCell = (ctrlExposeCell)CellPool.GetCell(CellType.EXPOSE);
+                exposeCell.Init(tree.ObjectInstance, tree.ObjectInstance.Node, (IFieldDefinitionInstance)((TreeGridNode)soundRef.Tag).Tag, true);
+                soundRef.Cells[4] = exposeCell;
+                exposeCell.Style.Padding = new Padding(0, soundRef.Height, 0, 0);
+                form.ClientSize = new System.Drawing.Size(1600, 400);
+                tree.Columns[4].Width = 600;
+                tree.DrawToBitmap(new System.Drawing.Bitmap(tree.Width, tree.Height), tree.ClientRectangle);
                 editor.EditObject(project.Find("PISTOL"));
                 Assert.Equal("RELOAD", tree.Rows.Cast<DataGridViewRow>().Single(row => (string)row.Cells[0].Value == "SoundRef").Cells[1].Value);
                 editor.EditObject(project.Find("RIFLE"));

@@ -162,13 +162,12 @@ namespace rage.ToolLib.Reader
             {
                 // Throws EndOfStreamException if the stream ends before a nul byte.
                 Byte c = BinReader.ReadByte();
-                // The terminating nul is added before the check, so the returned string ends with
-                // a '\0' character.
-                chars.Add(c);
+                // The terminating nul ends the string and is not part of it.
                 if (c == 0)
                 {
                     break;
                 }
+                chars.Add(c);
             }
             // Under ASCII, bytes above 0x7F decode as '?'.
             return Encoding.ASCII.GetString(chars.ToArray());
