@@ -70,7 +70,8 @@ namespace Tests.BuildSearchRemote
 
         /// <summary>
         /// XOR leaves the object soloed alone (not a same-named object of another type), latch
-        /// adds it, soloing an all-soloed selection unsolos it; muting a selection mutes all unless all are muted, which unmutes them.
+        /// adds it, soloing an all-soloed selection unsolos it; muting a selection mutes all
+        /// unless all are muted, which unmutes them.
         /// </summary>
         [Fact]
         public void SoloXorAndLatchAndMuteSelection()
